@@ -1,0 +1,18 @@
+namespace Agilent.Exquisitor.Compact.BlueJay.AutoTeach
+{
+    /// <summary>
+    /// Teaching action.
+    /// </summary>
+    public enum TeachAction
+    {
+        /// <summary>
+        /// The teach.
+        /// </summary>
+        TEACH,
+
+        /// <summary>
+        /// The verify.
+        /// </summary>
+        VERIFY,
+    }
+}

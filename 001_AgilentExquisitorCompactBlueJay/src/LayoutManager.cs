@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Serialization;
+using Agilent.Exquisitor.Compact.Infrastructure;
+using Agilent.Common.Compact.Logging;
+using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
+using Agilent.Exquisitor.Compact.BlueJay.Instruction;
+
+namespace Agilent.Exquisitor.Compact.BlueJay
+{
+    /// <summary>
+    /// Get layout information, stores and lists XML element
+    /// </summary>
+    public class Layout : List<LayoutInfo>
+    {
+        /// <summary>
+        /// A serialized attribute on the collection itself, separate from the LayoutVersion of each
+        /// item.
+        /// </summary>
+        [XmlAttribute]
+        public string Version { get; set; }
+    }
+    /// <summary>
+    /// Layout information per XML configuration establishes an object that holds information for all apparatus on deck
+    /// </summary>
+    public class LayoutInfo
+    {
+        [XmlAttribute]
+        public int LayoutVersion { get; set; }
+        /// <summary>
+        /// Position of the Deck
+        /// </summary>
+        public List<DeckDetails> DeckDetails { get; set; }
+        public List<BarcodeStation> BarcodeInfo { get; set; }
+        public List<Zone> Zone { get; set; }
+        public int TravelPath_Y1OffsetInMM { get; set; }
+        public int TravelPath_Y2OffsetInMM { get; set; }
+        /// <summary>
+        /// Only DeckDetails is created here; BarcodeInfo, Zone and AutoTeachingInfo stay null
+        /// unless the XML supplies them.
+        /// </summary>
+        public LayoutInfo()
+        {
+            DeckDetails = new List<DeckDetails>();
+        }
+
+        public AutoTeachingInfo AutoTeachingInfo { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Agilent.Exquisitor.Compact.BlueJay
+{
+    /// <summary>
+    /// Deck entry that holds a plate.
+    /// </summary>
+    public class PlateInfo: Deck
+    {
+        public Plate Plate { get; set; }
+    }
+}

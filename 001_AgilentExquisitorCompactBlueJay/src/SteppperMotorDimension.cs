@@ -1,0 +1,11 @@
+namespace Agilent.Exquisitor.Compact.BlueJay
+{
+    /// <summary>
+    /// X is 0 and Z is 1.
+    /// </summary>
+    public enum SteppperMotorDimension
+    {
+        X = 0,
+        Z = 1
+    }
+}

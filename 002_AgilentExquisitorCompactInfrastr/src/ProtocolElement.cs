@@ -1,0 +1,11 @@
+namespace Agilent.Exquisitor.Compact.Infrastructure
+{
+    /// <summary>
+    /// Kind of item in a protocol tree.
+    /// </summary>
+    public enum ProtocolElement
+    {
+        Process,
+        Operation
+    }
+}

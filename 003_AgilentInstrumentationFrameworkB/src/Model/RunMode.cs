@@ -1,0 +1,16 @@
+using Agilent.Instrumentation.Framework.Bluejay.CommandQueue.Model;
+using Agilent.Instrumentation.Framework.Core.Common;
+
+namespace Agilent.Instrumentation.Framework.Bluejay.Model
+{
+    public enum RunMode
+    {
+
+        /// <summary>
+        /// Complete is 0 and is the default value.
+        /// </summary>
+        Complete = 0,
+        Pre_PCROnly,
+        Post_PCROnly,
+    }
+}

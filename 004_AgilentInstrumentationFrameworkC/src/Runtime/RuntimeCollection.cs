@@ -1,0 +1,9 @@
+namespace Agilent.Instrumentation.Framework.Core.Runtime
+{
+	/// <summary>
+	/// Runtime App collection
+	/// </summary>
+	internal class RuntimeCollection
+	{
+	}
+}

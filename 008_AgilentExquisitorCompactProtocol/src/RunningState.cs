@@ -1,0 +1,14 @@
+namespace Agilent.Exquisitor.Compact.ProtocolServices
+{
+    /// <summary>
+    /// Current state of the protocol runner.
+    /// </summary>
+    public enum RunningState
+    {
+        Idle,
+        Running,
+        Pause,
+        WaitUserInput,
+        WaitErrorDialog
+    }
+}

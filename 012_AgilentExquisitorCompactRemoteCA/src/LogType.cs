@@ -1,0 +1,8 @@
+namespace Agilent.Exquisitor.Compact.RemoteCAN
+{
+    public enum LogType
+    {
+        AppErr,
+        HardwareErr,
+    }
+}
