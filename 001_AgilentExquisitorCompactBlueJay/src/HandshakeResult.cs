@@ -13,7 +13,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         public void SetResponse(CANData response)
         {
             // The handshake level is written onto the caller's object before it is stored.
-            response.HandshakeLevel = HandshakeLevel.Acknowledgement;
+            response.HandshakeLevel = HandshakeLevel.Responsed;
             m_response = response;
             m_waitResponse.Set();
         }
@@ -31,7 +31,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
 
         public void SetComplete(CANData completion)
         {
-            completion.HandshakeLevel = HandshakeLevel.Completion;
+            completion.HandshakeLevel = HandshakeLevel.Completed;
             m_completedTime = DateTime.Now;
 
             m_complete = completion;

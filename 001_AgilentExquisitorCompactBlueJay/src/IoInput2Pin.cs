@@ -14,6 +14,11 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         IN_UV_LAMP_DETECT = 4,     //TC
         IN_WASTE_LSW1 = 8,
         IN_WASTE_LSW2 = 16,
-        IN_DOOR_LSW_DETECT = 32
+        IN_DOOR_LSW_DETECT = 32,
+
+        // Sensor names of the same inputs.
+        DOOR_SENSE2 = IN_ANY_DOOR_OPEN,
+        WASTE_DOOR_SENSE1 = IN_WASTE_LSW1,
+        WASTE_DOOR_SENSE2 = IN_WASTE_LSW2
     }
 }

@@ -15,7 +15,13 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         IN_FRONT_SW = 8,  //UN
         IN_DOORLOCKSENSE = 16,  //DN
         IN_UNDERVOLT = 32, //DN
-        IN_OVERVOLT = 64  //DN
+        IN_OVERVOLT = 64,  //DN
+
+        // Pin numbers of the same inputs (INPUTn is bit n-1).
+        INPUT1 = IN_DOOR_CLOSE,
+        INPUT2 = IN_DOOR_SENSOR1,
+        INPUT3 = IN_DOOR_SENSOR2,
+        INPUT5 = IN_DOORLOCKSENSE
     }
 
 }

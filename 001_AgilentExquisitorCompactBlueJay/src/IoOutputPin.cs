@@ -16,7 +16,12 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         OUT_RESET_LED = 16,
         OUT_OFF_24V_48V = 32,
         OUT_RESET_USB = 64,
-        OUT_BALLAST_ON = 128
+        OUT_BALLAST_ON = 128,
+
+        // Pin numbers of the same outputs (OUTPUTn is bit n-1).
+        OUTPUT1 = OUT_TEACH,
+        OUTPUT2 = OUT_LOCK_DOOR,
+        OUTPUT8 = OUT_BALLAST_ON
     }
 
 

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
-using Agilent.Exquisitor.Compact.BlueJay.Instruction;
 
 namespace Agilent.Exquisitor.Compact.BlueJay
 {

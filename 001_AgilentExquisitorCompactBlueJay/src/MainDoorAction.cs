@@ -6,6 +6,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
     public enum MainDoorAction
     {
         PrepareClose =0,
-        PrepareOpen = 1
+        PrepareOpen = 1,
+        Execute = 2
     }
 }

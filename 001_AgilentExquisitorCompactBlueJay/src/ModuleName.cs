@@ -64,6 +64,16 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         public const string TTCAN_SYNC = "TTCAN_SYNC";
 
         /// <summary>
+        /// CAN IDs of motor boards of other instruments of the family (syringe, wash station,
+        /// sample loader). No board of this instrument has these IDs.
+        /// </summary>
+        public const byte Syringe = 0x10;
+        public const byte SyringeXIfav148 = 0x90;
+        public const byte WashStation = 0x11;
+        public const byte WashStationXIfav148 = 0x91;
+        public const byte SampleLoader = 0x12;
+
+        /// <summary>
         /// Module name and ID dictionary.
         /// </summary>
         private static Dictionary<byte, string> s_moduleDictionary;
@@ -119,6 +129,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
             dic.Add(0x2F, "HSM_MAGNET_X");
             dic.Add(0x0F, "HSM_MAGNET_Z");
             dic.Add(0x1F, "BROADCAST");
+            // The bulk reservoir board (EthanolReservoirModule) answers on 41.
+            dic.Add(0x29, BULK_RESERVOIR);
 
             // Setting the 0x80 bit gives preprogram IDs that map to the same names. For example,
             // 0x80 | 0x02 = 0x82 gives "PCR". BROADCAST has no entry with this bit set.

@@ -9,6 +9,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
     public enum PWMDirection
     {
         Up = 0,
-        Down = 1
+        Down = 1,
+        Clockwise = Up
     }
 }

@@ -28,6 +28,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// <summary>
         /// East side of tip detection mechanism
         /// </summary>
-        East
+        East,
+
+        Off = None
     }
 }

@@ -9,5 +9,7 @@ namespace Agilent.Exquisitor.Compact.Infrastructure
         ModulesController,
         ProtocolHandler,
         UILayer,
+        CURRENT,
+        ABOVE,
     }
 }

@@ -39,6 +39,14 @@ namespace Agilent.Exquisitor.Compact.Infrastructure
             IsIdleErrors = false;
         }
 
+        /// <summary>
+        /// For errors that carry no error bits.
+        /// </summary>
+        public ErrorDelegatedEventArgs(Exception exception, List<ErrorHandlingData> data, string moduleName, int operationID, string operationName, string processName)
+            : this(exception, data, moduleName, operationID, operationName, processName, null)
+        {
+        }
+
         public BitArray ErrorBits { get; private set; }
         public Exception Exception { get; private set; }
         public List<ErrorHandlingData> ErrorData { get; private set; }

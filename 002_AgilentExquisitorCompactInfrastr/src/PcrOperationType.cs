@@ -8,6 +8,7 @@ namespace Agilent.Exquisitor.Compact.Infrastructure
         None,
         PostCapturePcr,
         PreCapturePcr,
+        StructuralVariant,
     }
 
     /// <summary>
@@ -18,5 +19,6 @@ namespace Agilent.Exquisitor.Compact.Infrastructure
         public const string None = "None";
         public const string PostCapturePcr = "PostCapturePcr";
         public const string PreCapturePcr = "PreCapturePcr";
+        public const string StructuralVariant = "StructuralVariant";
     }
 }

@@ -157,6 +157,7 @@ namespace Agilent.Exquisitor.Compact.Infrastructure
 				{
 					nameof(PcrOperationType.PostCapturePcr) => PcrOperationType.PostCapturePcr,
 					nameof(PcrOperationType.PreCapturePcr) => PcrOperationType.PreCapturePcr,
+					nameof(PcrOperationType.StructuralVariant) => PcrOperationType.StructuralVariant,
 					_ => PcrOperationType.None	
                 };
 

@@ -40,11 +40,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         private const string LAYER_PANEL_SOURCE_EXPLORER = "PanelSourceExplorer";
         private const string LAYER_PANEL_FILE_EXPLORER = "PanelFileExplorer";
 
-        private const string IMAGE_FILE_SELECTED = @"Images\file_small_selected.png";
-        private const string IMAGE_FILE_UNSELECT = @"Images\file_small.png";
-        private const string IMAGE_FOLDER_OPEN = @"Images\folder.png";
-        private const string IMAGE_FOLDER_CLOSED = @"Images\folder1.png";
-        private const string IMAGE_FOLDER_OPEN_SELECTED = @"Images\folder_selected.png";
+        private const string IMAGE_FILE_SELECTED = @"Images/file_small_selected.png";
+        private const string IMAGE_FILE_UNSELECT = @"Images/file_small.png";
+        private const string IMAGE_FOLDER_OPEN = @"Images/folder.png";
+        private const string IMAGE_FOLDER_CLOSED = @"Images/folder1.png";
+        private const string IMAGE_FOLDER_OPEN_SELECTED = @"Images/folder_selected.png";
 
         private int m_selectedFileIndex = 0;
         private string m_selectedFolder = string.Empty;
@@ -60,7 +60,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// 1 is the only entry type extracted from the archive.
         /// </summary>
         private string[] m_fileFilterList = { "res", "xml" };
-        private string m_path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+        private string m_path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         private string m_diagnosticPath = BluejaySettings.PathCollection.DiagnosticPath;
         /// <summary>
         /// This folder is removed and recreated for each view, so it must not hold anything that
@@ -70,7 +70,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// <summary>
         /// Every selected report is copied to this one fixed name, overwriting the previous copy.
         /// </summary>
-        private string m_zipFilePath = Path.Combine(BluejaySettings.PathCollection.DiagnosticPath, "TempExtractFolder\\temp.zip");
+        private string m_zipFilePath = Path.Combine(BluejaySettings.PathCollection.DiagnosticPath, "TempExtractFolder/temp.zip");
 
         #endregion
 
@@ -123,7 +123,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 {
                     // The trailing backslash makes the path name the directory itself rather than
                     // a file-like leaf.
-                    DirectoryInfo source = new DirectoryInfo(string.Format(@"{0}\", m_diagnosticPath));
+                    DirectoryInfo source = new DirectoryInfo(string.Format(@"{0}/", m_diagnosticPath));
 
                     DirectoryInfo[] directories = source.GetDirectories();
 
@@ -248,7 +248,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                         if (m_selectedFolder != strFolderName)
                         {
                             m_selectedFolder = strFolderName;
-                            string strFilePath = string.Format(@"{0}\{1}\", m_diagnosticPath, strFolderName);
+                            string strFilePath = string.Format(@"{0}/{1}/", m_diagnosticPath, strFolderName);
 
                             List<string> strLoadFiles = new List<string>(Directory.GetFiles(strFilePath, "*.res"));
 
@@ -387,7 +387,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// </summary>
         private void LoadDiagnosticExplorerItem(bool onBtnLoadMoreFile)
         {
-            string strFilePath = string.Format(@"{0}\{1}\", m_diagnosticPath, m_selectedFolder);
+            string strFilePath = string.Format(@"{0}/{1}/", m_diagnosticPath, m_selectedFolder);
 
             // The folder is read again on every call, so counts reflect any deletion made since
             // the last load.
@@ -586,7 +586,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // The xml must share the .res file's base name and sit at the root of the
                 // temporary folder. An entry stored inside a subfolder of the archive is not found
                 // here.
-                string strFilePath = string.Format(@"{0}\{1}.xml", m_tempExtractFolderPath, Path.GetFileNameWithoutExtension(m_selectedFilePath));
+                string strFilePath = string.Format(@"{0}/{1}.xml", m_tempExtractFolderPath, Path.GetFileNameWithoutExtension(m_selectedFilePath));
 
                 if (File.Exists(strFilePath))
                 {

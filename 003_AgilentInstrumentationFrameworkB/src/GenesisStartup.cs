@@ -2,7 +2,6 @@
 
 using System;
 using Agilent.Instrumentation.Framework.Bluejay.CustomComponents;
-using Agilent.Instrumentation.Framework.BlueJay.CustomComponents;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Comm;
@@ -26,7 +25,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
     {
         #region Constants
         // Constants
-        private const string AppSettingXmlPath = @"\Settings\SystemSetting.xml";
+        private const string AppSettingXmlPath = @"/Settings/SystemSetting.xml";
         #endregion
 
         public GenesisStartup()
@@ -49,9 +48,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay
 				{
                     // The marker file is deleted before the message loop so that the next boot
                     // reports the general message rather than the update-specific one.
-                    if (File.Exists(@"USER\FwUpdate.txt"))
+                    if (File.Exists(@"USER/FwUpdate.txt"))
                     {
-                        File.Delete(@"USER\FwUpdate.txt");
+                        File.Delete(@"USER/FwUpdate.txt");
                         while (true)
                         {
                             Core.CoreForm.CoreForm.LoadMessage("Instrument is unable to locate necessary files for startup after Instrument Software Update. \nSystem reboot is required for changes take effect.");
@@ -68,8 +67,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay
 			
                 // On a normal start, the update marker is removed so it cannot trigger the
                 // post-update message on a later boot.
-                if (File.Exists(@"USER\FwUpdate.txt"))
-                    File.Delete(@"USER\FwUpdate.txt");
+                if (File.Exists(@"USER/FwUpdate.txt"))
+                    File.Delete(@"USER/FwUpdate.txt");
 
                 // Hide both Taskbar and statusbar
                 Win32.hideTaskbar();
@@ -112,7 +111,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// This is the absolute root folder, for example "\" + root + "\", and it is the one
         /// checked at startup.
         /// </summary>
-        string HDD_DIR = @"\" + AppSetting.AppRootFolder + @"\";
+        string HDD_DIR = "/" + AppSetting.AppRootFolder + "/";
 		string subDir = String.Empty;
 
        

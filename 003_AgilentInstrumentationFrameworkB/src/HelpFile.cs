@@ -13,7 +13,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         {
             // filePath is computed but never used to build the returned value, so callers receive
             // a bare file name or a URL.
-            string filePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string filePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string helpFileName = "home-help.htm";
 
             switch (FormName)

@@ -12,17 +12,11 @@ using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 using Agilent.Instrumentation.Framework.UI.UIButton;
-using Agilent.Instrumentation.Framework.UI.UIBalloon;
-using Agilent.Instrumentation.Framework.UI.UIControlBase;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Core.InstrumentKeyButton;
 using Agilent.Instrumentation.Framework.Core.NativeMethod;
-using Agilent.Instrumentation.Framework.Core.Configuration;
-using Agilent.Instrumentation.Framework.Core.Keys;
-using Agilent.Instrumentation.Framework.Core.DAO;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Attributes;
 using Agilent.Instrumentation.Framework.EventBroker.EventArgs;
@@ -536,8 +530,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         {
             try
             {
-                // Guards against repeated taps while a renew is in progress; nothing shown here
-                // resets the flag, so later taps are ignored.
+                // Guards against repeated taps while a renew is in progress; DisconnectedReset
+                // clears the flag when the connection change arrives.
                 if (renew)
                     return;
                 renew = true;
@@ -916,6 +910,41 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 return ip;
             }
             return ip;
+        }
+
+        /* 
+         * Summary: This function is to reload the page from the network settings when the LAN connects or disconnects.
+         * Parameter: None
+         * Return: None
+         */
+        private void DisconnectedReset()
+        {
+            try
+            {
+                // A renew in progress ends with the connection change it caused.
+                renew = false;
+                dhcpEnable = GetEnableDHCP();
+                if (dhcpEnable == 1)
+                    DynamicIPEnable();
+                else
+                    StaticIPEnable();
+
+                if (IsConnected())
+                {
+                    SetMainText(IP_ADDRESS, GetIP("IpAddress"));
+                    SetMainText(SUBNET, GetIP("Subnetmask"));
+                    SetMainText(GATEWAY, GetIP("DefaultGateway"));
+                    SetMainText(DHCP_SERVER, GetIP("DhcpServer"));
+                }
+                else
+                {
+                    ResetMainText();
+                }
+            }
+            catch (Exception err)
+            {
+                HandleException.Process("LANSetting:DisconnectedReset", err);
+            }
         }
 
         /* 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 using Agilent.Instrumentation.Framework.UI.UILabel;
-using Agilent.Instrumentation.Framework.BlueJay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.UI;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UILayer;

@@ -27,7 +27,7 @@ using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
-using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings.SelfTest;
+using static Agilent.Instrumentation.Framework.Bluejay.BluejaySettings.SelfTest;
 using System.Threading;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.Infrastructure;
@@ -925,14 +925,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify system_info.txt file
                 if (!File.Exists(PathCollection.SystemInfoFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\system_info.txt", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/system_info.txt", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.SystemInfoFileFullPath);
                 }
 
                 // verify ControlSettings.xml file
                 if (!File.Exists(PathCollection.ControlSettingsFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\ControlSettings.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/ControlSettings.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.ControlSettingsFileFullPath);
                 }
 
@@ -943,7 +943,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify SupportedProtocolsList.xml file
                 if (!File.Exists(PathCollection.SupportedProtocolListFilePath))
                 {
-                    newPath = string.Format(@"{0}\Settings\SupportedProtocolsList.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/SupportedProtocolsList.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.SupportedProtocolListFilePath);
                 }
 
@@ -958,14 +958,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify AppManifest.xml file
                 if (!File.Exists(PathCollection.AppManifestFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\AppManifest.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/AppManifest.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.AppManifestFileFullPath);
                 }
 
                 // verify CanUtility.xml file
                 if (!File.Exists(PathCollection.CanUtilityFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\CanUtility.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/CanUtility.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.CanUtilityFileFullPath);
                 }
 
@@ -976,14 +976,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify Calibration.xml file
                 if (!File.Exists(PathCollection.CalibrationFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\Calibration.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/Calibration.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.CalibrationFileFullPath);
                 }
 
                 // verify LiquidClass.xml file
                 if (!File.Exists(PathCollection.CanLiquidClassFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\LiquidClass.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/LiquidClass.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.CanLiquidClassFileFullPath);
                 }
 
@@ -994,7 +994,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify CanUtility.xml file
                 if (!File.Exists(PathCollection.CanUtilityFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\CanUtility.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/CanUtility.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.CanUtilityFileFullPath);
                 }
 
@@ -1029,7 +1029,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify Diag_Info.txt file
                 if (!File.Exists(PathCollection.DiagnosticInfoFileFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\Diag_Info.txt", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/Diag_Info.txt", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.DiagnosticInfoFileFullPath);
                 }
 
@@ -1052,7 +1052,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // verify AutoTeachInfo.xml file
                 if (!File.Exists(PathCollection.AutoTeachInfoXmlFullPath))
                 {
-                    newPath = string.Format(@"{0}\Settings\AutoTeachInfo.xml", applicationStorageRootDir);
+                    newPath = string.Format(@"{0}/Settings/AutoTeachInfo.xml", applicationStorageRootDir);
                     File.Copy(newPath, PathCollection.AutoTeachInfoXmlFullPath);
                 }
 

@@ -7,13 +7,10 @@ using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 
-using Agilent.Instrumentation.Framework.Core.Iox;
-using Agilent.Instrumentation.Framework.Core.Logging;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
-using Agilent.Instrumentation.Framework.Core.FileManagement;
-using Agilent.Instrumentation.Framework.Core.ControlFactoryLite;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
 {
@@ -133,7 +130,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error Program.OnDispose : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error Program.OnDispose : " + ex.Message);
             }
         }
 

@@ -6,13 +6,10 @@ using System.Windows.Forms;
 
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
-using Agilent.Instrumentation.Framework.Bluejay.Services;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Common;
 using Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.Control;
-using Agilent.Instrumentation.Framework.Core.Data;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.EventBroker;

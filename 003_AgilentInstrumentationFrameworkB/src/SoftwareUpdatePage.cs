@@ -14,7 +14,6 @@ using Agilent.Instrumentation.Framework.EventBroker.Matchers;
 using Agilent.Instrumentation.Framework.RemoteInterface;
 using System.Windows.Forms;
 using System.Drawing;
-using Agilent.Instrumentation.Framework.Core.Logging;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
 {

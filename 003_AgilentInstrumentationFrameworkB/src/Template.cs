@@ -3,7 +3,6 @@ using System;
 using System.Windows.Forms;
 
 using Agilent.Common.Compact.IO;
-using Agilent.Exquisitor.Compact.BlueJay.PlugIn;
 using Agilent.Exquisitor.Compact.ProtocolServices;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification;
@@ -12,7 +11,6 @@ using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.ResourceCache;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.UI;
@@ -20,6 +18,7 @@ using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
 {
@@ -39,7 +38,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("Error Program.OnRecall_FromHistory : " + e.Message);
+                System.Windows.Forms.MessageBox.Show("Error Program.OnRecall_FromHistory : " + e.Message);
             }
         }
 
@@ -57,7 +56,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("Error Program.OnLoad : " + e.Message);
+                System.Windows.Forms.MessageBox.Show("Error Program.OnLoad : " + e.Message);
             }
         }
 
@@ -113,7 +112,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("Error Program.OnDispose : " + e.Message);
+                System.Windows.Forms.MessageBox.Show("Error Program.OnDispose : " + e.Message);
             }
         }
 
@@ -140,7 +139,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error Program.Cancel : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error Program.Cancel : " + ex.Message);
                 // The component lock is released only on failure, so the page stays usable when
                 // navigation throws.
                 ComponentLock = false;

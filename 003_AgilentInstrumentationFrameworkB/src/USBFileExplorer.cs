@@ -9,10 +9,8 @@ using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Core.Internals.Utils;
 using Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.ResourceCache;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
@@ -20,6 +18,7 @@ using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
 {
@@ -61,7 +60,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// <summary>
         /// Image folder under the application folder, built from the assembly's code base.
         /// </summary>
-        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder + "Images\\";
+        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder + "Images/";
 
         [EventPublication("USBFileExplorer.USBStorageChanged")]
         public event EventHandler USBStorageChanged;

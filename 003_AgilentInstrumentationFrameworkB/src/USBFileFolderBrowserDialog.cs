@@ -9,20 +9,17 @@ using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Core.Internals.Utils;
 using Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.ResourceCache;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIText;
-using Agilent.Instrumentation.Framework.UI.UIImage;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
@@ -39,7 +36,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         string mFilterList = string.Empty;
         actionType mActionType = actionType.None;
         string m_destinationPath = string.Empty;
-        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder + "Images\\";
+        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder + "Images/";
         private string m_selectedPath;
         public string SelectedPath{get{ return m_selectedPath;}}
 
@@ -63,7 +60,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error FileFolderBrowserDialog.OnLoad : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error FileFolderBrowserDialog.OnLoad : " + ex.Message);
             }
         }
 
@@ -117,7 +114,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error FileFolderBrowserDialog.OnDataFromPreviousForm : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error FileFolderBrowserDialog.OnDataFromPreviousForm : " + ex.Message);
             }
         }
 
@@ -130,7 +127,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("Error FileFolderBrowserDialog.OnDispose : " + e.Message);
+                System.Windows.Forms.MessageBox.Show("Error FileFolderBrowserDialog.OnDispose : " + e.Message);
             }
 
         }
@@ -156,7 +153,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error FileFolderBrowserDialog.CheckUSBDevices : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error FileFolderBrowserDialog.CheckUSBDevices : " + ex.Message);
             }
             // Set outside the try, so when the scan throws part way OK shows whatever was found
             // before the failure.
@@ -212,7 +209,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error FileFolderBrowserDialog.Storage_Attached : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error FileFolderBrowserDialog.Storage_Attached : " + ex.Message);
             }
         }
 
@@ -354,7 +351,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
             }
         }
 
@@ -366,7 +363,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("USBFileFolderBrowserDialog.refreshOKButton - " + e.Message);
+                System.Windows.Forms.MessageBox.Show("USBFileFolderBrowserDialog.refreshOKButton - " + e.Message);
             }
 
         }
@@ -391,7 +388,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             }
             catch (Exception e)
             {
-                MessageBox.Show("USBFileFolderBrowserDialog.closeDialogFunc - " + e.Message);
+                System.Windows.Forms.MessageBox.Show("USBFileFolderBrowserDialog.closeDialogFunc - " + e.Message);
             }
         }
 

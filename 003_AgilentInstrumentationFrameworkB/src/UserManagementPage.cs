@@ -3,8 +3,6 @@ using System;
 using System.Linq;
 using WinForm = System.Windows.Forms;
 using Agilent.Instrumentation.Framework.UI.UIScrollTable;
-using Agilent.Instrumentation.Framework.UI.UIScrollListBase;
-using Agilent.Instrumentation.Framework.UI.UIScrollList;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Core.App;
@@ -12,7 +10,6 @@ using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.Utilities;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 

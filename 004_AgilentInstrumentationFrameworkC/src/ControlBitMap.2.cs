@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.LinkedList;
 using Agilent.Instrumentation.Framework.Core.UIImagingFactory;
 using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
 
@@ -201,7 +200,10 @@ namespace Agilent.Instrumentation.Framework.Core
 
     }
     #endregion
+}
 
+namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
+{
     #region usrPanel : System.Windows.Forms.Panel
     /// <summary>
     /// Panel that slides in from a screen edge or simply appears, depending on the container's
@@ -379,7 +381,10 @@ namespace Agilent.Instrumentation.Framework.Core
     }
 
     #endregion
+}
 
+namespace Agilent.Instrumentation.Framework.Core
+{
     /// <summary>
     /// Picture box with both paint overrides empty, so neither its image nor its background is
     /// drawn.

@@ -47,7 +47,7 @@ namespace Agilent.Instrumentation.Framework.Core
         /// </summary>
         /// <param name="Control"></param>
         /// <returns></returns>
-        public static Bitmap GetSnapshot(this Control Control)
+        public static Bitmap GetSnapshot(this System.Windows.Forms.Control Control)
         {
             // The height is one pixel less than the control, so the bottom row is never captured.
             Rectangle rect = new Rectangle(0, 0, Control.Width, Control.Height-1);
@@ -60,7 +60,7 @@ namespace Agilent.Instrumentation.Framework.Core
             }
             catch (OutOfMemoryException)
             {
-                Logger.LogDebug("ControlBitmap.cs - OutOfMemoryException : Snapshot");
+                Exceptions.Logger.LogDebug("ControlBitmap.cs - OutOfMemoryException : Snapshot");
                 // After an out-of-memory error, the code waits for finalizers and retries once; a
                 // second failure propagates.
                 GC.WaitForPendingFinalizers();
@@ -110,7 +110,7 @@ namespace Agilent.Instrumentation.Framework.Core
             }
             catch (OutOfMemoryException)
             {
-                Logger.LogDebug("ControlBitmap.cs - OutOfMemoryException : AdjustBrightness");
+                Exceptions.Logger.LogDebug("ControlBitmap.cs - OutOfMemoryException : AdjustBrightness");
                 GC.WaitForPendingFinalizers();
                 bm = new Bitmap(original);
             }

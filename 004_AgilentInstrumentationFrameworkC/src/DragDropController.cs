@@ -25,7 +25,7 @@ namespace Agilent.Instrumentation.Framework.Core
 
         private PopupItemAlignment alignment;
 
-        private Control control = null;
+        private System.Windows.Forms.Control control = null;
 
         private Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.SmoothListbox lst;
 
@@ -37,9 +37,9 @@ namespace Agilent.Instrumentation.Framework.Core
 
         private System.Windows.Forms.Timer refreshTimer;
 
-        private Control popupItem = null;
+        private System.Windows.Forms.Control popupItem = null;
 
-        private string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + Agilent.Instrumentation.Framework.Core.Settings.AppSetting.AppFolder;
+        private string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Agilent.Instrumentation.Framework.Core.Settings.AppSetting.AppFolder;
 
         private delDispose myDispose;
 
@@ -66,7 +66,7 @@ namespace Agilent.Instrumentation.Framework.Core
 
         // Public Methods (5) 
 
-        public void ActivateDrag(Control control, Control popupItem)
+        public void ActivateDrag(System.Windows.Forms.Control control, System.Windows.Forms.Control popupItem)
         {
             ActivateDrag(control, popupItem, PopupItemAlignment.LEFT);
         }
@@ -76,7 +76,7 @@ namespace Agilent.Instrumentation.Framework.Core
         /// popup left over from an earlier drag is disposed first, so only one popup exists at a
         /// time.
         /// </summary>
-        public void ActivateDrag(Control control, Control popupItem, PopupItemAlignment alignment)
+        public void ActivateDrag(System.Windows.Forms.Control control, System.Windows.Forms.Control popupItem, PopupItemAlignment alignment)
         {
             if (this.popupItem != null)
             {
@@ -103,11 +103,11 @@ namespace Agilent.Instrumentation.Framework.Core
             // target.
             if (this.alignment == PopupItemAlignment.LEFT)
             {
-                this.popupItem.Location = new Point(Control.MousePosition.X - popupItem.Width, Control.MousePosition.Y - popupItem.Height);
+                this.popupItem.Location = new Point(System.Windows.Forms.Control.MousePosition.X - popupItem.Width, System.Windows.Forms.Control.MousePosition.Y - popupItem.Height);
             }
             else
             {
-                this.popupItem.Location = new Point(Control.MousePosition.X, Control.MousePosition.Y - popupItem.Height);
+                this.popupItem.Location = new Point(System.Windows.Forms.Control.MousePosition.X, System.Windows.Forms.Control.MousePosition.Y - popupItem.Height);
             }
 
             // Parenting to the main form lets the popup float above every other control on it.
@@ -139,7 +139,7 @@ namespace Agilent.Instrumentation.Framework.Core
         /// Only SmoothListbox is accepted; any other control is ignored, which leaves lst null and
         /// makes the release handling in refreshTimer_Tick fail.
         /// </summary>
-        public void Initalize(Control listbox)
+        public void Initalize(System.Windows.Forms.Control listbox)
         {
             if (listbox is Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.SmoothListbox)
             {
@@ -194,7 +194,7 @@ namespace Agilent.Instrumentation.Framework.Core
         private void FindDroppableControls(Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.SmoothListbox listbox)
         {
             Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase ctrl;
-            foreach (Control c in listbox.CurrentLoadedControls)
+            foreach (System.Windows.Forms.Control c in listbox.CurrentLoadedControls)
             {
                 ctrl = c as Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase;
                 if (ctrl != null)
@@ -213,15 +213,15 @@ namespace Agilent.Instrumentation.Framework.Core
         {
             // While the left button is held, the drag continues; the first tick with it released
             // ends the drag.
-            if (Control.MouseButtons == MouseButtons.Left)
+            if (System.Windows.Forms.Control.MouseButtons == MouseButtons.Left)
             {
                 if (alignment == PopupItemAlignment.LEFT)
                 {
-                    this.popupItem.Location = new Point(Control.MousePosition.X - popupItem.Width, Control.MousePosition.Y - popupItem.Height);
+                    this.popupItem.Location = new Point(System.Windows.Forms.Control.MousePosition.X - popupItem.Width, System.Windows.Forms.Control.MousePosition.Y - popupItem.Height);
                 }
                 else
                 {
-                    this.popupItem.Location = new Point(Control.MousePosition.X, Control.MousePosition.Y - popupItem.Height);
+                    this.popupItem.Location = new Point(System.Windows.Forms.Control.MousePosition.X, System.Windows.Forms.Control.MousePosition.Y - popupItem.Height);
                 }
 
                 popupItem.Refresh();
@@ -232,7 +232,7 @@ namespace Agilent.Instrumentation.Framework.Core
                     {
                         // Exactly one flag per droppable entry is updated each tick, so the flags
                         // reflect the last cursor position seen before release.
-                        if (droppableItems[name].Contains(Control.MousePosition))
+                        if (droppableItems[name].Contains(System.Windows.Forms.Control.MousePosition))
                         {
                             lst.CurrentLoadedControls[name].DropEnabled = true;
                         }

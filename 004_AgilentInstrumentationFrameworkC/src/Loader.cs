@@ -84,14 +84,14 @@ namespace Agilent.Instrumentation.Framework.Core
             // The resolution prefix is appended to the folder name itself. For example "C:\UI\"
             // becomes "C:\UI\1280x1024", so the folder must exist for each screen size. A missing
             // folder makes GetFiles throw, and this method does not catch it.
-            string[] allDirectories = Directory.GetFiles(FolderXmlPath + "\\", "*.dlg.xml");
+            string[] allDirectories = Directory.GetFiles(FolderXmlPath + "/", "*.dlg.xml");
 
             foreach (string s in allDirectories)
             {
-                // Removes the 8-character ".dlg.xml" suffix, then the path up to the last
-                // backslash. For example "...\1280x1024_PlateSetup.dlg.xml" gives
+                // Removes the 8-character ".dlg.xml" suffix, then the folder part. For example
+                // ".../1280x1024_PlateSetup.dlg.xml" gives
                 // "1280x1024_PlateSetup".
-                string FileName = s.Remove(s.Length - 8, 8).Substring(s.Remove(s.Length - 8, 8).LastIndexOf(@"\") + 1);
+                string FileName = Path.GetFileName(s.Remove(s.Length - 8, 8));
 
                 //need to remove prefix from the FileName to get proper value, i.e. 1280x1024_RawDataPlot => RawDataPlot
                 FileName = FileName.Replace(Resolution_Prefix + "_", "");
@@ -114,7 +114,7 @@ namespace Agilent.Instrumentation.Framework.Core
 
             // The container file name repeats the prefix inside the prefixed folder, for example
             // "1280x1024\1280x1024_container.xml".
-            if (!(System.IO.File.Exists(FolderXmlPath + "\\" + Resolution_Prefix + "_container.xml")))
+            if (!(System.IO.File.Exists(FolderXmlPath + "/" + Resolution_Prefix + "_container.xml")))
             {
                 //use default container if the resolution's "_container.xml" does not exist
                 _splashScreen.LoadingLabel = "Loading Container Information...";
@@ -127,7 +127,7 @@ namespace Agilent.Instrumentation.Framework.Core
             else
             {
                 _splashScreen.LoadingLabel = "Loading Container Information...";
-                LoadContainer(FolderXmlPath + "\\" + Resolution_Prefix + @"_container.xml");
+                LoadContainer(FolderXmlPath + "/" + Resolution_Prefix + @"_container.xml");
             }
 
             //Create default hidden container for task that does not specified a destination container. Back compatibility
@@ -215,12 +215,12 @@ namespace Agilent.Instrumentation.Framework.Core
             foreach (string s in xmlFormList)
             {
                 _splashScreen.LoadingLabel = "Processing " +
-                                             s.Remove(s.Length - 8, 8).Substring(s.Remove(s.Length - 8, 8).LastIndexOf(@"\") + 1) +
+                                             Path.GetFileName(s.Remove(s.Length - 8, 8)) +
                                              "...";
 
                 // The same 8-character suffix strip as the splash text above, so every name must
                 // end in a 9-character "x.yyy.xml" form such as ".kbd.xml" or ".msg.xml".
-                string FileName = s.Remove(s.Length - 8, 8).Substring(s.Remove(s.Length - 8, 8).LastIndexOf(@"\") + 1);
+                string FileName = Path.GetFileName(s.Remove(s.Length - 8, 8));
                 
                 //need to remove prefix from the FileName to get proper value, i.e. 1280x1024_RawDataPlot => RawDataPlot
                 FileName = FileName.Replace(Resolution_Prefix + "_", "");
@@ -427,7 +427,7 @@ namespace Agilent.Instrumentation.Framework.Core
                 Style = CXML.GetAttribute(xmlchild, "style");
 
                 // get form name by slipping appresolution.form.xml to form.xml;
-                string FormName = xmlForm.Substring(xmlForm.LastIndexOf("\\") + 1);
+                string FormName = Path.GetFileName(xmlForm);
                 // added this to allow for HighRes monitors
                 FormName = FormName.Replace(Resolution_Prefix + "_", "");
 

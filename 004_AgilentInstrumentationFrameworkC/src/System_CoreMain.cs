@@ -6,7 +6,6 @@ using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Menu;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.Authentication;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification;
@@ -39,8 +38,8 @@ namespace Agilent.Instrumentation.Framework.Core
             // list below all come from it.
             SettingLoader _sLoader = new SettingLoader();
             // The folder of the executable. Relative folders are appended to it directly, so they
-            // must begin with a backslash.
-            string startupPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            // must begin with a slash.
+            string startupPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             if (CoreSetting.SetSystemMemory.Enable)
                 SystemMemory.ProgramStoragePerc = CoreSetting.SetSystemMemory.ProgramStoragePerc;
@@ -81,7 +80,7 @@ namespace Agilent.Instrumentation.Framework.Core
 
             AssemblyName An = new AssemblyName();
 
-            An.CodeBase = startupPath + "\\" + AppDll.Name;
+            An.CodeBase = startupPath + "/" + AppDll.Name;
 
             Assembly FA = System.Reflection.Assembly.Load(An);
 

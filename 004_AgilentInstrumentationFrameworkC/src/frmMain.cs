@@ -15,6 +15,7 @@ using Agilent.Exquisitor.Compact.Infrastructure;
 
 namespace Agilent.Instrumentation.Framework.Core
 {
+	using usrPanel = Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.usrPanel;
 	/// <summary>
 	/// Full-screen borderless host form. Each configured container becomes a usrPanel child of this
 	/// form, and start forms are loaded from a background thread that marshals every UI call back
@@ -66,12 +67,12 @@ namespace Agilent.Instrumentation.Framework.Core
 
 		private void frmMain_Closing(object sender, CancelEventArgs e)
 		{
-			Logger.LogDebug("Form Closing");
+			Exceptions.Logger.LogDebug("Form Closing");
 		}
 
 		private void frmMain_Closed(object sender, EventArgs e)
 		{
-			Logger.LogDebug("Form Closed");
+			Exceptions.Logger.LogDebug("Form Closed");
 		}
 
 		private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -99,7 +100,7 @@ namespace Agilent.Instrumentation.Framework.Core
 
 		private void MobileDevice_Hibernate(object sender, EventArgs e)
 		{
-			Logger.LogDebug("Hibernate Signal Received from OS");
+			Exceptions.Logger.LogDebug("Hibernate Signal Received from OS");
 		}
 
 		#region Generate Container from Container.XML
@@ -653,9 +654,9 @@ namespace Agilent.Instrumentation.Framework.Core
         /// Looks up by exact type name and control name. Returns null when no matching top-level
         /// usrPanel exists.
         /// </summary>
-        public Control GetContainer(string ContainerName)
+        public System.Windows.Forms.Control GetContainer(string ContainerName)
         {
-            foreach (Control fc in Controls)
+            foreach (System.Windows.Forms.Control fc in Controls)
             {
                 if(fc.GetType().FullName == typeof(usrPanel).FullName
                     && fc.Name == ContainerName)
@@ -672,11 +673,11 @@ namespace Agilent.Instrumentation.Framework.Core
         /// <summary>
         /// Reparents obj into the matching panel. If no name matches, obj is left where it was.
         /// </summary>
-        public void AttachedObj(string ContainerName, Control obj)
+        public void AttachedObj(string ContainerName, System.Windows.Forms.Control obj)
         {
             try
             {
-                foreach (Control fc in Controls)
+                foreach (System.Windows.Forms.Control fc in Controls)
                 {
                     if (fc.GetType().FullName == typeof(usrPanel).FullName
                         && fc.Name == ContainerName)

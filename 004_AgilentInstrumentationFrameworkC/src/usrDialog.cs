@@ -38,7 +38,7 @@ namespace Agilent.Instrumentation.Framework.Core
         private System.Threading.Thread thrLoadMain = null;
         private System.Threading.Thread thrAdjustImage = null;
         private System.Drawing.Bitmap Bk0, Bk1, Bk2;
-        private IImage Iimage, Iimage0, Iimage1, Iimage2, Iimage3;
+        private Image Iimage, Iimage0, Iimage1, Iimage2, Iimage3;
 
         private bool DrawBackground = false;
         private Bitmap Bk3 = null;
@@ -46,7 +46,7 @@ namespace Agilent.Instrumentation.Framework.Core
         private Bitmap bkOriginalToDraw = null; // for snapshotting
         private bool isFinishFadeProcess = false;
 
-        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
         private string[] mFade_ImageList = new string[] { "Fade0.png", "Fade1.png", "Fade2.png", "Fade3.png" };
 
         private CoreForm.ControlType _previousControlType;
@@ -118,7 +118,7 @@ namespace Agilent.Instrumentation.Framework.Core
                 lab.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular);
                 lstBox.AddItem(lab);
                 lstBox.Location = new System.Drawing.Point(-100, -100);
-                lstBox.Parent = (Control)this.PanelDialog;
+                lstBox.Parent = (System.Windows.Forms.Control)this.PanelDialog;
             }
         }
         /// <summary>
@@ -145,7 +145,7 @@ namespace Agilent.Instrumentation.Framework.Core
                 lab.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular);
                 lstBox.AddItem(lab);
                 lstBox.Location = new System.Drawing.Point(-100, -100);
-                lstBox.Parent = (Control)this.PanelDialog;
+                lstBox.Parent = (System.Windows.Forms.Control)this.PanelDialog;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Agilent.Instrumentation.Framework.Core
         {
             try
             {
-                MessageBox.Show("Elapsed : " + PerformanceMonitoring.Taken.ToString() + "ms");
+                System.Windows.Forms.MessageBox.Show("Elapsed : " + PerformanceMonitoring.Taken.ToString() + "ms");
                 this.isFinishFadeProcess = true;
             }
             catch (Exception ex)
@@ -347,7 +347,7 @@ namespace Agilent.Instrumentation.Framework.Core
             {
                 case DialogType.Normal:
                 case DialogType.MessageBox:
-                    foreach (Control c in getPanel().Controls)
+                    foreach (System.Windows.Forms.Control c in getPanel().Controls)
                     {
                         // Matches on the exact full type name, so subclasses of SmoothListbox are
                         // skipped. Only the first match is laid out.
@@ -383,11 +383,11 @@ namespace Agilent.Instrumentation.Framework.Core
                 // A ListView holds a UIListBox wrapper whose first child must be a SmoothListbox;
                 // otherwise the cast throws. Both the wrapper and the list get the same size.
                 case DialogType.ListView:
-                    foreach (Control c in getPanel().Controls)
+                    foreach (System.Windows.Forms.Control c in getPanel().Controls)
                     {
                         if (c.GetType().FullName.IndexOf("UIListBox") != -1)
                         {
-                            Control ctl = c;
+                            System.Windows.Forms.Control ctl = c;
                             SmoothListbox _sList = (SmoothListbox)c.Controls[0];
                             switch (_ButtonType)
                             {
@@ -522,7 +522,7 @@ namespace Agilent.Instrumentation.Framework.Core
         {
             try
             {
-                foreach (Control c in getPanel().Controls)
+                foreach (System.Windows.Forms.Control c in getPanel().Controls)
                 {
                     if (typeof(SmoothListbox).FullName == c.GetType().FullName)
                     {
@@ -578,7 +578,7 @@ namespace Agilent.Instrumentation.Framework.Core
             {
                 case DialogType.Normal:
                 case DialogType.MessageBox:
-                    foreach (Control c in getPanel().Controls)
+                    foreach (System.Windows.Forms.Control c in getPanel().Controls)
                     {
                         if (typeof(SmoothListbox).FullName == c.GetType().FullName)
                         {
@@ -600,11 +600,11 @@ namespace Agilent.Instrumentation.Framework.Core
                     }
                     break;
                 case DialogType.ListView:
-                    foreach (Control c in getPanel().Controls)
+                    foreach (System.Windows.Forms.Control c in getPanel().Controls)
                     {
                         if (c.GetType().FullName.IndexOf("UIListBox") != -1)
                         {
-                            Control ctl = c;
+                            System.Windows.Forms.Control ctl = c;
                             SmoothListbox _sList = (SmoothListbox)c.Controls[0];
                             switch (_ButtonType)
                             {

@@ -8,8 +8,7 @@ using System.Linq;
 
 namespace CommonCompactTestProject
 {
-    [TestClass]
-    public class BlueJayUnitTest
+    public partial class BlueJayUnitTest
     {
         ErrorList m_errorList;
 
@@ -27,7 +26,7 @@ namespace CommonCompactTestProject
             var configMan = new FileManager<Configuration>();
             
             //Loading Configuration and LabwareDictionary
-            var config = configMan.Load(enumTypes, @"C:\TE_NET\Exquisitor\Trunk\Plugins\Agilent.Exquisitor.ProtocolEditor\Agilent.Exquisitor.ProtocolEditor\Configuration\Configuration.xml");
+            var config = configMan.Load(enumTypes, "Data/Configuration/Configuration.xml");
 
             var labwareMan = new FileManager<LabwareDictionary>();
             // The labware file needs LabwareDictionary itself among the known types as well as
@@ -39,7 +38,7 @@ namespace CommonCompactTestProject
                         ,typeof(ReservoirInfo)
                         ,typeof(TubeHolderInfo)};
 
-            var labwareDict = labwareMan.Load(labwareTypes, @"C:\TE_NET\Exquisitor\Trunk\Plugins\Agilent.Exquisitor.ProtocolEditor\Agilent.Exquisitor.ProtocolEditor\Configuration\LabwareDictionary.xml");
+            var labwareDict = labwareMan.Load(labwareTypes, "Data/Configuration/LabwareDictionary.xml");
             
             // ChangeLabware takes a one-based position, and DeckInfo is read at that position
             // minus one: position 3 is DeckInfo[2], 4 is DeckInfo[3], 15 is DeckInfo[13].
@@ -86,7 +85,7 @@ namespace CommonCompactTestProject
             var configMan = new FileManager<Configuration>();
 
             //Loading Configuration and LabwareDictionary
-            var config = configMan.Load(enumTypes, @"C:\TE_NET\Exquisitor\Trunk\Plugins\Agilent.Exquisitor.ProtocolEditor\Agilent.Exquisitor.ProtocolEditor\Configuration\Configuration.xml");
+            var config = configMan.Load(enumTypes, "Data/Configuration/Configuration.xml");
 
             var labwareMan = new FileManager<LabwareDictionary>();
             var labwareTypes = new Type[]{typeof(PlateInfo),typeof(LabwareDictionary)
@@ -96,7 +95,7 @@ namespace CommonCompactTestProject
                         ,typeof(ReservoirInfo)
                         ,typeof(TubeHolderInfo)};
 
-            var labwareDict = labwareMan.Load(labwareTypes, @"C:\TE_NET\Exquisitor\Trunk\Plugins\Agilent.Exquisitor.ProtocolEditor\Agilent.Exquisitor.ProtocolEditor\Configuration\LabwareDictionary.xml");
+            var labwareDict = labwareMan.Load(labwareTypes, "Data/Configuration/LabwareDictionary.xml");
 
             // Each placed item has to appear in the catalogue by ID, and it also needs a
             // compatibility row matching ID, description and this deck position together.
@@ -193,7 +192,7 @@ namespace CommonCompactTestProject
                         var enumerable = m_errorList.ErrorDataList.Where(error => error != null
                                                                                   && error.ErrorCode == (index + 1)
                                                                                   && error.ModuleName.Contains(moduleName)
-                                                                                  && error.ErrorType == ErrorType.ErrorInfo);
+                                                                                  && error.ErrorType == ErrorType.FIRMWARE_ERROR);
                         // Count() followed by First() runs the query twice over ErrorDataList;
                         // both runs happen under the lock, so they see the same list.
                         if (enumerable.Count() > 0)
@@ -254,7 +253,7 @@ namespace CommonCompactTestProject
                         var enumerable = m_errorList.ErrorDataList.Where(error => error != null
                                                                                   && error.ErrorCode == (index + 1)
                                                                                   && error.ExactModuleName.Any(n => n.CompareTo(moduleName) == 0)
-                                                                                  && error.ErrorType == ErrorType.ErrorInfo);
+                                                                                  && error.ErrorType == ErrorType.FIRMWARE_ERROR);
                         if (enumerable.Count() > 0)
                         {
                             var first = enumerable.First();
@@ -299,7 +298,7 @@ namespace CommonCompactTestProject
                         var enumerable = m_errorList.ErrorDataList.Where(error => error != null
                                                                                   && error.ErrorCode == (index + 1)
                                                                                   && error.ExactModuleName.Any(n => n.CompareTo(moduleName) == 0)
-                                                                                  && error.ErrorType == ErrorType.ErrorInfo);
+                                                                                  && error.ErrorType == ErrorType.FIRMWARE_ERROR);
                         if (enumerable.Count() > 0)
                         {
                             var first = enumerable.First();
@@ -335,16 +334,16 @@ namespace CommonCompactTestProject
         public ErrorHandlingData GetUnknownErrorHandlingData(string moduleName, string errorText)
         {
             ErrorHandlingData errorHandlingData = new ErrorHandlingData();
-            errorHandlingData.ActionLevel = ErrorActionLevel.Undefined;
-            errorHandlingData.ActionType = ErrorAction.Unknown;
+            errorHandlingData.ActionLevel = ErrorActionLevel.None;
+            errorHandlingData.ActionType = ErrorAction.NotApplicable;
             errorHandlingData.ErrorCode = 0;
             errorHandlingData.IsUndefinedError = true;
             errorHandlingData.ModuleName = moduleName;
             errorHandlingData.OriginModuleName = moduleName;
             errorHandlingData.ErrorText = errorText;
-            // Unknown errors are reported as warnings, not ErrorInfo, so they are never picked up
-            // by the ErrorInfo filter used in the lookups above.
-            errorHandlingData.ErrorType = ErrorType.ErrorWarning;
+            // Unknown errors are reported as warnings, not FIRMWARE_ERROR, so they are never picked up
+            // by the FIRMWARE_ERROR filter used in the lookups above.
+            errorHandlingData.ErrorType = ErrorType.FIRMWARE_WARNING;
             return errorHandlingData;
         }
     }

@@ -18,7 +18,7 @@ namespace CommonCompactTestProject
     /// directory could make them interfere with each other.
     /// </summary>
     [TestClass]
-    public class BlueJayUnitTest
+    public partial class BlueJayUnitTest
     {
         /// <summary>
         /// This builds a six-item deck, writes it to Configuration.xml in the working directory,
@@ -64,7 +64,7 @@ namespace CommonCompactTestProject
                     TeachingRowOffset = 0,
                     ColOffset = 2,
                     RowOffset = 2,
-                    Barcode = Location.Unknown,
+                    Barcode = Location.None,
                     PadHeight = 10,
                     Wells = new List<PlateWell>
                     {
@@ -231,7 +231,7 @@ namespace CommonCompactTestProject
                     TeachingRowOffset = 0,
                     ColOffset = 2,
                     RowOffset = 2,
-                    Barcode = Location.Unknown,
+                    Barcode = Location.None,
                     PadHeight = 10,
                     Tube = new List<Tube>
                     {
@@ -448,7 +448,7 @@ namespace CommonCompactTestProject
                     TeachingRowOffset = 0,
                     ColOffset = 2,
                     RowOffset = 2,
-                    Barcode = Location.Unknown,
+                    Barcode = Location.None,
                     PadHeight = 10
                 }
             };
@@ -479,7 +479,7 @@ namespace CommonCompactTestProject
                     TeachingRowOffset = 0,
                     ColOffset = 2,
                     RowOffset = 2,
-                    Barcode = Location.Unknown,
+                    Barcode = Location.None,
                     PadHeight = 10,
                     TipCapacity = 100,
                     TipLength = 20,

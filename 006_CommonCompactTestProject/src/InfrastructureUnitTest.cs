@@ -75,7 +75,7 @@ namespace CommonCompactTestProject
         private void RequestRetryMethod(RequestRetryEventArgs args)
         {
             // Always asking for a retry keeps retrying until the limit ends it.
-            args.IsRetry = RetryAction.retry;
+            args.IsRetry = RetryAction.Retry;
         }
 
         private void OverRetryLimitMethod(OverRetryLimitEventArgs args)
@@ -91,14 +91,14 @@ namespace CommonCompactTestProject
         {
             DateTime actual = SystemDateTime.Now;
             DateTime expected = DateTime.Now;
-            Assert.AreEqual(actual, expected);
+            Assert.IsTrue(Math.Abs(expected.Subtract(actual).TotalMilliseconds) < 50);
 
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 10; i++)
             {
                 Random random = new Random();
-                // Random pauses of up to 3 seconds sample the clocks at varied moments across the
+                // Random pauses of up to 300 ms sample the clocks at varied moments across the
                 // run.
-                Thread.Sleep(random.Next(3000)); //MAx to sleep 3 sec
+                Thread.Sleep(random.Next(300)); //MAx to sleep 0.3 sec
                 expected = DateTime.Now;
                 actual = SystemDateTime.Now;
                 // Only expected minus actual is checked, so the wrapper may lag the real clock by

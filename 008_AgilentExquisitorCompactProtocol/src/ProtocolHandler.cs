@@ -300,11 +300,11 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 			if (IsRunning == RunningState.Idle)
 				return;
 
-			if (m_runningProtocolArea == ProtocolArea.ErrorHandler)
+			if (m_runningProtocolArea == ProtocolArea.ErrorInterruprHandler)
 			{                
 				m_errorHandlerProtocolThread.Abort();
 			}
-			else if (m_runningProtocolArea == ProtocolArea.Protocol || m_runningProtocolArea == ProtocolArea.Completion)
+			else if (m_runningProtocolArea == ProtocolArea.MainProgram || m_runningProtocolArea == ProtocolArea.Completion)
 			{
                 // The abort type travels as the ThreadAbortException state. ThreadStartProtocol
                 // reads it back to choose between running the error handler and just going idle.
@@ -469,7 +469,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 										string status = success ? "Success" : "Failed";
 										Logger.Instance.LogData(new LogData
 										                        	{
-										                        		Class = LogDataType.Info,
+										                        		Class = LogDataType.Information,
 										                        		Description =
 										                        			string.Format("Aborting...{0} - {1}",
 										                        			              moduleBase.Name, 
@@ -533,7 +533,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				Logger.Instance.Log(new LogData
 				                    	{
 				                    		Description = @"Error unable complete completion protocol.",
-				                    		Class = LogDataType.Info
+				                    		Class = LogDataType.Information
 				                    	});
 				Logger.Instance.Log(ex);
 			}
@@ -565,7 +565,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				if (ErrorInterruptProtocol.MainProgram != null && ErrorInterruptProtocol.MainProgram.Count > 0)
 				{
 					OnShowMessage("Error handler protocol starting.");
-				    m_runningProtocolArea = ProtocolArea.ErrorHandler;
+				    m_runningProtocolArea = ProtocolArea.ErrorInterruprHandler;
 					RunErrorProtocol(ErrorInterruptProtocol.MainProgram, m_errorHandlerID);
 				}
 			}
@@ -574,7 +574,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				Logger.Instance.Log(new LogData
 				                    	{
 				                    		Description = @"Error unable complete handler protocol.",
-				                    		Class = LogDataType.Info
+				                    		Class = LogDataType.Information
 				                    	});
 				foreach (IModuleController moduleController in m_modulesController)
 				{
@@ -628,7 +628,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				if (Protocol.MainProgram != null && Protocol.MainProgram.Count > 0)
 				{
 					OnShowMessage("Main protocol starting.");
-                    m_runningProtocolArea = ProtocolArea.Protocol;
+                    m_runningProtocolArea = ProtocolArea.MainProgram;
 					RunProtocol(Protocol.MainProgram);
 					m_runTimeCalculator.End(Thread.CurrentThread);
 					OnShowMessage("Main protocol completed.");
@@ -715,7 +715,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 										string status = success ? "Success" : "Failed";
 										Logger.Instance.LogData(new LogData
 										                        	{
-										                        		Class = LogDataType.Info,
+										                        		Class = LogDataType.Information,
 										                        		Description =
 										                        			string.Format("Aborting...{0} - {1}",
 										                        			              moduleBase.Name, status)
@@ -884,7 +884,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 		private void RunErrorProtocol(List<Process> protocol, int interruptID)
 		{
             m_currentProtocol = protocol;
-			m_runningProtocolArea = ProtocolArea.ErrorHandler;
+			m_runningProtocolArea = ProtocolArea.ErrorInterruprHandler;
 
             for (int index = 0; index < protocol.Count; index++)
             {
@@ -958,7 +958,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 									}
 								    Logger.Instance.LogData(new LogData
 								                            	{
-								                            		Class = LogDataType.Info,
+								                            		Class = LogDataType.Information,
 								                            		Description = currentOperation.Description,
 								                            		Process = currentProcess.Name
 								                            	});
@@ -1053,7 +1053,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
             // Each regulated process overwrites the error-handler ID, so a later failure uses the
             // handler of the last process started.
             m_errorHandlerID = process.ErrHandler;
-            OnProcessStarted(process, m_runningProtocolArea, ProcessBehaviour.Regulator);
+            OnProcessStarted(process, m_runningProtocolArea, ProcessBehaviour.Sequential);
    
 
 			var loopCounters = new Dictionary<StartLoop, uint>();
@@ -1103,7 +1103,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 								}
 								Logger.Instance.LogData(new LogData
 														{
-															Class = LogDataType.Info,
+															Class = LogDataType.Information,
 															Description = currentOperation.Description,
 															Process = process.Name
 														});
@@ -1138,7 +1138,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				Util.PauseProtocolManualResetEvent.WaitOne();
 			}
 
-            OnProcessCompleted(process, m_runningProtocolArea, ProcessBehaviour.Regulator);
+            OnProcessCompleted(process, m_runningProtocolArea, ProcessBehaviour.Sequential);
         }
 
 		private void ProcessHostOperation(Process process, Operation operation, System.Collections.Generic.Dictionary<StartLoop, uint> startLoopCount)
@@ -1151,7 +1151,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 
 				Logger.Instance.LogData(new LogData
 				                        	{
-				                        		Class = LogDataType.Info,
+				                        		Class = LogDataType.Information,
 				                        		Description = operation.Description,
 				                        		Process = process.Name
 				                        	});
@@ -1170,7 +1170,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 
 				Logger.Instance.LogData(new LogData
 				                        	{
-				                        		Class = LogDataType.Info,
+				                        		Class = LogDataType.Information,
 				                        		Description =
 				                        			string.Format("Completed: {0}", dwell.Description),
 				                        		Process = process.Name
@@ -1201,7 +1201,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 
 				// A regulator invoke runs inline and blocks this process. Any other behaviour
 				// starts a separate thread and continues at once.
-				if (currentOperation.Type == ProcessBehaviour.Regulator)
+				if (currentOperation.Type == ProcessBehaviour.Sequential)
 				{
 					RunProcess(invokedProcess);
 				}
@@ -1243,7 +1243,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                     if (invokedProcess == null)
                         throw Agilent.Exquisitor.Compact.BlueJay.ErrorResources.GetSystemException("Invoked process ID {0} of operation {1} not found.", ((InvokeProcess)currentOperation).ProcessID, currentOperation.ID);
 
-                    if (((InvokeProcess)currentOperation).Type == ProcessBehaviour.Regulator)
+                    if (((InvokeProcess)currentOperation).Type == ProcessBehaviour.Sequential)
                     {
                         RunProcess(invokedProcess);
                     }
@@ -1339,7 +1339,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				uint currentLoopCount = loop.Loop - startLoopCount[loop] + 1;
 				Logger.Instance.LogData(new LogData
 				                        	{
-				                        		Class = LogDataType.Info,
+				                        		Class = LogDataType.Information,
 				                        		Description = string.Format("Loop iteration {0}/{1}", currentLoopCount, loop.Loop),
 				                        		Operation = loop.ID.ToString(),
 				                        		Process = process.Name
@@ -1394,7 +1394,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 
 		private void OnShowMessage(string message)
 		{
-			Logger.Instance.Log(new LogData { Description = message, Class = LogDataType.Info });
+			Logger.Instance.Log(new LogData { Description = message, Class = LogDataType.Information });
 		}
 
 		private void OnShowWarning(string message)
@@ -1418,7 +1418,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
             // error-handler and diagnostic runs do not affect it.
             return m_runTimeCalculator != null
                 && ProtocolMode == ProtocolMode.Protocol
-                && m_runningProtocolArea == ProtocolArea.Protocol;
+                && m_runningProtocolArea == ProtocolArea.MainProgram;
         }
 
 		private void OnOperationCompleted(object sender, OperationCompletedEventArgs e)
@@ -1537,7 +1537,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 		{
 			// Any error raised while the error handler runs marks the handler as failed and
 			// aborts, so there is no retry dialog in that area.
-			if (m_runningProtocolArea == ProtocolArea.ErrorHandler)
+			if (m_runningProtocolArea == ProtocolArea.ErrorInterruprHandler)
 			{    
 				SuccessExecuteErrorHandler = false;
 				OnErrorDelegated(e);
@@ -1566,7 +1566,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                 return;
             }
 
-			bool isAbortAction  = e.ErrorData.Any(n => n.ActionType == ErrorAction.ProtocolAbort);
+			bool isAbortAction  = e.ErrorData != null && e.ErrorData.Any(n => n.ActionType == ErrorAction.StopProtocol);
 			if (isAbortAction)
 			{
 				OnErrorDelegated(e);

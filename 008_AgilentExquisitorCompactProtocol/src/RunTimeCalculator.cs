@@ -86,7 +86,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 	    {
             var thread = Thread.CurrentThread;
             // Only processes run in their own thread drop that thread's estimate.
-            if (processBehaviour == ProcessBehaviour.RunInNewThread)
+            if (processBehaviour == ProcessBehaviour.Parallel)
                 End(thread);
 	    }
 	}

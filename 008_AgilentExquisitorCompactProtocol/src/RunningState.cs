@@ -9,6 +9,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
         Running,
         Pause,
         WaitUserInput,
-        WaitErrorDialog
+        WaitErrorDialog,
+        ErrorHandlerAborted
     }
 }

@@ -18,7 +18,7 @@ namespace Agilent.Instrumentation.Framework.Comm
         /// Directory of the executing assembly, found once when the type is first used. CommFolder
         /// is appended to it directly, so it must supply its own separators.
         /// </summary>
-        public static string Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+        public static string Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         #endregion
 
         #region Constructor

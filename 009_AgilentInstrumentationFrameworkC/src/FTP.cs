@@ -15,8 +15,8 @@ namespace Agilent.Instrumentation.Framework.Comm
     /// </summary>
     public class FTP
     {
-        public static readonly string FTP_DIR = (AppSetting.AppRootFolder +  "\\Ftp File\\");
-        public static readonly string HD_DIR = (AppSetting.AppRootFolder + "\\");
+        public static readonly string FTP_DIR = (AppSetting.AppRootFolder +  "/Ftp File/");
+        public static readonly string HD_DIR = (AppSetting.AppRootFolder + "/");
         public const string ROOT_DIR = @"\"; //Root is Host directory.
         public const string machineKey = @"Comm\FTPD";
 

@@ -20,6 +20,30 @@ namespace Agilent.Common.Compact.Logging
         /// <summary>
         /// Log all area
         /// </summary>
-        All
+        All,
+        /// <summary>
+        /// Device area
+        /// </summary>
+        Device,
+        /// <summary>
+        /// Firmware area
+        /// </summary>
+        Firmware,
+        /// <summary>
+        /// Hardware area
+        /// </summary>
+        Hardware,
+        /// <summary>
+        /// Instrument area
+        /// </summary>
+        Instrument,
+        /// <summary>
+        /// System area
+        /// </summary>
+        System,
+        /// <summary>
+        /// Protocol area
+        /// </summary>
+        Protocol
     }
 }

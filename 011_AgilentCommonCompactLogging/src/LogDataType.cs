@@ -28,6 +28,54 @@ namespace Agilent.Common.Compact.Logging
         /// <summary>
         /// System log
         /// </summary>
-        System
+        System,
+        /// <summary>
+        /// Information log.
+        /// </summary>
+        Information,
+        /// <summary>
+        /// Debug log.
+        /// </summary>
+        Debug,
+        /// <summary>
+        /// Trace of the executed operations.
+        /// </summary>
+        Trace,
+        /// <summary>
+        /// Error detail for debugging.
+        /// </summary>
+        DebugError,
+        /// <summary>
+        /// Status log.
+        /// </summary>
+        Status,
+        /// <summary>
+        /// Problem log.
+        /// </summary>
+        Problem,
+        /// <summary>
+        /// Exception log.
+        /// </summary>
+        Exception,
+        /// <summary>
+        /// Observation log.
+        /// </summary>
+        Observation,
+        /// <summary>
+        /// Production log.
+        /// </summary>
+        Production,
+        /// <summary>
+        /// Diagnostic log.
+        /// </summary>
+        Diagnostic,
+        /// <summary>
+        /// PCR log.
+        /// </summary>
+        PCR,
+        /// <summary>
+        /// Operation progress log.
+        /// </summary>
+        Operation
     }
 }

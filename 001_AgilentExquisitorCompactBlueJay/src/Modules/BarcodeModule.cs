@@ -8,14 +8,11 @@ using System.Threading;
 
 using Agilent.Common.Compact;
 using Agilent.Common.Compact.IO;
-using Agilent.Common.Compact.Infrastructure;
 using Agilent.Common.Compact.Logging;
 
 using Agilent.Exquisitor.Compact.Infrastructure;
-using Agilent.Exquisitor.Compact.Infrastructure.Firmware;
 using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
 
-using Agilent.Exquisitor.Compact.BlueJay.Diagnostics;
 
 namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 {
@@ -1628,7 +1625,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                         Logger.Instance.LogData(new LogData() { Description = String.Format("AUTOMATIC_TIPS_ON_AT_TB3, Tip Number = {0}", currentTipNumber), Class = LogDataType.Debug });
                         this.OnUpdateCalibrationData(new CalibrationUpdateData() { CurrentState = tipstate.ToString(), Description = String.Format("Tip Number = {0}", currentTipNumber) });
                         OnUpdateCalibrationData(new CalibrationUpdateData() { CurrentState = tipstate.ToString() });
-                        m_pipette.OnTips(DeckStation.TipBox3, "A", (UInt16)(1 + currentTipNumber), "H", false);
+                        m_pipette.OnTips(DeckStation.TipBox3, "A", (UInt16)(1 + currentTipNumber), "H", false, 0);
                         tipstate = TipEndPixelDetect.TIP_MOVE_DEFAULT_LOCATION;
                         break;
                     case TipEndPixelDetect.TIP_MOVE_DEFAULT_LOCATION:

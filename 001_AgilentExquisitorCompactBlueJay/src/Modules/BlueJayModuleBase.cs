@@ -979,7 +979,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 string moduleName = string.Empty;
                 // An unknown device ID leaves moduleName null, and the retry manager gets that
                 // value.
-                this.ModuleName.ModuleDictionary.TryGetValue(deviceID, out moduleName);
+                ModuleName.ModuleDictionary.TryGetValue(deviceID, out moduleName);
 
                 if (this.MaxRetry > 1)
                 {
@@ -1014,10 +1014,10 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                     // records the final level reached.
                     switch (response.HandshakeLevel)
                     {
-                        case HandshakeLevel.Response:
+                        case HandshakeLevel.Responsed:
                             retval.SetResponse(response);
                             break;
-                        case HandshakeLevel.Complete:
+                        case HandshakeLevel.Completed:
                             retval.SetComplete(response);
                             break;
                         default:
@@ -1714,7 +1714,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 this.m_errorModules.Add(device);
             }
 
-            args.IsRetry = this.OnOperationCompleted(this.m_operation, OperationResult.Retry, args.InnerException, ((RetryEventArgsBase)args).ModuleName);
+            args.IsRetry = this.OnOperationCompleted(this.m_operation, OperationResult.LookupErrorLibrary, args.InnerException, ((RetryEventArgsBase)args).ModuleName);
         }
 
         private void OverRetryLimit(OverRetryLimitEventArgs args)

@@ -10,7 +10,6 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
     using Agilent.Common.Compact.Logging;
     using Agilent.Exquisitor.Compact.Infrastructure;
     using Agilent.Exquisitor.Compact.Infrastructure.Modules;
-    using Agilent.Exquisitor.Compact.Infrastructure.Resources;
 
     /// <summary>
     /// Defines a BlueJay Modules controller.
@@ -420,7 +419,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             // Every matched error is logged, even when the whole set is then ignored.
             foreach (var error in errorHandling) {
                 Logger.Instance.Log(new LogData {
-                    Class = LogDataType.Info,
+                    Class = LogDataType.Information,
                     Description =
                         $"Error Library : {error.ActionType} - [{error.ErrorCode}]{error.Name}.{Environment.NewLine}  Details:{error.ErrorText}"
                 });

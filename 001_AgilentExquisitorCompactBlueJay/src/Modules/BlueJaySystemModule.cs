@@ -868,7 +868,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             #endregion
             ShowLogData(log, "Smart intialize completed");
             // Completion is raised only after every step has succeeded.
-            OnOperationCompleted(m_operation, OperationResult.Completed, null);
+            OnOperationCompleted(m_operation, OperationResult.Success, null);
         }
 
         /// <summary>
@@ -1033,7 +1033,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             ThermalModule.OperationHoming(SteppperMotorDimension.X);
             HSMModule.Home();
             ShowLogData(log, "Homing completed");
-            OnOperationCompleted(m_operation, OperationResult.Completed, null);
+            OnOperationCompleted(m_operation, OperationResult.Success, null);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Agilent.Common.Compact.IO;
 using Agilent.Common.Compact.IO.Codec;
 using Agilent.Common.Compact.Logging;
-using Agilent.Exquisitor.Compact.BlueJay.Context;
 using Agilent.Exquisitor.Compact.BlueJay.Operations.Chiller;
 using Agilent.Exquisitor.Compact.Infrastructure;
 
@@ -673,7 +672,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             // Completion is reported as soon as every board has been started, not when the target
             // temperature is reached.
-            OnOperationCompleted(m_operation, OperationResult.Default);
+            OnOperationCompleted(m_operation, OperationResult.Success);
         }
 
         /// <summary>
@@ -684,7 +683,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // Only ChillerBoard1 is stopped, whatever boards the calibration lists.
             SetChillerStatus(ChillerBoardType.ChillerBoard1, ThermalCyclerStatus.Stop);
 
-            OnOperationCompleted(m_operation, OperationResult.Default);
+            OnOperationCompleted(m_operation, OperationResult.Success);
         }
 
         #region Override Methods

@@ -6,7 +6,6 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
 
     using Agilent.Common.Compact.IO;
     using Agilent.Exquisitor.Compact.Infrastructure;
-    using Agilent.Exquisitor.Compact.Infrastructure.Threading;
 
     /// <summary>
     /// Defines Ethanol Reservoir module in BlueJay device.
@@ -175,7 +174,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             // position.
             Goto(Calibration.EthanolReservoirCalibration.OpenLidPosition);
 
-            OnOperationCompleted(m_operation, OperationResult.Succeed, null);
+            OnOperationCompleted(m_operation, OperationResult.Success, null);
         }
 
         /// <summary>
@@ -198,7 +197,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             // A zero duty cycle turns off the motor drive once the close position is commanded.
             PWMConfig(0, ClockDirection.Clockwise, 0.00f);
 
-            OnOperationCompleted(m_operation, OperationResult.Succeed, null);
+            OnOperationCompleted(m_operation, OperationResult.Success, null);
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                     string firmwareVersion = string.Empty;
                     GetFirmwareVersion(deviceID, out firmwareVersion);
                     byte[] hardwareVersion = GetHardwareVersion(deviceID);
-                    uint[] firmwareTicks = GetFirmwareTicksActionStatus(deviceID);
+                    uint[] firmwareTicks = new uint[] { GetFirmwareTicksActionStatus(deviceID) };
                     StringBuilder ticks = new StringBuilder();
                     foreach (uint tick in firmwareTicks)
                     {
@@ -608,7 +608,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             if (thermalCyclerProfileSetup != null)
             {
-                List<Agilent.Exquisitor.Compact.BlueJay.Modules.Segment> protocolSegments = thermalCyclerProfileSetup.ProtocolSegment;
+                List<Agilent.Exquisitor.Compact.BlueJay.Segment> protocolSegments = thermalCyclerProfileSetup.ProtocolSegment;
                 //Validate file
                 if (thermalCyclerProfileSetup.ProtocolSegment == null || thermalCyclerProfileSetup.ProtocolSegment.Count == 0)
                 {

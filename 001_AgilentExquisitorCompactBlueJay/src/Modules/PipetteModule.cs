@@ -437,7 +437,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// <param name="retryTipsDetection">The number of times to retry the tips on operation and do the tips detection.</param>
         public void OnTips(DeckStation location, string row, ushort column, string pipetteChannel, bool isEnabledTipsSense, int retryTipsDetection)
         {
-            this.OnTips(location, row, column, pipetteChannel, true, false, retryTipsDetection, 3000);
+            this.OnTips(location, row, column, pipetteChannel, isEnabledTipsSense, false, retryTipsDetection, 3000);
             base.OnOperationCompleted(m_operation, Exquisitor.Compact.Infrastructure.OperationResult.Success, null);
         }
 
@@ -473,7 +473,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             // Tip pickup presses the nozzles into the tips at a slowed Z speed. The original Z
             // speed is read first so it can be put back afterwards.
-            LogData logData = new LogData { Area = Exquisitor.Compact.Infrastructure.LogArea.Instrument, Class = LogDataType.Status, Device = string.Empty, Operation = "TipsOn" };
+            LogData logData = new LogData { Area = LogArea.Instrument, Class = LogDataType.Status, Device = string.Empty, Operation = "TipsOn" };
 
             if (this.Calibration == null)
             {
@@ -619,7 +619,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             float homeX, homeY, x, y, z;
             string labwareName = string.Empty;
-            LogData logData = new LogData { Area = Exquisitor.Compact.Infrastructure.LogArea.Instrument, Class = LogDataType.Status, Device = string.Empty, Operation = "TipsOff" };
+            LogData logData = new LogData { Area = LogArea.Instrument, Class = LogDataType.Status, Device = string.Empty, Operation = "TipsOff" };
 
             TeachArea teachArea = PlateUtility.GetTeachArea(location, this.Calibration);
             Deck teachLocation = PlateUtility.GetSelectedDeck<Deck>(teachArea.ID, Configuration);

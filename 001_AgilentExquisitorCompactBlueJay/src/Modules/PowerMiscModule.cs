@@ -1051,7 +1051,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
         private void RestoreGantrySpeed()
         {
-            Gantry.SetTuning((byte)ModuleDimension.Y, (byte)GantryXYZTuningTable.SPEED_MAX, m_defaultYSpeed);
+            Gantry.SetTuning((byte)DeviceID.GantryY, GantryTuning.PROFILE_MAX_SPEED, m_defaultYSpeed);
         }
 
         private TeachArea TipsSenseValidation(int milliseconds)

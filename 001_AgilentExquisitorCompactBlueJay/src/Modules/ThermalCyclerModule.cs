@@ -17,6 +17,10 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
     public class ThermalCyclerModule : BlueJayModuleBase
     {
         private const int c_firmwareUninitializedPosition = 679945665;
+        private const int PCR_MAX_ERROR_RESULT = 20;
+        private const uint DEVICE_MAX_RETRIES = 3;
+        private const int FW_COMPLETION_TIMEOUT_BUFFER = 5000;
+        private const float c_firmwareThermistorTemperatureThreshold = 30f;
 
         private int m_hotTopTemperature;
         private HotTopState m_startStopHotTop;
@@ -97,10 +101,10 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             try
             {
                 ShowDebugMessage("Write calibration settings to EEPROM for PCR"); 
-                Gantry.WriteTeachPoint(TeachPointID.PCR_CloseThermalLidPositionX, Calibration.ThermalCyclerConfig.CloseThermalLidPositionXAxis);
-                Gantry.WriteTeachPoint(TeachPointID.PCR_CloseThermalLidPositionZ, Calibration.ThermalCyclerConfig.CloseThermalLidPositionZAxis);
-                Gantry.WriteEepromFloat(EepromID.PCR_ZoneAHotTopTemperature, Calibration.ThermalCyclerConfig.ZoneAHotTopTemperature);
-                Gantry.WriteEepromFloat(EepromID.PCR_ZoneB_HotTopTemperature, Calibration.ThermalCyclerConfig.ZoneBHotTopTemperature);
+                Gantry.WriteTeachPoint(Eeprom.PCR_CLOSE_THERMAL_LID_X_POSITION, Calibration.ThermalCyclerConfig.CloseThermalLidPositionXAxis);
+                Gantry.WriteTeachPoint(Eeprom.PCR_CLOSE_THERMAL_LID_Z_POSITION, Calibration.ThermalCyclerConfig.CloseThermalLidPositionZAxis);
+                Gantry.WriteEepromFloat(Eeprom.PCR_ZONE_A_HOT_TOP_TEMPERATURE, Calibration.ThermalCyclerConfig.ZoneAHotTopTemperature);
+                Gantry.WriteEepromFloat(Eeprom.PCR_ZONE_B_HOT_TOP_TEMPERATURE, Calibration.ThermalCyclerConfig.ZoneBHotTopTemperature);
             }
             catch (Exception ex)
             {
@@ -822,7 +826,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
         private void SetCompatibilityModeByFirmwareVersion()
         {
-            var firmwareVersion = CommandHandshake(ActuatorID.THERMAL, null, CommonCommand.GET_FIRMWARE_VERSION, Command.GETVAR);
+            var firmwareVersion = CommandHandshake(ActuatorID.THERMAL, null, (byte)ModuleCommand.GET_MODULE_FW_VERSION, Command.GETVAR);
 
             if (firmwareVersion.DataSize == 6)
             {

@@ -35,7 +35,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations
         /// Initialization Parameter
         /// </summary>
         [XmlAttribute]
-        public InitializationMode Mode { get; set; }
+        public Agilent.Exquisitor.Compact.BlueJay.InitializationMode Mode { get; set; }
 
         /// <summary>
         /// Get/set skipping Tip Sense

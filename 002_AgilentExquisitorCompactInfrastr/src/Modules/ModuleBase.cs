@@ -258,6 +258,11 @@ namespace Agilent.Exquisitor.Compact.Infrastructure.Modules
             return RetryAction.Ignore;
         }
 
+        protected RetryAction OnOperationCompleted(Operation operation, OperationResult result)
+        {
+            return OnOperationCompleted(operation, result, null);
+        }
+
         /// <summary>
         /// Always returns the event data, even with no subscribers, in which case IsCancel stays
         /// false.

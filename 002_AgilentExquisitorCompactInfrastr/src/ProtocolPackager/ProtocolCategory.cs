@@ -20,6 +20,7 @@ namespace Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager
         S8QC,
         S8Pre,
         S8Post,
-        S8C
+        S8C,
+        Cat96
     }
 }

@@ -38,7 +38,6 @@ namespace Agilent.Exquisitor.Compact.Infrastructure.RetryManager
         /// Left at its default Ignore if the handler sets nothing, which aborts the operation.
         /// </summary>
         public RetryAction IsRetry { get; set; }
-        public string ModuleName { get; private set; }
         public object ModuleID { get; private set; }
 
         #endregion Public Properties

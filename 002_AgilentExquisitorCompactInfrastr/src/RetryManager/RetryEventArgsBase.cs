@@ -12,5 +12,6 @@ namespace Agilent.Exquisitor.Compact.Infrastructure.RetryManager
         }
 
         public Exception InnerException { get; private set; }
+        public string ModuleName { get; protected set; }
     }
 }

@@ -109,16 +109,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
     private UITextBox m_errorTextBox;
     private UIButton m_triggerButton;
 
-    private string m_selfTestListPath = string.Format("{0}{1}", BluejaySettings.PathCollection.CurrentAppPath, @"\Settings\SelfTestList.xml");
+    private string m_selfTestListPath = string.Format("{0}{1}", BluejaySettings.PathCollection.CurrentAppPath, @"/Settings/SelfTestList.xml");
 
     // Place Calibration Plate at Beads/Buffers Plate
-    private string m_placeCalPlateImagePath = string.Format(@"{0}{1}\{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "deck_highlightbeadBuffer2.png");
+    private string m_placeCalPlateImagePath = string.Format(@"{0}{1}/{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "deck_highlightbeadBuffer2.png");
 
     // Place tip strip at TH
-    private string m_placeTipImagePath = string.Format(@"{0}{1}\{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "TipSenseTipH.png");
+    private string m_placeTipImagePath = string.Format(@"{0}{1}/{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "TipSenseTipH.png");
 
     // Place TipBox at TipBox3
-    private string m_placeTipBoxImagePath = string.Format(@"{0}{1}\{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "deck_highlightTipbox3_2.png");
+    private string m_placeTipBoxImagePath = string.Format(@"{0}{1}/{2}", BluejaySettings.PathCollection.CurrentAppPath, BluejaySettings.PathCollection.ImagePath, "deck_highlightTipbox3_2.png");
 
     private Dictionary<DeckStation, int> m_teachItemDict = null;
     private Dictionary<DeckStation, TeachItemStatus> m_teachResultDict = null;
@@ -901,7 +901,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
       try
       {
         reportTitle = string.Format("{0}_{1}", "LogFile", d.ToString("yyyy-MM-dd_HH-mm-ss"));
-        reportFile = string.Format("{0}\\{1}.res", BluejaySettings.PathCollection.AutoTeachReportPath, reportTitle);
+        reportFile = string.Format("{0}/{1}.res", BluejaySettings.PathCollection.AutoTeachReportPath, reportTitle);
 
         DebugLogger.Instance.AddDebug("AutoTeaching", "LogAndZipTeachReport", string.Format("reportFile:{0}", reportFile));
 

@@ -26,9 +26,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
     class AutoTeachingResult : AppBase
     {
         #region Constants
-        private const string BLANK_IMAGE_PATH = "\\Images\\white_32x32.png";
-        private const string PASS_IMAGE_PATH = "\\Images\\Pass.png";
-        private const string FAIL_IMAGE_PATH = "\\Images\\Fail.png";
+        private const string BLANK_IMAGE_PATH = "/Images/white_32x32.png";
+        private const string PASS_IMAGE_PATH = "/Images/Pass.png";
+        private const string FAIL_IMAGE_PATH = "/Images/Fail.png";
         private const string BUTTON_RETEACH = "btnReTeach";
         private const string BUTTON_CLOSE = "btnClose";
         private const string BUTTON_EXPORT_LOG = "btnExportLog";
@@ -56,7 +56,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         /// Image paths are built as this folder plus a constant that starts with a backslash, so
         /// the folder must not end with one.
         /// </summary>
-        private string m_path =  String.Format("{0}{1}", Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), AppSetting.AppFolder);
+        private string m_path =  String.Format("{0}{1}", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), AppSetting.AppFolder);
 
         #endregion
 

@@ -12,7 +12,6 @@ using System.Runtime.InteropServices;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.App.AppLayer;
 using Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.DateAndTime;
 using Agilent.Instrumentation.Framework.Core.Forms;
@@ -24,10 +23,8 @@ using Agilent.Instrumentation.Framework.Core.UI;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 
-using Agilent.Instrumentation.Framework.UI.UIMenu;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.UI.UIButton;
-using Agilent.Instrumentation.Framework.Utilities;
 using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UIProgressBar;
 using Agilent.Instrumentation.Framework.EventBroker;
@@ -40,9 +37,6 @@ using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
-using Agilent.Instrumentation.Framework.UI.UIDateAndTime;
-using Agilent.Instrumentation.Framework.UI.UINavigation;
-using Agilent.Instrumentation.Framework.UI.UISlideUpForm;
 using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
 using Agilent.Instrumentation.Framework.Comm;
 
@@ -290,7 +284,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                         else
                         {
                             Process p = new Process();
-                            p.StartInfo.FileName = @"\Storage Card\RemoteCAN\Agilent.Exquisitor.Compact.RemoteCAN.EXE";
+                            p.StartInfo.FileName = @"/Storage Card/RemoteCAN/Agilent.Exquisitor.Compact.RemoteCAN.EXE";
                             p.StartInfo.Arguments = string.Empty;
                             try
                             {
@@ -881,7 +875,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             if (show)
             {
                 ShowMessageBox(str, MessageBoxCaption.Information);
-                MessageBox.Show(str);
+                System.Windows.Forms.MessageBox.Show(str);
             }
         }
 

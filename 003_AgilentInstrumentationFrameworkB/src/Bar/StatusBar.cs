@@ -1,6 +1,5 @@
 using System;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.Logging;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
@@ -225,11 +224,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                     break;
                 case "image":
                     string path = ((UIButton)colControls[ComponentName]).ImagePath;
-                    // Keeps everything up to and including the last backslash and replaces only
+                    // Keeps everything up to and including the last slash and replaces only
                     // the file name, so new icons must sit in the same folder as the current
-                    // ImagePath. With no backslash, LastIndexOf gives -1, nothing is kept and the
+                    // ImagePath. With no slash, LastIndexOf gives -1, nothing is kept and the
                     // path becomes just the file name.
-                    path = path.Remove(path.LastIndexOf("\\") + 1, path.Length - path.LastIndexOf("\\") - 1);
+                    path = path.Remove(path.LastIndexOf("/") + 1, path.Length - path.LastIndexOf("/") - 1);
                     ((UIButton)colControls[ComponentName]).ImagePath = path + Value;
                     ((UIButton)colControls[ComponentName]).Refresh();
                     break;

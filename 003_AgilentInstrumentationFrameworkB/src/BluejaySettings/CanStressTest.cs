@@ -4,10 +4,8 @@ using System.Windows.Forms;
 
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Bluejay.Core;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
-using Agilent.Instrumentation.Framework.Bluejay_08168647_EN;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;

@@ -1,11 +1,9 @@
 using System;
-using Agilent.Instrumentation.Framework.Bluejay.CurveLibrary.Curve;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.UIControl;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.CoreIntergration;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 {

@@ -69,6 +69,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         [XmlElement("EMCLANTestIPAddress")]
         public string EMCLANTestIPAddress { get; set; }
 
+        [XmlElement("EmailSettings")]
+        public EmailSettings EmailSettings { get; set; } = new EmailSettings();
+
+        [XmlElement("EnableProtocolAlert")]
+        public bool EnableProtocolAlert { get; set; }
+
         /// <summary>
         /// This is the only field given a non-default value at construction. Validate does not
         /// touch it.

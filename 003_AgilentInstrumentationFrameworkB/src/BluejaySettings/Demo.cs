@@ -5,32 +5,21 @@ using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Comm.IOLayer;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
-using Agilent.Instrumentation.Framework.Core.Security;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UICheckBox;
 using Agilent.Instrumentation.Framework.UI.UIComboBox;
-using Agilent.Instrumentation.Framework.UI.UIGrid;
 using Agilent.Instrumentation.Framework.UI.UILabel;
-using Agilent.Instrumentation.Framework.UI.UIListBox;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIMenu;
 using Agilent.Instrumentation.Framework.UI.UIPictureBox;
 using Agilent.Instrumentation.Framework.UI.UIProgressBar;
 using Agilent.Instrumentation.Framework.UI.UIRadioButton;
-using Agilent.Instrumentation.Framework.UI.UITextbox;
-using Agilent.Instrumentation.Framework.UI.UITimer;
-using Agilent.Instrumentation.Framework.UI.UITreeview;
-using Agilent.Instrumentation.Framework.UI.UITrackbar;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.PlateStackController;
 using Agilent.Instrumentation.Framework.Bluejay.SelfTests;
 using Agilent.Common.Compact.IO;
-using Agilent.Common.LabUnits;
 using Agilent.Exquisitor.Compact.BlueJay;
 using MessageBoxButtons = Agilent.Instrumentation.Framework.Core.Forms.ButtonType;
 using MessageBox = System.Windows.Forms.MessageBox;
@@ -722,10 +711,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
                 CoreIntergration.Instance.ModuleController.GantryXYZ.SafeGoto(Dimension.Z, 0);
 
                 // Get liquid class setting from file.
-                string filePath = string.Format("{0}\\Settings\\LiquidClass.xml", PathCollection.CurrentAppPath);
+                string filePath = string.Format("{0}/Settings/LiquidClass.xml", PathCollection.CurrentAppPath);
                 // Reloaded from Settings\LiquidClass.xml on every run, so edits to the file apply
                 // to the next demo without a restart.
-                LiquidClassManager liquidClass = StaticControl.Instance.LoadLiquidClass(filePath);
+                LiquidClassManager liquidClass = ProtocolConfigurationUtility.LoadLiquidClass(filePath);
 
                 // Set liquid class to be used by pipette command. (Liquid Profile)
                 CoreIntergration.Instance.ModuleController.Pipette.LiquidProfile = liquidClass;
@@ -817,8 +806,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
                 CoreIntergration.Instance.ModuleController.GantryXYZ.SafeGoto(Dimension.Z, 0);
 
                 // Get liquid class setting from file.
-                string filePath = string.Format("{0}\\Settings\\LiquidClass.xml", PathCollection.CurrentAppPath);
-                LiquidClassManager liquidClass = StaticControl.Instance.LoadLiquidClass(filePath);
+                string filePath = string.Format("{0}/Settings/LiquidClass.xml", PathCollection.CurrentAppPath);
+                LiquidClassManager liquidClass = ProtocolConfigurationUtility.LoadLiquidClass(filePath);
 
                 // Set liquid class to be used by pipette command. (Liquid Profile)
                 CoreIntergration.Instance.ModuleController.Pipette.LiquidProfile = liquidClass;

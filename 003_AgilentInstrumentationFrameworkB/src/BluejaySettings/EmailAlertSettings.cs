@@ -8,7 +8,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
     using System.Windows.Forms;
 
-    using Agilent.Instrumentation.Framework.Bluejay.UI.UIHelper;
     using Agilent.Instrumentation.Framework.Core.App;
     using Agilent.Instrumentation.Framework.Core.Email;
     using Agilent.Instrumentation.Framework.Core.Exceptions;
@@ -18,8 +17,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
     using Agilent.Instrumentation.Framework.Bluejay.Bar;
     using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
     using Agilent.Instrumentation.Framework.Bluejay.Model;
-    using Agilent.Instrumentation.Framework.Bluejay.UI;
     using Agilent.Instrumentation.Framework.EventBroker;
+    using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
     using Agilent.Instrumentation.Framework.EventBroker.Handlers;
     using Agilent.Instrumentation.Framework.UI.UIButton;
     using Agilent.Instrumentation.Framework.UI.UILayer;

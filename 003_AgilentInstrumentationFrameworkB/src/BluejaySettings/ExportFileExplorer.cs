@@ -8,6 +8,7 @@ using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
@@ -15,7 +16,6 @@ using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
 using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
-using Agilent.Instrumentation.Framework.UI.UIScrollListBase;
 
 
 namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
@@ -243,7 +243,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 // root.
                 if (UserManagement.Instance.CurrentUser.AccessLevel == AccessLevel.Standard)
                 {
-                    string logSessionPath = string.Format("{0}\\RunData\\{1}", AppSetting.AppRootFolder, UserManagement.Instance.CurrentUser.Username);
+                    string logSessionPath = string.Format("{0}/RunData/{1}", AppSetting.AppRootFolder, UserManagement.Instance.CurrentUser.Username);
                     if (Directory.Exists(logSessionPath))
                     {
                         folderInfo.Add("Post run data", logSessionPath);
@@ -251,20 +251,20 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 }
                 else 
                 {
-                    folderInfo.Add("Post run data", string.Format("{0}\\RunData", AppSetting.AppRootFolder));
+                    folderInfo.Add("Post run data", string.Format("{0}/RunData", AppSetting.AppRootFolder));
                     // Advanced users get the RunData root, but the service user's subfolder is put
                     // on the folder explorer's filter list.
                     if (UserManagement.Instance.CurrentUser.AccessLevel == AccessLevel.Advanced)
                     { 
                         m_panelFolderExplorer.FilterFolder = true;
-                        m_panelFolderExplorer.FilterFolderList.Add(string.Format("RunData\\{0}", UserManagement.Instance.DefaultServiceUserName));
+                        m_panelFolderExplorer.FilterFolderList.Add(string.Format("RunData/{0}", UserManagement.Instance.DefaultServiceUserName));
                     }
                 }
 
-                folderInfo.Add(SYSTEM_LOG, string.Format("{0}\\EventLog", AppSetting.AppRootFolder));
-                folderInfo.Add(ERROR_LOG, string.Format("{0}\\ErrorLog", AppSetting.AppRootFolder));
+                folderInfo.Add(SYSTEM_LOG, string.Format("{0}/EventLog", AppSetting.AppRootFolder));
+                folderInfo.Add(ERROR_LOG, string.Format("{0}/ErrorLog", AppSetting.AppRootFolder));
                 folderInfo.Add(DEBUG_LOG, DebugLogger.LOG_DIRECTORY);
-                folderInfo.Add(RAW_DATA_LOG, string.Format("{0}\\RawDataLog", AppSetting.AppRootFolder));
+                folderInfo.Add(RAW_DATA_LOG, string.Format("{0}/RawDataLog", AppSetting.AppRootFolder));
                 folderInfo.Add(SELF_TEST_LOG, PathCollection.SelfTestLogPath);
                 folderInfo.Add(PCR_RUNTIME_LOG, PathCollection.PCRRuntimeInfoLogPath);
                 // Diagnostic Report is listed only when the folder exists. The other log entries
@@ -294,7 +294,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             try
             {
-                string folderImagePath = "\\folder.png";
+                string folderImagePath = "/folder.png";
                 UIScrollListBoxItem item = null;
                 string imagePath = string.Format("{0}{1}", m_imageFolderPath, folderImagePath);
 
@@ -501,8 +501,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                         newExplorerPath = m_panelSourceExplorer.Items[m_panelSourceExplorer.SelectedIndex].MainText;
                     }
 
-                    string folderImagePath = "\\folder1.png";
-                    string folderSelectedImagePath = "\\folder_selected.png";
+                    string folderImagePath = "/folder1.png";
+                    string folderSelectedImagePath = "/folder_selected.png";
 
                     // Layout is suspended around the icon loop so the list redraws once. The path
                     // is only reassigned when it differs, to avoid reloading images that have not

@@ -14,9 +14,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
     using CEventBroker = Agilent.Instrumentation.Framework.EventBroker.CEventBroker;
     using EventSubscriptionAttribute = Agilent.Instrumentation.Framework.EventBroker.EventSubscriptionAttribute;
     using UserInterface = Agilent.Instrumentation.Framework.EventBroker.Handlers.UserInterface;
-    using FileFolderBrowserArguments = Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.FileFolderBrowserArguments;
-    using PathSelectionType = Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.PathSelectionType;
-    using BrowseSelectionType = Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.BrowseSelectionType;
+    using FileFolderBrowserArguments = Agilent.Instrumentation.Framework.Bluejay.FileFolderBrowserArguments;
+    using PathSelectionType = Agilent.Instrumentation.Framework.Bluejay.PathSelectionType;
+    using BrowseSelectionType = Agilent.Instrumentation.Framework.Bluejay.BrowseSelectionType;
     using StaticControl = Agilent.Instrumentation.Framework.Bluejay.Bar.StaticControl;
     using CoreIntergration = Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.CoreIntergration;
     using UIFileExplorer = Agilent.Instrumentation.Framework.UI.UIFileExplorer.UIFileExplorer;
@@ -523,7 +523,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                         // "\\USB\\Logs\\a.txt" becomes "\\USB\\Logs". A path with no backslash
                         // makes LastIndexOf return -1 and Substring throw, which the catch
                         // reports.
-                        newFolderPath = newFolderPath.Substring(0, newFolderPath.LastIndexOf("\\"));
+                        newFolderPath = newFolderPath.Substring(0, newFolderPath.LastIndexOf("/"));
                     }
 
                     // Validate if the current folder exists.
@@ -565,11 +565,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                     }
 
                     //Allow for path using back slash at the end
-                    if (!newFolderPath.EndsWith("\\"))
+                    if (!newFolderPath.EndsWith("/"))
                     {
                         // Ensures exactly one separator before the name; e.g. "\\USB" and
                         // "\\USB\\" both give "\\USB\\Logs" for the name "Logs".
-                        newFolderPath = String.Format("{0}{1}", newFolderPath, "\\");
+                        newFolderPath = String.Format("{0}{1}", newFolderPath, "/");
                     }
 
                     // Check if the folder already exists.

@@ -14,7 +14,6 @@ using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using System.Linq;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Core.UIEvent;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UICheckBox;
 using System.Text;

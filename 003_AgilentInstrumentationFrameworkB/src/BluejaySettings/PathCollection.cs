@@ -16,7 +16,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             }
         }
 
@@ -26,7 +26,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             {
                 // The paths below are rooted at the current drive root, such as
                 // "\\<AppRootFolder>\\Files", not at the application folder.
-                return "\\" + AppSetting.AppRootFolder + "\\Files";
+                return "/" + AppSetting.AppRootFolder + "/Files";
             }
         }
 
@@ -34,7 +34,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\Files\\Images";
+                return "/Files/Images";
             }
         }
 
@@ -42,7 +42,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Protocols";
+                return "/" + AppSetting.AppRootFolder + "/Files/Protocols";
             }
         }
 
@@ -50,7 +50,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return ProtocolFilesPath + "\\SupportedProtocolsList.xml";
+                return ProtocolFilesPath + "/SupportedProtocolsList.xml";
             }
         }
 
@@ -58,7 +58,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Temp";
+                return "/" + AppSetting.AppRootFolder + "/Files/Temp";
             }
         }
 
@@ -66,7 +66,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\ProtocolUnzip";
+                return "/" + AppSetting.AppRootFolder + "/Files/ProtocolUnzip";
             }
         }
 
@@ -79,7 +79,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\DefaultCalibration.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/DefaultCalibration.xml", CurrentAppPath);
             }
         }
 
@@ -90,7 +90,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 // This is the file that ImportCalibrationFile replaces. Its backup goes to
                 // TempPath + "Calibration.xml", which has no separator, so TempPath
                 // "\\R\\Files\\Temp" gives "\\R\\Files\\TempCalibration.xml".
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Settings\\Calibration.xml";
+                return "/" + AppSetting.AppRootFolder + "/Files/Settings/Calibration.xml";
             }
         }
 
@@ -98,7 +98,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\system_info.txt";
+                return "/" + AppSetting.AppRootFolder + "/System_Info.txt";
             }
         }
 
@@ -106,7 +106,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Diag_Info.txt";
+                return "/" + AppSetting.AppRootFolder + "/Diag_Info.txt";
             }
         }
 
@@ -114,7 +114,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\SoftwareUpdate";
+                return "/" + AppSetting.AppRootFolder + "/Files/SoftwareUpdate";
             }
         }
 
@@ -122,7 +122,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\SoftwareUpdate\\AppManifest.xml";
+                return "/" + AppSetting.AppRootFolder + "/Files/SoftwareUpdate/AppManifest.xml";
             }
         }
 
@@ -130,7 +130,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\CanUtility.xml";
+                return "/" + AppSetting.AppRootFolder + "/Files/CanUtility.xml";
             }
         }
 
@@ -138,7 +138,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\Configuration.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/Configuration.xml", CurrentAppPath);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\LiquidClass.xml";
+                return "/" + AppSetting.AppRootFolder + "/Files/LiquidClass.xml";
             }
         }
 
@@ -154,7 +154,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\ControlSettings.xml";
+                return "/" + AppSetting.AppRootFolder + "/Files/ControlSettings.xml";
             }
         }
 
@@ -164,7 +164,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             {
                 // This path and RunDataFullPath end with a separator, so callers append a bare
                 // file name.
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Labware\\";
+                return "/" + AppSetting.AppRootFolder + "/Files/Labware/";
             }
         }
 
@@ -172,7 +172,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\", CurrentAppPath);
+                return string.Format("{0}/Settings/", CurrentAppPath);
             }
         }
 
@@ -180,7 +180,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\RunData\\";
+                return "/" + AppSetting.AppRootFolder + "/RunData/";
             }
         }
 
@@ -188,7 +188,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\RuntimeInfoLog";
+                return "/" + AppSetting.AppRootFolder + "/RuntimeInfoLog";
             }
         }
 
@@ -196,7 +196,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\RuntimeInfoLog\\PCR";
+                return "/" + AppSetting.AppRootFolder + "/RuntimeInfoLog/PCR";
             }
         }
 
@@ -204,7 +204,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\RuntimeInfoLog\\HSM";
+                return "/" + AppSetting.AppRootFolder + "/RuntimeInfoLog/HSM";
             }
         }
 
@@ -212,7 +212,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\RuntimeInfoLog\\Chiller";
+                return "/" + AppSetting.AppRootFolder + "/RuntimeInfoLog/Chiller";
             }
         }
 
@@ -220,7 +220,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Diagnostic";
+                return "/" + AppSetting.AppRootFolder + "/Files/Diagnostic";
             }
         }
 
@@ -228,7 +228,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\DebugLog_backup";
+                return "/" + AppSetting.AppRootFolder + "/DebugLog_backup";
             }
         }
 
@@ -236,7 +236,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\SelfTestLog";
+                return "/" + AppSetting.AppRootFolder + "/SelfTestLog";
             }
         }
 
@@ -244,7 +244,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Diagnostic\\IHCResults";
+                return "/" + AppSetting.AppRootFolder + "/Files/Diagnostic/IHCResults";
             }
         }
 
@@ -252,7 +252,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\Diagnostic\\DiagnosticResults";
+                return "/" + AppSetting.AppRootFolder + "/Files/Diagnostic/DiagnosticResults";
             }
         }
 
@@ -263,7 +263,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 // This and the other string.Format paths over AppRootFolder have no leading
                 // backslash, unlike the concatenated ones, so they resolve relative to the current
                 // directory.
-                return string.Format("{0}\\Files\\AutoTeachSettings.xml", AppSetting.AppRootFolder);
+                return string.Format("{0}/Files/AutoTeachSettings.xml", AppSetting.AppRootFolder);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\AutoTeachSettings.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/AutoTeachSettings.xml", CurrentAppPath);
             }
         }
 
@@ -279,7 +279,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\Files\\AutoTeachReport";
+                return "/" + AppSetting.AppRootFolder + "/Files/AutoTeachReport";
             }
         }
 
@@ -287,7 +287,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\AutoTeachingInfo.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/AutoTeachingInfo.xml", CurrentAppPath);
             }
         }
 
@@ -295,7 +295,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return "\\" + AppSetting.AppRootFolder + "\\FirmwareUpgradeStage.txt";
+                return "/" + AppSetting.AppRootFolder + "/FirmwareUpgradeStage.txt";
             }
         }
 
@@ -303,7 +303,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\UnplannedReboot.txt", AppSetting.AppRootFolder);
+                return string.Format("{0}/UnplannedReboot.txt", AppSetting.AppRootFolder);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\UserPreference.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/UserPreference.xml", CurrentAppPath);
             }
         }
 
@@ -319,7 +319,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Files\\UserPreference.xml", AppSetting.AppRootFolder);
+                return string.Format("{0}/Files/UserPreference.xml", AppSetting.AppRootFolder);
             }
         }
 
@@ -327,7 +327,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Files\\Settings", AppSetting.AppRootFolder);
+                return string.Format("{0}/Files/Settings", AppSetting.AppRootFolder);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Template", CurrentAppPath);
+                return string.Format("{0}/Template", CurrentAppPath);
             }
         }
 
@@ -343,7 +343,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\MemoryLog", AppSetting.AppRootFolder);
+                return string.Format("{0}/MemoryLog", AppSetting.AppRootFolder);
             }
         }
 
@@ -351,7 +351,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\EMCResultLog", AppSetting.AppRootFolder);
+                return string.Format("{0}/EMCResultLog", AppSetting.AppRootFolder);
             }
         }
 
@@ -359,7 +359,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\DiagTemp", AppSetting.AppRootFolder);
+                return string.Format("{0}/DiagTemp", AppSetting.AppRootFolder);
             }
         }
 
@@ -367,7 +367,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\HotTopLidSettings.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/HotTopLidSettings.xml", CurrentAppPath);
             }
         }
 
@@ -375,7 +375,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             get
             {
-                return string.Format("{0}\\Settings\\FeatureSettings.xml", CurrentAppPath);
+                return string.Format("{0}/Settings/FeatureSettings.xml", CurrentAppPath);
             }
         }
 

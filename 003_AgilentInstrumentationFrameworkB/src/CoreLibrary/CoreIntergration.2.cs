@@ -25,7 +25,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             // The temp copy is a rollback backup of the current calibration file, not a CSV; the
             // finally block always deletes it, whether the save succeeds, fails or throws.
-            string csvPath = string.Format("{0}\\{1}",
+            string csvPath = string.Format("{0}/{1}",
                 PathCollection.TempPath,
                 "Calibration.xml");
             message = string.Empty;
@@ -167,16 +167,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 OnUserChanged = null;
             }
 
-            if (jm != null)
+            if (OnChillerTemperatureChanged != null)
             {
-                CEventBroker.getInstance().RemovePublication("ChillerTemperatureChanged", this, ref jm);
-                jm = null;
+                CEventBroker.getInstance().RemovePublication("ChillerTemperatureChanged", this, ref OnChillerTemperatureChanged);
+                OnChillerTemperatureChanged = null;
             }
 
-            if (jn != null)
+            if (OnModuleExceptionReceived != null)
             {
-                CEventBroker.getInstance().RemovePublication<CANDataReceivedEventArgs>("ModuleExceptionReceived", this, ref jn);
-                jn = null;
+                CEventBroker.getInstance().RemovePublication<CANDataReceivedEventArgs>("ModuleExceptionReceived", this, ref OnModuleExceptionReceived);
+                OnModuleExceptionReceived = null;
             }
 
             if (InstrumentDoorStatusChanged != null)
@@ -326,7 +326,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 m_runDataModel = null;
             }
 
-            m_currentProtocolRunCategory = ProtocolCategory.INVALID;
+            m_currentProtocolRunCategory = ProtocolCategory.None;
         }
 
         #endregion
@@ -339,29 +339,29 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             // The order of checks matters only in the fallback: any sample size other than 4 or 8,
             // and size 8 aliquot with Complete mode, all resolve to Cat96.
             if (RunDataModel == null)
-                return ProtocolCategory.INVALID;
+                return ProtocolCategory.None;
             else if (RunDataModel.SampleSize == 4 && RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Pre_PCROnly)
-                return ProtocolCategory.Cat4AliquotePre;
+                return ProtocolCategory.S4QPre;
             else if (RunDataModel.SampleSize == 4 && RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Post_PCROnly)
-                return ProtocolCategory.Cat4AliquotePost;
+                return ProtocolCategory.S4QPost;
             else if (RunDataModel.SampleSize == 4 && RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Complete)
-                return ProtocolCategory.Cat4AliquoteCompleteQC;
+                return ProtocolCategory.S4QC;
             else if (RunDataModel.SampleSize == 4 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Pre_PCROnly)
-                return ProtocolCategory.Cat4Stock_Pre;
+                return ProtocolCategory.S4Pre;
             else if (RunDataModel.SampleSize == 4 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Post_PCROnly)
-                return ProtocolCategory.Cat4Stock_Post;
+                return ProtocolCategory.S4Post;
             else if (RunDataModel.SampleSize == 4 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Complete)
-                return ProtocolCategory.Cat4Stock_CompleteQC;
+                return ProtocolCategory.S4C;
             else if (RunDataModel.SampleSize == 8 && RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Pre_PCROnly)
-                return ProtocolCategory.Cat8AliquotePre;
+                return ProtocolCategory.S8QPre;
             else if (RunDataModel.SampleSize == 8 && RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Post_PCROnly)
-                return ProtocolCategory.Cat8AliquotePost;
+                return ProtocolCategory.S8QPost;
             else if (RunDataModel.SampleSize == 8 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Pre_PCROnly)
-                return ProtocolCategory.Cat8StockPre;
+                return ProtocolCategory.S8Pre;
             else if (RunDataModel.SampleSize == 8 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Post_PCROnly)
-                return ProtocolCategory.Cat8StockPost;
+                return ProtocolCategory.S8Post;
             else if (RunDataModel.SampleSize == 8 && !RunDataModel.AliquoteSample && ControlSettings.ProtocolRunMode == RunMode.Complete)
-                return ProtocolCategory.Cat8StockCompleteQC;
+                return ProtocolCategory.S8C;
             else
                 return ProtocolCategory.Cat96;
 
@@ -477,7 +477,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         // Set the current Fileinfo object depending on the protocol run category required
         private bool SetCurrentProtocolFileInfo()
         {
-            string fileInfoPath = string.Format("{0}\\{1}", m_selectedProtocolFolderPath, "FileInfo.xml");
+            string fileInfoPath = string.Format("{0}/{1}", m_selectedProtocolFolderPath, "FileInfo.xml");
 
             if (!File.Exists(fileInfoPath))
             {
@@ -522,7 +522,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 // The first packaged file of the requested type wins; any later duplicates are
                 // ignored.
                 if (packageFile.Type == fileType)
-                    return string.Format("{0}\\{1}", m_selectedProtocolFolderPath, packageFile.FileName);
+                    return string.Format("{0}/{1}", m_selectedProtocolFolderPath, packageFile.FileName);
             }
 
             message = string.Format("Unable to find filename for category {0}, type = {1} in Protocol FileInfo xml file",
@@ -541,7 +541,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             try
             {
                 // Load Configuration file
-                string filePath = GetFileName(FileType.Deck);
+                string filePath = GetFileName(FileType.Configuration);
                 if (string.IsNullOrEmpty(filePath))
                     return false;
 
@@ -581,7 +581,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             try
             {
                 // Load LiquidClass file
-                string liquidClassPath = GetFileName(FileType.Liquid);
+                string liquidClassPath = GetFileName(FileType.LiquidClass);
                 if (string.IsNullOrEmpty(liquidClassPath))
                     return false;
 
@@ -636,7 +636,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 m_runDataModel.ProtocolVersion = protocolVersion.Version;
                 m_runDataModel.ProtocolFilePath = "\\" + AppSetting.AppRootFolder + protocolVersion.Path;
 
-                m_selectedProtocolFolderPath = string.Format("{0}\\{1}\\{2}",
+                m_selectedProtocolFolderPath = string.Format("{0}/{1}/{2}",
                     PathCollection.ProtocolUnzipPath, m_runDataModel.ProtocolName,
                     m_runDataModel.ProtocolVersion);
 
@@ -685,7 +685,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             if (CurrentProtocolFileInfo != null && CurrentProtocolFileInfo.ProtocolSettings != null &&
                 CurrentProtocolFileInfo.ProtocolSettings.SettingCollection != null && CurrentProtocolFileInfo.ProtocolSettings.SettingCollection.Count > 0)
-                return CurrentProtocolFileInfo.ProtocolSettings.SettingCollection.SingleOrDefault(sc => sc.Category == category);
+                return CurrentProtocolFileInfo.ProtocolSettings.SettingCollection.SingleOrDefault(sc => sc.SettingCategory == category);
 
             return null;
         }

@@ -10,7 +10,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
     using Agilent.Common.Compact.IO;
     using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
     using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
-    using Agilent.Instrumentation.Framework.Bluejay.UI.UserControls;
     using Agilent.Instrumentation.Framework.Core;
     using Agilent.Instrumentation.Framework.Core.Exceptions;
     using Agilent.Instrumentation.Framework.Core.Logger;
@@ -672,7 +671,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if(m_isZipAbort)
                     return false;
                 zipFile.AddDirectory(PathCollection.SelfTestLogPath, "SelfTestLog");
-                zipFile.AddDirectory(string.Format("{0}{1}", AppSetting.AppRootFolder, "\\ErrorLog"), "ErrorLog");
+                zipFile.AddDirectory(string.Format("{0}{1}", AppSetting.AppRootFolder, "/ErrorLog"), "ErrorLog");
                 m_autoWaitEvent_Zip.Set();
                 return true;
             }
@@ -702,7 +701,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 case DIAGNOSTIC:
                     DirectoryInfo[] subDirectories = tGlobalFolder.GetDirectories();
-                    string dstPath = string.Format("{0}\\{1}", PathCollection.ExportDiagTempPath, DIAGNOSTIC);
+                    string dstPath = string.Format("{0}/{1}", PathCollection.ExportDiagTempPath, DIAGNOSTIC);
                     foreach (DirectoryInfo directory in subDirectories)
                     {
                         if (directory.Name.Equals(DIAGNOSTIC_RESULTS))
@@ -724,7 +723,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             }
             // The returned path is built from the source folder name, so it must match the folder
             // layout created in the switch above.
-            return new string[] { string.Format("{0}\\{1}", PathCollection.ExportDiagTempPath, tGlobalFolder.Name) };
+            return new string[] { string.Format("{0}/{1}", PathCollection.ExportDiagTempPath, tGlobalFolder.Name) };
         }
 
         private void CopySelfDiagReports(DirectoryInfo srcDirectory, string dstPath)
@@ -738,7 +737,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if (reports.Length > MAX_SELF_DIAG_REPORTS)
                 {
                     reports = reports.OrderByDescending(x => x.CreationTime).ToArray();
-                    dstPath = string.Format("{0}\\{1}", dstPath, DIAGNOSTIC_RESULTS);
+                    dstPath = string.Format("{0}/{1}", dstPath, DIAGNOSTIC_RESULTS);
                     if (!System.IO.Directory.Exists(dstPath))
                     {
                         Directory.Create(dstPath);
@@ -746,7 +745,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     for (int i = 0; i < MAX_SELF_DIAG_REPORTS; i++)
                     {
                         //copy n latest files
-                        reports[i].CopyTo(string.Format("{0}\\{1}", dstPath, reports[i].Name), true);
+                        reports[i].CopyTo(string.Format("{0}/{1}", dstPath, reports[i].Name), true);
                     }
                 }
                 else
@@ -811,7 +810,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             // "SN_Logs_2020-01-02_03-04-05.zip". Two exports within the same second would share a
             // name.
             string today = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-            return string.Format("{0}\\{1}_{2}_{3}.zip", directoryName, intrumentSerialNum, folderName, today);
+            return string.Format("{0}/{1}_{2}_{3}.zip", directoryName, intrumentSerialNum, folderName, today);
         }
 
         /// <summary>

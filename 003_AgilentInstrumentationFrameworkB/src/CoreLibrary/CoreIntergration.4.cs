@@ -4,13 +4,11 @@ using System.IO;
 using System.Linq;
 
 using Agilent.Instrumentation.Framework.Bluejay;
-using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.ModuleResetCommunication;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.Utilities;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using System.Threading;
 using System.Text;
@@ -26,7 +24,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 
             try
             {
-                calibrationHutFolder = string.Format(@"{0}\Misc", mainFolder);
+                calibrationHutFolder = string.Format(@"{0}/Misc", mainFolder);
                 if (Directory.Exists(calibrationHutFolder))
                 {
                     Core.FileIO.Directory.DeleteDirectory(new DirectoryInfo(calibrationHutFolder), false);
@@ -43,7 +41,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     {
                         //copy calibration file
                         FileInfo calibration = new FileInfo(BluejaySettings.PathCollection.CalibrationFileFullPath);
-                        calibration.CopyTo(string.Format(@"{0}\{1}", calibrationHutFolder, calibration.Name));
+                        calibration.CopyTo(string.Format(@"{0}/{1}", calibrationHutFolder, calibration.Name));
                     }
                     catch (Exception ex)
                     {
@@ -61,7 +59,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if (!Core.Settings.AppSetting.IsByPassHardware)
                 {
                     // Log HUT Data
-                    using (StreamWriter sw = new StreamWriter(string.Format(@"{0}\HUT.txt", calibrationHutFolder)))
+                    using (StreamWriter sw = new StreamWriter(string.Format(@"{0}/HUT.txt", calibrationHutFolder)))
                     {
                         byte[] value = null;
 
@@ -621,7 +619,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 
                     foreach (ErrorHandlingData item in errorBit)
                     {
-                        if (item.ErrorType == ErrorType.Warning)
+                        if (item.ErrorType == ErrorType.FIRMWARE_WARNING)
                         {
                             // Only warnings with codes 80 or 81 are handled. The first match
                             // resets that module's communication and counts as an overflow.

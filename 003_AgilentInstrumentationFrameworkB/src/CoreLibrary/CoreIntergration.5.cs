@@ -20,12 +20,8 @@ using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.DateAndTime;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.FileIO;
-using Agilent.Instrumentation.Framework.Core.FileIO.Models;
-using Agilent.Instrumentation.Framework.Core.InstrumentMeasurementSetting;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.ScheduledExecution;
 using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.Settings.Extensions;
 using Agilent.Instrumentation.Framework.Core.Utility;
 using Agilent.Instrumentation.Framework.RemoteInterface;
 using Ionic.Zip;
@@ -310,30 +306,30 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 					case (byte)BlueJayModuleID.GantryX:
 					case (byte)BlueJayModuleID.GantryY:
 					case (byte)BlueJayModuleID.GantryZ:
-						m_controller.GantryXYZ.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.GantryXYZ.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case 38:
-						m_controller.Pipette.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.Pipette.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case (byte)BlueJayModuleID.PCR:
 					case (byte)BlueJayModuleID.PCRHotTopX:
 					case (byte)BlueJayModuleID.PCRHotTopZ:
-						m_controller.ThermalCycler.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.ThermalCycler.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case (byte)BlueJayModuleID.PowerMisc:
-						m_controller.PowerMiscModule.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.PowerMiscModule.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case (byte)BlueJayModuleID.Heater:
 					case (byte)BlueJayModuleID.Shaker:
 					case (byte)BlueJayModuleID.Magnet:
 					case (byte)BlueJayModuleID.MagnetX:
-						m_controller.HSM.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.HSM.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case (byte)BlueJayModuleID.BarcodeScanner:
-						m_controller.Barcode.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.Barcode.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 					case (byte)BlueJayModuleID.Chiller:
-						m_controller.Chiller.GetFirmwareVersion(selectedModule, ref firmwareVersion);
+						m_controller.Chiller.GetFirmwareVersion(selectedModule, out firmwareVersion);
 						break;
 				}
 			}
@@ -611,13 +607,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 			switch (xmlFilename.ToLower())
 			{
 				case "appsetting":
-					return string.Format(@"{0}\Settings\AppSetting.xml", BluejaySettings.PathCollection.CurrentAppPath);
+					return string.Format(@"{0}/Settings/AppSetting.xml", BluejaySettings.PathCollection.CurrentAppPath);
 				case "controlsettings":
 					return BluejaySettings.PathCollection.ControlSettingsFileFullPath;
 				case "labwarelist":
-					return string.Format(@"{0}\Settings\LabwareList.xml", BluejaySettings.PathCollection.CurrentAppPath);
+					return string.Format(@"{0}/Settings/LabwareList.xml", BluejaySettings.PathCollection.CurrentAppPath);
 				case "selftestlist":
-					return string.Format(@"{0}\Settings\SelfTestList.xml", BluejaySettings.PathCollection.CurrentAppPath);
+					return string.Format(@"{0}/Settings/SelfTestList.xml", BluejaySettings.PathCollection.CurrentAppPath);
 				case "userpreference":
 					return BluejaySettings.PathCollection.UserPreferenceStoragePath;
 				default:
@@ -696,10 +692,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 		{
 			try
 			{
-				DateTime dateTime;
+				DateTime dateTime = DateTime.MinValue;
 				bool isValidRTC;
 
-				if (ExternalRTCManager.GetExternalRTCDateTime(out dateTime, out isValidRTC))
+				if (ExternalRTCManager.GetExternalRTCDateTime(ref dateTime, out isValidRTC))
 				{
 					return string.Format("\nSUCCESS-{0}\r", dateTime.ToString("yyyy-M-d-H-m-s"));
 				}

@@ -6,45 +6,23 @@ using System.IO;
 using System.Diagnostics;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
-using Agilent.Exquisitor.Compact.BlueJay.Modules.BiosT100Gantry;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
 using Agilent.Exquisitor.Compact.ProtocolServices;
-using Agilent.Exquisitor.Compact.BlueJay.Modules.BiosT100Gantry.CommandArguments;
-using Agilent.Exquisitor.Compact.BlueJay.Modules.BiosT100PipettorV2.CommandArguments;
-using Agilent.Exquisitor.Compact.BlueJay.Modules.BiosT100Thermal.CommandArguments;
 using Ionic.Zip;
 
 using Agilent.Instrumentation.Framework.EventBroker;
-using Agilent.Instrumentation.Framework.Properties;
 using Agilent.Instrumentation.Framework.UI;
-using Agilent.Instrumentation.Framework.UI.View;
-using Agilent.Instrumentation.Framework.UI.Controls;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.Access;
-using Agilent.Instrumentation.Framework.Core.BaseObjects;
-using Agilent.Instrumentation.Framework.Core.Common;
-using Agilent.Instrumentation.Framework.Core.Common.ApplicationUI;
-using Agilent.Instrumentation.Framework.Core.Common.ApplicationUI.Dialogs;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
-using Agilent.Instrumentation.Framework.Bluejay.Dashboard;
 using Agilent.Instrumentation.Framework.Comm.Connection;
 using Agilent.Instrumentation.Framework.Bluejay.AutoTeaching;
-using Agilent.Instrumentation.Framework.Core.Results;
-using Agilent.Instrumentation.Framework.Core.XMLObjects;
-using Agilent.Instrumentation.Framework.Bluejay.Operation;
-using Agilent.Instrumentation.Framework.Bluejay.BoardMonitoring;
-using Agilent.Instrumentation.Framework.Bluejay.Historical;
-using Agilent.Instrumentation.Framework.Bluejay.Reagent;
-using Agilent.Instrumentation.Framework.Bluejay.Methods;
 using Agilent.Common.Compact.IO;
-using Agilent.Instrumentation.Framework.Bluejay.AutoTeaching.ZoneTeaching;
 
 using FileInfo = Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo;
-using Microsoft.WindowsCE.Forms;
 using System.Runtime.CompilerServices;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
@@ -57,15 +35,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         private const string PCR_RUN_TIME_INFO_THREAD = "PCRRunTimeInfoThread";
         private const string HSM_RUN_TIME_INFO_THREAD = "HSMRunTimeInfoThread";
         private const string THREAD_ABORT_EXCEPTION = "ThreadAbortException";
-        private const string OTHERS_FOLDER_NAME = "\\Others";
-        private const string PCR_FOLDER_NAME = "\\ThermalCycler";
-        private const string HSM_FOLDER_NAME = "\\HSM";
-        private const string CHILLER_FOLDER_NAME = "\\Chiller";
-        private const string POWERMISC_FOLDER_NAME = "\\PowerMisc";
+        private const string OTHERS_FOLDER_NAME = "/Others";
+        private const string PCR_FOLDER_NAME = "/ThermalCycler";
+        private const string HSM_FOLDER_NAME = "/HSM";
+        private const string CHILLER_FOLDER_NAME = "/Chiller";
+        private const string POWERMISC_FOLDER_NAME = "/PowerMisc";
         private const string LOG_FILE_NAME = "AppDebugLogger.txt";
-        private const string CAN_LOG_FOLDER_NAME = "\\CANLog";
-        private const string GANTRY_FOLDER_NAME = "\\Gantry";
-        private const string SYSTEM_CAN_LOG_FOLDER_NAME = "\\SystemCANLog";
+        private const string CAN_LOG_FOLDER_NAME = "/CANLog";
+        private const string GANTRY_FOLDER_NAME = "/Gantry";
+        private const string SYSTEM_CAN_LOG_FOLDER_NAME = "/SystemCANLog";
         private const int CHILLER_TOLERANCE = 2;
         private const string HARDWARE_INITIALIZATION_FAILED = "Hardware initialization failed";
         private const string OVERFOLOW_UV_ELAPSED_TIME = "UV elapsed time overflow happend at Power_Misc module";
@@ -495,7 +473,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             try
             {
-                string file = string.Format("{0}\\Settings\\ErrorLibrary.xml", PathCollection.CurrentAppPath);
+                string file = string.Format("{0}/Settings/ErrorLibrary.xml", PathCollection.CurrentAppPath);
                 ErrorLibrary errorLibrary = new ErrorLibrary();
                 // Load is expected to throw on a missing or malformed file; the catch below turns
                 // that into a null result.
@@ -558,7 +536,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 // STATUS_OK ("1") is passed as the status code even though this records an error.
                 ErrorLogger.Instance.AddError(STATUS_OK, "CoreIntergration.Initialize(Serialize ControlSetting)", ex.Message);
                 if (!ReplaceWithDefaultFile(PathCollection.ControlSettingsFileFullPath,
-                                                              string.Format("{0}\\Settings\\ControlSettings.xml", PathCollection.CurrentAppPath)))
+                                                              string.Format("{0}/Settings/ControlSettings.xml", PathCollection.CurrentAppPath)))
                 {
                     message = "Unable to load Control Setting file.";
                     return false;
@@ -589,7 +567,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 ErrorLogger.Instance.AddError(STATUS_OK, "CoreIntergration.Initialize", "m_instrumentCalibration is null");
                 if (!ReplaceWithDefaultFile(PathCollection.CalibrationFileFullPath,
-                                                                   string.Format("{0}\\Settings\\Calibration.xml", PathCollection.CurrentAppPath)))
+                                                                   string.Format("{0}/Settings/Calibration.xml", PathCollection.CurrentAppPath)))
                 {
                     message = "Unable to load Calibration file.";
                     return false;
@@ -672,7 +650,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             try
             {
-                string strFilePath = string.Format("{0}{1}", PathCollection.CurrentAppPath, "\\Settings\\ConditionInvokeTable.xml");
+                string strFilePath = string.Format("{0}{1}", PathCollection.CurrentAppPath, "/Settings/ConditionInvokeTable.xml");
                 m_conditionInvokeLookUpTable = XMLSerialization.Deserialize<ConditionInvokeLookUpTable>(strFilePath);
                 if (m_conditionInvokeLookUpTable == null)
                 {

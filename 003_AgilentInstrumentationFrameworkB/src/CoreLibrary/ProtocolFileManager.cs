@@ -20,7 +20,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         /// This is relative to CurrentAppPath. The leading backslash is needed because plain
         /// concatenation is used, not Path.Combine.
         /// </summary>
-        const string APP_SETTING_XML_PATH = "\\Settings\\SupportedProtocolsList.xml";
+        const string APP_SETTING_XML_PATH = "/Settings/SupportedProtocolsList.xml";
         const string BJP_EXTENSION = ".bjp";
         const string XTHS_PROTOCOL_NAME = "SureSelectXT HS-Illumina";
         const string PROTOCOL_APPLICATION_FILE = "ProtocolApplication.xml";
@@ -282,7 +282,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                         if (m_protocolDetails.Protocols[i].ProtocolName == "SureSelectXT HS-Illumuina")
                         {
                             DebugLogger.Instance.AddDebug("Found incorrect naming of protocol");
-                            pFolderPath = string.Format("{0}\\{1}",
+                            pFolderPath = string.Format("{0}/{1}",
                                 BluejaySettings.PathCollection.ProtocolFilesPath,
                                 m_protocolDetails.Protocols[i].ProtocolName);
 
@@ -292,7 +292,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                                 FileIO.Directory.DeleteDirectory(sInfo, true);
                             }
 
-                            uFolderPath = string.Format("{0}\\{1}",
+                            uFolderPath = string.Format("{0}/{1}",
                                 BluejaySettings.PathCollection.ProtocolUnzipPath,
                                 m_protocolDetails.Protocols[i].ProtocolName);
 
@@ -326,7 +326,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                                 m_protocolDetails.Protocols[i].ProtocolName,
                                 m_protocolDetails.Protocols[i].Version[j].Version, BJP_EXTENSION);
 
-                            pFolderPath = string.Format("{0}\\{1}\\{2}",
+                            pFolderPath = string.Format("{0}/{1}/{2}",
                                 BluejaySettings.PathCollection.ProtocolFilesPath,
                                 m_protocolDetails.Protocols[i].ProtocolName, sFile);
 
@@ -340,14 +340,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                                         m_protocolDetails.Protocols[i].ProtocolName,
                                             m_protocolDetails.Protocols[i].Version[j].Version));
 
-                                    m_protocolDetails.Protocols[i].Version[j].Path = string.Format("\\Files\\Protocols\\{0}\\{1}",
+                                    m_protocolDetails.Protocols[i].Version[j].Path = string.Format("/Files/Protocols/{0}/{1}",
                                         m_protocolDetails.Protocols[i].ProtocolName, sFile);
                                     bProtocolUpdate = true;
                                 }
                             }
                             else
                             {
-                                tFilePath = string.Format("{0}\\{1}",
+                                tFilePath = string.Format("{0}/{1}",
                                     BluejaySettings.PathCollection.TemplateFolderPath, sFile);
 
                                 // in case of file is missing then check from template folder
@@ -388,7 +388,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 
                                     // update supportedProtocolList
                                     m_protocolDetails.Protocols[i].Version[j].Path =
-                                        string.Format("\\Files\\Protocols\\{0}\\{1}",
+                                        string.Format("/Files/Protocols/{0}/{1}",
                                         m_protocolDetails.Protocols[i].ProtocolName, sFile);
                                     bProtocolUpdate = true;
                                 }
@@ -556,11 +556,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                                 Directory.CreateDirectory(protocolFolder);
 
                             // copy template file(bjp) to protocol folder                           
-                            File.Copy(templateFile, string.Format("{0}\\{1}_v{2}{3}",
+                            File.Copy(templateFile, string.Format("{0}/{1}_v{2}{3}",
                                 protocolFolder, fileInfo.ProtocolName, fileInfo.Version, BJP_EXTENSION), true);
 
                             //copy unzip file to destination folder
-                            protocolUnzipPath = string.Format("{0}\\{1}\\{2}",
+                            protocolUnzipPath = string.Format("{0}/{1}/{2}",
                                 BluejaySettings.PathCollection.ProtocolUnzipPath,
                                 fileInfo.ProtocolName, fileInfo.Version);
 
@@ -579,7 +579,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                             ProtocolVersion pv = new ProtocolVersion
                             {
                                 Version = fileInfo.Version,
-                                Path = string.Format("\\Files\\Protocols\\{0}\\{0}_v{1}{2}",
+                                Path = string.Format("/Files/Protocols/{0}/{0}_v{1}{2}",
                                 fileInfo.ProtocolName, fileInfo.Version, BJP_EXTENSION)
                             };
 

@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Agilent.Instrumentation.Framework.Core.FlowComponent;
-using Agilent.Instrumentation.Framework.Bluejay.Constants;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
@@ -14,7 +12,6 @@ using Agilent.Instrumentation.Framework.EventBroker.Matchers;
 using Agilent.Instrumentation.Framework.UI.UIPictureBox;
 using Agilent.Instrumentation.Framework.UI.UICheckBox;
 using Agilent.Instrumentation.Framework.UI.UIButton;
-using Agilent.Instrumentation.Framework.UI.UIDataGrid;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 {
@@ -51,7 +48,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
         /// Image paths are built as this folder plus "Images\\" plus a file name, so AppFolder must
         /// end in a separator.
         /// </summary>
-        private string m_path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + Settings.AppSetting.AppFolder; // the path for image store
+        private string m_path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Settings.AppSetting.AppFolder; // the path for image store
         private bool m_hasSlave = false;
         private bool m_visible = true;
         private bool m_expanded = false;
@@ -353,16 +350,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                     if (Screen.PrimaryScreen.Bounds.Width == 1280)
                     {
                         if (EnabledChkBox)
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList_1280x800[0][1]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList_1280x800[0][1]);
                         else
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList_1280x800[1][1]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList_1280x800[1][1]);
                     }
                     else
                     {
                         if (EnabledChkBox)
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList[0][1]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList[0][1]);
                         else
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList[1][1]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList[1][1]);
                     }
                 }
                 else
@@ -370,16 +367,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                     if (Screen.PrimaryScreen.Bounds.Width == 1280)
                     {
                         if (EnabledChkBox)
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList_1280x800[0][0]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList_1280x800[0][0]);
                         else
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList_1280x800[1][0]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList_1280x800[1][0]);
                     }
                     else
                     {
                         if (EnabledChkBox)
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList[0][0]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList[0][0]);
                         else
-                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images\\{1}", m_path, m_markImageList[1][0]);
+                            m_checkBox.Check_Pic.ImagePath = string.Format("{0}Images/{1}", m_path, m_markImageList[1][0]);
                     }
                 }
         

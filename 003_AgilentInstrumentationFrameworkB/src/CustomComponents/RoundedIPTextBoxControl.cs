@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Agilent.Exquisitor.ESTypes;
 using System.Drawing;
 namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 {

@@ -3,7 +3,6 @@ using System;
 using Agilent.Common.Compact.Logging;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
-using Agilent.Instrumentation.Framework.RemoteInterface.Interface;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.DataEngine
 {

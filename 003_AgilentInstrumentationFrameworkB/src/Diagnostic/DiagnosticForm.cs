@@ -10,7 +10,6 @@ using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.CustomEvent;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 
@@ -91,7 +90,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
         {
             // An absolute Windows CE path under the application root folder, e.g.
             // "\\<root>\\Diag_Info.txt".
-            string txtFilePath = "\\" + Core.Settings.AppSetting.AppRootFolder + "\\Diag_Info.txt";
+            string txtFilePath = "/" + Core.Settings.AppSetting.AppRootFolder + "/Diag_Info.txt";
             if (!File.Exists(txtFilePath))
             {               
                 // When the file is missing, the field list is returned as is; it is empty on first

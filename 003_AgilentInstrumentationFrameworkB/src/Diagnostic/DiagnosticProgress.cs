@@ -14,7 +14,6 @@ using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Core.CustomEvent;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 using Agilent.Instrumentation.Framework.Bluejay.Diagnostic;

@@ -8,32 +8,18 @@ using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Common.Compact.MVC;
-using Agilent.Instrumentation.Framework.Bluejay.Forms.OQ;
-using Agilent.Instrumentation.Framework.Core.Installation;
 using Agilent.Instrumentation.Framework.Core.Menu;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using SecureBlackbox;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Bluejay.Managers;
-using Agilent.Instrumentation.Framework.Bluejay.Audit;
-using Agilent.Instrumentation.Framework.Bluejay.Forms.EventLogFormsLib;
-using Agilent.Instrumentation.Framework.Core.Script.Batch;
-using Agilent.Instrumentation.Framework.Comm.BlueJay.DeviceCommunication.Model;
-using Agilent.Instrumentation.Framework.Bluejay.Forms.Resource;
 using Agilent.Instrumentation.Framework.EventBroker;
-using Agilent.Instrumentation.Framework.Bluejay.DataStorage;
-using InstrumentScriptFramework.ScriptFramework;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.Bar.StatusBar;
 using Agilent.Instrumentation.Framework.UI.UIAnimation;
 using Agilent.Instrumentation.Framework.UI.UIButton;
-using Agilent.Instrumentation.Framework.UI.UIGroup;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
-using Agilent.Instrumentation.Framework.UI.UIPanel;
 namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
 {
     /// <summary>
@@ -117,7 +103,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
         private string tcd_txt             = string.Empty;
         private string m_stEndTime         = string.Empty;
         private string m_currentTestName   = string.Empty;
-        private string m_imageDirPath      = string.Concat(PathCollection.CurrentAppPath, @"\Files\Images\");
+        private string m_imageDirPath      = string.Concat(PathCollection.CurrentAppPath, @"/Files/Images/");
         private int m_totalModule          = 0;
         private int m_testCaseCount        = 0;
         private int m_totalSkipCount       = 0;

@@ -14,7 +14,6 @@ using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
-using Agilent.Instrumentation.Framework.Bluejay.Settings;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.FileIO;
 using Agilent.Instrumentation.Framework.Core.Forms;
@@ -51,7 +50,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
         public event System.EventHandler SelfTestLogEnableChanged;
 
         private string SELFTEST_XML_PATH =
-        string.Format("{0}{1}", BluejaySettings.PathCollection.CurrentAppPath, "\\Settings\\SelfTestList.xml");
+        string.Format("{0}{1}", BluejaySettings.PathCollection.CurrentAppPath, "/Settings/SelfTestList.xml");
 
         private RunDiagnosticTab[] RDTab = new RunDiagnosticTab[RDTABCOUNT];
 

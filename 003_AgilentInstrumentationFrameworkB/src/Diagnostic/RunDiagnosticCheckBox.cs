@@ -59,10 +59,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
         private Control _parent;
 
         /// <summary>
-        /// CodeBase is a URI-style location, so the directory name taken from it may keep a scheme
-        /// prefix; AppFolder is appended as-is.
+        /// The assembly's folder; AppFolder is appended as-is.
         /// </summary>
-        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
 
         /// <summary>
         /// Tap-versus-drag state shared by the row and its tick picture; a press followed by at
@@ -572,16 +571,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                 if (Screen.PrimaryScreen.Bounds.Width == 1280)
                 {
                     if(EnabledChkBox)
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList_1280x800[0][1];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList_1280x800[0][1];
                     else
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList_1280x800[1][1];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList_1280x800[1][1];
                 }
                 else
                 {
                     if (EnabledChkBox)
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList[0][1];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList[0][1];
                     else
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList[1][1];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList[1][1];
                 }
             }
             else
@@ -589,16 +588,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                 if (Screen.PrimaryScreen.Bounds.Width == 1280)
                 {
                     if (EnabledChkBox)
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList_1280x800[0][0];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList_1280x800[0][0];
                     else
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList_1280x800[1][0];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList_1280x800[1][0];
                 }
                 else
                 {
                     if (EnabledChkBox)
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList[0][0];
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList[0][0];
                     else
-                        checkBox.Check_Pic.ImagePath = path + "Images\\" + mMark_ImageList[1][0]; 
+                        checkBox.Check_Pic.ImagePath = path + "Images/" + mMark_ImageList[1][0]; 
                 }
             }
             

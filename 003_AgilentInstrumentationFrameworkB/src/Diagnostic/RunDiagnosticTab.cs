@@ -4,13 +4,7 @@ using Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar;
 using Agilent.Instrumentation.Framework.UI.UICheckBox;
 using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIUlteValueDUT;
 
-using Agilent.Instrumentation.Framework.Bluejay.PersistProperty;
-using Agilent.Instrumentation.Framework.Bluejay.Constant;
-using Agilent.Instrumentation.Framework.Bluejay.StaticResources;
-using Agilent.Instrumentation.Framework.Bluejay.Events;
-using Agilent.Instrumentation.Framework.Bluejay.StaticResources.Language;
 using System.Drawing;
 using System.Windows.Forms;
 

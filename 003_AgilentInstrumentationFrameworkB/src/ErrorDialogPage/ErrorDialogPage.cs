@@ -1,15 +1,11 @@
 using System;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Event;
 using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.UIControl;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UIScrollTable;
-using Agilent.Instrumentation.Framework.Bluejay.ApplicationSystemManager;
 using Agilent.Instrumentation.Framework.EventBroker;
-using Agilent.Instrumentation.Framework.Bluejay.Constant;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
@@ -102,7 +98,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ErrorDialogPage
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
             }
         }
 
@@ -126,7 +122,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ErrorDialogPage
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error USBFileFolderBrowserDialog.Cancel : " + ex.Message);
             }
         }
 

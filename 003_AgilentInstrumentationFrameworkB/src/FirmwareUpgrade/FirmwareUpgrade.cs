@@ -16,11 +16,8 @@ using Agilent.Instrumentation.Framework.Comm.Connection;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.NativeMethod;
 using Agilent.Instrumentation.Framework.Core.Container;
-using Agilent.Instrumentation.Framework.Core.Container.FunctionInfo;
-using Agilent.Instrumentation.Framework.Core.Panel;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.Collections;
 using Agilent.Instrumentation.Framework.Core.FileIO;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Forms;
@@ -60,7 +57,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         private const int XML_DEBUG_MODE = 2;
         private const uint CRC32_POLYNOMIAL = 0x04C11DB7;
         // Path variables
-        private const string APP_SETTING_FILE_PATH = @"\Settings\AppSetting.xml";
+        private const string APP_SETTING_FILE_PATH = @"/Settings/AppSetting.xml";
         // XML Path variable
         private const string FIRMWARE_UPGRADE_NODE = ".//FirmwareUpgrade";
         private const string INSTRUMENT_NAME_NODE = ".//InstrumentName"; // ".//InstrumentName/Instrument(NAME)"
@@ -135,7 +132,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         private byte downloadEndHi = 0;
         private byte downloadEndLo = 0;
 
-        private string REMOTE_CAN_DESTINATION_FOLDER = Path.Combine(@"\" + AppSetting.AppRootFolder, "RemoteCAN");
+        private string REMOTE_CAN_DESTINATION_FOLDER = Path.Combine(@"/" + AppSetting.AppRootFolder, "RemoteCAN");
         private string XML_MANIFEST_FILE = BluejaySettings.PathCollection.AppManifestFileFullPath;
 
         /// <summary>
@@ -703,7 +700,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
             try
             {
                 string indexFile = string.Format(@"{0}{1}", Path.Combine(
-                    BluejaySettings.PathCollection.TempPath, TEMP_FOLDER_NAME + @"\"), Path.Combine(
+                    BluejaySettings.PathCollection.TempPath, TEMP_FOLDER_NAME + @"/"), Path.Combine(
                     m_firmwareFolderName, "index.xml"));
 
                 XmlDocument currentFWIndex = new XmlDocument();
@@ -1306,9 +1303,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         /// </summary>
         private void UpgradeNKFile()
         {
-            string appPath = Path.Combine(@"\" + AppSetting.AppRootFolder, NK_FILE_NAME);
-            string oldNKNB0 = Path.Combine(@"\" + AppSetting.AppRootFolder, "oldNK.NB0");
-            string newNKNB0 = Path.Combine(@"\" + AppSetting.AppRootFolder, "newNK.NB0");
+            string appPath = Path.Combine(@"/" + AppSetting.AppRootFolder, NK_FILE_NAME);
+            string oldNKNB0 = Path.Combine(@"/" + AppSetting.AppRootFolder, "oldNK.NB0");
+            string newNKNB0 = Path.Combine(@"/" + AppSetting.AppRootFolder, "newNK.NB0");
 
             try
             {
@@ -1390,11 +1387,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         {
             try
             {
-                string destinationFolder = Path.Combine(@"\" + AppSetting.AppRootFolder,
-                                                    @"FirmwareUpgrade\" + APP_FODLER_NAME);
+                string destinationFolder = Path.Combine(@"/" + AppSetting.AppRootFolder,
+                                                    @"FirmwareUpgrade/" + APP_FODLER_NAME);
 
                 //Check whether the FirmwareUpgrade folder is created or not
-                if (Directory.Exists(Path.Combine(@"\" + AppSetting.AppRootFolder, "FirmwareUpgrade")))
+                if (Directory.Exists(Path.Combine(@"/" + AppSetting.AppRootFolder, "FirmwareUpgrade")))
                 {
                     if (Directory.Exists(destinationFolder))
                     {
@@ -1405,7 +1402,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                 }
                 else
                 {
-                    Directory.CreateDirectory(Path.Combine(@"\" + AppSetting.AppRootFolder, "FirmwareUpgrade"));
+                    Directory.CreateDirectory(Path.Combine(@"/" + AppSetting.AppRootFolder, "FirmwareUpgrade"));
                 }
                 Directory.Move(m_newAppGuiFileFolder, destinationFolder);
 

@@ -10,12 +10,10 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
-using Agilent.Instrumentation.Framework.Bluejay.MessageBuilder;
 using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.EventBroker;
 
-using SecureBlackbox;
 using Ionic.Zip;
 using System.Xml;
 using System.IO;
@@ -173,7 +171,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                         string[] split = filePaths.Select(path => Path.GetFileName(path)).ToArray();
                         if (split.Length > 0)
                         {
-                            m_selectedFile = @"\" + split[0];
+                            m_selectedFile = @"/" + split[0];
                         }
                         else
                         {
@@ -414,7 +412,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                 string releaseFolder = m_selectedFileName.Substring(0, m_selectedFileName.Length - 4);
 
                 string fwBinaryFile = string.Format("{0}{1}",
-                                                    Path.Combine(BluejaySettings.PathCollection.TempPath, @"TempUnzip\"),
+                                                    Path.Combine(BluejaySettings.PathCollection.TempPath, @"TempUnzip/"),
                                                     Path.Combine(releaseFolder, @"fw.bin"));
 
                 FirmwareUpgrade fwUpgrade = new FirmwareUpgrade();

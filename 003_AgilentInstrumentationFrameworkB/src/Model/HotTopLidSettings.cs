@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.Common;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.Model
 {

@@ -1,4 +1,3 @@
-using Agilent.Instrumentation.Framework.Core.Common;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.Model
 {

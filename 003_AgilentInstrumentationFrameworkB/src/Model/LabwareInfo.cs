@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Bluejay.BluejayDataModel;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.Model
 {

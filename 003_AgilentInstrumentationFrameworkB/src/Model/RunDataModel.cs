@@ -409,7 +409,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
             // The folder has the form RunDataFullPath, then user, then a four-digit year, then the
             // month. The month is not zero-padded, so March gives "3". RunDataFullPath is joined
             // with no separator, so it must end with one.
-            string folderPath = string.Format("{0}{1}\\{2}\\{3}",
+            string folderPath = string.Format("{0}{1}/{2}/{3}",
                 BluejaySettings.PathCollection.RunDataFullPath,
                 User,
                 today.ToString("yyyy"),
@@ -421,7 +421,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
 
             // The file is named after the experiment, so saving again under the same user, month
             // and name writes over the same file.
-            string filePath = string.Format("{0}\\{1}.xml", folderPath, ExperimentName);
+            string filePath = string.Format("{0}/{1}.xml", folderPath, ExperimentName);
             if (!File.Exists(filePath))
                 File.Create(filePath).Close();
 
@@ -531,9 +531,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
                 // The baseline stays 0 when the config file is missing or has no match. In that
                 // case any entered value other than 0 is logged as a change.
                 int oriPrePCRCyclerNumber = 0;
-                string configFilePath = string.Format("{0}\\{1}",
+                string configFilePath = string.Format("{0}/{1}",
                                                             CoreIntergration.Instance.SelectedProtocolFolderPath,
-                                                            CoreIntergration.Instance.GetSettingCategory(Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.SettingCategory.ThermalCyclerSetting).FileName
+                                                            CoreIntergration.Instance.GetSettingCategory(Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.SettingCategory.ThermalConfig).FileName
                                                             );
                 if (File.Exists(configFilePath))
                 {

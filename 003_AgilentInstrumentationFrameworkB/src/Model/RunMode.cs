@@ -1,5 +1,3 @@
-using Agilent.Instrumentation.Framework.Bluejay.CommandQueue.Model;
-using Agilent.Instrumentation.Framework.Core.Common;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.Model
 {

@@ -9,12 +9,12 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
 using Agilent.Instrumentation.Framework.UI.UIComboBox;
 using Agilent.Instrumentation.Framework.UI.UIRectangleRadioButton;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIComm;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
@@ -72,7 +72,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Programs
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error RunSampleInfo.OnLoad : " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error RunSampleInfo.OnLoad : " + ex.Message);
             }
         }
 
@@ -613,7 +613,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Programs
         private bool LoadThermalConfiguration()
         {
             ThermalConfiguration thermalConfiguration;
-            ProtocolSetting protocolSetting = CoreIntergration.Instance.GetSettingCategory(Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.SettingCategory.ThermalConfiguration);
+            ProtocolSetting protocolSetting = CoreIntergration.Instance.GetSettingCategory(Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.SettingCategory.ThermalConfig);
 
             if (protocolSetting == null)
             {
@@ -632,7 +632,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Programs
             {
                 // Builds the path from the selected protocol's folder and the setting's file name,
                 // joined with a backslash as on the device file system.
-                string thermalConfigurationFilePath = string.Format(@"{0}\{1}", CoreIntergration.Instance.SelectedProtocolFolderPath, protocolSetting.FileName);
+                string thermalConfigurationFilePath = string.Format(@"{0}/{1}", CoreIntergration.Instance.SelectedProtocolFolderPath, protocolSetting.FileName);
 
                 if (!System.IO.File.Exists(thermalConfigurationFilePath))
                 {

@@ -12,18 +12,14 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
-using Agilent.Instrumentation.Framework.Core.Platform;
-using Agilent.Instrumentation.Framework.Comm.Events;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.FileIO;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Core.UIControlInterface;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
-using Agilent.Instrumentation.Framework.Bluejay.BluejayEventArgsContainer;
 using Agilent.Instrumentation.Framework.Core;
 using System.Linq;
 using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
@@ -194,14 +190,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 //get labware tables path
                 try
                 {
-                    ProtocolSetting lw = m_currentProtocolFileInfo.ProtocolSettings.SettingCollection.SingleOrDefault(d => d.SettingCategory == SettingCategory.LabwareTables);
+                    ProtocolSetting lw = m_currentProtocolFileInfo.ProtocolSettings.SettingCollection.SingleOrDefault(d => d.SettingCategory == SettingCategory.LabwareTable);
                     if (lw != null && !fileList.Contains(lw.FileName))
                         fileList.Add(lw.FileName);
                 }
                 catch (Exception exp)
                 {
                     SetErrorLog("ProtocolUpdate:VerifySelectedProtocol",
-                        string.Format("Missing category:{0} - {1}", SettingCategory.LabwareTables.ToString(), exp.Message));
+                        string.Format("Missing category:{0} - {1}", SettingCategory.LabwareTable.ToString(), exp.Message));
                     m_message = "Missing the Labware Table Settings in the FileInfo.xml. Import a valid BJP file.";
                     return false;
                 }
@@ -402,7 +398,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                     if (isOverwrite)
                     {
                         StaticControl.Instance.ShowProgressDialog();
-                        string logDir = string.Format("{0}\\{1}\\{2}", BluejaySettings.PathCollection.ProtocolUnzipPath, m_protocolName, m_version);
+                        string logDir = string.Format("{0}/{1}/{2}", BluejaySettings.PathCollection.ProtocolUnzipPath, m_protocolName, m_version);
                         if (Directory.Exists(logDir))
                         {
                             string[] files = Directory.GetFiles(logDir);
@@ -450,7 +446,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
         //copy decrypted files to persistant folder
         private void CopyDecryptFile()
         {
-            string logDir = string.Format("{0}\\{1}\\{2}", BluejaySettings.PathCollection.ProtocolUnzipPath, m_protocolName, m_version);
+            string logDir = string.Format("{0}/{1}/{2}", BluejaySettings.PathCollection.ProtocolUnzipPath, m_protocolName, m_version);
             string sourcePath = string.Empty;
             string destPath = string.Empty;
             string[] originalFiles = Directory.GetFiles(m_tempUnzipFilePath);

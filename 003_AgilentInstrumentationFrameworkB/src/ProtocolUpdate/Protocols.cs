@@ -15,6 +15,7 @@ using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
 {

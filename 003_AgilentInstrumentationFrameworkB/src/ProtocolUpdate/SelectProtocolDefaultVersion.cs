@@ -12,21 +12,13 @@ using Agilent.Instrumentation.Framework.Core.Logger;
 
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.CoreLibrary.Transformation;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.CoreLibrary.Validations;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
-using Agilent.Instrumentation.Framework.Bluejay.Utilities;
 
-using Agilent.Instrumentation.Framework.UI.UIMap;
 using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
-using Agilent.Instrumentation.Framework.UI.UIScrollListBase;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.EventBroker;
 
 using Agilent.Instrumentation.Framework.EventBroker.MessageData;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.CoreLibrary.DataCommandCollections;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.Commands.RunnableCommands.CAGCommands.StandardCommands;
-using Agilent.Instrumentation.Framework.UI.DialogForms;
 using System.Collections.Generic;
 
 
@@ -135,7 +127,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 // The "ver " prefix is stripped again by TrimStart when the user confirms, to find
                 // the version by its text.
                 itemText = "ver " + protocolVersionListWithoutNull[i].Version;
-                itemImage = "\\Files\\Images\\BJPFile.png";
+                itemImage = "/Files/Images/BJPFile.png";
 
                 UIScrollListBoxItem scrollListBoxItem = null;
                 // Image paths are built by appending a backslash-rooted relative path to the
@@ -161,11 +153,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 // one protocol's versions.
                 if (m_protocolsListBox.Items.IndexOf(scrollListBoxItem) == m_protocolsListBox.SelectedIndex)
                 {
-                    scrollListBoxItem.ItemImage.Path = m_imagePath + "\\Files\\Images\\BJPFile_Selected.png";
+                    scrollListBoxItem.ItemImage.Path = m_imagePath + "/Files/Images/BJPFile_Selected.png";
                 }
                 else
                 {
-                    scrollListBoxItem.ItemImage.Path = m_imagePath + "\\Files\\Images\\BJPFile.png";
+                    scrollListBoxItem.ItemImage.Path = m_imagePath + "/Files/Images/BJPFile.png";
                 }
             }
         }

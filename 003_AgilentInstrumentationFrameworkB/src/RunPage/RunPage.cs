@@ -19,7 +19,6 @@ using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
 using Agilent.Exquisitor.Compact.Infrastructure.RetryManager;
 using Agilent.Exquisitor.Compact.ProtocolServices;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Bluejay.RunTimeError;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
@@ -72,11 +71,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		private const string TIME_REMAINING = "Time Remaining";
 		private const string ELAPSED_TIME = "Elapsed Time";
 
-		private const string RUN_ICON_IMAGEPATH = "\\Images\\run_39x38.png";
-		private const string WHITE_ICON_IMAGEPATH = "\\Images\\blue_39x38.png";
+		private const string RUN_ICON_IMAGEPATH = "/Images/run_39x38.png";
+		private const string WHITE_ICON_IMAGEPATH = "/Images/blue_39x38.png";
 		private const string CAN_CONNECTION = "CANBus";
-		private const string CALIBRATION_FILENAME = @"\Calibration.xml";
-		private const string FILE_INFO_FILENAME = @"\FileInfo.xml";
+		private const string CALIBRATION_FILENAME = @"/Calibration.xml";
+		private const string FILE_INFO_FILENAME = @"/FileInfo.xml";
 
 		private const string YES_BUTTON = "YesButton";
 
@@ -94,7 +93,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 
 		private const string SUCCEED = "successfully";
 		private const string FAILED = "failed";
-		private const string SELECT_IMAGEPATH = "\\Images\\select_39x38.png";
+		private const string SELECT_IMAGEPATH = "/Images/select_39x38.png";
 		private const string ABORTING_PROTOCOL = "Aborting run...";
 		private const string RUNNING_ERROR_HANDLER = "Collecting run errors...";
 
@@ -138,7 +137,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		private ProtocolHandler m_protocolHandler = null;
 		private BlueJayModulesController m_modulesController;
 
-		private string m_xmlFilePath = AppSetting.AppRootFolder + "\\XmlFiles";
+		private string m_xmlFilePath = AppSetting.AppRootFolder + "/XmlFiles";
 		private string m_protocolFilePath = string.Empty;	
 		private string m_calibrationFilePath =  BluejaySettings.PathCollection.FilesPath + CALIBRATION_FILENAME;
         private string m_liquidClassFilePath = string.Empty;
@@ -493,7 +492,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				ProtocolHandler.AddModulesController(ModulesController);
 				SubscribeProtocolHandlerEvents();
 
-				ProtocolHandler.ProtocolMode = ProtocolMode.Normal;
+				ProtocolHandler.ProtocolMode = ProtocolMode.Protocol;
 				return true;
 			}
 			catch (Exception ex)
@@ -876,10 +875,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 						break;
 					case IMAGE:
 						string imagePath = ((UIButton)base.colControls[componentName]).ImagePath;
-						int num = imagePath.LastIndexOf("\\");
-						// Only the file name after the last backslash is replaced. The folder part
+						int num = imagePath.LastIndexOf("/");
+						// Only the file name after the last slash is replaced. The folder part
 						// of the existing image path is kept.
-						imagePath = imagePath.Remove(imagePath.LastIndexOf("\\") + 1, imagePath.Length - imagePath.LastIndexOf("\\") - 1);
+						imagePath = imagePath.Remove(imagePath.LastIndexOf("/") + 1, imagePath.Length - imagePath.LastIndexOf("/") - 1);
 						((UIButton)base.colControls[componentName]).ImagePath = imagePath + value;
 						((UIButton)base.colControls[componentName]).Refresh();
 						break;
@@ -1523,13 +1522,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					// Handle Alert/Fatal Error message: for normal protocol run
 					foreach (ErrorHandlingData error in args.ErrorData)
 					{
-                        if (error.ActionType == ErrorAction.AbortProtocol)
+                        if (error.ActionType == ErrorAction.StopProtocol)
 						{
 							//Fatal
 							ErrorLogger.Instance.AddError(error.UniqueErrorCode, args.ModuleName, string.Format("{0}:{1}:{2}", args.ProcessName, args.OperationName, error.EndUserErrorText), LogType.Fatal);
 							CoreIntergration.Instance.AddErrorToAuditTrailLog(args.ProcessName, args.OperationName, error.UniqueErrorCode, error.Name, args.ModuleName, error.EndUserErrorText, ABORT_PROTOCOL);
 						}
-						else if (error.ErrorCode == 0 && error.ActionType == ErrorAction.None)
+						else if (error.ErrorCode == 0 && error.ActionType == ErrorAction.NotApplicable)
 						{
 							//Unexpectred Error
 							ErrorLogger.Instance.AddError(error.UniqueErrorCode, args.ModuleName, string.Format("{0}:{1}:{2}", args.ProcessName, args.OperationName, args.Exception.Message), LogType.Fatal);
@@ -1559,13 +1558,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				}
 
 				//Don't open dialog if protocol run is aborted by user
-				if (ProtocolHandler.IsRunning != RunningState.Yes)
+				if (ProtocolHandler.IsRunning != RunningState.Running)
 					return;
 
 				//Bug 27203 - Operator must lock the door before starting the run, 
 				//All other run time errors during the protocol run will not close radio carousel door, 
 				//so it is not needed to handle Door closing dialog
-				if (m_errorInfoList.Count > 0 && ProtocolHandler.RunningProtocolArea != Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterrupt)
+				if (m_errorInfoList.Count > 0 && ProtocolHandler.RunningProtocolArea != Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)
 					return;
 
 				// For run-time error, module controller will pause the protocol
@@ -1598,14 +1597,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					//Open progress bar dialog...
 					StaticControl.Instance.ShowProgressDialog(ABORTING_PROTOCOL);
 
-					ProtocolHandler.AbortProtocol(Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByOperator);
+					ProtocolHandler.AbortProtocol(Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByUser);
 					CoreIntergration.Instance.RunDataModel.WriteLogToAuditTrail("Run is aborted by user after waste container lid is opened");
 					EventLogger.Instance.AddEvent(CoreIntergration.Instance.User, "1200", "User abort run", "Waste bin is opened");
 				}
 				
 				// Closing the dialog can hand control to the error-interrupt protocol. The
 				// progress dialog tells the user that run errors are being collected.
-				if (ProtocolHandler.IsRunning == RunningState.Yes && ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterrupt)
+				if (ProtocolHandler.IsRunning == RunningState.Running && ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)
 				{
 					// Open progress bar dialog...
 					StaticControl.Instance.ShowProgressDialog(RUNNING_ERROR_HANDLER);
@@ -2179,7 +2178,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		{
 			try
 			{
-				if (ProtocolHandler.IsRunning != RunningState.No)
+				if (ProtocolHandler.IsRunning != RunningState.Idle)
 				{
 					if (ShowMessageBox("Are you sure you want to abort the protocol run?", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.YesNo) == DialogResult.Yes)
 					{
@@ -2189,7 +2188,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 							//Open progress bar dialog...
 							StaticControl.Instance.ShowProgressDialog();
 
-							ProtocolHandler.AbortProtocol(Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByOperator);
+							ProtocolHandler.AbortProtocol(Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByUser);
 						}
 						catch (Exception ex1)
 						{
@@ -2358,7 +2357,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				if (e != null)
 				{
 					//No need to update UI/Action for warning recover
-					if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterrupt)
+					if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)
 					{
 						m_timeRemainingPanel.Invoke(new Action(() =>
 						{
@@ -2371,7 +2370,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					}
 					else
 					{
-						if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.CompletionProtocol)
+						if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.Completion)
 							return;
 
 
@@ -2393,7 +2392,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 
 					if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Parallel)
 						logMessage = string.Format("Parallel {0} has started.", process.Name);
-					else if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Normal)
+					else if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Sequential)
 						logMessage = string.Format("Sub {0} has started.", process.Name);
 					else
 						logMessage = string.Format("{0} has started.", process.Name);
@@ -2421,7 +2420,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 
 				if (e != null)
 				{
-					if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterrupt)
+					if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)
 					{
 						if (StaticControl.Instance.isProgressDialogON)
 						{
@@ -2431,7 +2430,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					}
 					else
 					{
-						if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.CompletionProtocol)
+						if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.Completion)
 							return;
 
 						m_timeRemainingPanel.Invoke(new Action(() =>
@@ -2441,7 +2440,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 
 						if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Parallel)
 							logMessage = string.Format("Parallel {0} has completed.", process.Name);
-						else if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Normal)
+						else if (e.IsSubProcess && e.ProcessBehavior == Agilent.Exquisitor.Compact.Infrastructure.ProcessBehaviour.Sequential)
 							logMessage = string.Format("Sub {0} has completed.", process.Name);
 						else
 							logMessage = string.Format("{0} has completed.", process.Name);
@@ -2488,12 +2487,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					// and queued. If the error handler itself aborted, the run is aborted and
 					// completion starts. During a normal or paused run, the error is either shown
 					// to the user or treated as an abort, depending on its action type.
-					if (ProtocolHandler.IsRunning == RunningState.No)
+					if (ProtocolHandler.IsRunning == RunningState.Idle)
 					{
 						//Not running, capture all ErrorDelegatedEventArgs
 						SetErrorInfo(e);
 					}
-					else if (ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterrupt)
+					else if (ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)
 					{
 						SetErrorInfo(e);
 
@@ -2522,12 +2521,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 						m_isComplete = false;
 						StartCompleteThread(false, false);
 					}
-					else if (ProtocolHandler.IsRunning == RunningState.Yes || ProtocolHandler.IsRunning == RunningState.Paused)
+					else if (ProtocolHandler.IsRunning == RunningState.Running || ProtocolHandler.IsRunning == RunningState.Pause)
 					{
 						// Only non-idle errors that do not request an abort open the run-time
 						// error panel. Any error carrying an AbortProtocol action takes the abort
 						// path instead.
-						if (!e.IsIdleErrors && (e.ErrorData == null || !e.ErrorData.Any(error => error.ActionType == ErrorAction.AbortProtocol)))
+						if (!e.IsIdleErrors && (e.ErrorData == null || !e.ErrorData.Any(error => error.ActionType == ErrorAction.StopProtocol)))
 						{
 							AutoResetEvent waitForUserResponse = null;
 
@@ -2582,7 +2581,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			try
 			{
 				// e is read before its null check, so a null argument throws and is caught below.
-				if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.CompletionProtocol)
+				if (e.Area == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.Completion)
 					return;
 
 				if (e != null && e.OperationID > 0)
@@ -2624,7 +2623,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			{
 				// Operations from the completion protocol are ignored. Only a PCR operation stops
 				// the run-time info thread here.
-				if (ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.CompletionProtocol)
+				if (ProtocolHandler.RunningProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.Completion)
 					return;
 
                 #region Operation completed - Check if the OffHeat operation complete
@@ -2676,7 +2675,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 
 				// Completion-protocol results are handled on their own and return early. Only the
 				// main protocol reaches the elapsed-time and soft-close logic below.
-				if (e.ProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.CompletionProtocol)
+				if (e.ProtocolArea == Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.Completion)
 				{
 					if (e.Result == Agilent.Exquisitor.Compact.ProtocolServices.Result.Passed)
 					{
@@ -2752,11 +2751,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					}
 
 					DebugLogger.Instance.AddDebug("ProtocolHandler_RunCompleted: Abort state");
-					if (e.Result == Agilent.Exquisitor.Compact.ProtocolServices.Result.CoreModuleFatal)
+					if (e.Result == Agilent.Exquisitor.Compact.ProtocolServices.Result.FatalError)
 					{
 						CoreIntergration.Instance.RunDataModel.WriteLogToAuditTrail("Core module encountered error, will not execute protocol error handler.");
 					}
-                    else if (ProtocolHandler.HasErrorHandler && e.Result != Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByOperator)
+                    else if (ProtocolHandler.HasErrorHandler && e.Result != Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByUser)
                     {
 						//Show if protocol error handler is executed successfully or not
 						if (ProtocolHandler.SuccessExecuteErrorHandler)
@@ -2801,7 +2800,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					// The diagnostic prompt is allowed here, but delCompleteRunAction shows it
 					// only when the run was not aborted by the user and no protocol error handler
 					// exists.
-					StartCompleteThread(e.Result == Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByOperator, true);
+					StartCompleteThread(e.Result == Agilent.Exquisitor.Compact.ProtocolServices.Result.AbortedByUser, true);
 				}
 				else
 				{

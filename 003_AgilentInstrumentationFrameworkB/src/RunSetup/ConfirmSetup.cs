@@ -4,7 +4,6 @@ using System.Linq;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Bluejay.RunSetup.Data;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
@@ -15,7 +14,6 @@ using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.Productivity.Extensions;
 #endregion
 
 

@@ -6,16 +6,13 @@ using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.DataBinding;
 using Agilent.Instrumentation.Framework.Core.Settings;
 
 using Agilent.Instrumentation.Framework.UI;
-using Agilent.Instrumentation.Framework.UI.UIPanel;
 using Agilent.Instrumentation.Framework.UI.UIPictureBox;
 using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIListBox;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 
 using Agilent.Instrumentation.Framework.EventBroker;
@@ -25,7 +22,7 @@ using Agilent.Instrumentation.Framework.EventBroker.Matchers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.CoreIntergration;
+using static Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.CoreIntergration;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 {
@@ -449,7 +446,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             PostCaptureSelectionGuide guide = CoreIntergration.Instance.LoadPostCaptureSelectionGuide(false);
             if (guide != null)
             {
-                this.LoadDialog(Page.POSTPCRCYCLESINFO_DIALOG, (object)guide);
+                this.LoadDialog("PostCapturePCRCyclesInfoDialog", (object)guide);
             }
             else
             {

@@ -8,7 +8,6 @@ using System.Linq;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.Msg.MultiLanguage;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
@@ -45,12 +44,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         /// <summary>
         /// The deck setup configuration path.
         /// </summary>
-        private string m_DeckSetupStepsXmlPath = BluejaySettings.PathCollection.CurrentAppPath + "\\Settings\\DeckSetupStepsList.xml";
+        private string m_DeckSetupStepsXmlPath = BluejaySettings.PathCollection.CurrentAppPath + "/Settings/DeckSetupStepsList.xml";
 
         /// <summary>
         /// The deck layout image path.
         /// </summary>
-        private string m_imageDirPath = BluejaySettings.PathCollection.CurrentAppPath + "\\Files";
+        private string m_imageDirPath = BluejaySettings.PathCollection.CurrentAppPath + "/Files";
 
         /// <summary>
         /// The right step image UI.
@@ -116,7 +115,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
         #endregion
 
-        private const string WHITE_IMAGE = @"Images\white_292x235.png";
+        private const string WHITE_IMAGE = @"Images/white_292x235.png";
         private const string ERROR_IN_PROTOCOL = "Error in protocol file! Please run protocol update!";
 
         /// <summary>
@@ -333,7 +332,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 try
                 {
-                    deckSetupSteps = XMLSerialization.Deserialize<DeckSetupSteps>(string.Format("{0}\\{1}", CoreIntergration.Instance.SelectedProtocolFolderPath,
+                    deckSetupSteps = XMLSerialization.Deserialize<DeckSetupSteps>(string.Format("{0}/{1}", CoreIntergration.Instance.SelectedProtocolFolderPath,
                         CoreIntergration.Instance.CurrentProtocolFileInfo.RunSetup.RunSetupDeckSetup.FileName));
 
                     // found custom deck setup steps in selected protocol
@@ -693,8 +692,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             else
             {
                 // A step with no images shows the blank white picture in both panels.
-                m_stepImages.ImagePath = string.Format(@"{0}\{1}", m_imageDirPath, WHITE_IMAGE);
-                m_leftPanelImage.ImagePath = string.Format(@"{0}\{1}", m_imageDirPath, WHITE_IMAGE);
+                m_stepImages.ImagePath = string.Format(@"{0}/{1}", m_imageDirPath, WHITE_IMAGE);
+                m_leftPanelImage.ImagePath = string.Format(@"{0}/{1}", m_imageDirPath, WHITE_IMAGE);
             }
 
             // Set the step index image
@@ -881,14 +880,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             // A missing or empty image entry falls back to the blank white picture from the
             // application folder, even for custom protocols.
             if (leftImage == null || string.IsNullOrEmpty(leftImage.ImagePath))
-                m_leftPanelImage.ImagePath = string.Format(@"{0}\{1}", m_imageDirPath, WHITE_IMAGE);
+                m_leftPanelImage.ImagePath = string.Format(@"{0}/{1}", m_imageDirPath, WHITE_IMAGE);
             else
-                m_leftPanelImage.ImagePath = string.Format(@"{0}\{1}", imagePath, leftImage.ImagePath);
+                m_leftPanelImage.ImagePath = string.Format(@"{0}/{1}", imagePath, leftImage.ImagePath);
 
             if (rightImage == null || string.IsNullOrEmpty(rightImage.ImagePath))
-                m_stepImages.ImagePath = string.Format(@"{0}\{1}", m_imageDirPath, WHITE_IMAGE);
+                m_stepImages.ImagePath = string.Format(@"{0}/{1}", m_imageDirPath, WHITE_IMAGE);
             else
-                m_stepImages.ImagePath = string.Format(@"{0}\{1}", imagePath, rightImage.ImagePath);
+                m_stepImages.ImagePath = string.Format(@"{0}/{1}", imagePath, rightImage.ImagePath);
         }
 
         #endregion

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Common;
 using Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.Control;
 using Agilent.Instrumentation.Framework.Core.Exceptions;

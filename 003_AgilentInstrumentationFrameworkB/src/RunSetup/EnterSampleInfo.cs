@@ -14,7 +14,6 @@ using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
-using Agilent.Instrumentation.Framework.UI.UIScrollListBase;
 
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
@@ -68,10 +67,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
             // Only 8 selects the eight-sample image; any other size shows the four-sample image.
             if(m_sampleSize == 8)
-                m_sampleIdImage.ImagePath = string.Format("{0}{1}\\{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath,
+                m_sampleIdImage.ImagePath = string.Format("{0}{1}/{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath,
                     "SampleID_8_BlueBackground.png");
             else
-                m_sampleIdImage.ImagePath = string.Format("{0}{1}\\{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath,
+                m_sampleIdImage.ImagePath = string.Format("{0}{1}/{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath,
                     "SampleID_4_BlueBackground.png");
 
             //This is required for inter-App publication
@@ -152,7 +151,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error loading Sample Info dialog: " + ex.Message);
+                System.Windows.Forms.MessageBox.Show("Error loading Sample Info dialog: " + ex.Message);
             }
         }
         #endregion

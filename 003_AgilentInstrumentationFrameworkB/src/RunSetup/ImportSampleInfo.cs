@@ -6,7 +6,6 @@ using System.IO;
 
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
-using Agilent.Instrumentation.Framework.UI.UIFilesDropdownList;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 {
@@ -73,7 +72,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             m_USBChecked = true;
             ChangeDisplayMode();
 
-            m_tempFilePath = "\\" + AppSetting.AppRootFolder + "\\temp\\";
+            m_tempFilePath = "\\" + AppSetting.AppRootFolder + "/temp\\";
 
             m_sampleIDList.Clear();
 

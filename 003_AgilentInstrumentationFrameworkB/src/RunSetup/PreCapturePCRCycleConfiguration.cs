@@ -1,19 +1,12 @@
 using Agilent.Exquisitor.Compact.BlueJay;
-using Agilent.Exquisitor.Compact.RunData;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Bluejay.Bar.UIPanels;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.DeckReconfiguration;
-using Agilent.Instrumentation.Framework.Bluejay.Modules.Deck;
-using Agilent.Instrumentation.Framework.Bluejay.PrimaryPath;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Core.Utils;
 using Agilent.Instrumentation.Framework.Core.UI;
-using Agilent.Instrumentation.Framework.Core.Utilities;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
@@ -26,9 +19,7 @@ using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
-using Agilent.Instrumentation.Framework.UI.Utils.UIControlUtil;
 using Agilent.Instrumentation.Framework.EventBroker.Matchers;
-using Agilent.Instrumentation.Framework.Bluejay.RemoteInterface;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 {

@@ -487,17 +487,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
         /// <summary>
         /// Keeps only the folder part of the current image path and swaps in a file named after
-        /// header and state. For example, "Img\\Steps\\Old.png" with header "DeckSetup" in
-        /// CurrentStep becomes "Img\\Steps\\DeckSetup_CurrentStep.png". With no backslash in the
+        /// header and state. For example, "Img/Steps/Old.png" with header "DeckSetup" in
+        /// CurrentStep becomes "Img/Steps/DeckSetup_CurrentStep.png". With no slash in the
         /// path, LastIndexOf gives -1, so the whole string is removed and the new name has no
         /// folder.
         /// </summary>
         private void UpdateImageStep(UILayer point, UILayer title, RunSetupStepState state, string header)
         {
             string currentImagePath = point.ImagePath;
-            int lastSeparatorCharIndex = currentImagePath.LastIndexOf("\\");
-            currentImagePath = currentImagePath.Remove(currentImagePath.LastIndexOf("\\") + 1,
-                                                       currentImagePath.Length - currentImagePath.LastIndexOf("\\") - 1);
+            int lastSeparatorCharIndex = currentImagePath.LastIndexOf("/");
+            currentImagePath = currentImagePath.Remove(currentImagePath.LastIndexOf("/") + 1,
+                                                       currentImagePath.Length - currentImagePath.LastIndexOf("/") - 1);
 
             switch (state)
             {

@@ -9,8 +9,6 @@ using System.Reflection;
 using Agilent.Common.Compact.IO;
 using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Comm.LocalLaunch.Client;
-using Agilent.Instrumentation.Framework.Core.Dialog;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Logger;
@@ -22,8 +20,8 @@ using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Bluejay.IgnoreBarcodeDialog;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
+using Labware = Agilent.Instrumentation.Framework.Bluejay.Model.Labware;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
@@ -56,10 +54,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         /// Image paths are relative and are appended to m_path, the application folder under the
         /// executing assembly's directory.
         /// </summary>
-        private const string BLANK_IMAGE_PATH = "\\Images\\blue_32x32.png";
-        private const string IN_PROGRESS_IMAGE_PATH = "\\Images\\InProgress_blue.png";
-        private const string PASS_IMAGE_PATH = "\\Images\\Pass_blue.png";
-        private const string FAIL_IMAGE_PATH = "\\Images\\Fail_blue.png";
+        private const string BLANK_IMAGE_PATH = "/Images/blue_32x32.png";
+        private const string IN_PROGRESS_IMAGE_PATH = "/Images/InProgress_blue.png";
+        private const string PASS_IMAGE_PATH = "/Images/Pass_blue.png";
+        private const string FAIL_IMAGE_PATH = "/Images/Fail_blue.png";
         private const string ERROR_IN_PROTOCOL = "Error in protocol file! Please run protocol update!";
         private const string WASTE_BIN_OPEN = "Waste container is open. Close the waste container and try again.";
         private const string QC_STRIP = "QC Strip";
@@ -90,7 +88,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         /// decides whether View Error and Rescan are offered.
         /// </summary>
         private bool m_getError = false;
-        private string m_path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+        private string m_path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
         private string m_labwareTablePath;
         private LabwareTables m_labwareTable;
         /// <summary>
@@ -101,7 +99,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
         private LabwareList m_labwareList;
         private List<LabwareInfo> m_labwares = new List<LabwareInfo>();
-        private string m_labwareListPath = BluejaySettings.PathCollection.CurrentAppPath + "\\Settings\\LabwareList.xml";
+        private string m_labwareListPath = BluejaySettings.PathCollection.CurrentAppPath + "/Settings/LabwareList.xml";
         /// <summary>
         /// Once set, the scanning loop stops before the next row, barcode reads are skipped, and
         /// CheckException and the event handlers do nothing. It is cleared only in
@@ -362,9 +360,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             // Exceptions that carry no module name, including a null inner exception, are ignored.
             if (string.IsNullOrEmpty(moduleName)) return;
 
-            //Only take effect on Gantry Y, XYZ and Gripper.
+            //Only take effect on Gantry Y and Z.
             byte id = ModuleName.ModuleDictionary.FirstOrDefault(d => d.Value == moduleName).Key;
-            if (id != ModuleID.GantryYModule && id != ModuleID.XYZModule && id != ModuleID.GripperModule)
+            if (id != (byte)CoreIntergration.BlueJayModuleID.GantryY && id != (byte)CoreIntergration.BlueJayModuleID.GantryZ)
                 return;
 
             if (m_aborted) return;
@@ -464,11 +462,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             // the module filter below.
             string name = ModuleName.ModuleDictionary[e.Data.SourceAddress];
 
-            if (e.Data.SourceAddress != ModuleID.GantryYModule 
-                && e.Data.SourceAddress != ModuleID.XYZModule 
-                && e.Data.SourceAddress != ModuleID.GripperModule
-                && e.Data.SourceAddress != ModuleID.RackModule  
-                && e.Data.SourceAddress != ModuleID.GantryXModule)
+            if (e.Data.SourceAddress != (byte)CoreIntergration.BlueJayModuleID.GantryY 
+                && e.Data.SourceAddress != (byte)CoreIntergration.BlueJayModuleID.GantryZ 
+                && e.Data.SourceAddress != (byte)CoreIntergration.BlueJayModuleID.GantryX)
             {
                 return;
             }
@@ -811,7 +807,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 m_labwareTable = new LabwareTables();
 
                 //Load the labware table include deck height and deals with tips.
-                ProtocolSetting labwareTableInfo = CoreIntergration.Instance.GetSettingCategory(SettingCategory.LabwareTableInfo);
+                ProtocolSetting labwareTableInfo = CoreIntergration.Instance.GetSettingCategory(SettingCategory.LabwareTable);
 
                 if (labwareTableInfo == null)
                 {
@@ -819,7 +815,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                     return false;
                 }
 
-                m_labwareTablePath = string.Format("{0}\\{1}", CoreIntergration.Instance.SelectedProtocolFolderPath, labwareTableInfo.FileName);
+                m_labwareTablePath = string.Format("{0}/{1}", CoreIntergration.Instance.SelectedProtocolFolderPath, labwareTableInfo.FileName);
                 m_labwareTable = XMLSerialization.Deserialize<LabwareTables>(m_labwareTablePath); 
                 m_isLabwareTableSupportVersion = m_labwareTable.CheckCompatibility();
 
@@ -1121,7 +1117,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 if (info.ID == item.ID)
                 {
                     //Strip tube description depends on the column.
-                    if (info.ID == DeckID.TubeStripSlot && info.Column != item.Column)
+                    if (info.ID == (int)DeckStation.TubeStrip && info.Column != item.Column)
                     {
                         continue;
                     }
@@ -1517,8 +1513,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 // For tip box slots 5 to 8, any barcode read is treated as a failure with the tip
                 // box message, and an empty read is accepted. These positions never go through
                 // Verification.
-                if (labwareItemsInSameDisplayIndex[i].ID == DeckID.TipBox96Slot5 || labwareItemsInSameDisplayIndex[i].ID == DeckID.TipBox96Slot6
-                    || labwareItemsInSameDisplayIndex[i].ID == DeckID.TipBox96Slot7 || labwareItemsInSameDisplayIndex[i].ID == DeckID.TipBox96Slot8)
+                if (labwareItemsInSameDisplayIndex[i].ID == (int)DeckStation.TipBox1 || labwareItemsInSameDisplayIndex[i].ID == (int)DeckStation.TipBox2
+                    || labwareItemsInSameDisplayIndex[i].ID == (int)DeckStation.TipBox3 || labwareItemsInSameDisplayIndex[i].ID == (int)DeckStation.TipBox4)
                 {
                     if (!string.IsNullOrEmpty(result))
                     {
@@ -1576,7 +1572,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         private bool Verification(LabwareInfo info, string result)
         {
             List<LabwareMatrix> labwareMatrixList = null;
-            if (info.ID == DeckID.TubeStripSlot)
+            if (info.ID == (int)DeckStation.TubeStrip)
                 labwareMatrixList = m_labwareTable.GetLabwareMatrixByIndex(result, info.Column);
             else
                 labwareMatrixList = m_labwareTable.GetLabwareMatrixByIndex(result, 0);

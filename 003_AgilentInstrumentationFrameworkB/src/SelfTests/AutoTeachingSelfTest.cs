@@ -5,7 +5,6 @@ using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
 using Agilent.Instrumentation.Framework.Core.Utility;
-using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary.AutoAdjustment;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.EventBroker;

@@ -8,10 +8,6 @@ using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Data;
-using Agilent.Instrumentation.Framework.Core.FileStorage;
-using Agilent.Instrumentation.Framework.Core.StatusMessage;
-using Agilent.Instrumentation.Framework.Core.XMLData;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UILayer;

@@ -376,14 +376,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                                     errorToStore.Name = item.Name;
                                     errorToStore.ModuleName = errInfo.ErrorDelegatedEventArgs.ModuleName;
                                     errorToStore.EndUserErrorText = item.EndUserErrorText;
-                                    errorToStore.ActionType = retry ? Exquisitor.Compact.Infrastructure.ErrorAction.RETRY : Exquisitor.Compact.Infrastructure.ErrorAction.ABORT;
+                                    errorToStore.ActionType = retry ? Exquisitor.Compact.Infrastructure.ErrorAction.Retry : Exquisitor.Compact.Infrastructure.ErrorAction.StopProtocol;
                                     // The stored action level follows the choice: ABOVE for retry,
                                     // CURRENT for abort.
                                     errorToStore.ActionLevel = retry ? Exquisitor.Compact.Infrastructure.ErrorActionLevel.ABOVE : Exquisitor.Compact.Infrastructure.ErrorActionLevel.CURRENT;
                                     errorToStore.ActionValue = string.Empty;
                                     errorToStore.PossibleCause = string.Empty;
                                     errorToStore.IsUndefinedError = false;
-                                    errorToStore.ErrorType = Exquisitor.Compact.Infrastructure.ErrorType.Instrument;
+                                    errorToStore.ErrorType = Exquisitor.Compact.Infrastructure.ErrorType.ADD_BY_USER;
 
                                     //add
                                     CoreIntergration.Instance.ErrorLibrary.AddErrorHandlingData(errorToStore);
@@ -413,12 +413,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                                     errorToStore.Name = UNKNOWN_ERROR;
                                     errorToStore.ModuleName = errInfo.ErrorDelegatedEventArgs.ModuleName;
                                     errorToStore.EndUserErrorText = errInfo.ErrorDelegatedEventArgs.Exception.Message;
-                                    errorToStore.ActionType = retry ? Exquisitor.Compact.Infrastructure.ErrorAction.RETRY : Exquisitor.Compact.Infrastructure.ErrorAction.ABORT;
+                                    errorToStore.ActionType = retry ? Exquisitor.Compact.Infrastructure.ErrorAction.Retry : Exquisitor.Compact.Infrastructure.ErrorAction.StopProtocol;
                                     errorToStore.ActionLevel = retry ? Exquisitor.Compact.Infrastructure.ErrorActionLevel.ABOVE : Exquisitor.Compact.Infrastructure.ErrorActionLevel.CURRENT;
                                     errorToStore.ActionValue = string.Empty;
                                     errorToStore.PossibleCause = string.Empty;
                                     errorToStore.IsUndefinedError = true;
-                                    errorToStore.ErrorType = Exquisitor.Compact.Infrastructure.ErrorType.Instrument;
+                                    errorToStore.ErrorType = Exquisitor.Compact.Infrastructure.ErrorType.ADD_BY_USER;
 
                                     //add
                                     CoreIntergration.Instance.ErrorLibrary.AddErrorHandlingData(errorToStore);
@@ -462,7 +462,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                     }
 
                     //8. Set the responses
-                    errInfo.ErrorDelegatedEventArgs.IsRetry = retry ? Exquisitor.Compact.Infrastructure.RetryManager.RetryAction.RETRY : Exquisitor.Compact.Infrastructure.RetryManager.RetryAction.ABORT;
+                    errInfo.ErrorDelegatedEventArgs.IsRetry = retry ? Exquisitor.Compact.Infrastructure.RetryManager.RetryAction.Retry : Exquisitor.Compact.Infrastructure.RetryManager.RetryAction.Abort;
 
                     //wake up waiting thread (let it go)
                     errInfo.AutoResetEvent.Set();

@@ -6,11 +6,10 @@ using Agilent.Instrumentation.Framework.UI.UILabel;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 
 
-using Agilent.Instrumentation.Framework.Bluejay.App;
-using Agilent.Instrumentation.Framework.Bluejay.MessageFactory;
 
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.Enums;
 

@@ -7,13 +7,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
 
     using Agilent.Instrumentation.Framework.Bluejay.Bar;
     using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-    using Agilent.Instrumentation.Framework.Bluejay.DataModel;
     using Agilent.Instrumentation.Framework.Core;
     using Agilent.Instrumentation.Framework.Core.Exceptions;
     using Agilent.Instrumentation.Framework.Core.Logger;
     using Agilent.Instrumentation.Framework.Core.UIControlBase;
     using Agilent.Instrumentation.Framework.UI.UIButton;
-    using Agilent.Instrumentation.Framework.UI.UIGroupBox;
     using Agilent.Instrumentation.Framework.UI.UIProgressBar;
 
     using App = Agilent.Instrumentation.Framework.Core.App;

@@ -5,7 +5,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
 
     using Agilent.Instrumentation.Framework.Bluejay.Bar;
     using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-    using Agilent.Instrumentation.Framework.Bluejay.DataModel;
     using Agilent.Instrumentation.Framework.Core;
     using Agilent.Instrumentation.Framework.Core.Exceptions;
     using Agilent.Instrumentation.Framework.Core.UIControlBase;

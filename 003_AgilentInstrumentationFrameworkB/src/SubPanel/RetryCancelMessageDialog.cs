@@ -9,15 +9,8 @@ using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.MessageData;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
-using Agilent.Instrumentation.Framework.Bluejay.UI.Screen.ProtocolLogicScreen;
 using Agilent.Instrumentation.Framework.Bluejay.SubPanel;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.CoreLibrary.Validations;
-using Agilent.Instrumentation.Framework.Bluejay.DataCommand.CoreLibrary.Transformation;
-using Agilent.Instrumentation.Framework.UI.UIMap;
-using Agilent.Instrumentation.Framework.UI.UIMapMethods;
 using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
-using Agilent.Instrumentation.Framework.UI.UIScrollListBase;
-using Agilent.Instrumentation.Framework.UI.DialogForms;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
 {

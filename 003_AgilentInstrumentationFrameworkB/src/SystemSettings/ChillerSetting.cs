@@ -8,12 +8,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
     using Agilent.Instrumentation.Framework.EventBroker.Handlers;
     using Agilent.Instrumentation.Framework.UI.UIButton;
     using Agilent.Instrumentation.Framework.UI.UILabel;
-    using Agilent.Instrumentation.Framework.UI.UIList;
-    using Agilent.Instrumentation.Framework.UI.UIGroupBox;
     using Agilent.Instrumentation.Framework.UI.UITextBox;
     using System.Windows.Forms;
-    using Agilent.Instrumentation.Framework.UI.UIControl;
-    using Agilent.Instrumentation.Framework.Bluejay.ValueMapping;
     using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
     using Agilent.Instrumentation.Framework.Bluejay.Model;
     #endregion

@@ -13,12 +13,10 @@ using System.Drawing;
 using System.Text;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 using Agilent.Instrumentation.Framework.Core.Forms;
-using Agilent.Instrumentation.Framework.UI.UIFileBrowser;
 using System.IO;
 using System.Threading;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.ProtocolServices;
-using Agilent.Instrumentation.Framework.Comm.InterComponentCommunication;
 using Agilent.Instrumentation.Framework.RemoteInterface;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
@@ -56,7 +54,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
         /// <summary>
         /// Path for the System_Info.txt file 
         /// </summary>
-        public string SystemInfoTextPath = @"\" + AppSetting.AppRootFolder + @"\System_Info.txt";
+        public string SystemInfoTextPath = @"/" + AppSetting.AppRootFolder + @"/System_Info.txt";
 
         /// <summary>
         /// MMC Memory 

@@ -15,7 +15,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
         /// <summary>
         /// Path for the System_Info.txt file 
         /// </summary>
-        public static string SystemInfoTextPath = @"\" + AppSetting.AppRootFolder + @"\System_Info.txt";
+        public static string SystemInfoTextPath = @"/" + AppSetting.AppRootFolder + @"/System_Info.txt";
         /// <summary>
         /// Shared with InstrumentSettings, which both checks names against this list and lists it
         /// in the error message.

@@ -9,7 +9,6 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
-using Agilent.Instrumentation.Framework.Bluejay.UIControls.UILampButton;
 using Agilent.Instrumentation.Framework.UI.UIRectangleRadioButton;
 using System;
 using System.Windows.Forms;

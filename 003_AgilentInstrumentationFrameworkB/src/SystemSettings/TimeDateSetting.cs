@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.EventBroker;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.EventBroker.Matchers;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Instrumentation.Framework.Core.App;

@@ -76,11 +76,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
         /// <summary>
         /// Unselected folder image path.
         /// </summary>
-        private string m_unselectedFolderImagePath = string.Format("{0}{1}{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, "\\folder1.png");
+        private string m_unselectedFolderImagePath = string.Format("{0}{1}{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, "/folder1.png");
         /// <summary>
         /// Selected folder image path.
         /// </summary>
-        private string m_selectedFolderImagePath = string.Format("{0}{1}{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, "\\folder_selected.png");
+        private string m_selectedFolderImagePath = string.Format("{0}{1}{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, "/folder_selected.png");
         /// <summary>
         /// Selected directory.
         /// </summary>
@@ -566,8 +566,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
                         // The experiment name is known to be non-empty here because
                         // CheckRunDataModel rejects empty names.
                         StaticControl.Instance.ManageExperimentTab(m_runDataModel.ExperimentName, true, TabState.Active, true);
-                        LoadForm(formName: "RunDataCategoriesPanel", commandName: "RunDataCategories", objParams: new object[] { m_runDataModel });
-                        ShowContainer(formName: "RunDataCategoriesPanel", isDocked: true);
+                        LoadForm("RunDataCategoriesPanel", "RunDataCategories", new object[] { m_runDataModel });
+                        ShowContainer("RunDataCategoriesPanel", true);
                     }
                     else
                     {
@@ -618,7 +618,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
             {
                 #region Implementation
 
-                this.LoadForm(formName: "Main", hideBackForm: false);
+                this.LoadForm("Main", false);
 
                 #endregion Implementation
             }

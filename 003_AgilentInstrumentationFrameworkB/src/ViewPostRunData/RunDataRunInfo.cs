@@ -1,15 +1,11 @@
 using System;
-using Agilent.Instrumentation.Framework.Bluejay.App;
-using Agilent.Instrumentation.Framework.UI.FormData;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
-using Agilent.Instrumentation.Framework.Core.Common;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Core.Logger;
-using Agilent.Instrumentation.Framework.Bluejay.CommandQueue.Model;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
 {

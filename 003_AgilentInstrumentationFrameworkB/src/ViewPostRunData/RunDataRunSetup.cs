@@ -1,18 +1,13 @@
 using System;
-using Agilent.Instrumentation.Framework.Bluejay.App;
 using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Common;
-using Agilent.Instrumentation.Framework.UI.FormData;
 using Agilent.Instrumentation.Framework.UI;
 using Agilent.Instrumentation.Framework.UI.UILayer;
-using Agilent.Instrumentation.Framework.UI.UIImage;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
-using Agilent.Instrumentation.Framework.UI.UIPopup;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
@@ -253,7 +248,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
 
                 // Only a SampleSize of exactly 8 selects the 8-sample image; any other count uses
                 // the 4-sample image.
-                String imagePath = String.Format("{0}{1}\\{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, m_runDataModel.SampleSize == 8 ? "SampleID_8_WhiteBackground.png" : "SampleID_4_WhiteBackground.png");
+                String imagePath = String.Format("{0}{1}/{2}", PathCollection.CurrentAppPath, PathCollection.ImagePath, m_runDataModel.SampleSize == 8 ? "SampleID_8_WhiteBackground.png" : "SampleID_4_WhiteBackground.png");
                 // If the image is missing, the error is logged and the control keeps whatever
                 // image it already had.
                 if (File.Exists(imagePath))

@@ -8,13 +8,12 @@ using System.Reflection;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 using Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.Control;
-using Agilent.Instrumentation.Framework.Core.Control.Template;
 using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using LoadedCollection = Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.LoadedCollection;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Settings;
 
-using Agilent.Exquisitor.Compact.Infrastructure.Utils;
 using System.Drawing;
 
 
@@ -34,7 +33,7 @@ namespace Agilent.Instrumentation.Framework.Core.App
         /// Directory of the executing assembly. Message box icon paths are built from it together
         /// with AppSetting.AppFolder.
         /// </summary>
-        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         /// <summary>
         /// Method Invoked when data is passed from a call on screen transition
@@ -661,20 +660,20 @@ namespace Agilent.Instrumentation.Framework.Core.App
             switch (iconType)
             {
                 case MessageBoxIcon.Warning:
-                    ImgPath = path + AppSetting.AppFolder +  "Images\\Icon_Exclamation.png";
+                    ImgPath = path + AppSetting.AppFolder +  "Images/Icon_Exclamation.png";
                     TextColor = Color.Orange;
                     break;
                 case MessageBoxIcon.Stop:
-                    ImgPath = path + AppSetting.AppFolder + "Images\\Icon_hand.png";
+                    ImgPath = path + AppSetting.AppFolder + "Images/Icon_hand.png";
                     TextColor = Color.Red;
                     break;
                 case MessageBoxIcon.Question:
-                    ImgPath = path + AppSetting.AppFolder +  "Images\\Icon_Question.png";
+                    ImgPath = path + AppSetting.AppFolder +  "Images/Icon_Question.png";
                     TextColor = Color.Gray;
                     break;
                 case MessageBoxIcon.None:
                 case MessageBoxIcon.Information:
-                    ImgPath = path + AppSetting.AppFolder + "Images\\Icon_Asterisk.png";
+                    ImgPath = path + AppSetting.AppFolder + "Images/Icon_Asterisk.png";
                     TextColor = Color.Gray;
                     break;
                 default:

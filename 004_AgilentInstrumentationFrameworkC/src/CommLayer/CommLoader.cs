@@ -3,7 +3,6 @@ using System.Reflection;
 using System.IO;
 
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.Comm;
 
 namespace Agilent.Instrumentation.Framework.Core.CommLayer
 {
@@ -49,7 +48,7 @@ namespace Agilent.Instrumentation.Framework.Core.CommLayer
             try
             {
                 // prepare to load the DLL
-                strAsm = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Agilent.Instrumentation.Framework.Comm.dll";
+                strAsm = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Agilent.Instrumentation.Framework.Comm.dll";
 
                 // create an assembly name for our DLL
                 objAsmName = new AssemblyName();

@@ -11,6 +11,7 @@ namespace Agilent.Instrumentation.Framework.Core.Container
     using Agilent.Instrumentation.Framework.Core.UIControlBase;
     using Agilent.Instrumentation.Framework.Core.Remote;
     using Agilent.Instrumentation.Framework.Core.CoreForm;
+    using LoadedCollection = Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer.LoadedCollection;
     #endregion
 
     /// <summary>

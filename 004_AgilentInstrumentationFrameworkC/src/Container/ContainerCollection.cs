@@ -190,7 +190,7 @@ namespace Agilent.Instrumentation.Framework.Core.Container
                 {
                     if (objContainer.AssociatedPanel.Controls.Count > 0)
                     {
-                        CoreForm.CoreForm.ClearForm(objContainer.ContainerName);
+                        CoreForm.ClearForm(objContainer.ContainerName);
                     }
                     objContainer.Visible = false;
                 }

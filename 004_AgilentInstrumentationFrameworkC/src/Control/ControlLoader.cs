@@ -92,7 +92,7 @@ namespace Agilent.Instrumentation.Framework.Core.Control
 
 				// The path is built by plain concatenation, so AppSetting.AppFolder must supply
 				// its own separators.
-				string StylesDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder + Resolution_Prefix + "\\";
+				string StylesDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder + Resolution_Prefix + "/";
 
 				string StyleFilename = CXML.GetAttribute( StyleNode, "style");
 				if( StyleFilename != "" )

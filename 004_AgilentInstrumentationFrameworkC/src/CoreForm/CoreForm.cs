@@ -23,6 +23,7 @@ using Microsoft.Win32;
 
 namespace Agilent.Instrumentation.Framework.Core.CoreForm
 {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// Static hub for screen state: which container is active or focused, the history stack, and
     /// the keyboard, keypad, dialog and message-box flags. Everything runs on the UI thread, and

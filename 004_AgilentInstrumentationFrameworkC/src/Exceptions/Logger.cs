@@ -19,11 +19,11 @@ namespace Agilent.Instrumentation.Framework.Core.Exceptions
             {
                 if (Agilent.Instrumentation.Framework.Core.Exceptions.HandleException.internalErrorOccured == false)
                 {
-                    if (File.Exists(AppSetting.AppRootFolder + "\\\\Agilent.Instrumentation.Framework.ErrorLogger.txt"))
+                    if (File.Exists(AppSetting.AppRootFolder + "/Agilent.Instrumentation.Framework.ErrorLogger.txt"))
                     {
                         try
                         {
-                            File.Delete(AppSetting.AppRootFolder + "\\\\Agilent.Instrumentation.Framework.ErrorLogger.txt");
+                            File.Delete(AppSetting.AppRootFolder + "/Agilent.Instrumentation.Framework.ErrorLogger.txt");
                         }
                         catch
                         { }
@@ -37,7 +37,7 @@ namespace Agilent.Instrumentation.Framework.Core.Exceptions
                 // remove the file between writes.
                 lock (lockLogDebug)
                 {
-                    sw = new StreamWriter(AppSetting.AppRootFolder + "\\\\Agilent.Instrumentation.Framework.ErrorLogger.txt", true);
+                    sw = new StreamWriter(AppSetting.AppRootFolder + "/Agilent.Instrumentation.Framework.ErrorLogger.txt", true);
                     sw.WriteLine(date + " : " + Message);
                     sw.Close();
                 }
@@ -67,7 +67,7 @@ namespace Agilent.Instrumentation.Framework.Core.Exceptions
             try
             {
                 
-                sw = new StreamWriter(AppSetting.AppRootFolder + "\\\\Agilent.Instrumentation.Framework." + FileName + ".txt", true);          
+                sw = new StreamWriter(AppSetting.AppRootFolder + "/Agilent.Instrumentation.Framework." + FileName + ".txt", true);          
                 sw.WriteLine(Message);
                 sw.Close();
                 sw = null;

@@ -346,7 +346,7 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
                 {
                     try
                     {
-                        File.Copy(Item.FullName, Path.Combine(DesDirPath.FullName, Path.GetFileName(Item.FullName)), Overwrite);
+                        System.IO.File.Copy(Item.FullName, Path.Combine(DesDirPath.FullName, Path.GetFileName(Item.FullName)), Overwrite);
                     }
                     catch (Exception cause)
                     {
@@ -367,9 +367,9 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
 
         private static void Assert_CurrentWorkingDirectory(DirectoryBase DirPath)
         {
-            // Prefix match against CodeBase, so a sibling whose name starts with this folder's
+            // Prefix match against the assembly location, so a sibling whose name starts with this folder's
             // name is also rejected.
-            if (Assembly.GetExecutingAssembly().GetName().CodeBase.StartsWith(DirPath.FullName, StringComparison.OrdinalIgnoreCase))
+            if (Assembly.GetExecutingAssembly().Location.StartsWith(DirPath.FullName, StringComparison.OrdinalIgnoreCase))
             {
                 throw new FileIOException("Directory \"" + DirPath.FullName + "\" contains current working directory.");
             }

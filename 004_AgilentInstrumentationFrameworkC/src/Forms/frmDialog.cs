@@ -11,6 +11,7 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 
 namespace Agilent.Instrumentation.Framework.Core.Forms
 {
+    using Control = System.Windows.Forms.Control;
     public class frmDialog : Form
     {
         private const int LB_HEIGHT_MIN = 48;
@@ -216,9 +217,9 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
         {
             try
             {
-                string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 System.Reflection.AssemblyName myAssemblyName = new System.Reflection.AssemblyName();
-                myAssemblyName.CodeBase = dir + "\\Agilent.Instrumentation.Framework.UI.dll";
+                myAssemblyName.CodeBase = dir + "/Agilent.Instrumentation.Framework.UI.dll";
                 System.Reflection.Assembly myObjectAssembly = System.Reflection.Assembly.Load(myAssemblyName);
                 Type[] types = myObjectAssembly.GetTypes();
                 foreach (Type type in types)
@@ -250,9 +251,9 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
         {
             try
             {
-                string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 System.Reflection.AssemblyName myAssemblyName = new System.Reflection.AssemblyName();
-                myAssemblyName.CodeBase = dir + "\\Agilent.Instrumentation.Framework.UI.dll";
+                myAssemblyName.CodeBase = dir + "/Agilent.Instrumentation.Framework.UI.dll";
                 System.Reflection.Assembly myObjectAssembly = System.Reflection.Assembly.Load(myAssemblyName);
                 Type[] types = myObjectAssembly.GetTypes();
                 foreach (Type type in types)

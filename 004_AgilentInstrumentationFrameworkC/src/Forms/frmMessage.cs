@@ -13,7 +13,7 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
 	{
 		#region fields
 
-		private Forms.usrDialogPanel PanelDialog = null;
+		private usrDialogPanel PanelDialog = null;
 		private bool _centerScreen = true;
 		private bool _blnDarkenBackground = true;
 
@@ -67,11 +67,11 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
 			}
 
 			layerProp.LayerBorder = new UI.UITitleLayer.LBorder();
-			layerProp.LayerBorder.Style = UI.UITitleLayer.LBorderStyle.BORDER_SOLID;
+			layerProp.LayerBorder.Style = UI.LBorderStyle.BORDER_SOLID;
 			layerProp.LayerBorder.IsRounded = true;
 
 			layerProp.LayerFill = new UI.UITitleLayer.LFill();
-			layerProp.LayerFill.Style = UI.UITitleLayer.LFillStyle.FILL_SOLID;
+			layerProp.LayerFill.Style = UI.LFillStyle.FILL_SOLID;
 			layerProp.LayerFill.SolidColor = Color.FromArgb(224, 234, 234);
 
 			PanelDialog = new usrDialogPanel(Message, layerProp);

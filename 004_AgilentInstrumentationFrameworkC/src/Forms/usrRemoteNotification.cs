@@ -6,6 +6,7 @@ using Agilent.Instrumentation.Framework.Core.Remote.RemoteController;
 
 namespace Agilent.Instrumentation.Framework.Core.Forms
 {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// Banner control that sits mostly above the top edge and can be dragged down; only the bottom
     /// strip below TopLocation shows while it is parked.

@@ -63,7 +63,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                 if (!string.IsNullOrEmpty(logDirectory) && !string.IsNullOrEmpty(logFileName))
                 {
                     m_LogDirectory = logDirectory;
-                    string tempLogFullPath = string.Format("{0}\\{1}", logDirectory, logFileName);
+                    string tempLogFullPath = string.Format("{0}/{1}", logDirectory, logFileName);
                     // Messages may name another file. Switching to it closes the open stream, so
                     // the next write opens the new path.
                     if (m_logFullPath != tempLogFullPath)
@@ -106,13 +106,13 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                     {
                         if (m_isUseQueue) CloseFile();
                         string timeStamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-                        string destFileName = string.Format("{0}\\{1}_{2}.txt", path, m_logFileNameWOExt, timeStamp);
+                        string destFileName = string.Format("{0}/{1}_{2}.txt", path, m_logFileNameWOExt, timeStamp);
                         // A clash within the same second gets a numeric suffix. For example
                         // "log_2020-01-01_10-00-00.txt", then "..._2.txt", then "..._3.txt".
                         int i = 2;
                         while (File.Exists(destFileName))
                         {
-                            destFileName = string.Format("{0}\\{1}_{2}_{3}.txt", path, m_logFileNameWOExt, timeStamp, i);
+                            destFileName = string.Format("{0}/{1}_{2}_{3}.txt", path, m_logFileNameWOExt, timeStamp, i);
                             i++;
                         }
                         File.Copy(m_logFullPath, destFileName);

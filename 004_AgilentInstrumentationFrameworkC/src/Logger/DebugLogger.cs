@@ -11,7 +11,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
         /// Public so other code can find where debug logs go. It is built once from
         /// AppSetting.AppRootFolder when the type is first used.
         /// </summary>
-        public static readonly string LOG_DIRECTORY = string.Format("{0}\\DebugLog", AppSetting.AppRootFolder);
+        public static readonly string LOG_DIRECTORY = string.Format("{0}/DebugLog", AppSetting.AppRootFolder);
         static readonly string LOG_FILE_NAME = "AppDebugLogger.txt";
         static DebugLogger mInstance = null;
 

@@ -29,7 +29,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
             {
                 if (mInstance == null)
                 {
-                    string logDirectory = string.Format("{0}\\ErrorLog", AppSetting.AppRootFolder);
+                    string logDirectory = string.Format("{0}/ErrorLog", AppSetting.AppRootFolder);
                     mInstance = new ErrorLogger(logDirectory, "AppErrorLogger.txt");
                 }
 

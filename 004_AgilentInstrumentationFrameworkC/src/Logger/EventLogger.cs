@@ -24,7 +24,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                 {
                     // Instance always uses this folder and file name. The public constructor still
                     // allows other locations.
-                    string logDirectory = string.Format("{0}\\EventLog", AppSetting.AppRootFolder);
+                    string logDirectory = string.Format("{0}/EventLog", AppSetting.AppRootFolder);
                     mInstance = new EventLogger(logDirectory, "AppEventLogger.txt");
                 }
 

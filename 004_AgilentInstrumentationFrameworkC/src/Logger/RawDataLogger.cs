@@ -15,7 +15,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
         /// Fixed for the life of the process. The folder is computed from AppSetting.AppRootFolder
         /// when the type is first used.
         /// </summary>
-        static readonly string LOG_DIRECTORY = string.Format("{0}\\RawDataLog", AppSetting.AppRootFolder);
+        static readonly string LOG_DIRECTORY = string.Format("{0}/RawDataLog", AppSetting.AppRootFolder);
         static readonly string LOG_FILE_NAME = "RawDataLogger.txt";
         static RawDataLogger mInstance = null;
 

@@ -18,8 +18,8 @@ namespace Agilent.Instrumentation.Framework.Core.Menu
     {
         private System.Windows.Forms.PictureBox picLogo;
 
-        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)
-                             + AppSetting.AppFolder + @"Images\";
+        private string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)
+                             + AppSetting.AppFolder + "Images/";
 
         private UIImage splashImage = null;
 

@@ -12,6 +12,7 @@ using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using System.Diagnostics;
 namespace Agilent.Instrumentation.Framework.Core.Remote
 {
+    using Control = System.Windows.Forms.Control;
     public abstract class RemoteAccessBase
     {
         private List<string> lstControl = new List<string>();

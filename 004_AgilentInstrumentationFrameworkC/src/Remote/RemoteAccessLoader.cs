@@ -23,7 +23,7 @@ namespace Agilent.Instrumentation.Framework.Core.Remote
 			AssemblyName nameObj=null;
 
 			try {
-                path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Agilent.Instrumentation.Framework.RemoteInterface.dll";
+                path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "/Agilent.Instrumentation.Framework.RemoteInterface.dll";
 				nameObj=new AssemblyName();
 				nameObj.CodeBase=path;
 

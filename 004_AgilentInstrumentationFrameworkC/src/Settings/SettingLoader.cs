@@ -19,7 +19,7 @@ namespace Agilent.Instrumentation.Framework.Core.Settings
     /// </summary>
     public class SettingLoader
     {
-        private const string AppSettingXmlPath = "\\Settings\\AppSetting.xml";
+        private const string AppSettingXmlPath = "/Settings/AppSetting.xml";
         private XmlDocument AppSettingXmlDoc;
 
         public StartupInit StartupInit = new StartupInit();
@@ -34,7 +34,7 @@ namespace Agilent.Instrumentation.Framework.Core.Settings
             // or unloaded document and throw on the first missing node.
             try
             {
-                string strExeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string strExeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 AppSettingXmlDoc = new XmlDocument();
                 AppSettingXmlDoc.Load(strExeFilePath + AppSettingXmlPath);
             }
@@ -96,7 +96,7 @@ namespace Agilent.Instrumentation.Framework.Core.Settings
             XmlNode xmlNode = AppSettingXmlDoc.SelectSingleNode("//configuration/StartupInitialization");
             // The device version file is looked up under the Kontron root folder whatever board
             // type is configured, and this path is built before LoadBoardSetting runs.
-            string sysInfoPath = "\\" + AppSettingXmlDoc.SelectSingleNode("//configuration/AppSetting/KontronBoardAppRootFolder").InnerText + "\\System_Info.txt";
+            string sysInfoPath = "/" + AppSettingXmlDoc.SelectSingleNode("//configuration/AppSetting/KontronBoardAppRootFolder").InnerText + "/System_Info.txt";
 
             XmlNodeList xmlNodeSplashScreenList = AppSettingXmlDoc.SelectNodes("//SplashScreen/Screen");
             XmlNode activeDisplayScreenNode = null;

@@ -6,6 +6,7 @@ using System.Collections;
 
 namespace Agilent.Instrumentation.Framework.Core.Singleton
 {
+    using Logger = Agilent.Instrumentation.Framework.Core.Exceptions.Logger;
     /// <summary>
     /// Holds controls keyed by Name for reuse across screens; lookups and disposal cast every item
     /// to SmoothListbox, so other control types added here make those calls throw.

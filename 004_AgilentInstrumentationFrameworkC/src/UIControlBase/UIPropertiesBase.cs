@@ -300,6 +300,8 @@ namespace Agilent.Instrumentation.Framework.Core.UIControlBase
         public void InitializeEvent(object obj)
         {
             CEventBroker.getInstance().Register(obj);
+            if (obj is UIBase)
+                ((UIBase)obj).RegisterClickEvent();
         }
 
         #endregion virtual methods

@@ -68,7 +68,7 @@ namespace Agilent.Instrumentation.Framework.Core.UIControlBase
             try
             {
                 // determine the path of the UI assembly beside this one
-                asmPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Agilent.Instrumentation.Framework.UI.dll";
+                asmPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Agilent.Instrumentation.Framework.UI.dll");
 
                 // create an assembly name out of the path
                 name = new AssemblyName();

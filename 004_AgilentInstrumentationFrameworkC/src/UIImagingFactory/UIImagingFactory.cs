@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using System.Reflection;
-using Microsoft.WindowsCE.Forms;
+using Agilent.Instrumentation.Framework.Core.UIImaging;
 
 namespace Agilent.Instrumentation.Framework.Core.UIImagingFactory
 {
@@ -32,18 +32,13 @@ namespace Agilent.Instrumentation.Framework.Core.UIImagingFactory
         }
 
         /// <summary>
-        /// Returns null when the factory cannot be created or the file cannot be read. The factory
-        /// is released after use, and the caller owns the image.
+        /// Returns null when the file cannot be read. The caller owns the image.
         /// </summary>
         public static IImage CreateFromFile(string imageFileName)
         {
             try
             {
-                IImagingFactory pImgFactory = CreateFactory();
-                IImage pImage;
-                pImgFactory.CreateImageFromFile(imageFileName, out pImage);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(pImgFactory);
-                return pImage;
+                return new UIImage(imageFileName);
             }
             catch (Exception e)
             {
@@ -53,36 +48,18 @@ namespace Agilent.Instrumentation.Framework.Core.UIImagingFactory
             
         }
 
-        private static IImagingFactory CreateFactory()
-        {
-            try
-            {
-                // Makes the Windows CE imaging factory COM object from its class id.
-                IImagingFactory imgFactory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
-                return imgFactory;
-            }
-            catch (Exception e)
-            {
-                HandleException.Process("UIImagingFactory.cs - CreateFactory() : " + e.Message);
-                return null;
-            }
-        }
-
         /// <summary>
-        /// GetBuffer can be longer than the data, so only stream.Length bytes are passed on. With
-        /// BufferDisposalFlagNone the native side does not free the buffer.
+        /// Decodes the image from the start of the stream.
         /// </summary>
         public static IImage CreateFromStream(MemoryStream stream)
         {
             try
             {
-                IImagingFactory imgFactory = CreateFactory();
-                IImage bitmapImg;
-                byte[] buffer = stream.GetBuffer();
-                uint size = (uint)stream.Length;
-                imgFactory.CreateImageFromBuffer(buffer, size, BufferDisposalFlag.BufferDisposalFlagNone, out bitmapImg);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(imgFactory);
-                return bitmapImg;
+                stream.Position = 0;
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(stream))
+                {
+                    return new UIImage(bitmap);
+                }
             }
             catch (Exception e)
             {

@@ -38,7 +38,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         private int mPic_Width = 0;
         private int mPic_xPos = 0;
         private int mPic_yPos = 0;
-        private string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+        private string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
         private string[] mMark_ImageList = new string[] { "combo_14x12.png", "vscrollbar_14x126.PNG" };
         private Bitmap bitmapMark = null;
         private UIPictureBox.UIPictureBox picMark = null;
@@ -361,19 +361,19 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
             UIImage image = null;
             // The mark image is loaded only to copy its bitmap, whose size gives the mark picture
             // box; the loaded image is freed by the using block.
-            image = new UIImage(path + "Images\\" + mMark_ImageList[0]);
+            image = new UIImage(path + "Images/" + mMark_ImageList[0]);
             using (image)
             {
                 bitmapMark = new Bitmap(image.Bitmap);
             }
 
-            picMark = new UIPictureBox.UIPictureBox(prop, path + "Images\\" + mMark_ImageList[0],false);
+            picMark = new UIPictureBox.UIPictureBox(prop, path + "Images/" + mMark_ImageList[0],false);
             picMark.Name = prop.Name + ".Status";
             picMark.Size = new Size(bitmapMark.Width, bitmapMark.Height);
             picMark.SizeMode = PictureBoxSizeMode.CenterImage;
             picMark.Visible = prop.CtrlBehavior.Visible;
             picMark.TabIndex = 0;
-            picMark.ImagePath = path + "Images\\" + mMark_ImageList[0];
+            picMark.ImagePath = path + "Images/" + mMark_ImageList[0];
 
             // The box grows to fit the mark plus m_ctrlPadding above and below; a 12-pixel-high
             // mark needs at least 12 + 4 = 16.

@@ -325,7 +325,7 @@ namespace Agilent.Instrumentation.Framework.Comm.CANBus
             {
                 try
                 {
-                    hdl = NativeMethod.CreateFile("SSP1:", 0, 0, (IntPtr)0, OPEN_EXISTING,
+                    hdl = NativeMethod.CreateFile("SSP1:", 0, 0, 0, OPEN_EXISTING,
                                             FILE_ATTRIBUTE_NORMAL, NativeMethod.NULL);
                     // Returning here still runs the finally block, so the sent event is set even
                     // when the open fails.
@@ -477,7 +477,7 @@ namespace Agilent.Instrumentation.Framework.Comm.CANBus
                         RawDataLogger.Instance.AddLog(sCANRawDataLog);
                     }
 
-                    hdl = NativeMethod.CreateFile("SSP1:", 0, 0, (IntPtr)0, OPEN_EXISTING,
+                    hdl = NativeMethod.CreateFile("SSP1:", 0, 0, 0, OPEN_EXISTING,
                                             FILE_ATTRIBUTE_NORMAL, NativeMethod.NULL);
                     if (hdl == INVALID_HANDLE_VALUE)
                     {
@@ -508,6 +508,15 @@ namespace Agilent.Instrumentation.Framework.Comm.CANBus
                 }
                 return writeok ? 1 : 0;
             }
+        }
+
+        /// <summary>
+        /// Byte-level form of ICANCommunication.Write: ControlByte1 is the priority, ControlByte2
+        /// the command type and command[0] the DataID; the frame goes out from this DeviceID.
+        /// </summary>
+        public int Write(byte destination, byte ControlByte1, byte ControlByte2, byte[] command, byte[] data)
+        {
+            return Write(GetCANFormat(true, this.DeviceID, destination, ControlByte1, ControlByte2, command[0], data));
         }
 
         public bool Send(int dwTimeout)

@@ -1,8 +1,11 @@
+using System.Runtime.InteropServices;
+
 namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
 {
     /// <summary>
     /// Managed mirror of the native queue-info fields, all kept as 32-bit ints.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     public class MsgQueueInfo
     {
         private int _dwSize;

@@ -1,6 +1,9 @@
+using System.Runtime.InteropServices;
+
 namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
 {
     //(MSGQUEUEOPTIONS)
+    [StructLayout(LayoutKind.Sequential)]
     public class MsgQueueOptions
     {
         /// <summary>

@@ -6,18 +6,15 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 
-using Agilent.Instrumentation.Framework.Core.Collections;
 using Agilent.Instrumentation.Framework.Core.Container;
-using Agilent.Instrumentation.Framework.Core.Events;
-using Agilent.Instrumentation.Framework.Core.Events.UIEvents;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.RemoteAccess;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.UIImaging;
-using Agilent.Instrumentation.Framework.Core.UI.UITitleLayer.GradientFill;
+using static Agilent.Instrumentation.Framework.Core.UI.UITitleLayer.GradientFill;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 {
+	using Control = System.Windows.Forms.Control;
 	/// <summary>
 	/// Summary description for UIButtonLayerProperties.
 	/// </summary>
@@ -458,13 +455,13 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
         }
 
         /// <summary>
-        /// The finalizer releases the COM image, so Image is expected to hold a COM object.
+        /// The finalizer disposes the image.
         /// </summary>
         ~LPicture()
         {
             if (image != null)
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(image);
+                image.Dispose();
             }
         }
 	}

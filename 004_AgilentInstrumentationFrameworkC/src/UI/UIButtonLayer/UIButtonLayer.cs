@@ -8,6 +8,7 @@ using Agilent.Instrumentation.Framework.Core.UI.UITitleLayer;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Core.UIImagingFactory;
+using Agilent.Instrumentation.Framework.Core.UIImaging;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 {
@@ -317,7 +318,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                         // Blends the icon buffer over the strip using per-pixel source alpha
                         // (AC_SRC_ALPHA), with a constant alpha of 255 so nothing is faded
                         // further.
-                        UITitleLayer.PlatformAPIs.AlphaBlend(imageBackBufferHDC, 0, 0, temp.Width, temp.Height, tempImageBackBufferHDC, 0, 0, temp.Width, temp.Height, blend);
+                        UITitleLayer.PlatformAPIs.AlphaBlend(layerImage, 0, 0, temp.Width, temp.Height, temp, 0, 0, temp.Width, temp.Height, blend);
 
                         layerImageGraphics.ReleaseHdc(imageBackBufferHDC);
                         layerImageGraphics.Dispose();
@@ -529,8 +530,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                     // while the inside of the shape, which was filled with SolidColor, keeps the
                     // gradient. The gradient therefore only shows where the solid fill was
                     // painted.
-                    NativeMethods.TransparentImage(tempImageHDC, 0, 0,
-                     this.ClientSize.Width, this.ClientSize.Height, layerImageHDC_1, 0, 0,
+                    NativeMethods.TransparentImage(temp, 0, 0,
+                     this.ClientSize.Width, this.ClientSize.Height, layerImage, 0, 0,
                      this.ClientSize.Width, this.ClientSize.Height,
                      (uint)HelperMethods.ColorToWin32(this.thisProperties.LayerFill.SolidColor));
 
@@ -733,8 +734,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                 // Copies the outline mask over the fill, skipping its white interior. The fill
                 // survives inside the shape, and the outline and the fuchsia surround overwrite
                 // everything outside it.
-                NativeMethods.TransparentImage(layerImageHDC, 0, 0,
-                 this.ClientSize.Width, this.ClientSize.Height, imageBackBufferHDC, 0, 0,
+                NativeMethods.TransparentImage(layerImage, 0, 0,
+                 this.ClientSize.Width, this.ClientSize.Height, RoundedRectImage, 0, 0,
                  this.ClientSize.Width, this.ClientSize.Height,
                  (uint)HelperMethods.ColorToWin32(Color.White));
 
@@ -798,9 +799,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 
                 // Both bitmaps have the client size, so the blend is one-to-one with no
                 // stretching.
-                UITitleLayer.PlatformAPIs.AlphaBlend(graphicsBackBufferHDC, 0, 0,
+                UITitleLayer.PlatformAPIs.AlphaBlend(layerImage, 0, 0,
                     layerImage.Width, layerImage.Height,
-                    imageBackBufferHDC, 0, 0, backBuffer.Width, backBuffer.Height, blend);
+                    backBuffer, 0, 0, backBuffer.Width, backBuffer.Height, blend);
 
                 layerImageGraphics.ReleaseHdc(graphicsBackBufferHDC);
                 layerImageGraphics.Dispose();

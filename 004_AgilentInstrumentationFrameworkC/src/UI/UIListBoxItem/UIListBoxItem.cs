@@ -3,13 +3,13 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.IO;
 
-using Agilent.Instrumentation.Framework.Core.RemoteAccess;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIListBoxItem
 {
+	using Control = System.Windows.Forms.Control;
 	/// <summary>
 	/// Summary description for UIVListItem.
 	/// </summary>

@@ -4,20 +4,16 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 
-using Agilent.Instrumentation.Framework.Core.Collections;
 using Agilent.Instrumentation.Framework.Core.CoreForm;
 using Agilent.Instrumentation.Framework.Core.Container;
-using Agilent.Instrumentation.Framework.Core.Events;
-using Agilent.Instrumentation.Framework.Core.Events.UIEvents;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.GUI;
-using Agilent.Instrumentation.Framework.Core.RemoteAccess;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.UIImaging;
 using WCF = System.Windows.Forms;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIMainLayer
 {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// Summary description for UIMainLayer.
     /// </summary>

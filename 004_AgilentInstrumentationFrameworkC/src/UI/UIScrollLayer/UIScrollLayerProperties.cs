@@ -8,6 +8,7 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
 {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// Property Object for UIScrollLayer.
     /// </summary>

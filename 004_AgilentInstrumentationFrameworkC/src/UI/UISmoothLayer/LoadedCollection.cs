@@ -7,6 +7,7 @@ using Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
 {
+	using Control = System.Windows.Forms.Control;
 	/// <summary> 
 	/// LoadCollection
 	/// </summary>

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
 namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
 {
+    using Control = System.Windows.Forms.Control;
     public class SmoothListbox : UserControl
     {
         /// <summary>

@@ -6,6 +6,7 @@ using System.Drawing.Drawing2D;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
 {
+    using Logger = Agilent.Instrumentation.Framework.Core.Exceptions.Logger;
     /// <summary>
     /// Shared pixel helpers for the title area. Every method locks the bitmap in a fixed pixel
     /// format and walks it through a raw pointer, so the byte layout inside each loop must match

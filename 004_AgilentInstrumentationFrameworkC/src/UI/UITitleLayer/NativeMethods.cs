@@ -155,6 +155,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 {
                     status = RoundRectCE(hdc, nLeftRect, nTopRect, nRightRect, nBottomRect, nWidth, nHeight);
                 }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.RoundRect(hdc, nLeftRect, nTopRect, nRightRect, nBottomRect, nWidth, nHeight);
+                }
                 else
                 {
                     status = RoundRectWin(hdc, nLeftRect, nTopRect, nRightRect, nBottomRect, nWidth, nHeight);
@@ -176,6 +180,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 {
                     status = RectangleCE(hdc, nLeftRect, nTopRect, nRightRect, nBottomRect);
+                }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.Rectangle(hdc, nLeftRect, nTopRect, nRightRect, nBottomRect);
                 }
                 else
                 {
@@ -203,6 +211,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 {
                     status = CreateSolidBrushCE(crColor);
                 }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.CreateSolidBrush(crColor);
+                }
                 else
                 {
                     status = CreateSolidBrushWin(crColor);
@@ -228,6 +240,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 {
                     status = CreatePenCE(fnPenStyle, nWidth, crColor);
+                }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.CreatePen(fnPenStyle, nWidth, crColor);
                 }
                 else
                 {
@@ -256,6 +272,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 {
                     status = SelectObjectCE(hdc, hgdiobj);
                 }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.SelectObject(hdc, hgdiobj);
+                }
                 else
                 {
                     status = SelectObjectWin(hdc, hgdiobj);
@@ -282,6 +302,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 {
                     status = DeleteObjectCE(hObject);
                 }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.DeleteObject(hObject);
+                }
                 else
                 {
                     status = DeleteObjectWin(hObject);
@@ -307,6 +331,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 {
                     status = GradientFillCE(hdc, pVertex, dwNumVertex, pMesh, dwNumMesh, dwMode);
+                }
+                else if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    status = ManagedGdi.GradientFill(hdc, pVertex, pMesh, dwMode);
                 }
                 else
                 {
@@ -339,6 +367,23 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     status = TransparentImageWin(hdcDest, nXOriginDest, nYOriginDest, nWidthDest, nHeightDest, hdcSrc, nXOriginSrc, nYOriginSrc, nWidthSrc, nHeightSrc, crTransparent);
                 }
                 return status;
+            }
+            catch (Exception x)
+            {
+                Agilent.Instrumentation.Framework.Core.Exceptions.HandleException.Process((("NativeMethods.cs - TransparentImage() : " + x.Message)));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The same copy between two bitmaps, for where the source cannot be read back through its
+        /// device context (System.Drawing on Mono).
+        /// </summary>
+        public static bool TransparentImage(Bitmap bmpDest, int nXOriginDest, int nYOriginDest, int nWidthDest, int nHeightDest, Bitmap bmpSrc, int nXOriginSrc, int nYOriginSrc, int nWidthSrc, int nHeightSrc, uint crTransparent)
+        {
+            try
+            {
+                return ManagedGdi.TransparentImage(bmpDest, nXOriginDest, nYOriginDest, nWidthDest, nHeightDest, bmpSrc, nXOriginSrc, nYOriginSrc, nWidthSrc, nHeightSrc, crTransparent);
             }
             catch (Exception x)
             {

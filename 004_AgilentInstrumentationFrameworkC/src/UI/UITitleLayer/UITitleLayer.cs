@@ -2,13 +2,14 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using Agilent.Instrumentation.Framework.Core.UIDataEngine;
+using Agilent.Instrumentation.Framework.Core.UIImaging;
 using Agilent.Instrumentation.Framework.Core.UIImagingFactory;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
 {
+    using Logger = Agilent.Instrumentation.Framework.Core.Exceptions.Logger;
     /// <summary>
     /// Title-bar panel that paints itself into an off-screen bitmap once, keeps the result as
     /// BackgroundImage, and reuses it on later paints until that image is cleared.
@@ -332,7 +333,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                         bfunc.BlendFlags = 0;
                         bfunc.SourceConstantAlpha = 255;
                         bfunc.AlphaFormat = 0x01; //used as AC_SRC_ALPHA:0x01 | AC_TRANSPARENT:0x002 in case of 32bpp
-                        PlatformAPIs.AlphaBlend((IntPtr)hdc1, 0, 0, temp.Width, temp.Height, (IntPtr)hdc2, 0, 0, temp.Width, temp.Height, bfunc);
+                        PlatformAPIs.AlphaBlend(layerImage, 0, 0, temp.Width, temp.Height, temp, 0, 0, temp.Width, temp.Height, bfunc);
                         g1.ReleaseHdc(hdc1);
                         g1.Dispose();
                         g2.ReleaseHdc(hdc2);
@@ -461,7 +462,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     // the solid fill colour are copied over the gradient, so the gradient shows
                     // only where the panel was filled. Any background pixel that happens to match
                     // SolidColor also shows gradient.
-                    NativeMethods.TransparentImage(hdcGradient, 0, 0, this.ClientSize.Width, this.ClientSize.Height, hdc, 0, 0, this.ClientSize.Width, this.ClientSize.Height, (uint)HelperMethods.ColorToWin32(this.thisProperties.LayerFill.SolidColor));
+                    NativeMethods.TransparentImage(gradientArea, 0, 0, this.ClientSize.Width, this.ClientSize.Height, layerImage, 0, 0, this.ClientSize.Width, this.ClientSize.Height, (uint)HelperMethods.ColorToWin32(this.thisProperties.LayerFill.SolidColor));
 
                     gGradientArea.ReleaseHdc(hdcGradient);
                     gGradientArea.Dispose();
@@ -584,7 +585,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 // interior is the key and is skipped, so the fill survives inside and the border
                 // and the fuchsia come from the mask.
                 HelperMethods.AdjustTransparency(ref layerImage, thisProperties.LayerFill.Transparency, true);
-                NativeMethods.TransparentImage(hdc1, 0, 0, this.ClientSize.Width, this.ClientSize.Height, hdc, 0, 0, this.ClientSize.Width, this.ClientSize.Height, (uint)HelperMethods.ColorToWin32(Color.White));
+                NativeMethods.TransparentImage(layerImage, 0, 0, this.ClientSize.Width, this.ClientSize.Height, RoundedRectImage, 0, 0, this.ClientSize.Width, this.ClientSize.Height, (uint)HelperMethods.ColorToWin32(Color.White));
                 // Fuchsia pixels get alpha 0, so the AlphaBlend in SlowDraw leaves the background
                 // visible outside the rounded corners.
                 HelperMethods.AdjustTransparency(ref layerImage, 0, Color.Fuchsia);
@@ -629,7 +630,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 blender.BlendFlags = 0;
                 blender.SourceConstantAlpha = 255;
                 blender.AlphaFormat = 0x01; //used as AC_SRC_ALPHA:0x01 | AC_TRANSPARENT:0x002 in case of 32bpp
-                PlatformAPIs.AlphaBlend((IntPtr)hdc1, 0, 0, layerImage.Width, layerImage.Height, (IntPtr)hdc2, 0, 0, backBuffer.Width, backBuffer.Height, blender);
+                PlatformAPIs.AlphaBlend(layerImage, 0, 0, layerImage.Width, layerImage.Height, backBuffer, 0, 0, backBuffer.Width, backBuffer.Height, blender);
                 g1.ReleaseHdc(hdc1);
                 g1.Dispose();
                 g2.ReleaseHdc(hdc2);

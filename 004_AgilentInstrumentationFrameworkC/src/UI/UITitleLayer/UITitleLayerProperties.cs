@@ -6,9 +6,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.UI.ResourceMgmt;
+using Agilent.Instrumentation.Framework.Core.UIImaging;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// Holds the title layer's look, read from XML by InitializerThis: one border, one fill, any
     /// number of texts and pictures. A section missing from the XML leaves its property null, not
@@ -501,12 +502,12 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer {
 
 
         /// <summary>
-        /// Image is treated as a COM object, so the finalizer releases it fully. After that, no
-        /// other holder of the same IImage can still use it.
+        /// The finalizer disposes the image. After that, no other holder of the same IImage can
+        /// still use it.
         /// </summary>
         ~LPicture() {
             if (image != null) {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(this.image);
+                this.image.Dispose();
             }
         } // END LPicture(Destructor)
     } // END LPicture

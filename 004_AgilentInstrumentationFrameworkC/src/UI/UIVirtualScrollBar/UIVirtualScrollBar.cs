@@ -5,9 +5,8 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 
-using Agilent.Instrumentation.Framework.Core.KeyboardAction;
+using Agilent.Instrumentation.Framework.Core.UIImaging;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
-using Agilent.Instrumentation.Framework.Core.MarshalceUtility;
 using Agilent.Instrumentation.Framework.Core.UIImagingFactory;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
 using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
@@ -114,7 +113,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar
             
             if (imgPath != "")
             {
-                if (Iimage != null) Marshal.ReleaseComObject(Iimage);
+                if (Iimage != null) Iimage.Dispose();
                 // A path containing a backslash is loaded from disk. Anything else is treated as a
                 // resource name in the assembly that called this constructor.
                 bool isFullPath = imgPath.Contains("\\");
@@ -130,7 +129,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar
             }
             else
             {
-                if (Iimage != null) Marshal.ReleaseComObject(Iimage);
+                if (Iimage != null) Iimage.Dispose();
                 Iimage = null;
             }
         }
@@ -147,7 +146,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar
             image = null;
 
             if (Iimage != null)
-                Marshal.ReleaseComObject(Iimage);
+                Iimage.Dispose();
             Iimage = null;
 
             if (BackgroundImage != null)

@@ -5,13 +5,13 @@ using System.Xml;
 
 
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
-using Agilent.Instrumentation.Framework.Core.MarshalceUtility;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
 
 
 namespace Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar
 {
+    using Control = System.Windows.Forms.Control;
     /// <summary>
     /// UIVirtualScrollBarProperties - Store the properties of an UIVirtualScrollBar.
     /// </summary>

@@ -1,7 +1,7 @@
 using System;
 
 
-namespace Agilent.Instrumentation.Framework.Core.SystemDateTime
+namespace Agilent.Exquisitor.Compact.Infrastructure
 {
     /// <summary>
     /// Replacement object for the DateTime.Now property, based on the elapsed tick count since the last start or reset.

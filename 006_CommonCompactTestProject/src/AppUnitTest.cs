@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using Agilent.Exquisitor.Compact.Infrastructure;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The application's user log in and its error lookup through CoreIntergration.
+    /// </summary>
+    [TestClass]
+    public class AppUnitTest
+    {
+        private const string ErrorLibraryXml =
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+            "<ErrorList>\n" +
+            "  <ErrorHandlingData ErrorCode=\"1\" Name=\"MOTOR_STALL\" ModuleName=\"GANTRY_X\" ActionType=\"Retry\" ErrorType=\"FIRMWARE_ERROR\" EndUserErrorText=\"Gantry X motor stalled.\" />\n" +
+            "</ErrorList>\n";
+
+        [TestInitialize]
+        public void Setup()
+        {
+            // The status bar's subscription stands in for the user name publication.
+            CoreIntergration.Instance.OnUserChanged = delegate { };
+            UserManagement.Instance.Initialize();
+        }
+
+        [TestMethod]
+        public void TestLoginWithRightPassword()
+        {
+            // The user name is matched without case; the password is not.
+            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("admin", "admin"));
+            Assert.IsTrue(UserManagement.Instance.IsLogin);
+            Assert.AreEqual("Admin", UserManagement.Instance.CurrentUser.Username);
+            Assert.AreEqual("Admin", CoreIntergration.Instance.User);
+            UserManagement.Instance.Logout();
+        }
+
+        [TestMethod]
+        public void TestLoginWithWrongPassword()
+        {
+            UserManagement.Instance.Logout();
+            Assert.AreNotEqual(string.Empty, UserManagement.Instance.Login("Admin", "Admin"));
+            Assert.IsFalse(UserManagement.Instance.IsLogin);
+        }
+
+        [TestMethod]
+        public void TestErrorLookupThroughCoreIntergration()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, ErrorLibraryXml);
+                ErrorLibrary library = new ErrorLibrary();
+                library.Load(file);
+                CoreIntergration.Instance.ErrorLibrary = library;
+
+                // Firmware error 1 of module 0x04 (Gantry X) is found in the library.
+                string result = CoreIntergration.Instance.SimulateErrorDialog("E-4-1");
+                StringAssert.Contains(result, "=GANTRY_X=Gantry X motor stalled.=");
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

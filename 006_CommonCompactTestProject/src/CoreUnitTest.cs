@@ -1,0 +1,97 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.Core.Internals.CoreTimer;
+using Agilent.Instrumentation.Framework.EventBroker;
+using Agilent.Instrumentation.Framework.EventBroker.Handlers;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The framework core's start: the settings it reads first and the core timers it starts.
+    /// </summary>
+    [TestClass]
+    public class CoreUnitTest
+    {
+        /// <summary>
+        /// SettingLoader reads Settings/AppSetting.xml beside the core assembly; the test puts its
+        /// own copy (Data/Core/AppSetting.xml) there and restores the shipped file afterwards.
+        /// </summary>
+        [TestMethod]
+        public void TestSettingLoaderReadsAppSetting()
+        {
+            string settingsFolder = Path.Combine(Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location), "Settings");
+            string settingsFile = Path.Combine(settingsFolder, "AppSetting.xml");
+            string backup = settingsFile + ".bak";
+            Directory.CreateDirectory(settingsFolder);
+            if (File.Exists(settingsFile))
+                File.Copy(settingsFile, backup, true);
+            try
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data/Core/AppSetting.xml"), settingsFile, true);
+
+                SettingLoader loader = new SettingLoader();
+
+                Assert.AreEqual("TestApp", AppName.Name);
+                Assert.AreEqual("Test.dll", AppDll.Name);
+                CollectionAssert.AreEqual(new string[] { "GenesisStartup", "Other" }, loader.StartupInit.StartupRoutine);
+                Assert.AreEqual(25, loader.StartupInit.DelayStartup);
+                Assert.AreEqual(new Size(320, 240), loader.StartupInit.SplashScreen.Size);
+                // Only the timer carrying Interval, EventID and Enabled is read.
+                Assert.AreEqual(1, loader.CoreSetting.CoreTimer.List.Count);
+                Assert.AreEqual("Test.Poll", loader.CoreSetting.CoreTimer.List[0].EventID);
+                Assert.AreEqual("TestMessageBox", CoreSetting.MessageBox.DefaultForm);
+                // KontronBoard is disabled, so the Lobster board's folders are used.
+                Assert.AreEqual("TestLobsterRoot", AppSetting.AppRootFolder);
+                Assert.AreEqual("TestLobsterUSB", AppSetting.USBRootFolder);
+                Assert.AreEqual("/Comm/", CommSetting.CommFolder);
+                Assert.IsTrue(AppSetting.IsByPassHardware);
+                Assert.AreEqual(string.Empty, LicenseKey.Key);
+            }
+            finally
+            {
+                if (File.Exists(backup))
+                {
+                    File.Copy(backup, settingsFile, true);
+                    File.Delete(backup);
+                }
+                else
+                    File.Delete(settingsFile);
+            }
+        }
+
+        /// <summary>
+        /// Each enabled core timer raises its EventID through the broker; a disabled one never does.
+        /// </summary>
+        [TestMethod]
+        public void TestTimerLoaderRaisesOnlyEnabledTimers()
+        {
+            int enabledTicks = 0;
+            int disabledTicks = 0;
+            EventHandler onEnabled = delegate(object sender, EventArgs e) { enabledTicks++; };
+            EventHandler onDisabled = delegate(object sender, EventArgs e) { disabledTicks++; };
+            CEventBroker.getInstance().AddSubscription("CoreTest.Timer.Enabled", this, onEnabled, new Publisher());
+            CEventBroker.getInstance().AddSubscription("CoreTest.Timer.Disabled", this, onDisabled, new Publisher());
+
+            TimerSettingCollection timers = new TimerSettingCollection();
+            timers.Add(new TimerSetting() { TimerName = "Enabled", Interval = 10, EventID = "CoreTest.Timer.Enabled", Enabled = true });
+            timers.Add(new TimerSetting() { TimerName = "Disabled", Interval = 10, EventID = "CoreTest.Timer.Disabled", Enabled = false });
+            TimerLoader.LoadTimers(timers);
+
+            // The timers tick on this thread's message loop.
+            DateTime end = DateTime.Now.AddMilliseconds(500);
+            while (DateTime.Now < end && enabledTicks < 2)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+
+            Assert.IsTrue(enabledTicks >= 2);
+            Assert.AreEqual(0, disabledTicks);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Agilent.Common.Compact.IO;
+using Agilent.Instrumentation.Framework.Comm;
+using Agilent.Instrumentation.Framework.Comm.CANBus;
+using Agilent.Instrumentation.Framework.Comm.Connection;
+using Agilent.Instrumentation.Framework.Core.Settings;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System.Collections.Concurrent;
+using System.IO;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The CAN bus as the program opens it: the shipped CANBus connection, frames written through
+    /// CANBase to the driver and replies read back from the receive message queue. The device
+    /// behind it is the stand-in in stubs/native.
+    /// </summary>
+    [TestClass]
+    public class DeviceUnitTest
+    {
+        private const byte PCR = 0x02;
+        private const byte COMMAND = 0x21;
+
+        /// <summary>
+        /// A SET is acknowledged as done (0x03, first byte 0) and a GET of the same command then
+        /// returns the value that was set (0x02), each reply from the addressed board to this host.
+        /// </summary>
+        [TestMethod]
+        public void CANBusSetThenGetTest()
+        {
+            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "DeviceUnitTest");
+            Directory.CreateDirectory(AppSetting.AppRootFolder);
+            CommSetting.CommFolder = "/Comm/";
+            ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
+            ConnectionBase connection = ConnectionLoader.Connection["CANBus"];
+            Assert.IsNotNull(connection);
+            connection.Protocol.Receiver.StartReceive(258);
+            CANBase can = (CANBase)connection.Protocol.Receiver.Handler;
+
+            BlockingCollection<CANData> replies = new BlockingCollection<CANData>();
+            can.CANResponseReceived += (sender, e) => replies.Add(e.Data);
+
+            CANData reply;
+            Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x04, COMMAND, new byte[] { 0x09, 0xF6 })));
+            Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the SET");
+            Assert.AreEqual(PCR, reply.SourceAddress);
+            Assert.AreEqual(can.DeviceID, reply.DestinationAddress);
+            Assert.AreEqual(COMMAND, reply.DataID);
+            Assert.AreEqual(0x03, reply.Command);
+            Assert.AreEqual(0x00, reply.DataBytes[0]);
+
+            Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null)));
+            Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the GET");
+            Assert.AreEqual(0x02, reply.Command);
+            Assert.AreEqual(COMMAND, reply.DataID);
+            Assert.AreEqual(2, reply.DataSize);
+            CollectionAssert.AreEqual(new byte[] { 0x09, 0xF6 }, new byte[] { reply.DataBytes[0], reply.DataBytes[1] });
+        }
+    }
+}

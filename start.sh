@@ -1,0 +1,84 @@
+#!/bin/bash
+# Starts the instrument program on this machine the way the device would run it.
+#   ./start.sh             the touch-screen application (Agilent.Instrumentation.Framework.Core.exe)
+#   ./start.sh remotecan   the TCP-to-CAN bridge (Agilent.Exquisitor.Compact.RemoteCAN.exe)
+# Build first: dotnet build Instrument.sln
+#
+# The device keeps its data on flash folders named from the drive root ("/" + AppRootFolder and
+# USBRootFolder of Settings/AppSetting.xml, plus "/Storage Card" for the RemoteCAN copy). Here they
+# are folders under build/bin/device, linked at the root so the program keeps its own paths.
+# The screen is an Xvfb display of the size the dialog folders are made for (UI/1024x600).
+# Environment: DISPLAY_NUM (default 99), SCREEN (default 1024x600), KEEP_X=1 to use a running display.
+set -e
+
+ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+BIN="$ROOT/build/bin"
+DEVICE="$BIN/device"
+SCREEN="${SCREEN:-1024x600}"
+DISPLAY_NUM="${DISPLAY_NUM:-99}"
+
+if [ ! -f "$BIN/Agilent.Instrumentation.Framework.Core.exe" ]; then
+	echo "build/bin has no Agilent.Instrumentation.Framework.Core.exe: run 'dotnet build Instrument.sln' first" >&2
+	exit 1
+fi
+
+# Text of one element of AppSetting.xml (first match).
+setting() {
+	sed -n "s:.*<$1>\(.*\)</$1>.*:\1:p" "$BIN/Settings/AppSetting.xml" | head -n 1
+}
+
+# Device storage: the board type picks the Kontron or Lobster folder names, as SettingLoader does.
+if grep -q '<KontronBoard Enable="true"' "$BIN/Settings/AppSetting.xml"; then
+	BOARD=KontronBoard
+else
+	BOARD=LobsterBoard
+fi
+for name in "$(setting ${BOARD}AppRootFolder)" "$(setting ${BOARD}USBRootFolder)" "Storage Card"; do
+	[ -n "$name" ] || continue
+	mkdir -p "$DEVICE/$name"
+	if [ -L "/$name" ]; then
+		ln -sfn "$DEVICE/$name" "/$name"
+	elif [ ! -e "/$name" ]; then
+		ln -s "$DEVICE/$name" "/$name"
+	fi
+done
+
+# The network adapter's TCP/IP key (HKLM\Comm\<adapter>\Parms\TcpIp) that the LAN settings page
+# reads and writes, for this machine's first IPv4 adapter, in Mono's file registry (key folders in
+# lower case).
+ADAPTER="$(ip -o -4 addr show 2>/dev/null | awk '$2 != "lo" {print $2; exit}')"
+if [ -n "$ADAPTER" ]; then
+	REGKEY="/etc/mono/registry/LocalMachine/comm/$(echo "$ADAPTER" | tr A-Z a-z)/parms/tcpip"
+	if [ ! -f "$REGKEY/values.xml" ]; then
+		CIDR="$(ip -o -4 addr show dev "$ADAPTER" | awk '{print $4; exit}')"
+		GATEWAY="$(ip -4 route show default 2>/dev/null | awk '{print $3; exit}')"
+		mkdir -p "$REGKEY"
+		cat > "$REGKEY/values.xml" <<EOF
+<values>
+<value name="EnableDHCP" type="int">1</value>
+<value name="IpAddress" type="string-array"><string>${CIDR%/*}</string></value>
+<value name="Subnetmask" type="string-array"><string>255.255.255.0</string></value>
+<value name="DefaultGateway" type="string-array"><string>${GATEWAY:-0.0.0.0}</string></value>
+<value name="DhcpServer" type="string">${GATEWAY:-0.0.0.0}</value>
+</values>
+EOF
+	fi
+fi
+
+# The screen: a running display is used as it is when KEEP_X=1, otherwise Xvfb is started.
+export DISPLAY=":$DISPLAY_NUM"
+XVFB_PID=""
+if [ "$KEEP_X" != "1" ]; then
+	Xvfb "$DISPLAY" -screen 0 "${SCREEN}x24" -nolisten tcp >/dev/null 2>&1 &
+	XVFB_PID=$!
+	trap '[ -n "$XVFB_PID" ] && kill "$XVFB_PID" 2>/dev/null' EXIT
+	sleep 1
+fi
+
+# The device starts programs from the drive root; relative storage paths resolve from there.
+cd /
+if [ "$1" = "remotecan" ]; then
+	mono "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe"
+else
+	mono "$BIN/Agilent.Instrumentation.Framework.Core.exe"
+fi

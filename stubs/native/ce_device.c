@@ -1,0 +1,1076 @@
+/*
+ * Stand-in for the Windows CE device this program runs on: the OS calls it imports from
+ * coredll.dll (CAN driver "SSP1:" through CreateFile/DeviceIoControl, point-to-point message
+ * queues, power state, memory, taskbar window), the board support library LobsterLib.dll
+ * (external RTC, hardware revision) and iphlpapi.dll (GetAdaptersInfo), plus the instrument's
+ * boards on the CAN bus behind the driver.
+ *
+ * Built with gcc into build/bin as libcoredll.so; the other DllImport spellings (Coredll.dll,
+ * LobsterLib.dll, iphlpapi.dll) are symlinks to the same file, so all share one state.
+ * Structures follow the C# declarations byte for byte (009 CANBase/MsgQueueBase, 004
+ * NativeMethod, ExternalRTCManager, SystemMemory, RemoteAccessBase, InstrumentInfo).
+ *
+ * The instrument: every frame sent with IOCTL_CAN_TX is answered by the addressed board, put
+ * into the receive queue "canRx_input" as the driver would: 0x03 (done, first data byte 0) for a
+ * SET (0x04), 0x02 for a GET (0x05) carrying the last value SET for that board and command, else
+ * eight zero bytes, 0x07 with zero data for a DEBUG request (0x07).
+ */
+#define _GNU_SOURCE
+#include <errno.h>
+#include <ifaddrs.h>
+#include <net/if.h>
+#include <netinet/in.h>
+#include <arpa/inet.h>
+#include <netpacket/packet.h>
+#include <pthread.h>
+#include <stdio.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <sys/statvfs.h>
+#include <sys/sysinfo.h>
+#include <time.h>
+#include <unistd.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+typedef int32_t BOOL;
+#define TRUE 1
+#define FALSE 0
+
+#define ERROR_SUCCESS 0
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_ACCESS_DENIED 5
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_SUPPORTED 50
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_BUFFER_OVERFLOW 111
+#define ERROR_NO_DATA 232
+#define ERROR_TIMEOUT 1460
+
+#define INVALID_HANDLE_VALUE (-1)
+#define WAIT_OBJECT_0 0
+#define WAIT_TIMEOUT 258
+#define WAIT_FAILED ((int32_t)0xFFFFFFFF)
+#define INFINITE (-1)
+
+#define IOCTL_CAN_TX 0x220008
+#define IOCTL_CAN_SPEED_SET 0x22000C
+#define CAN_RX_QUEUE "canRx_input"
+#define CAN_BROADCAST 0x1F
+
+static pthread_mutex_t s_lock = PTHREAD_MUTEX_INITIALIZER;
+static __thread int32_t s_lastError = 0;
+
+static void set_error(int32_t e)
+{
+	s_lastError = e;
+	errno = e;
+}
+
+EXPORT int32_t GetLastError(void)
+{
+	return s_lastError;
+}
+
+/* ------------------------------------------------------------------ message queues ---- */
+
+/* MsgQueueOptions (009): five 4-byte fields. */
+typedef struct
+{
+	int32_t dwSize;
+	int32_t dwFlags;
+	int32_t dwMaxMessages;
+	int32_t cbMaxMessage;
+	int32_t bReadAccess;
+} MSGQUEUEOPTIONS;
+
+/* MsgQueueInfo (009): the managed mirror keeps every field as a 4-byte int. */
+typedef struct
+{
+	int32_t dwSize;
+	int32_t dwFlags;
+	int32_t dwMaxMessages;
+	int32_t cbMaxMessage;
+	int32_t dwCurrentMessages;
+	int32_t dwMaxQueueMessages;
+	int32_t wNumReaders;
+	int32_t wNumWriters;
+} MSGQUEUEINFO;
+
+typedef struct Message
+{
+	struct Message *next;
+	int32_t flags;
+	int32_t length;
+	uint8_t bytes[];
+} Message;
+
+typedef struct Queue
+{
+	char *name;
+	int32_t flags;
+	int32_t maxMessages;
+	int32_t cbMaxMessage;
+	int32_t count;
+	int32_t peak;
+	int32_t readers;
+	int32_t writers;
+	Message *head;
+	Message *tail;
+	pthread_cond_t changed;
+} Queue;
+
+#define MAX_QUEUES 64
+static Queue *s_queues[MAX_QUEUES];
+
+enum HandleKind { H_FREE = 0, H_CAN, H_QUEUE_READ, H_QUEUE_WRITE };
+
+typedef struct
+{
+	enum HandleKind kind;
+	Queue *queue;
+} Handle;
+
+#define MAX_HANDLES 256
+#define HANDLE_BASE 0x100
+static Handle s_handles[MAX_HANDLES];
+
+static intptr_t handle_new(enum HandleKind kind, Queue *q)
+{
+	for (int i = 0; i < MAX_HANDLES; i++)
+	{
+		if (s_handles[i].kind == H_FREE)
+		{
+			s_handles[i].kind = kind;
+			s_handles[i].queue = q;
+			return HANDLE_BASE + i * 4;
+		}
+	}
+	return 0;
+}
+
+static Handle *handle_get(intptr_t h)
+{
+	intptr_t i = (h - HANDLE_BASE) / 4;
+	if (h < HANDLE_BASE || (h - HANDLE_BASE) % 4 != 0 || i >= MAX_HANDLES || s_handles[i].kind == H_FREE)
+		return NULL;
+	return &s_handles[i];
+}
+
+static Queue *queue_find(const char *name)
+{
+	for (int i = 0; i < MAX_QUEUES; i++)
+		if (s_queues[i] && s_queues[i]->name && strcmp(s_queues[i]->name, name) == 0)
+			return s_queues[i];
+	return NULL;
+}
+
+/* Puts a copy of the bytes at the tail; the caller holds s_lock and has checked room. */
+static void queue_put(Queue *q, const uint8_t *bytes, int32_t length, int32_t flags)
+{
+	Message *m = malloc(sizeof(Message) + (size_t)length);
+	m->next = NULL;
+	m->flags = flags;
+	m->length = length;
+	memcpy(m->bytes, bytes, (size_t)length);
+	if (q->tail)
+		q->tail->next = m;
+	else
+		q->head = m;
+	q->tail = m;
+	q->count++;
+	if (q->count > q->peak)
+		q->peak = q->count;
+	pthread_cond_broadcast(&q->changed);
+}
+
+static int queue_full(Queue *q)
+{
+	return q->maxMessages > 0 && q->count >= q->maxMessages;
+}
+
+/* Waits on the queue's condition until ready() holds or the time-out (ms, -1 = no limit) ends. */
+static int wait_until(Queue *q, int (*ready)(Queue *), int32_t timeout)
+{
+	struct timespec until;
+	if (timeout != INFINITE)
+	{
+		clock_gettime(CLOCK_REALTIME, &until);
+		until.tv_sec += timeout / 1000;
+		until.tv_nsec += (long)(timeout % 1000) * 1000000L;
+		if (until.tv_nsec >= 1000000000L)
+		{
+			until.tv_sec++;
+			until.tv_nsec -= 1000000000L;
+		}
+	}
+	while (!ready(q))
+	{
+		if (timeout == INFINITE)
+			pthread_cond_wait(&q->changed, &s_lock);
+		else if (pthread_cond_timedwait(&q->changed, &s_lock, &until) == ETIMEDOUT)
+			return ready(q);
+	}
+	return 1;
+}
+
+static int has_message(Queue *q) { return q->count > 0; }
+static int has_room(Queue *q) { return !queue_full(q); }
+
+EXPORT intptr_t CreateMsgQueue(const char *lpszName, MSGQUEUEOPTIONS *lpOptions)
+{
+	if (!lpOptions || lpOptions->cbMaxMessage <= 0)
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return 0;
+	}
+	pthread_mutex_lock(&s_lock);
+	Queue *q = (lpszName && *lpszName) ? queue_find(lpszName) : NULL;
+	if (!q)
+	{
+		int slot = -1;
+		for (int i = 0; i < MAX_QUEUES && slot < 0; i++)
+			if (!s_queues[i])
+				slot = i;
+		if (slot < 0)
+		{
+			pthread_mutex_unlock(&s_lock);
+			set_error(ERROR_NOT_SUPPORTED);
+			return 0;
+		}
+		q = calloc(1, sizeof(Queue));
+		q->name = (lpszName && *lpszName) ? strdup(lpszName) : NULL;
+		q->flags = lpOptions->dwFlags;
+		q->maxMessages = lpOptions->dwMaxMessages;
+		q->cbMaxMessage = lpOptions->cbMaxMessage;
+		pthread_cond_init(&q->changed, NULL);
+		s_queues[slot] = q;
+	}
+	intptr_t h = handle_new(lpOptions->bReadAccess ? H_QUEUE_READ : H_QUEUE_WRITE, q);
+	if (h)
+	{
+		if (lpOptions->bReadAccess)
+			q->readers++;
+		else
+			q->writers++;
+	}
+	pthread_mutex_unlock(&s_lock);
+	set_error(h ? ERROR_SUCCESS : ERROR_NOT_SUPPORTED);
+	return h;
+}
+
+EXPORT intptr_t OpenMsgQueue(intptr_t hSrcProc, intptr_t hMsgQ, MSGQUEUEOPTIONS *lpOptions)
+{
+	(void)hSrcProc;
+	pthread_mutex_lock(&s_lock);
+	Handle *src = handle_get(hMsgQ);
+	intptr_t h = 0;
+	if (src && src->queue && lpOptions)
+	{
+		h = handle_new(lpOptions->bReadAccess ? H_QUEUE_READ : H_QUEUE_WRITE, src->queue);
+		if (h && lpOptions->bReadAccess)
+			src->queue->readers++;
+		else if (h)
+			src->queue->writers++;
+	}
+	pthread_mutex_unlock(&s_lock);
+	set_error(h ? ERROR_SUCCESS : ERROR_INVALID_HANDLE);
+	return h;
+}
+
+/* Drops the handle; a queue whose last handle closes loses its name, so a later create is new. */
+static BOOL close_handle(intptr_t h, int queuesOnly)
+{
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(h);
+	if (!hd || (queuesOnly && hd->kind == H_CAN))
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INVALID_HANDLE);
+		return FALSE;
+	}
+	Queue *q = hd->queue;
+	if (q)
+	{
+		if (hd->kind == H_QUEUE_READ)
+			q->readers--;
+		else
+			q->writers--;
+		if (q->readers + q->writers == 0 && q->name)
+		{
+			/* Memory stays: a thread may still be waiting on it. */
+			free(q->name);
+			q->name = NULL;
+		}
+		pthread_cond_broadcast(&q->changed);
+	}
+	hd->kind = H_FREE;
+	hd->queue = NULL;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+EXPORT BOOL CloseMsgQueue(intptr_t hMsgQ)
+{
+	return close_handle(hMsgQ, 1);
+}
+
+EXPORT BOOL ReadMsgQueue(intptr_t hMsgQ, uint8_t *lpBuffer, int32_t cbBufferSize, int32_t *lpNumberOfBytesRead,
+	int32_t dwTimeout, int32_t *pdwFlags)
+{
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hMsgQ);
+	if (!hd || hd->kind != H_QUEUE_READ)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(hd ? ERROR_ACCESS_DENIED : ERROR_INVALID_HANDLE);
+		return FALSE;
+	}
+	Queue *q = hd->queue;
+	if (!wait_until(q, has_message, dwTimeout))
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_TIMEOUT);
+		return FALSE;
+	}
+	Message *m = q->head;
+	if (!lpBuffer || m->length > cbBufferSize)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INSUFFICIENT_BUFFER);
+		return FALSE;
+	}
+	q->head = m->next;
+	if (!q->head)
+		q->tail = NULL;
+	q->count--;
+	pthread_cond_broadcast(&q->changed);
+	pthread_mutex_unlock(&s_lock);
+
+	memcpy(lpBuffer, m->bytes, (size_t)m->length);
+	if (lpNumberOfBytesRead)
+		*lpNumberOfBytesRead = m->length;
+	if (pdwFlags)
+		*pdwFlags = m->flags;
+	free(m);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+EXPORT BOOL WriteMsgQueue(intptr_t hMsgQ, const uint8_t *lpBuffer, int32_t cbDataSize, int32_t dwTimeout, int32_t dwFlags)
+{
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hMsgQ);
+	if (!hd || hd->kind != H_QUEUE_WRITE)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(hd ? ERROR_ACCESS_DENIED : ERROR_INVALID_HANDLE);
+		return FALSE;
+	}
+	Queue *q = hd->queue;
+	if (!lpBuffer || cbDataSize < 0 || cbDataSize > q->cbMaxMessage)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INSUFFICIENT_BUFFER);
+		return FALSE;
+	}
+	if (!wait_until(q, has_room, dwTimeout))
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_TIMEOUT);
+		return FALSE;
+	}
+	queue_put(q, lpBuffer, cbDataSize, dwFlags);
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+/* The managed declaration passes its MsgQueueInfo class by ref, which marshals as a pointer to
+ * a pointer to the structure. */
+EXPORT BOOL GetMsgQueueInfo(intptr_t hMsgQ, MSGQUEUEINFO **lplpInfo)
+{
+	MSGQUEUEINFO *lpInfo = lplpInfo ? *lplpInfo : NULL;
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hMsgQ);
+	if (!hd || !hd->queue || !lpInfo)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(lpInfo ? ERROR_INVALID_HANDLE : ERROR_INVALID_PARAMETER);
+		return FALSE;
+	}
+	Queue *q = hd->queue;
+	lpInfo->dwSize = sizeof(MSGQUEUEINFO);
+	lpInfo->dwFlags = q->flags;
+	lpInfo->dwMaxMessages = q->maxMessages;
+	lpInfo->cbMaxMessage = q->cbMaxMessage;
+	lpInfo->dwCurrentMessages = q->count;
+	lpInfo->dwMaxQueueMessages = q->peak;
+	lpInfo->wNumReaders = q->readers;
+	lpInfo->wNumWriters = q->writers;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+/* A read queue handle is signaled while it holds a message, a write handle while it has room. */
+EXPORT int32_t WaitForSingleObject(intptr_t hHandle, int32_t dwMilliseconds)
+{
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hHandle);
+	if (!hd || !hd->queue)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INVALID_HANDLE);
+		return WAIT_FAILED;
+	}
+	int ok = wait_until(hd->queue, hd->kind == H_QUEUE_READ ? has_message : has_room, dwMilliseconds);
+	pthread_mutex_unlock(&s_lock);
+	return ok ? WAIT_OBJECT_0 : WAIT_TIMEOUT;
+}
+
+/* ------------------------------------------------------------- CAN driver + boards ---- */
+
+static int32_t s_canSpeed = 0;
+
+/* Last value SET per board and command (DataID), answered to a GET of the same pair. */
+typedef struct
+{
+	uint8_t valid;
+	uint8_t size;
+	uint8_t data[8];
+} SetValue;
+static SetValue s_setValues[256][256];
+
+typedef struct
+{
+	uint8_t priority, command, source, destination, dataID, extendedID, rtr, size;
+	uint8_t data[8];
+} Frame;
+
+/* Frame layout of CANBase.GetCANFormat (RawData[13]). */
+static void frame_decode(const uint8_t *raw, Frame *f)
+{
+	f->priority = (raw[0] >> 6) & 0x03;
+	f->command = (raw[0] >> 3) & 0x07;
+	f->source = (uint8_t)(((raw[0] & 0x07) << 5) | ((raw[1] >> 3) & 0x1C) | (raw[1] & 0x03));
+	f->extendedID = (raw[1] >> 3) & 0x01;
+	f->destination = raw[2];
+	f->dataID = raw[3];
+	f->rtr = (raw[4] >> 6) & 0x01;
+	f->size = raw[4] & 0x0F;
+	if (f->size > 8)
+		f->size = 8;
+	memset(f->data, 0, sizeof f->data);
+	memcpy(f->data, raw + 5, f->size);
+}
+
+static void frame_encode(const Frame *f, uint8_t *raw)
+{
+	memset(raw, 0, 13);
+	raw[0] = (uint8_t)(((f->priority & 0x03) << 6) | ((f->command & 0x07) << 3) | ((f->source >> 5) & 0x07));
+	raw[1] = (uint8_t)(((f->source & 0x1C) << 3) | ((f->extendedID & 0x01) << 3) | (f->source & 0x03));
+	raw[2] = f->destination;
+	raw[3] = f->dataID;
+	raw[4] = (uint8_t)(((f->rtr & 0x01) << 6) | (f->size & 0x0F));
+	memcpy(raw + 5, f->data, f->size);
+}
+
+/* The addressed board answers; the driver hands the reply to the receive queue as one message:
+ * a message-ID byte (0) followed by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct
+ * reads. Called with s_lock held. */
+static void board_answer(const Frame *req)
+{
+	Frame rsp;
+	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
+		return;
+	memset(&rsp, 0, sizeof rsp);
+	rsp.priority = req->priority;
+	rsp.source = req->destination;
+	rsp.destination = req->source;
+	rsp.dataID = req->dataID;
+	rsp.extendedID = req->extendedID;
+	SetValue *v = &s_setValues[req->destination][req->dataID];
+	switch (req->command)
+	{
+	case 0x04:
+		v->valid = 1;
+		v->size = req->size;
+		memcpy(v->data, req->data, sizeof v->data);
+		rsp.command = 0x03;
+		rsp.size = 1;
+		break;
+	case 0x05:
+		rsp.command = 0x02;
+		rsp.size = v->valid ? v->size : 8;
+		if (v->valid)
+			memcpy(rsp.data, v->data, v->size);
+		break;
+	case 0x07:
+		rsp.command = 0x07;
+		rsp.size = 8;
+		break;
+	default:
+		return;
+	}
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	uint8_t message[14];
+	message[0] = 0;
+	frame_encode(&rsp, message + 1);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
+		queue_put(q, message, sizeof message, 0);
+}
+
+EXPORT int32_t CreateFile(const char *lpFileName, int32_t dwDesiredAccess, int32_t dwShareMode, int32_t lpSecurityAttributes,
+	int32_t dwCreationDisposition, int32_t dwFlagsAndAttributes, int32_t hTemplateFile)
+{
+	(void)dwDesiredAccess; (void)dwShareMode; (void)lpSecurityAttributes;
+	(void)dwCreationDisposition; (void)dwFlagsAndAttributes; (void)hTemplateFile;
+	if (!lpFileName || strcasecmp(lpFileName, "SSP1:") != 0)
+	{
+		set_error(ERROR_FILE_NOT_FOUND);
+		return INVALID_HANDLE_VALUE;
+	}
+	pthread_mutex_lock(&s_lock);
+	intptr_t h = handle_new(H_CAN, NULL);
+	pthread_mutex_unlock(&s_lock);
+	if (!h)
+	{
+		set_error(ERROR_NOT_SUPPORTED);
+		return INVALID_HANDLE_VALUE;
+	}
+	set_error(ERROR_SUCCESS);
+	return (int32_t)h;
+}
+
+EXPORT BOOL DeviceIoControl(int32_t hDevice, int32_t dwIoControlCode, const uint8_t *lpInBuffer, int32_t nInBufferSize,
+	uint8_t *lpOutBuffer, int32_t nOutBufferSize, int32_t *lpBytesReturned, int32_t lpOverlapped)
+{
+	(void)lpOutBuffer; (void)nOutBufferSize; (void)lpOverlapped;
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hDevice);
+	if (!hd || hd->kind != H_CAN)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INVALID_HANDLE);
+		return FALSE;
+	}
+	BOOL ok = FALSE;
+	int32_t error = ERROR_SUCCESS;
+	if (dwIoControlCode == IOCTL_CAN_SPEED_SET)
+	{
+		/* The caller passes one int with a size of 1, so only the pointer is checked. */
+		int32_t speed = -1;
+		if (lpInBuffer && nInBufferSize > 0)
+			memcpy(&speed, lpInBuffer, sizeof speed);
+		if (!lpInBuffer || nInBufferSize <= 0 || speed < 0 || speed > 8)
+			error = ERROR_INVALID_PARAMETER;
+		else
+		{
+			s_canSpeed = speed;
+			ok = TRUE;
+		}
+	}
+	else if (dwIoControlCode == IOCTL_CAN_TX)
+	{
+		Frame req;
+		if (!lpInBuffer || nInBufferSize < 5 || nInBufferSize < 5 + (lpInBuffer[4] & 0x0F) || (lpInBuffer[4] & 0x0F) > 8)
+			error = ERROR_INVALID_PARAMETER;
+		else
+		{
+			frame_decode(lpInBuffer, &req);
+			board_answer(&req);
+			ok = TRUE;
+		}
+	}
+	else
+		error = ERROR_NOT_SUPPORTED;
+	pthread_mutex_unlock(&s_lock);
+	if (ok && lpBytesReturned)
+		*lpBytesReturned = 0;
+	set_error(error);
+	return ok;
+}
+
+EXPORT BOOL CloseHandle(int32_t hObject)
+{
+	return close_handle(hObject, 0);
+}
+
+/* ---------------------------------------------------------------- power and memory ---- */
+
+/* Accepts the request; the stand-in device does not restart the process on POWER_STATE_RESET. */
+EXPORT int32_t SetSystemPowerState(const char *psState, int32_t StateFlags, int32_t Options)
+{
+	(void)psState; (void)StateFlags; (void)Options;
+	return ERROR_SUCCESS;
+}
+
+/* MemoryStatus (004 RemoteAccessBase, 012 RemoteCAN): uint length then seven ints. */
+typedef struct
+{
+	uint32_t dwLength;
+	int32_t MemoryLoad;
+	int32_t TotalPhysical;
+	int32_t AvailablePhysical;
+	int32_t TotalPageFile;
+	int32_t AvailablePageFile;
+	int32_t TotalVirtual;
+	int32_t AvailableVirtual;
+} MEMORYSTATUS;
+
+static int32_t clamp32(unsigned long long v)
+{
+	return v > 0x7FFFFFFFULL ? 0x7FFFFFFF : (int32_t)v;
+}
+
+EXPORT void GlobalMemoryStatus(MEMORYSTATUS *ms)
+{
+	struct sysinfo si;
+	if (!ms || sysinfo(&si) != 0)
+		return;
+	unsigned long long unit = si.mem_unit ? si.mem_unit : 1;
+	unsigned long long total = si.totalram * unit, avail = (si.freeram + si.bufferram) * unit;
+	unsigned long long vsize = 0, resident = 0;
+	FILE *f = fopen("/proc/self/statm", "r");
+	if (f)
+	{
+		if (fscanf(f, "%llu %llu", &vsize, &resident) != 2)
+			vsize = 0;
+		fclose(f);
+	}
+	vsize *= (unsigned long long)sysconf(_SC_PAGESIZE);
+	ms->dwLength = sizeof(MEMORYSTATUS);
+	ms->MemoryLoad = total ? (int32_t)(100 * (total - avail) / total) : 0;
+	ms->TotalPhysical = clamp32(total);
+	ms->AvailablePhysical = clamp32(avail);
+	ms->TotalPageFile = clamp32(si.totalswap * unit);
+	ms->AvailablePageFile = clamp32(si.freeswap * unit);
+	ms->TotalVirtual = 0x7FFFFFFF;
+	ms->AvailableVirtual = vsize >= 0x7FFFFFFFULL ? 0 : (int32_t)(0x7FFFFFFFULL - vsize);
+}
+
+/* Physical memory split between object store and program RAM, in pages. */
+#define PAGE_SIZE_CE 4096
+static int32_t s_storePages = -1, s_ramPages = 0;
+
+static void memory_division_init(void)
+{
+	if (s_storePages >= 0)
+		return;
+	struct sysinfo si;
+	unsigned long long total = (sysinfo(&si) == 0) ? si.totalram * (unsigned long long)(si.mem_unit ? si.mem_unit : 1) : 0;
+	int32_t pages = clamp32(total / PAGE_SIZE_CE);
+	if (pages > 0x7FFFFFFF / PAGE_SIZE_CE)
+		pages = 0x7FFFFFFF / PAGE_SIZE_CE;
+	s_storePages = pages / 2;
+	s_ramPages = pages - s_storePages;
+}
+
+EXPORT BOOL GetSystemMemoryDivision(int32_t *lpdwStorePages, int32_t *lpdwRamPages, int32_t *lpdwPageSize)
+{
+	if (!lpdwStorePages || !lpdwRamPages || !lpdwPageSize)
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return FALSE;
+	}
+	pthread_mutex_lock(&s_lock);
+	memory_division_init();
+	*lpdwStorePages = s_storePages;
+	*lpdwRamPages = s_ramPages;
+	*lpdwPageSize = PAGE_SIZE_CE;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+/* Returns SYSMEM_CHANGED (0) or SYSMEM_FAILED (3). */
+EXPORT int32_t SetSystemMemoryDivision(int32_t dwStorePages)
+{
+	pthread_mutex_lock(&s_lock);
+	memory_division_init();
+	int32_t total = s_storePages + s_ramPages;
+	if (dwStorePages < 0 || dwStorePages > total)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INVALID_PARAMETER);
+		return 3;
+	}
+	s_storePages = dwStorePages;
+	s_ramPages = total - dwStorePages;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return 0;
+}
+
+/* STORE_INFORMATION (004 SystemMemory): store size and free bytes. */
+typedef struct
+{
+	uint32_t dwStoreSize;
+	uint32_t dwFreeSize;
+} STORE_INFORMATION;
+
+EXPORT BOOL GetStoreInformation(STORE_INFORMATION *lpsi)
+{
+	struct statvfs fs;
+	if (!lpsi)
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return FALSE;
+	}
+	pthread_mutex_lock(&s_lock);
+	memory_division_init();
+	unsigned long long size = (unsigned long long)s_storePages * PAGE_SIZE_CE;
+	pthread_mutex_unlock(&s_lock);
+	unsigned long long freeBytes = (statvfs(".", &fs) == 0) ? (unsigned long long)fs.f_bavail * fs.f_frsize : 0;
+	lpsi->dwStoreSize = (uint32_t)size;
+	lpsi->dwFreeSize = (uint32_t)(freeBytes < size ? freeBytes : size);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+/* ------------------------------------------------------------------ windows, input ---- */
+
+/* The shell's taskbar ("HHTaskBar") and the window longs set on any other handle. */
+typedef struct
+{
+	intptr_t hwnd;
+	int32_t style;
+	int32_t exStyle;
+	BOOL visible;
+	BOOL enabled;
+} Window;
+
+#define MAX_WINDOWS 128
+#define TASKBAR_HWND 0x10010
+static Window s_windows[MAX_WINDOWS] = { { TASKBAR_HWND, 0, 0, TRUE, TRUE } };
+static int32_t s_cursorX = 0, s_cursorY = 0;
+
+static Window *window_get(intptr_t hwnd, int create)
+{
+	if (!hwnd)
+		return NULL;
+	for (int i = 0; i < MAX_WINDOWS; i++)
+		if (s_windows[i].hwnd == hwnd)
+			return &s_windows[i];
+	if (create)
+		for (int i = 0; i < MAX_WINDOWS; i++)
+			if (!s_windows[i].hwnd)
+			{
+				s_windows[i].hwnd = hwnd;
+				s_windows[i].visible = TRUE;
+				s_windows[i].enabled = TRUE;
+				return &s_windows[i];
+			}
+	return NULL;
+}
+
+EXPORT int32_t FindWindow(const char *lpClassName, const char *lpWindowName)
+{
+	(void)lpWindowName;
+	return (lpClassName && strcmp(lpClassName, "HHTaskBar") == 0) ? TASKBAR_HWND : 0;
+}
+
+/* Returns whether the window was visible before. */
+EXPORT BOOL ShowWindow(int32_t hwnd, int32_t nCmdShow)
+{
+	pthread_mutex_lock(&s_lock);
+	Window *w = window_get(hwnd, 0);
+	BOOL was = w ? w->visible : FALSE;
+	if (w)
+		w->visible = nCmdShow != 0; /* SW_HIDE is 0 */
+	pthread_mutex_unlock(&s_lock);
+	return was;
+}
+
+/* Returns whether the window was disabled before. */
+EXPORT BOOL EnableWindow(int32_t hwnd, BOOL enabled)
+{
+	pthread_mutex_lock(&s_lock);
+	Window *w = window_get(hwnd, 0);
+	BOOL wasDisabled = w ? !w->enabled : FALSE;
+	if (w)
+		w->enabled = enabled ? TRUE : FALSE;
+	pthread_mutex_unlock(&s_lock);
+	return wasDisabled;
+}
+
+#define GWL_STYLE (-16)
+#define GWL_EXSTYLE (-20)
+
+EXPORT int32_t GetWindowLong(intptr_t hWnd, int32_t nIndex)
+{
+	pthread_mutex_lock(&s_lock);
+	Window *w = window_get(hWnd, 0);
+	int32_t v = !w ? 0 : nIndex == GWL_STYLE ? w->style : nIndex == GWL_EXSTYLE ? w->exStyle : 0;
+	pthread_mutex_unlock(&s_lock);
+	return v;
+}
+
+/* Returns the previous value. Declared both with an IntPtr and an int new value. */
+EXPORT intptr_t SetWindowLong(intptr_t hWnd, int32_t nIndex, intptr_t dwNewLong)
+{
+	pthread_mutex_lock(&s_lock);
+	Window *w = window_get(hWnd, 1);
+	int32_t old = 0;
+	if (w && nIndex == GWL_STYLE)
+	{
+		old = w->style;
+		w->style = (int32_t)dwNewLong;
+	}
+	else if (w && nIndex == GWL_EXSTYLE)
+	{
+		old = w->exStyle;
+		w->exStyle = (int32_t)dwNewLong;
+	}
+	pthread_mutex_unlock(&s_lock);
+	return old;
+}
+
+EXPORT BOOL SetWindowPos(intptr_t hwnd, intptr_t hWndInsertAfter, int32_t x, int32_t y, int32_t cx, int32_t cy, int32_t uFlags)
+{
+	(void)hWndInsertAfter; (void)x; (void)y; (void)cx; (void)cy; (void)uFlags;
+	return hwnd != 0;
+}
+
+EXPORT int32_t SendMessage(intptr_t hWnd, uint32_t msg, int32_t wParam, int32_t lParam)
+{
+	(void)hWnd; (void)msg; (void)wParam; (void)lParam;
+	return 0;
+}
+
+EXPORT void keybd_event(uint8_t bVk, uint8_t bScan, int32_t dwFlags, int32_t dwExtraInfo)
+{
+	(void)bVk; (void)bScan; (void)dwFlags; (void)dwExtraInfo;
+}
+
+EXPORT BOOL SetCursorPos(int32_t x, int32_t y)
+{
+	pthread_mutex_lock(&s_lock);
+	s_cursorX = x;
+	s_cursorY = y;
+	pthread_mutex_unlock(&s_lock);
+	return TRUE;
+}
+
+/* MOUSEEVENTF_MOVE (1) without MOUSEEVENTF_ABSOLUTE moves the cursor by dx, dy. */
+EXPORT void mouse_event(uint32_t dwFlags, int32_t dx, int32_t dy, int32_t dwData, int32_t dwExtraInfo)
+{
+	(void)dwData; (void)dwExtraInfo;
+	pthread_mutex_lock(&s_lock);
+	if ((dwFlags & 0x0001) && !(dwFlags & 0x8000))
+	{
+		s_cursorX += dx;
+		s_cursorY += dy;
+	}
+	pthread_mutex_unlock(&s_lock);
+}
+
+/* ------------------------------------------------------ LobsterLib: board, external RTC ---- */
+
+/* SYSTEMTIME (004 ExternalRTCManager): eight 16-bit fields. */
+typedef struct
+{
+	uint16_t Year, Month, DayOfWeek, Day, Hour, Minute, Second, MilliSecond;
+} SYSTEMTIME;
+
+#define RTC_INVALID_SET_DATE 0x50C
+#define HARDWARE_REVISION 0x0002
+#define RTC_REGISTERS 29
+
+/* The clock runs with this machine's local time plus an offset moved by SetExternalRTC. */
+static long long s_rtcOffset = 0;
+static uint32_t s_simulationError = 0;
+
+static long long local_now(void)
+{
+	time_t now = time(NULL);
+	struct tm lt;
+	localtime_r(&now, &lt);
+	return (long long)now + lt.tm_gmtoff;
+}
+
+static void rtc_read(struct tm *out)
+{
+	time_t t = (time_t)(local_now() + s_rtcOffset);
+	gmtime_r(&t, out);
+}
+
+static uint8_t bcd(int v)
+{
+	return (uint8_t)(((v / 10) << 4) | (v % 10));
+}
+
+EXPORT uint32_t SetExternalRTC(SYSTEMTIME pTime)
+{
+	if (s_simulationError)
+		return s_simulationError;
+	struct tm t;
+	memset(&t, 0, sizeof t);
+	t.tm_year = pTime.Year - 1900;
+	t.tm_mon = pTime.Month - 1;
+	t.tm_mday = pTime.Day;
+	t.tm_hour = pTime.Hour;
+	t.tm_min = pTime.Minute;
+	t.tm_sec = pTime.Second;
+	time_t wanted = timegm(&t);
+	struct tm check;
+	gmtime_r(&wanted, &check);
+	if (pTime.Month < 1 || pTime.Month > 12 || check.tm_mday != pTime.Day || check.tm_mon != t.tm_mon
+		|| pTime.Hour > 23 || pTime.Minute > 59 || pTime.Second > 59)
+		return RTC_INVALID_SET_DATE;
+	pthread_mutex_lock(&s_lock);
+	s_rtcOffset = (long long)wanted - local_now();
+	pthread_mutex_unlock(&s_lock);
+	return 0;
+}
+
+EXPORT uint32_t GetExternalRTC(SYSTEMTIME *pTime)
+{
+	if (s_simulationError)
+		return s_simulationError;
+	struct tm t;
+	pthread_mutex_lock(&s_lock);
+	rtc_read(&t);
+	pthread_mutex_unlock(&s_lock);
+	pTime->Year = (uint16_t)(t.tm_year + 1900);
+	pTime->Month = (uint16_t)(t.tm_mon + 1);
+	pTime->DayOfWeek = (uint16_t)t.tm_wday;
+	pTime->Day = (uint16_t)t.tm_mday;
+	pTime->Hour = (uint16_t)t.tm_hour;
+	pTime->Minute = (uint16_t)t.tm_min;
+	pTime->Second = (uint16_t)t.tm_sec;
+	pTime->MilliSecond = 0;
+	return 0;
+}
+
+EXPORT uint32_t GetHardwareRev(uint32_t *pHWRev)
+{
+	*pHWRev = HARDWARE_REVISION;
+	return 0;
+}
+
+/* Registers 0-6 hold the time in BCD (seconds, minutes, hours, weekday, date, month, year). */
+EXPORT uint32_t GetExternalRTCAllReg(uint32_t *pRTCAllReg)
+{
+	if (s_simulationError)
+		return s_simulationError;
+	struct tm t;
+	pthread_mutex_lock(&s_lock);
+	rtc_read(&t);
+	pthread_mutex_unlock(&s_lock);
+	memset(pRTCAllReg, 0, RTC_REGISTERS * sizeof(uint32_t));
+	pRTCAllReg[0] = bcd(t.tm_sec);
+	pRTCAllReg[1] = bcd(t.tm_min);
+	pRTCAllReg[2] = bcd(t.tm_hour);
+	pRTCAllReg[3] = (uint32_t)t.tm_wday + 1;
+	pRTCAllReg[4] = bcd(t.tm_mday);
+	pRTCAllReg[5] = bcd(t.tm_mon + 1);
+	pRTCAllReg[6] = bcd(t.tm_year % 100);
+	return 0;
+}
+
+EXPORT uint32_t GetExternalRTCTemp(float *pTemp)
+{
+	if (s_simulationError)
+		return s_simulationError;
+	*pTemp = 25.0f;
+	return 0;
+}
+
+/* Back to the chip's default date, Jan 1 2006 00:00:00. */
+EXPORT uint32_t ResetExternalRTC(void)
+{
+	struct tm t;
+	memset(&t, 0, sizeof t);
+	t.tm_year = 106;
+	t.tm_mday = 1;
+	pthread_mutex_lock(&s_lock);
+	s_rtcOffset = (long long)timegm(&t) - local_now();
+	pthread_mutex_unlock(&s_lock);
+	return 0;
+}
+
+EXPORT uint32_t GetSimulationError(void)
+{
+	return s_simulationError;
+}
+
+EXPORT void SetSimulationError(uint32_t errorCode)
+{
+	s_simulationError = errorCode;
+}
+
+/* ------------------------------------------------------------ iphlpapi: adapters ---- */
+
+/* IP_ADAPTER_INFO as the 32-bit device lays it out (640 bytes); 004 InstrumentInfo reads the
+ * address length at 400 and the address at 404. Only this machine's first adapter is given. */
+#define ADAPTER_INFO_SIZE 640
+#define OFS_COMBO_INDEX 4
+#define OFS_NAME 8
+#define OFS_DESCRIPTION 268
+#define OFS_ADDRESS_LENGTH 400
+#define OFS_ADDRESS 404
+#define OFS_INDEX 412
+#define OFS_TYPE 416
+#define OFS_IP_LIST 428 /* Next(4), IpAddress[16], IpMask[16], Context(4) */
+#define MIB_IF_TYPE_ETHERNET 6
+
+static void put32(uint8_t *p, uint32_t v)
+{
+	memcpy(p, &v, 4);
+}
+
+EXPORT uint32_t GetAdaptersInfo(uint8_t *pAdapterInfo, uint32_t *pOutBufLen)
+{
+	struct ifaddrs *list, *a, *b;
+	const struct ifaddrs *link = NULL, *inet = NULL;
+	if (!pOutBufLen)
+		return ERROR_INVALID_PARAMETER;
+	if (getifaddrs(&list) != 0)
+		return ERROR_NO_DATA;
+	/* The first Ethernet adapter that has an IPv4 address. */
+	for (a = list; a && !link; a = a->ifa_next)
+	{
+		if (!a->ifa_addr || a->ifa_addr->sa_family != AF_INET || (a->ifa_flags & IFF_LOOPBACK))
+			continue;
+		for (b = list; b && !link; b = b->ifa_next)
+			if (b->ifa_addr && b->ifa_addr->sa_family == AF_PACKET && strcmp(a->ifa_name, b->ifa_name) == 0
+				&& ((struct sockaddr_ll *)b->ifa_addr)->sll_halen == 6)
+			{
+				link = b;
+				inet = a;
+			}
+	}
+	if (!link)
+	{
+		freeifaddrs(list);
+		return ERROR_NO_DATA;
+	}
+	if (!pAdapterInfo || *pOutBufLen < ADAPTER_INFO_SIZE)
+	{
+		*pOutBufLen = ADAPTER_INFO_SIZE;
+		freeifaddrs(list);
+		return ERROR_BUFFER_OVERFLOW;
+	}
+	const struct sockaddr_ll *ll = (const struct sockaddr_ll *)link->ifa_addr;
+	uint8_t *p = pAdapterInfo;
+	memset(p, 0, ADAPTER_INFO_SIZE);
+	unsigned int index = if_nametoindex(link->ifa_name);
+	put32(p + OFS_COMBO_INDEX, index);
+	strncpy((char *)p + OFS_NAME, link->ifa_name, 259);
+	strncpy((char *)p + OFS_DESCRIPTION, link->ifa_name, 131);
+	put32(p + OFS_ADDRESS_LENGTH, 6);
+	memcpy(p + OFS_ADDRESS, ll->sll_addr, 6);
+	put32(p + OFS_INDEX, index);
+	put32(p + OFS_TYPE, MIB_IF_TYPE_ETHERNET);
+	inet_ntop(AF_INET, &((struct sockaddr_in *)inet->ifa_addr)->sin_addr, (char *)p + OFS_IP_LIST + 4, 16);
+	if (inet->ifa_netmask)
+		inet_ntop(AF_INET, &((struct sockaddr_in *)inet->ifa_netmask)->sin_addr, (char *)p + OFS_IP_LIST + 20, 16);
+	freeifaddrs(list);
+	return ERROR_SUCCESS;
+}
