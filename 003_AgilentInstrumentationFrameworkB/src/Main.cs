@@ -32,6 +32,7 @@ using System.Threading;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using System.Windows.Forms;
+using File = System.IO.File;
 
 namespace Agilent.Instrumentation.Framework.Bluejay
 {

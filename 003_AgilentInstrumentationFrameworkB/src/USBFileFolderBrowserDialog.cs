@@ -170,7 +170,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             fileExplorerPanel.Clear();
             foreach (string i_usbDisk in usbDisk)
             {
-                fileExplorerPanel.AddRoot(i_usbDisk);
+                fileExplorerPanel.AddRoot(new string[] { i_usbDisk });
             }
         }
 

@@ -4,6 +4,9 @@ using System.IO;
 using System.Text;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Agilent.Instrumentation.Framework.Bluejay.PGP;
+using Org.BouncyCastle.Bcpg;
+using Org.BouncyCastle.Bcpg.OpenPgp;
+using Org.BouncyCastle.Utilities.IO;
 
 namespace CommonCompactTestProject
 {
@@ -65,12 +68,19 @@ namespace CommonCompactTestProject
         [TestMethod]
         public void TestTamperedProtocolPackageIsRefused()
         {
-            byte[] package = PackProtocol();
-            // The package is compressed, so flipping a byte in its body changes the protocol
-            // content or breaks the compressed stream; either way nothing may come out.
-            package[package.Length / 2] ^= 0x55;
+            // Change the protocol text inside the signed package and compress it again, so only
+            // the signature can tell.
+            PgpCompressedData compressed = (PgpCompressedData)new PgpObjectFactory(PackProtocol()).NextPgpObject();
+            byte[] packets = Streams.ReadAll(compressed.GetDataStream());
+            string text = Encoding.GetEncoding("iso-8859-1").GetString(packets);
+            packets[text.IndexOf("Test")] = (byte)'B';
+            MemoryStream package = new MemoryStream();
+            using (Stream output = new PgpCompressedDataGenerator(CompressionAlgorithmTag.ZLib).Open(package))
+            {
+                output.Write(packets, 0, packets.Length);
+            }
 
-            Assert.IsFalse(UnpackProtocol(package));
+            Assert.IsFalse(UnpackProtocol(package.ToArray()));
             Assert.AreEqual(0, m_unpackedFiles.Count);
         }
 

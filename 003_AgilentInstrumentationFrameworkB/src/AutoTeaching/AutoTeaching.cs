@@ -195,7 +195,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
             }
             else
             {
-              ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information);
+              ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information, ButtonType.OK);
             }
           }
         }
@@ -793,7 +793,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
           SelfTestLogEnableChanged(this, new SelfTestEnableLogChangedEvent(false));
         CEventBroker.getInstance().RemovePublication("SelfTest.EnableLogChanged", this, ref  SelfTestLogEnableChanged);
 
-        StaticControl.Instance.SetMotorRotationCountTracking(MotorRotationCountOption.DISABLE, false);
+        StaticControl.Instance.SetMotorRotationCountTracking(MotorRotationCountOption.Disable, false);
 
         // The door is always unlocked here, whatever the outcome.
         StaticControl.Instance.UnLockDoor();
@@ -815,7 +815,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
               CoreIntergration.Instance.AutoTeachSettings.IsAutoTeachError = false;
               CoreIntergration.Instance.AutoTeachSettings.Serialize();
             }
-            ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information);
+            ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information, ButtonType.OK);
           }
           else if (m_isAbort)
           {
@@ -1177,7 +1177,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
             case CalibrationState.PROMPT_USER_PUT_TIP:
               // The gantry is homed before unlocking the door so the user reaches into the deck
               // with the head at home.
-              CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Agilent.Exquisitor.Compact.BlueJay.Dimension.XYZ);
+              CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Agilent.Exquisitor.Compact.BlueJay.Dimension.All);
               StaticControl.Instance.UnLockDoor();
 
               m_lblMainText.Invoke(new Action(delegate()
@@ -1396,7 +1396,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         }
         else
         {
-          ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information);
+          ShowMessageBox("Auto Teach is complete.", MessageBoxCaption.Information, MessageBoxIcon.Information, ButtonType.OK);
         }
       }
       catch (Exception ex)

@@ -39,6 +39,7 @@ using Agilent.Instrumentation.Framework.Core.UI.UIMainLayer;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
 using Agilent.Instrumentation.Framework.Comm;
+using Process = System.Diagnostics.Process;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.Bar
 {
@@ -919,7 +920,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             {
                 string [] tempErrorText = errorText.Split('.');
                 int numToConvert;
-                byte [] driverID = { (byte)InstrumentDriverID.COREADAPITEST};
+                byte [] driverID = { 0 };
                 List<string> bitId = new List<string>();
                 List<byte> errorBits = new List<byte>();
                 ushort errorCodeUnsigned;
@@ -927,6 +928,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 if(tempErrorText.Length == 3)
                 {
                     numToConvert = Convert.ToInt32(tempErrorText[0], 16);
+                    driverID[0] = (byte)numToConvert;
                     if (tempErrorText[1].Contains('-'))
                     {
                         bitId = tempErrorText[1].Split('-').ToList();

@@ -231,7 +231,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             {
                 int height = ContainerLoader.Container[CoreSetting.loadingDialog.name].Height;
                 int width = ContainerLoader.Container[CoreSetting.loadingDialog.name].Width;
-                Point location = new Point(Screen.PrimaryScreen.Bounds.Width / 2 - width / 2, Screen.PrimaryScreen.Bounds.Height / 2 - height / 2);
+                System.Drawing.Point location = new System.Drawing.Point(Screen.PrimaryScreen.Bounds.Width / 2 - width / 2, Screen.PrimaryScreen.Bounds.Height / 2 - height / 2);
                 if (message == null)
                     CoreFormBase.ShowContainer(CoreSetting.loadingDialog.name, true, location, new object[0]);
                 else

@@ -1,5 +1,6 @@
 using System;
 using Agilent.Instrumentation.Framework.Core.Logger;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;

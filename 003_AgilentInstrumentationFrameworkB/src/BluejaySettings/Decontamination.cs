@@ -19,6 +19,7 @@ using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Exquisitor.Compact.BlueJay; 
 
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
+using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Timer = System.Windows.Forms.Timer;
 

@@ -17,10 +17,12 @@ using Agilent.Instrumentation.Framework.UI.UIRadioButton;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
+using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.SelfTests;
 using Agilent.Common.Compact.IO;
 using Agilent.Exquisitor.Compact.BlueJay;
+using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
 using MessageBoxButtons = Agilent.Instrumentation.Framework.Core.Forms.ButtonType;
 using MessageBox = System.Windows.Forms.MessageBox;
 
@@ -661,7 +663,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
                 // Move HSM's magnet downward.
                 CoreIntergration.Instance.ModuleController.HSM.MoveDownMagnet();
                 // Move HSM's magnet back to origin.
-                CoreIntergration.Instance.ModuleController.HSM.MagnetGoto(SteppperMotorDimension.XAxis, 0);
+                CoreIntergration.Instance.ModuleController.HSM.MagnetGoto(SteppperMotorDimension.X, 0);
 
                 // Update Controls after operation.
                 this.UpdateControlsAfterOperation();
@@ -733,7 +735,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
 
                 // Perform aspirating of liquid.
                 CoreIntergration.Instance.ModuleController.Pipette.Aspirate(DeckStation.Buffers_Wash_Elution, "H", 12, "H",
-                                                                            150, 0, 0, "Water", 3, TipTouchSide.NoSide,
+                                                                            150, 0, 0, "Water", 3, TipTouchSide.None,
                                                                             0, 0, 0, 0, false);
 
                 // Display demo description.
@@ -746,7 +748,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
                 // Perform disensing of liquid.
                 CoreIntergration.Instance.ModuleController.Pipette.Dispense(DeckStation.SampleStorage, "H", 12, "H",
                                                                             150, false, 3, "Water", 3,
-                                                                            TipTouchSide.NoSide, 0, 0, 0, 0, false);
+                                                                            TipTouchSide.None, 0, 0, 0, 0, false);
 
                 // Display demo description.
                 this.m_lyrTitle.Invoke(new Action(() =>
@@ -830,7 +832,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings {
                 // Perform mixing of liquid.
                 CoreIntergration.Instance.ModuleController.Pipette.Mix(DeckStation.Barrel_Mastermix_PCRsample, "H", 12,
                                                                         "H",
-                                                                        150, 0, 1, 6, "Water", 2, 0, TipTouchSide.NoSide,
+                                                                        150, 0, 1, 6, "Water", 2, 0, TipTouchSide.None,
                                                                         0, 0, 0, 0, false);
 
                 // Stop shaking from HSM.

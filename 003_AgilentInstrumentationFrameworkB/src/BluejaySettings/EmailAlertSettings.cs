@@ -477,28 +477,28 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
             switch (status)
             {
-                case EmailServiceStatus.CannotConnectToSMTPServer:
+                case EmailServiceStatus.CannotConnectServer:
                     text = "Cannot connect to server.";
                     break;
-                case EmailServiceStatus.EmailCannotSend:
+                case EmailServiceStatus.CannotSendEmail:
                     text = "Email could not be sent. Check the settings and try again.";
                     break;
-                case EmailServiceStatus.InvalidUsernameAndPassword:
+                case EmailServiceStatus.InvalidUsernameOrPassword:
                     text = "Invalid username and/or password.";
                     break;
-                case EmailServiceStatus.NullSMTPServer:
+                case EmailServiceStatus.NoOutGoingMailServer:
                     text = "Outgoing Mail Server (SMTP) is required.";
                     break;
-                case EmailServiceStatus.NullRecipientAddress:
+                case EmailServiceStatus.NoRecipientEmail:
                     text = "Enter Email Address of Recipient.";
                     break;
-                case EmailServiceStatus.NullSenderAddress:
+                case EmailServiceStatus.NoSenderEmail:
                     text = "Email Address of Sender is required.";
                     break;
-                case EmailServiceStatus.SMTPNotFound:
+                case EmailServiceStatus.OutgoingMailServerNotFound:
                     text = "Unable to locate the Outgoing Mail Server.";
                     break;
-                case EmailServiceStatus.NullUsernameAndPassword:
+                case EmailServiceStatus.UsernameAndPasswordNotFound:
                     text = "Username and password are required.";
                     break;
             }

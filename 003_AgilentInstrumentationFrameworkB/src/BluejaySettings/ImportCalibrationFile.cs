@@ -15,6 +15,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using Directory = System.IO.Directory;
 using System.Reflection;
 using System.Windows.Forms;
 

@@ -12,6 +12,7 @@ using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.SelfTests;
+using Module = Agilent.Instrumentation.Framework.Bluejay.Model.Module;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 {

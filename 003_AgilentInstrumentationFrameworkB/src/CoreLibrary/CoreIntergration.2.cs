@@ -13,6 +13,7 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.EventBroker;
+using File = System.IO.File;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 {

@@ -805,7 +805,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         /// </returns>
         public string GenerateZipPath(string directoryName, string folderName)
         {
-            string intrumentSerialNum = InstrumentSettingsHelper.ReadFromTxt(SystemSettings.InstrumentInformation.InstrumentSerialNumber);
+            string intrumentSerialNum = InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.InstrumentSerialNumber);
             // A second-resolution timestamp keeps repeated exports distinct, for example
             // "SN_Logs_2020-01-02_03-04-05.zip". Two exports within the same second would share a
             // name.

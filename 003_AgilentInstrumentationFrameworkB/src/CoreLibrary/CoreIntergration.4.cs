@@ -13,6 +13,8 @@ using Agilent.Instrumentation.Framework.Core.Exceptions;
 using System.Threading;
 using System.Text;
 using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
+using File = System.IO.File;
+using RetryManager = Agilent.Exquisitor.Compact.Infrastructure.RetryManager;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 {

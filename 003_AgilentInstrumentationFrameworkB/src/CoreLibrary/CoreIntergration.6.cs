@@ -10,12 +10,14 @@ using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure;
+using Agilent.Exquisitor.Compact.Infrastructure.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure.RetryManager;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.EventBroker;
+using File = System.IO.File;
 using LogType = Agilent.Instrumentation.Framework.Core.Logger.LogType;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
@@ -104,7 +106,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             else
             {
                 ErrorLogger.Instance.AddError(UNKNOWN_ERROR_ID, moduleName, ex.Message, LogType.Software);
-                logList.Add(new ErrorLogging(UNKNOWN_ERROR_ID, moduleName, ex.Message, ErrorType.Error));
+                logList.Add(new ErrorLogging(UNKNOWN_ERROR_ID, moduleName, ex.Message, ErrorType.UNDEFINED));
             }
 
             return logList;

@@ -24,6 +24,7 @@ using Agilent.Common.Compact.IO;
 
 using FileInfo = Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo;
 using System.Runtime.CompilerServices;
+using File = System.IO.File;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 {

@@ -3,6 +3,7 @@ using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Bluejay;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
+using Handlers = Agilent.Instrumentation.Framework.EventBroker.Handlers;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 {

@@ -229,7 +229,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 {
                     // Util.SupportedHostOperationsType is extended in place by AddRange, so any
                     // other user of that list also sees the module operation types.
-                    List<Type> extraTypes = Util.SupportedHostOperationsType;
+                    List<Type> extraTypes = Agilent.Exquisitor.Compact.Infrastructure.Util.SupportedHostOperationsType;
                     // Only the operation types known to the module controller at first use are
                     // registered. Modules loaded later are not in this cached serializer.
                     extraTypes.AddRange(CoreIntergration.Instance.ModuleController.GetSupportedOperationsType());

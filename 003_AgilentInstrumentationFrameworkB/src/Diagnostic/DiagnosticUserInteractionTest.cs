@@ -534,7 +534,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                             CoreIntergration.Instance.TurnOffUV(out uvMessage);
                             if (!string.IsNullOrEmpty(uvMessage))
                             {
-                                m_stepImages.Invoke(new Action(() => this.ShowMessageBox(uvMessage, "Turn Off UV", MessageBoxIcon.Warning)));
+                                m_stepImages.Invoke(new Action(() => this.ShowMessageBox(uvMessage, "Turn Off UV", MessageBoxIcon.Warning, ButtonType.OK)));
                                 this.ComponentLock = false;
                             }
                         }
@@ -625,7 +625,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
 
                 case DiagnosticTestList.CloseChiller:
                     currentChillerStatus = CoreIntergration.Instance.ModuleController.Chiller.GetChillerDoorStatus();
-                    if (object.Equals(currentChillerStatus, DoorStatus.Closed))
+                    if (object.Equals(currentChillerStatus, DoorStatus.Close))
                         return;
                     m_uiStatus = DiagUserTestStatus.Error;
                     break;
@@ -663,7 +663,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                         m_isComlpete = CoreIntergration.Instance.TurnOffUVLight(out message);
                         if (!string.IsNullOrEmpty(message))
                         {
-                            m_stepImages.Invoke(new Action(() => this.ShowMessageBox(message, "Turn Off UV", MessageBoxIcon.Warning)));
+                            m_stepImages.Invoke(new Action(() => this.ShowMessageBox(message, "Turn Off UV", MessageBoxIcon.Warning, ButtonType.OK)));
                             this.ComponentLock = false;
                         }
                         // A failed switch-off still counts as a completed step. Only a failed

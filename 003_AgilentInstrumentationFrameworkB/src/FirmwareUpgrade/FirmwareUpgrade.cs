@@ -16,6 +16,7 @@ using Agilent.Instrumentation.Framework.Comm.Connection;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Core.NativeMethod;
 using Agilent.Instrumentation.Framework.Core.Container;
+using Container = Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.FileIO;

@@ -15,7 +15,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
         /// Returns null when the field has no DescriptionAttribute. A value that matches no named
         /// field, such as a combined flag, gives a null FieldInfo.
         /// </summary>
-        public static string GetDescription(Enum value)
+        public static string GetDescription(this Enum value)
         {
             string str = null;
             if (m_descriptionDictionary.ContainsKey(value))

@@ -14,6 +14,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
         ChangeDefaultProtocolVersion = 106,
         ChangeProtocolRunOption = 107,
         ChangeChillerSetting = 108,
+        ChangeEmailAlertSetting = 109,
         ChangeNPlAlertSetting = 110,
         AddUser = 111,
         RemoveUser = 112,

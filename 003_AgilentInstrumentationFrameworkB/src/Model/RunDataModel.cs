@@ -11,6 +11,7 @@ using Agilent.Instrumentation.Framework.Core;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
+using File = System.IO.File;
 namespace Agilent.Instrumentation.Framework.Bluejay.Model
 {
     /// <summary>

@@ -28,6 +28,7 @@ using System.Drawing;
 using Agilent.Exquisitor.Compact.BlueJay;
 using File = System.IO.File;
 using FileInfo = System.IO.FileInfo;
+using Directory = System.IO.Directory;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
 {
@@ -609,7 +610,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
 
             foreach (string disk in m_USBFileExplorer.USBDisk)
             {
-                ((UIFileExplorer)this.colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).AddRoot(disk);
+                ((UIFileExplorer)this.colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).AddRoot(new string[] { disk });
             }
         }
 

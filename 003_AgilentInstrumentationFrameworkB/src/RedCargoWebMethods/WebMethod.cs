@@ -151,8 +151,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             if (string.IsNullOrEmpty(m_storeId))
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestProtocol()", "m_storeId is null");
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 return webResponse;
@@ -163,16 +163,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
 
             try
             {
-                CoreIntergration.Instance.ModuleController.PowerMiscModule.GetFirmwareVersion((byte)Agilent.Exquisitor.Compact.BlueJay.EnumControl.Enum.ModuleAddress.PM100, ref firmwareVersion);
-                hardware = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.GetHardwareVersion((byte)Agilent.Exquisitor.Compact.BlueJay.EnumControl.Enum.ModuleAddress.PM100), 0).ToString();
+                CoreIntergration.Instance.ModuleController.PowerMiscModule.GetFirmwareVersion((byte)Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade.PowerMiscID.PowerMisc, out firmwareVersion);
+                hardware = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.GetHardwareVersion((byte)Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade.PowerMiscID.PowerMisc), 0).ToString();
                 DebugLogger.Instance.AddDebug("WebMethod", "GetLatestProtocol()", string.Format("HW Ver: {0}, FW Version: {1}", hardware, firmwareVersion));
 
             }
             catch (Exception ex)
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestProtocol()", ex.ToString());
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 return webResponse;
@@ -230,8 +230,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
                 catch (Exception ex)
                 {
                     ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestProtocol()", ex.ToString());
-                    webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                    webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                    webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                    webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                     webResponse.content = null;
 
                     return webResponse;
@@ -260,8 +260,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             }
             catch (Exception ex)
             {
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetWebResponse()", ex.ToString());
@@ -278,7 +278,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadProtocol()", string.Format("ProtocolID or path is null. Protocol id: {0}, download to: {1}", protocolId, path));
 
-                webResponse.statusCode = (int)StatusCodeEnum.BadRequest;
+                webResponse.statusCode = (int)StatusCodeEnum.BAD_REQUEST;
                 webResponse.statusCodeDescription = "Protocol Id and download path are required for downloading.";
                 webResponse.content = null;
                 DownloadEvent.Set();
@@ -300,8 +300,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             catch (Exception ex)
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadProtocol()", ex.ToString());
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
                 DownloadEvent.Set();
             }
@@ -325,7 +325,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetStreamWebResponse()", string.Format("Download URI or save path is null. Download URI: {0}, Save path: {1}", uri, path));
 
-                webResponse.statusCode = (int)StatusCodeEnum.BadRequest;
+                webResponse.statusCode = (int)StatusCodeEnum.BAD_REQUEST;
                 webResponse.statusCodeDescription = "Download URI and save path cannot be null.";
                 webResponse.content = null;
                 return webResponse;
@@ -334,13 +334,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             try
             {
                 GetWebRequestHelper(uri);
-                webResponse = m_webRequestHelper.GetStreamWebRequest(path, ref isDone);
+                webResponse = m_webRequestHelper.GetStreamWebRequest(path, out isDone);
             }
             catch (Exception ex)
             {
                 isDone = false;
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 // Thread abort
@@ -379,8 +379,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             if (string.IsNullOrEmpty(m_storeId))
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestFirmware()", "m_storeId is null");
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 return webResponse;
@@ -394,16 +394,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             
             try
             {
-                CoreIntergration.Instance.ModuleController.PowerMiscModule.GetFirmwareVersion((byte)Agilent.Exquisitor.Compact.BlueJay.EnumControl.Enum.ModuleAddress.PM100, ref firmwareVersion);
-                hardware = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.GetHardwareVersion((byte)Agilent.Exquisitor.Compact.BlueJay.EnumControl.Enum.ModuleAddress.PM100), 0).ToString();
+                CoreIntergration.Instance.ModuleController.PowerMiscModule.GetFirmwareVersion((byte)Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade.PowerMiscID.PowerMisc, out firmwareVersion);
+                hardware = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.GetHardwareVersion((byte)Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade.PowerMiscID.PowerMisc), 0).ToString();
                 DebugLogger.Instance.AddDebug("WebMethod", "GetLatestFirmware()", string.Format("HW Ver: {0}, FW Version: {1}", hardware, firmwareVersion));
 
             }
             catch (Exception ex)
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestFirmware()", ex.ToString());
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
 
                 return webResponse;
@@ -447,8 +447,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
                 catch (Exception ex)
                 {
                     ErrorLogger.Instance.AddError(string.Empty, "WebMethod.GetLatestFirmware()", ex.ToString());
-                    webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                    webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                    webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                    webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                     webResponse.content = null;
 
                     return webResponse;
@@ -476,7 +476,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadFirmware()", string.Format("source : {0}, download to: {1}", source, path));
 
-                webResponse.statusCode = (int)StatusCodeEnum.BadRequest;
+                webResponse.statusCode = (int)StatusCodeEnum.BAD_REQUEST;
                 webResponse.statusCodeDescription = "Firmware source and download path are required for downloading.";
                 webResponse.content = null;
                 DownloadEvent.Set();
@@ -512,8 +512,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
                 {
                     ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadFirmware()", ex.ToString());
                 }                
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
                 DownloadEvent.Set();
             }
@@ -537,7 +537,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadReleaseNote()", string.Format("source : {0}, download to: {1}", source, path));
 
-                webResponse.statusCode = (int)StatusCodeEnum.BadRequest;
+                webResponse.statusCode = (int)StatusCodeEnum.BAD_REQUEST;
                 webResponse.statusCodeDescription = "Release note source and download path are required for downloading.";
                 webResponse.content = null;
                 DownloadEvent.Set();
@@ -557,8 +557,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RedCargoWebMethods
             catch (Exception ex)
             {
                 ErrorLogger.Instance.AddError(string.Empty, "WebMethod.DownloadReleaseNote()", ex.ToString());
-                webResponse.statusCode = (int)StatusCodeEnum.InternalServerError;
-                webResponse.statusCodeDescription = StatusCodeEnum.InternalServerError.ToString();
+                webResponse.statusCode = (int)StatusCodeEnum.INTERNAL_SERVER_ERROR;
+                webResponse.statusCodeDescription = StatusCodeEnum.INTERNAL_SERVER_ERROR.ToString();
                 webResponse.content = null;
                 DownloadEvent.Set();
             }

@@ -35,6 +35,8 @@ using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
 using Agilent.Instrumentation.Framework.UI.UIButton;
+using File = System.IO.File;
+using Logger = Agilent.Common.Compact.Logging.Logger;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 {
@@ -449,7 +451,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				//Close progress bar dialog...
 				StaticControl.Instance.CloseProgressDialog();
 
-				ShowMessageBox("Error loading protocol file! Please run protocol update!", MessageBoxCaption.Error, MessageBoxIcon.Warning);
+				ShowMessageBox("Error loading protocol file! Please run protocol update!", MessageBoxCaption.Error, MessageBoxIcon.Warning, ButtonType.OK);
 				ComponentLock = false;
 
 				StaticControl.Instance.HandleErrorLoadingProtocol();
@@ -627,7 +629,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				{
 					m_protocolStepsPanel.Invoke(new Action(() =>
 					{
-						ShowMessageBox(message, MessageBoxCaption.Error, MessageBoxIcon.Warning);
+						ShowMessageBox(message, MessageBoxCaption.Error, MessageBoxIcon.Warning, ButtonType.OK);
 						ComponentLock = false;
 
 						LoadForm("MainPanel", "Main");
@@ -1470,7 +1472,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 						// list stays empty.
 						if (sourcebitList.Count > 4)
                         {
-							if (ShowMessageBox("Maximum error bit allowed is 4 only!", MessageBoxCaption.Warning, MessageBoxIcon.Warning) == DialogResult.OK)
+							if (ShowMessageBox("Maximum error bit allowed is 4 only!", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.OK) == DialogResult.OK)
 							{
 								ComponentLock = false;
 							}
@@ -1494,7 +1496,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
                 }
                 else
  				{
-					if (ShowMessageBox("Please input correct error text format!", MessageBoxCaption.Warning, MessageBoxIcon.Warning) == DialogResult.OK)
+					if (ShowMessageBox("Please input correct error text format!", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.OK) == DialogResult.OK)
 					{
 						ComponentLock = false;
 					}
@@ -2034,7 +2036,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		{
 			m_timeRemainingPanel.Invoke(new Action(() =>
 			{
-				ShowMessageBox(string.Format("{0} (Ref: {1}){2}{2}{3}", RUN_PROTOCOL_CAUSE_ERR1, RUN_PROTOCOL_ID_ERR1, Environment.NewLine, RUN_PROTOCOL_ACTION_ERR1), MessageBoxCaption.Error, MessageBoxIcon.Error);
+				ShowMessageBox(string.Format("{0} (Ref: {1}){2}{2}{3}", RUN_PROTOCOL_CAUSE_ERR1, RUN_PROTOCOL_ID_ERR1, Environment.NewLine, RUN_PROTOCOL_ACTION_ERR1), MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
 				ComponentLock = false;
 			}));
 		}
@@ -2043,7 +2045,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		{
 			try
 			{
-				ModulesController.ThermalCycler.SetTemperature(ThermalZone.Thermal, holdingTemperature);
+				ModulesController.ThermalCycler.SetTemperature(ThermalZone.ZoneA, holdingTemperature);
 				DebugLogger.Instance.AddDebug(String.Format("ThermalCycler temperature set to {0}C", holdingTemperature));
 				return true;
 			}
@@ -2231,7 +2233,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				}
                 else
                 {
-					if (ShowMessageBox("Please input error text!", MessageBoxCaption.Warning, MessageBoxIcon.Warning) == DialogResult.OK)
+					if (ShowMessageBox("Please input error text!", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.OK) == DialogResult.OK)
 					{
 						ComponentLock = false;
 					}

@@ -321,7 +321,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             if (!String.IsNullOrEmpty(enzymaticFragmentationTimeLogInfoString))
             {
                 if (showMessage)
-                    ShowMessageBox(enzymaticFragmentationTimeLogInfoString, MessageBoxCaption.Error, MessageBoxIcon.Error);
+                    ShowMessageBox(enzymaticFragmentationTimeLogInfoString, MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                 return false;
             }
             return true;
@@ -383,7 +383,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                     // in which case the model keeps its current value.
                     if (!AppSetting.IsByPassLabwareVerification && String.IsNullOrEmpty(userInputPCR))
                     {
-                        ShowMessageBox("Please enter the Post-Capture PCR Cycles.", MessageBoxCaption.Error, MessageBoxIcon.Error);
+                        ShowMessageBox("Please enter the Post-Capture PCR Cycles.", MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                         m_isStartRunProtocol = false;
                         return;
                     }
@@ -396,7 +396,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                         var postCaptureLogInfoString = CoreIntergration.Instance.RunDataModel.ValidatePCRCycle(pcrCycleNumber, POST_CAPTURE);
                         if (!String.IsNullOrEmpty(postCaptureLogInfoString))
                         {
-                            ShowMessageBox(postCaptureLogInfoString, MessageBoxCaption.Error, MessageBoxIcon.Error);
+                            ShowMessageBox(postCaptureLogInfoString, MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                             m_isStartRunProtocol = false;
                             return;
                         }
@@ -416,7 +416,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                     // rejected input leaves them untouched.
                     if (!CoreIntergration.Instance.RunProtocolPreSettings())
                     {
-                        ShowMessageBox("Error on pre-run settings.", MessageBoxCaption.Error, MessageBoxIcon.Error);
+                        ShowMessageBox("Error on pre-run settings.", MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                         m_isStartRunProtocol = false;
                         return;
                     }
@@ -474,7 +474,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             }
             else
             {
-                ShowMessageBox("Failed to load the Post-Capture PCR Cycles information.", MessageBoxCaption.Error, MessageBoxIcon.Error);
+                ShowMessageBox("Failed to load the Post-Capture PCR Cycles information.", MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
             }
         }
         #endregion

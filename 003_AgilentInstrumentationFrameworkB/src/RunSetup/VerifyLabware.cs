@@ -25,6 +25,8 @@ using Labware = Agilent.Instrumentation.Framework.Bluejay.Model.Labware;
 using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.EventBroker;
 using Agilent.Instrumentation.Framework.EventBroker.Handlers;
+using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
+using RetryManager = Agilent.Exquisitor.Compact.Infrastructure.RetryManager;
 
 namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 {
@@ -209,7 +211,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 m_labwareList1.ClearList();
                 m_labwareList1.Items.Clear();
-                m_labwareList1.Items = null;
                 m_labwareList1 = null;
             }
 
@@ -217,7 +218,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 m_labwareList2.ClearList();
                 m_labwareList2.Items.Clear();
-                m_labwareList2.Items = null;
                 m_labwareList2 = null;
             }
             

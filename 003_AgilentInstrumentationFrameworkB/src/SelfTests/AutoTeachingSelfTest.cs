@@ -237,17 +237,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                // before SafeGoto moves the gantry.
                if (StaticControl.Instance.InstrumentDoorStatus == InstrumentDoorStatus.DoorOpen)
                {
-                   if (CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.Z_Axis) == BLDCMotorState.Moving
-                    || CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.X_Axis) == BLDCMotorState.Moving
-                    || CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.Y_Axis) == BLDCMotorState.Moving)
+                   if (CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.Z) == BLDCMotorState.MOTOR_BUSY
+                    || CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.X) == BLDCMotorState.MOTOR_BUSY
+                    || CoreIntergration.Instance.ModuleController.GantryXYZ.GetMotorStatus(Dimension.Y) == BLDCMotorState.MOTOR_BUSY)
                    {
                        CoreIntergration.Instance.ModuleController.GantryXYZ.Abort();
                    }
-                   CoreIntergration.Instance.ModuleController.GantryXYZ.Goto(Dimension.Z_Axis, 0);
+                   CoreIntergration.Instance.ModuleController.GantryXYZ.Goto(Dimension.Z, 0);
                    CoreIntergration.Instance.ModuleController.GantryXYZ.SafeGoto();
                }
                CoreIntergration.Instance.ModuleController.Barcode.AutoTeachingInfo = null;
-               CoreIntergration.Instance.ModuleController.GantryXYZ.ResetDefaultParam(Dimension.Z_Axis);
+               CoreIntergration.Instance.ModuleController.GantryXYZ.ResetDefaultParam(Dimension.Z);
                // An Error status is left in place rather than overwritten with Ready.
                if (StaticControl.Instance.InstrumentStatus != InstrumentStatus.Error && InstrumentStatusChanged != null)
                    InstrumentStatusChanged(this, new InstrumentStatusChangedEvent(InstrumentStatus.Ready));

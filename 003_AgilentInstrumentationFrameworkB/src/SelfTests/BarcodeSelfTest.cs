@@ -77,9 +77,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             LoggerManager.Instance.AddDebugLog("BarcodeSelfTest", "Scanning", strToLog);
 
             // Post Self-Test, need to home Gantry else other self-tests will fail
-            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.GantryZ);
-            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.GantryX);
-            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.GantryY);
+            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.Z);
+            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.X);
+            CoreIntergration.Instance.ModuleController.GantryXYZ.Homing(Dimension.Y);
             LoggerManager.Instance.AddDebugLog("BarcodeSelfTest", "Scanning", "Gantry X, Y, Z completed homing.");
 
             return m_isSelfTestPass;

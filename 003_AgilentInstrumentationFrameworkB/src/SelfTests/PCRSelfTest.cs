@@ -76,7 +76,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // The zone must be selected before each heat-sink read. The heat sink is checked first
             // under zone A, then again after switching to zone B.
             CoreIntergration.Instance.ModuleController.ThermalCycler.
-            WriteGeneralConfig(ThermalZone.ZoneA, 1, HotTopPreheat.Off, MAX_HOTTOP_TEMPERATURE);
+            WriteGeneralConfig(ThermalZone.ZoneA, 1, HotTopPreheat.Disable, MAX_HOTTOP_TEMPERATURE);
 
             PCRPeltierHotTopHeatSinkThermistorReading peltierHotTopInfo = CoreIntergration.Instance.ModuleController.ThermalCycler.GetPeltierHotTopHeatSinkInfo();
             
@@ -93,7 +93,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             if (m_isSelfTestPass)
             {
                 CoreIntergration.Instance.ModuleController.ThermalCycler
-                .WriteGeneralConfig(ThermalZone.ZoneB, 1, HotTopPreheat.Off, MAX_HOTTOP_TEMPERATURE);
+                .WriteGeneralConfig(ThermalZone.ZoneB, 1, HotTopPreheat.Disable, MAX_HOTTOP_TEMPERATURE);
                 peltierHotTopInfo = CoreIntergration.Instance.ModuleController.ThermalCycler.GetPeltierHotTopHeatSinkInfo();
                 m_isSelfTestPass = IsWithinRange((int)peltierHotTopInfo.Thermistor5, lowSpec, highSpec) &&
                                     IsWithinRange((int)peltierHotTopInfo.Thermistor6, lowSpec, highSpec) && 
@@ -142,7 +142,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             StepperMotorState motorState = CoreIntergration.Instance.ModuleController.ThermalCycler.GetMotorStatus(steppperMotorDimension);
 
             // If idle, is it at home pos
-            if ((motorState == StepperMotorState.Idle) && (BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.ThermalCycler.ReadTuning(pcrHotTopResource, (byte)PCR_MOTOR_TUNING.PCR_ACTUAL_STEP_COUNT_LO), 0) != 0))
+            if ((motorState == StepperMotorState.Ready) && (BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.ThermalCycler.ReadTuning(pcrHotTopResource, (byte)PCR_MOTOR_TUNING.PCR_ACTUAL_STEP_COUNT_LO), 0) != 0))
                 return false;
 
             return true;
@@ -205,7 +205,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // Param 0 = zone being used
             // Param 1 = Enable pid monitoring mode
             CoreIntergration.Instance.ModuleController.ThermalCycler
-                   .WriteGeneralConfig(thermalZone, 1, HotTopPreheat.Off, MAX_HOTTOP_TEMPERATURE);
+                   .WriteGeneralConfig(thermalZone, 1, HotTopPreheat.Disable, MAX_HOTTOP_TEMPERATURE);
 
             //Set plateau
             // Set to 3x plateaus
@@ -354,7 +354,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
 
             // Enable hot top to test (Zone A, HotTop monitoring = 1)
             CoreIntergration.Instance.ModuleController.ThermalCycler.
-                           WriteGeneralConfig(ThermalZone.ZoneA, 1, HotTopPreheat.Off, hotTopTempToTest);
+                           WriteGeneralConfig(ThermalZone.ZoneA, 1, HotTopPreheat.Disable, hotTopTempToTest);
 
             PCRPeltierHotTopHeatSinkThermistorReading peltierHotTopInfo = CoreIntergration.Instance.ModuleController.ThermalCycler.GetPeltierHotTopHeatSinkInfo();
             // This first reading is the baseline for the slow-ramp check. It is taken before the

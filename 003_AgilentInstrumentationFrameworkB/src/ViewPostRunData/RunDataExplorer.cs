@@ -339,7 +339,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
                 string.IsNullOrEmpty(m_runDataModel.InstrumentName) ||
                 string.IsNullOrEmpty(m_runDataModel.InstrumentSerialNumber) ||
                 string.IsNullOrEmpty(m_runDataModel.FirmwareVersion) ||
-                (m_runDataModel.RunMode != RunMode.Pre_PCR_Post_PCR &&
+                (m_runDataModel.RunMode != RunMode.Complete &&
                 m_runDataModel.RunMode != RunMode.Pre_PCROnly &&
                 m_runDataModel.RunMode != RunMode.Post_PCROnly) ||
                 m_runDataModel.Samples.Count <= 0 ||

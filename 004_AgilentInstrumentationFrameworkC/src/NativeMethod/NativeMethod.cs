@@ -8,6 +8,11 @@ namespace Agilent.Instrumentation.Framework.Core.NativeMethod
     /// </summary>
     public class NativeMethod
     {
+        /// <summary>
+        /// Null handle or pointer argument, for example CreateFile's hTemplateFile.
+        /// </summary>
+        public const int NULL = 0;
+
         #region dll file
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
         #endregion
 
         #region Public Methods
-        public void AddRoot(string[] rootPath)
+        public void AddRoot(params string[] rootPath)
         {
             foreach (string root in rootPath)
             {

@@ -57,6 +57,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         public List<UIScrollListBoxItem> Items
         {
             get { return m_Items; }
+            set { m_Items = value ?? new List<UIScrollListBoxItem>(); }
         }
 
         public int ItemCount

@@ -70,9 +70,10 @@ namespace SBPGP
             {
                 if (packet is PgpCompressedData)
                 {
-                    // The compressed packet runs to the end of its parent; closing its stream would close
-                    // the source the caller owns.
+                    // A compressed packet holds the rest of the message, and reading it to its end may
+                    // close the source, so nothing is read after it.
                     files += ReadPackets(new PgpObjectFactory(((PgpCompressedData)packet).GetDataStream()));
+                    break;
                 }
                 else if (packet is PgpEncryptedDataList)
                 {

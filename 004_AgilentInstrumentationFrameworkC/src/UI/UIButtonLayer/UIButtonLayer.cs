@@ -274,7 +274,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                         
                         try
                         {
-                            layerImageGraphics_reuse.FillRectangle(brupdate, this.ClientRectangle);
+                            using (Graphics gHdc = Graphics.FromHdc(tempImageBackBufferHDC)) gHdc.DrawImage(layerImage, 0, 0);
                         }
 
                         finally
@@ -295,8 +295,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                             p.Image.GetImageInfo(out imageInfo);
                             // A 24-bit source carries no alpha. Without forcing alpha to 255 over
                             // the picture's rectangle, the per-pixel AlphaBlend below would treat
-                            // the icon's pixels as transparent. Only that rectangle is changed, so
-                            // the black surround of temp keeps its own alpha.
+                            // the icon's pixels as transparent. Only that rectangle is changed.
                             if (imageInfo.pixelFormat == PixelFormatID.PixelFormat24bppRGB)
                             {
                                 // make the alpha for all pixels equal to 255
@@ -583,7 +582,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                 IntPtr imageBackBufferHDC = RoundedRectImageGraphics.GetHdc();
                 // Fuchsia is the key colour for "outside the shape". The outline is drawn over it
                 // with a white interior, so white marks where the fill should stay.
-                RoundedRectImageGraphics.Clear(Color.Fuchsia);
+                using (Graphics gHdc = Graphics.FromHdc(imageBackBufferHDC)) gHdc.Clear(Color.Fuchsia);
 
                 //Create Outline
                 IntPtr outlinePen = NativeMethods.CreatePen((int)this.thisProperties.LayerBorder.Style,
@@ -712,7 +711,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 
                     try
                     {
-                        layerImageGraphics.FillRectangle(br, this.ClientRectangle);
+                        using (Graphics gHdc = Graphics.FromHdc(layerImageHDC)) gHdc.FillRectangle(br, this.ClientRectangle);
                     }
 
                     finally

@@ -13,6 +13,11 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
     /// </summary>
     public class SmoothScrollListbox : UserControl
     {
+        /// <summary>
+        /// Raised when a drag has moved the layer, so a scroll bar can follow.
+        /// </summary>
+        public event EventHandler OffsetChanged;
+
         private Panel itemsPanel;
         private ScrollType _scrollType;
         private bool m_EnableScrolling = true;
@@ -50,6 +55,41 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
         }
 
         /// <summary>
+        /// The layer's offset (0 or negative) in the scroll direction, as a UIVirtualScrollBar
+        /// takes it for Scroll_Offset.
+        /// </summary>
+        public int Scroll_Bar_Offset
+        {
+            get { return _scrollType == ScrollType.Horizontal ? itemsPanel.Left : itemsPanel.Top; }
+        }
+
+        /// <summary>
+        /// Moves the layer to the offset (0 or negative), kept inside its edges.
+        /// </summary>
+        public int Scroll_Layer_Offset
+        {
+            get { return Scroll_Bar_Offset; }
+            set
+            {
+                if (_scrollType == ScrollType.Horizontal)
+                    itemsPanel.Left = Clamp(value, Width - itemsPanel.Width);
+                else
+                    itemsPanel.Top = Clamp(value, Height - itemsPanel.Height);
+            }
+        }
+
+        /// <summary>
+        /// Fits the scrolled area to the layer again after its content or size changed.
+        /// </summary>
+        public void RefreshItem()
+        {
+            if (itemsPanel.Controls.Count > 0)
+                itemsPanel.Size = itemsPanel.Controls[0].Size;
+            Scroll_Layer_Offset = Scroll_Bar_Offset;
+            Refresh();
+        }
+
+        /// <summary>
         /// Shows the control at the top left of the scrolled area, sized to it.
         /// </summary>
         public void AddItem(Control control)
@@ -81,6 +121,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
                     break;
             }
             previousPoint = current;
+            if (OffsetChanged != null)
+                OffsetChanged(this, EventArgs.Empty);
         }
 
         private void MouseUpHandler(object sender, MouseEventArgs e)

@@ -289,8 +289,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     {
                         SlowDraw(false, ref layerImage);
                     }
-                    // Pictures are drawn onto a black scratch bitmap first and then alpha-blended
-                    // over the panel, so only pixels carrying alpha show through.
+                    // Pictures are drawn onto a scratch copy of the panel, where System.Drawing
+                    // blends their alpha, and the copy is then blended over the panel.
                     if (this.thisProperties.LayerPictures != null && this.thisProperties.LayerPictures.Count > 0)
                     {
                         Bitmap temp = null;
@@ -307,7 +307,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                         IntPtr hdc2 = g2.GetHdc();
                         using (SolidBrush brush = new SolidBrush(Color.Black))
                         {
-                            g2.FillRectangle(brush, this.ClientRectangle);
+                            using (Graphics gHdc = Graphics.FromHdc(hdc2)) gHdc.DrawImage(layerImage, 0, 0);
                         }
                         foreach (LPicture _picture in this.thisProperties.LayerPictures)
                         {
@@ -501,7 +501,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 IntPtr hdc = g.GetHdc();
                 // Fuchsia marks the outside of the shape. It is turned fully transparent at the
                 // end.
-                g.Clear(Color.Fuchsia);
+                using (Graphics gHdc = Graphics.FromHdc(hdc)) gHdc.Clear(Color.Fuchsia);
 
                 IntPtr pen = NativeMethods.CreatePen((int)thisProperties.LayerBorder.Style, thisProperties.LayerBorder.Width, HelperMethods.ColorToWin32(this.Enabled ? thisProperties.LayerBorder.Color : Color.Gray));
                 IntPtr brush = NativeMethods.CreateSolidBrush(HelperMethods.ColorToWin32(Color.White));
@@ -573,7 +573,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 {
                     using (SolidBrush brushFill = new SolidBrush(this.thisProperties.LayerFill.SolidColor))
                     {
-                        gLayer.FillRectangle(brushFill, this.ClientRectangle);
+                        using (Graphics gHdc = Graphics.FromHdc(hdc1)) gHdc.FillRectangle(brushFill, this.ClientRectangle);
                     }
                 }
 
