@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
-using Agilent.BlueJay.Equipment;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Settings;
@@ -71,7 +70,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                 if (!string.IsNullOrEmpty(logDirectory) && !string.IsNullOrEmpty(logFileName))
                 {
                     m_LogDirectory = logDirectory;
-                    m_logFullPath = string.Format("{0}\\{1}", logDirectory, logFileName);
+                    m_logFullPath = string.Format("{0}/{1}", logDirectory, logFileName);
 
                     // m_logFileNameWOExt is set only when the name contains a dot. Otherwise it
                     // keeps its earlier value, which rotated file names then use.
@@ -122,12 +121,12 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                     if (logFileSize >= MAX_FILE_SIZE)
                     {
                         // Just Rename It
-                        newLogFileName = string.Format("{0}\\{1}_{2}.txt", fileDirectory, m_logFileNameWOExt, currentDateTime); // Create New File Name
+                        newLogFileName = string.Format("{0}/{1}_{2}.txt", fileDirectory, m_logFileNameWOExt, currentDateTime); // Create New File Name
 
                         int renameCount = 1;
                         while (File.Exists(newLogFileName)) // Create New File Name 
                         {
-                            newLogFileName = string.Format("{0}\\{1}_{2}_{3}.txt", fileDirectory, m_logFileNameWOExt, currentDateTime, renameCount); // Create New File Name
+                            newLogFileName = string.Format("{0}/{1}_{2}_{3}.txt", fileDirectory, m_logFileNameWOExt, currentDateTime, renameCount); // Create New File Name
                             renameCount++;
                         }
 
@@ -309,7 +308,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 	/// </summary>
 	public class RawDataLogger: DataLogger
 	{
-		static readonly string LOG_DIRECTORY = string.Format("{0}\\{1}", AppSetting.AppRootFolder, "RawDataLog");
+		static readonly string LOG_DIRECTORY = string.Format("{0}/{1}", AppSetting.AppRootFolder, "RawDataLog");
 		static readonly string LOG_FILE_NAME = "RawDataLogger.txt";
 
 		private static RawDataLogger mInstance = null;
@@ -355,7 +354,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 	/// </summary>
 	public class DebugLogger: DataLogger
 	{
-		static readonly string LOG_DIRECTORY = string.Format("{0}\\{1}", AppSetting.AppRootFolder, "DebugLog");
+		static readonly string LOG_DIRECTORY = string.Format("{0}/{1}", AppSetting.AppRootFolder, "DebugLog");
 		static readonly string LOG_FILE_NAME = "AppDebugLogger.txt";
 
 		private static DebugLogger mInstance = null;
@@ -426,7 +425,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 			{
 				if (mInstance == null)
 				{
-					string logDirectory = string.Format("{0}\\{1}", AppSetting.AppRootFolder, "EventLog");
+					string logDirectory = string.Format("{0}/{1}", AppSetting.AppRootFolder, "EventLog");
 					mInstance = new EventLogger(logDirectory, "AppEventLogger.txt");
 				}
 				return mInstance;
@@ -469,7 +468,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 			{
 				if (mInstance == null)
 				{
-					string logDirectory = string.Format("{0}\\{1}", AppSetting.AppRootFolder, "RuntimeInfoLog");
+					string logDirectory = string.Format("{0}/{1}", AppSetting.AppRootFolder, "RuntimeInfoLog");
 					mInstance = new RuntimeInfoLogger(logDirectory, "RuntimeInfoLog.txt");
 				}
 				return mInstance;
@@ -505,7 +504,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 			{
 				if (mInstance == null)
 				{
-					string logDirectory = string.Format("{0}\\{1}", AppSetting.AppRootFolder, "ErrorLog");
+					string logDirectory = string.Format("{0}/{1}", AppSetting.AppRootFolder, "ErrorLog");
 					mInstance = new ErrorLogger(logDirectory, "AppErrorLogger.txt");
 				}
 				return mInstance;

@@ -47,7 +47,8 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
         public RemoteCAN()
         {
             this.m_intListenerPort = 9999;
-            AppSetting.AppRootFolder = "\\Storage Card\\RemoteCAN\\";
+            AppSetting.AppRootFolder = "/Storage Card/RemoteCAN/";
+            CommSetting.CommFolder = "/Comm/";
             m_timer = new System.Threading.Timer(timer_tick, this, 0, 60000);
         }
 
@@ -75,12 +76,12 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                 return;
             }
 
-            CANQueue rxQueue = new CANQueue("canRx_input");
+            CANQueue rxQueue = new CANQueue("canRx_input", 14, 100, Agilent.Instrumentation.Framework.Comm.MsgQueue.MsgQueueFlags.MSGQUEUE_ALLOW_BROKEN, true, string.Empty);
             CANNode canNode = new CANNode("REMOTECAN", 0);
-            m_canBase = new CANBase(false, rxQueue, canNode, BAUDRATE);
+            m_canBase = new CANBase(false, rxQueue, canNode, BAUDRATE, false, null, false, false, null);
             m_canBase.DeviceID = 0x02;
 
-            m_canBase.StartCANBus();
+            m_canBase.StartCANBus(258, "CANBus", "CANPacket.xml");
             m_canBase.CANResponseReceived += CANBase_CANResponseReceived;
 
 

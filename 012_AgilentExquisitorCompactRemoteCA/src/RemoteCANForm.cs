@@ -306,7 +306,7 @@ public partial class RemoteCANForm : Form
 
             // Start main software
             System.Diagnostics.Process process = new System.Diagnostics.Process();
-            process.StartInfo.FileName = "\\Storage Card\\Agilent.Instrumentation.Framework.Core\\Agilent.Instrumentation.Framework.Core.EXE";
+            process.StartInfo.FileName = "/Storage Card/Agilent.Instrumentation.Framework.Core/Agilent.Instrumentation.Framework.Core.exe";
             process.StartInfo.Arguments = string.Empty;
             // If the executable is missing, Start throws and the Kill below is not reached.
             process.Start();
@@ -333,7 +333,7 @@ public partial class RemoteCANForm : Form
                 IPHostEntry hostIP = Dns.GetHostEntry(hostName);
 
                 // Capture the IP Address 
-                string strIPAddress = hostIP.AddressList[1].ToString();
+                string strIPAddress = hostIP.AddressList[hostIP.AddressList.Length > 1 ? 1 : 0].ToString();
                 string updateStatus = string.Format("{0} - IP Address : {1}", Agilent.Exquisitor.Compact.Infrastructure.SystemDateTime.Now.ToString("hh.mm.ss.ffff"), strIPAddress);
                 remoteCANServer_UpdateStatus(updateStatus);
             }
@@ -347,12 +347,12 @@ public partial class RemoteCANForm : Form
         {
 
 
-            string hardDisk = String.Format(@"\Hard Disk\");
+            string hardDisk = String.Format(@"/Hard Disk/");
             // The folder name is 14 digits to the second. Two exports in the same second share a
             // folder, and files are overwritten.
-            string hardDiskFolderDestination = String.Format(@"\Hard Disk\RemoteCANLogs\{0}\", Agilent.Exquisitor.Compact.Infrastructure.SystemDateTime.Now.ToString("yyyyMMddHHmmss"));
+            string hardDiskFolderDestination = String.Format(@"/Hard Disk/RemoteCANLogs/{0}/", Agilent.Exquisitor.Compact.Infrastructure.SystemDateTime.Now.ToString("yyyyMMddHHmmss"));
             string sourceFolder = System.IO.Path.Combine(AppSetting.AppRootFolder, "RawDataLog");
-            string compileSourceFolder = String.Format(@"\Storage Card\RemoteCAN\PCRLog");
+            string compileSourceFolder = String.Format(@"/Storage Card/RemoteCAN/RuntimeInfoLog");
 
             try
             {
@@ -384,8 +384,8 @@ public partial class RemoteCANForm : Form
                 // Files are concatenated oldest first by LastWriteTime. If this folder is missing,
                 // it throws after the raw logs were already copied.
                 var files = new DirectoryInfo(compileSourceFolder).GetFiles().OrderBy(f => f.LastWriteTime).ToList();
-                string destinationFilePath2 = @"\Storage Card\RemoteCAN\PCR_Result\PCR_compiled.txt";
-                string compileFinalFolder = @"\Storage Card\RemoteCAN\PCR_Result";
+                string destinationFilePath2 = @"/Storage Card/RemoteCAN/PCR_Result/PCR_compiled.txt";
+                string compileFinalFolder = @"/Storage Card/RemoteCAN/PCR_Result";
                 System.IO.Directory.CreateDirectory(compileFinalFolder);
                 // The compiled file is rewritten from scratch on every export.
                 TextWriter w = new StreamWriter(destinationFilePath2, false);

@@ -5,8 +5,8 @@
  * (external RTC, hardware revision) and iphlpapi.dll (GetAdaptersInfo), plus the instrument's
  * boards on the CAN bus behind the driver.
  *
- * Built with gcc into build/bin as libcoredll.so; the other DllImport spellings (Coredll.dll,
- * LobsterLib.dll, iphlpapi.dll) are symlinks to the same file, so all share one state.
+ * Built with gcc as libcoredll.so by 009's project; the other DllImport spellings (Coredll.dll,
+ * LobsterLib.dll, iphlpapi.dll) are empty libraries that need this one, so all share one state.
  * Structures follow the C# declarations byte for byte (009 CANBase/MsgQueueBase, 004
  * NativeMethod, ExternalRTCManager, SystemMemory, RemoteAccessBase, InstrumentInfo).
  *

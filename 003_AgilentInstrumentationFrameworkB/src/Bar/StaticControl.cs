@@ -723,6 +723,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             Control control = DashboardBar;
             if (control == null)
                 control = mHomeButton;
+            if (control == null && Application.OpenForms.Count > 0)
+                control = Application.OpenForms[0];
 
             if (control != null && control.InvokeRequired)
                 control.Invoke(action);

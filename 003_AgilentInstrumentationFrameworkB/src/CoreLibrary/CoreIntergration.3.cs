@@ -366,9 +366,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 {
                     // Running info and heat-sink temperature are read from the primary chiller
                     // board only.
-                    currentInfo = m_controller.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.PrimaryBoard);
+                    currentInfo = m_controller.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
                     peltierReading = m_controller.Chiller.GetChillerPeltierInfo();
-                    heatSinkTemp = m_controller.Chiller.GetChillerHeatSinkInfo(ChillerBoardType.PrimaryBoard);
+                    heatSinkTemp = m_controller.Chiller.GetChillerHeatSinkInfo(ChillerBoardType.ChillerBoard1);
                     sbBuffer.Length = 0;
                     // The chiller record uses the same leading six fields as the HSM record, then
                     // three peltier thermistors and the heat-sink temperature.
@@ -436,7 +436,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             try
             {
                 PCRCurrentlyRunningInfo currentingInfo = null;
-                currentingInfo = Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.PrimaryBoard);
+                currentingInfo = Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
                 return currentingInfo.RampStatus.ToString();
             }
             catch (Exception ex)
@@ -458,7 +458,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if (m_controller != null && m_controller.PowerMiscModule != null)
                 {
                     WasteDoorStatus statusDoor = m_controller.PowerMiscModule.GetWasteDoorStatus();
-                    isClose = statusDoor == WasteDoorStatus.Closed;
+                    isClose = statusDoor == WasteDoorStatus.Close;
                 }
             }
             catch (Exception ex)

@@ -292,7 +292,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 }
 
                 // TipBox 4
-                if (!CheckTipBoxInfo(DeckStation.Tipbox4, "H", 1, "H"))
+                if (!CheckTipBoxInfo(DeckStation.TipBox4, "H", 1, "H"))
                 {
                     IsValid = false;
                     ErrorLogger.Instance.AddError("XY1", "CheckXYLimit", "Failed to validate Gantry XY limit at Tipbox 4", LogType.Setup, false);
@@ -374,7 +374,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 
         private bool CheckTipwaste()
         {
-            TeachArea teachArea = PlateUtility.GetTeachArea(DeckStation.WasteBin, InstrumentCalibration);
+            TeachArea teachArea = PlateUtility.GetTeachArea(DeckStation.TipsWaste, InstrumentCalibration);
 
             TipWasteBinInfo infor = PlateUtility.GetSelectedDeck<Deck>(teachArea.ID, m_currentProtocolConfiguration) as TipWasteBinInfo;
             

@@ -627,7 +627,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 // The position is worked out as CheckTipwaste does: the teach area home plus the
                 // teach offset of the tip waste bin.
-                TeachArea teachArea = PlateUtility.GetTeachArea(DeckStation.WasteBin, InstrumentCalibration);
+                TeachArea teachArea = PlateUtility.GetTeachArea(DeckStation.TipsWaste, InstrumentCalibration);
                 TipWasteBinInfo infor = PlateUtility.GetSelectedDeck<Deck>(teachArea.ID, m_currentProtocolConfiguration) as TipWasteBinInfo;
                 int x = Convert.ToInt32(teachArea.HomeX + infor.TipWasteBin.TeachingColOffset * m_instrumentCalibration.GantryCalibration.XResolution);
                 int y = Convert.ToInt32(teachArea.HomeY + infor.TipWasteBin.TeachingRowOffset * m_instrumentCalibration.GantryCalibration.YResolution);

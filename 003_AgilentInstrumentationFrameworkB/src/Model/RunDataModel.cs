@@ -394,9 +394,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
                 if (labwareInfo.IsShowCaptureSize() && !labwareInfo.IsCustomProbe())
                 {
                     // The capture size is judged from the raw labware cycle count, before any
-                    // offsets are added. So 10 raw cycles gives Standard, and 11 or more gives
-                    // Extended.
-                    CaptureSize = (labwareInfo.PCRCycle < 11) ? CaptureSizeInfo.Standard : CaptureSizeInfo.Extended;
+                    // offsets are added. So 10 raw cycles gives Small, and 11 or more gives
+                    // Large.
+                    CaptureSize = (labwareInfo.PCRCycle < 11) ? CaptureSizeInfo.Small : CaptureSizeInfo.Large;
                 }
             }
         }

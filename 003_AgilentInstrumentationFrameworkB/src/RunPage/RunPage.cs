@@ -785,18 +785,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 							{
 								pcrOperation.UseCustomCycles = false;
 							}
-							else if (pcrOperation.ThermalProfileType == ThermalProfileType.Post && CoreIntergration.Instance.RunDataModel.PCRCycleNumber == CoreIntergration.Instance.RunDataModel.DefaultPCRValue)
+							else if (pcrOperation.ThermalProfileType == ThermalProfileType.PostCapture && CoreIntergration.Instance.RunDataModel.PCRCycleNumber == CoreIntergration.Instance.RunDataModel.DefaultPCRValue)
 							{
 								pcrOperation.UseCustomCycles = false;
 							}
-							else if (pcrOperation.ThermalProfileType == ThermalProfileType.Pre && CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber == CoreIntergration.Instance.RunDataModel.DefaultPCRValue)
+							else if (pcrOperation.ThermalProfileType == ThermalProfileType.PreCapture && CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber == CoreIntergration.Instance.RunDataModel.DefaultPCRValue)
 							{
 								pcrOperation.UseCustomCycles = false;
 							}
 							else
 							{
 								pcrOperation.UseCustomCycles = true;
-								pcrOperation.CustomCycles = pcrOperation.ThermalProfileType == ThermalProfileType.Post ? CoreIntergration.Instance.RunDataModel.PCRCycleNumber : CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber;
+								pcrOperation.CustomCycles = pcrOperation.ThermalProfileType == ThermalProfileType.PostCapture ? CoreIntergration.Instance.RunDataModel.PCRCycleNumber : CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber;
 							}
 						}
 					}

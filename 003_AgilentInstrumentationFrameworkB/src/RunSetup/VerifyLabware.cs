@@ -254,7 +254,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                     // passed in.
                     if (info.LabwareID != deckStation) continue;
 
-                    if (station == DeckStation.TubeStrip)
+                    if (station == DeckStation.StripTube)
                     {
                         if (column == info.Column)
                         {
@@ -262,7 +262,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                             break;
                         }
                     }
-                    else if (station == DeckStation.Tube)
+                    else if (station == DeckStation.TubeHolder)
                     {
                         if (column == info.Column && row == info.Row)
                         {
@@ -1117,7 +1117,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 if (info.ID == item.ID)
                 {
                     //Strip tube description depends on the column.
-                    if (info.ID == (int)DeckStation.TubeStrip && info.Column != item.Column)
+                    if (info.ID == (int)DeckStation.StripTube && info.Column != item.Column)
                     {
                         continue;
                     }
@@ -1361,7 +1361,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             BarcodeStation tubeHolderItemA = null;
             foreach (var item in CoreIntergration.Instance.CurrentProtocolConfiguration.BarcodeInfo)
             {
-                if (item.Location != BarcodeStationEnum.TubeHolderSlotA) continue;
+                if (item.Location != BarcodeStationEnum.TubeHolderLid_A) continue;
 
                 tubeHolderItemA = item;
                 break;
@@ -1393,7 +1393,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             BarcodeStation tubeHolderItemB = null;
             foreach (var item in CoreIntergration.Instance.CurrentProtocolConfiguration.BarcodeInfo)
             {
-                if (item.Location != BarcodeStationEnum.TubeHolderSlotB) continue;
+                if (item.Location != BarcodeStationEnum.TubeHolderLid_B) continue;
 
                 tubeHolderItemB = item;
                 break;
@@ -1572,7 +1572,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         private bool Verification(LabwareInfo info, string result)
         {
             List<LabwareMatrix> labwareMatrixList = null;
-            if (info.ID == (int)DeckStation.TubeStrip)
+            if (info.ID == (int)DeckStation.StripTube)
                 labwareMatrixList = m_labwareTable.GetLabwareMatrixByIndex(result, info.Column);
             else
                 labwareMatrixList = m_labwareTable.GetLabwareMatrixByIndex(result, 0);

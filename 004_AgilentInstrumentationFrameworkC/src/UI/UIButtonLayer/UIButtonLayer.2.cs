@@ -241,7 +241,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                     // Image paths are resolved against the folder of the executing assembly plus
                     // the configured application folder. The XML value is appended to that folder
                     // without adding a separator.
-                    string folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + Settings.AppSetting.AppFolder;
+                    string folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Settings.AppSetting.AppFolder;
                     p.Path = folder+ a.Value;
                     this.layerPictures.Add(p);
                 }
@@ -270,7 +270,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                                     p.HasLocation = true;
                                     break;
                             case "imagepath":
-                                string folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + Settings.AppSetting.AppFolder;
+                                string folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + Settings.AppSetting.AppFolder;
                                 p.Path = folder + xa.Value;
                                 break;
                         }

@@ -150,8 +150,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
             string strAppPath;
             try
             {
-                strAppPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)
-                    + "\\" + Agilent.Instrumentation.Framework.Core.Settings.AppDll.Name;
+                strAppPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)
+                    + "/" + Agilent.Instrumentation.Framework.Core.Settings.AppDll.Name;
                 System.Reflection.AssemblyName assemblyName = new System.Reflection.AssemblyName();
                 assemblyName.CodeBase = strAppPath;
 

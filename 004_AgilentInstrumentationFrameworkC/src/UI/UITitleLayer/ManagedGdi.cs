@@ -197,17 +197,46 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
         }
 
         /// <summary>
-        /// Copies src over dest, stretched to the destination rectangle, leaving out the source
-        /// pixels of the transparent colour.
+        /// Copies src over dest, leaving out the source pixels of the transparent colour. Both
+        /// rectangles have the same size at every caller, so pixels are compared one by one;
+        /// a stretched copy goes through DrawImage with a colour key.
         /// </summary>
-        public static bool TransparentImage(Bitmap dest, int xDest, int yDest, int wDest, int hDest, Bitmap src, int xSrc, int ySrc, int wSrc, int hSrc, uint crTransparent)
+        public static unsafe bool TransparentImage(Bitmap dest, int xDest, int yDest, int wDest, int hDest, Bitmap src, int xSrc, int ySrc, int wSrc, int hSrc, uint crTransparent)
         {
             Color key = FromColorRef((int)crTransparent);
-            using (ImageAttributes attributes = new ImageAttributes())
-            using (Graphics g = Graphics.FromImage(dest))
+            if (wDest != wSrc || hDest != hSrc)
             {
-                attributes.SetColorKey(key, key);
-                g.DrawImage(src, new Rectangle(xDest, yDest, wDest, hDest), xSrc, ySrc, wSrc, hSrc, GraphicsUnit.Pixel, attributes);
+                using (ImageAttributes attributes = new ImageAttributes())
+                using (Graphics g = Graphics.FromImage(dest))
+                {
+                    attributes.SetColorKey(key, key);
+                    g.DrawImage(src, new Rectangle(xDest, yDest, wDest, hDest), xSrc, ySrc, wSrc, hSrc, GraphicsUnit.Pixel, attributes);
+                }
+                return true;
+            }
+            int w = Math.Min(wDest, Math.Min(dest.Width - xDest, src.Width - xSrc));
+            int h = Math.Min(hDest, Math.Min(dest.Height - yDest, src.Height - ySrc));
+            if (w <= 0 || h <= 0)
+                return false;
+            BitmapData d = dest.LockBits(new Rectangle(xDest, yDest, w, h), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+            BitmapData s = src.LockBits(new Rectangle(xSrc, ySrc, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            try
+            {
+                for (int y = 0; y < h; y++)
+                {
+                    int* pd = (int*)((byte*)d.Scan0 + y * d.Stride);
+                    int* ps = (int*)((byte*)s.Scan0 + y * s.Stride);
+                    for (int x = 0; x < w; x++)
+                    {
+                        if ((ps[x] & 0x00FFFFFF) != (key.ToArgb() & 0x00FFFFFF))
+                            pd[x] = ps[x];
+                    }
+                }
+            }
+            finally
+            {
+                src.UnlockBits(s);
+                dest.UnlockBits(d);
             }
             return true;
         }

@@ -238,7 +238,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer {
                     // CodeBase is a URI path, so GetDirectoryName may keep a "file:" prefix.
                     // AppSetting.AppFolder and the XML path are joined by plain concatenation, so
                     // the separators must already be part of those strings.
-                    String folder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+                    String folder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
                     bg.Path = folder + att.Value;
 
                     LayerPictures.Add(bg);
@@ -265,7 +265,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer {
                                 nPicture.HasLocation = true;
                                 break;
                             case "imagepath":
-                                String folder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + AppSetting.AppFolder;
+                                String folder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + AppSetting.AppFolder;
                                 nPicture.Path = folder + attf.Value;
                                 break;
                         }
