@@ -8,14 +8,20 @@
 # USBRootFolder of Settings/AppSetting.xml, plus "/Storage Card" for the RemoteCAN copy). Here they
 # are folders under build/bin/device, linked at the root so the program keeps its own paths.
 # The screen is an Xvfb display of the size the dialog folders are made for (UI/1024x600).
-# Environment: DISPLAY_NUM (default 99), SCREEN (default 1024x600), KEEP_X=1 to use a running display.
+# Environment: DISPLAY_NUM (default: the first free one from 99), SCREEN (default 1024x600),
+# KEEP_X=1 to use the running display DISPLAY_NUM.
 set -e
 
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 BIN="$ROOT/build/bin"
 DEVICE="$BIN/device"
 SCREEN="${SCREEN:-1024x600}"
-DISPLAY_NUM="${DISPLAY_NUM:-99}"
+if [ -z "$DISPLAY_NUM" ]; then
+	DISPLAY_NUM=99
+	while [ -e "/tmp/.X$DISPLAY_NUM-lock" ]; do
+		DISPLAY_NUM=$((DISPLAY_NUM + 1))
+	done
+fi
 
 if [ ! -f "$BIN/Agilent.Instrumentation.Framework.Core.exe" ]; then
 	echo "build/bin has no Agilent.Instrumentation.Framework.Core.exe: run 'dotnet build Instrument.sln' first" >&2
@@ -69,10 +75,16 @@ fi
 export DISPLAY=":$DISPLAY_NUM"
 XVFB_PID=""
 if [ "$KEEP_X" != "1" ]; then
+	echo "screen $SCREEN on display $DISPLAY (import -display $DISPLAY -window root shot.png)"
 	Xvfb "$DISPLAY" -screen 0 "${SCREEN}x24" -nolisten tcp >/dev/null 2>&1 &
 	XVFB_PID=$!
 	trap '[ -n "$XVFB_PID" ] && kill "$XVFB_PID" 2>/dev/null' EXIT
-	sleep 1
+	for i in $(seq 50); do
+		[ -e "/tmp/.X$DISPLAY_NUM-lock" ] && [ -S "/tmp/.X11-unix/X$DISPLAY_NUM" ] && break
+		kill -0 "$XVFB_PID" 2>/dev/null || { echo "Xvfb could not start on $DISPLAY" >&2; exit 1; }
+		sleep 0.2
+	done
+	sleep 0.5
 fi
 
 # The device starts programs from the drive root; relative storage paths resolve from there.

@@ -8,5 +8,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         ChillerBoard1,
         ChillerBoard2,
         ChillerBoard3,
+        // Members the application (003) uses.
+        HOTTOP,
+        ThermalCycler,
+        Cooling
     }
 }

@@ -6,6 +6,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay
     public enum ClockDirection : byte
     {
         Clockwise = 0,
-        CounterClockwise = 1
+        CounterClockwise = 1,
+        // Members the application (003) uses.
+        OneDirection,
+        TwoDirections
     }
 }

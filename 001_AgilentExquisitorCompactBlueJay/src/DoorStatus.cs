@@ -6,6 +6,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// Close is 0 and Open is 1.
         /// </summary>
         Close = 0,
-        Open = 1
+        Open = 1,
+        // Members the application (003) uses.
+        Ajar
     }
 }

@@ -9,6 +9,12 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         OpenedLocked = 1,
         OpenedUnlocked = 2,
         ClosedLocked = 3,
-        ClosedUnlocked = 4
+        ClosedUnlocked = 4,
+        // Members the application (003) uses.
+        Ajar,
+        Closed,
+        DoorOpen,
+        Locked,
+        Unlocked
     }
 }

@@ -19,6 +19,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         // Sensor names of the same inputs.
         DOOR_SENSE2 = IN_ANY_DOOR_OPEN,
         WASTE_DOOR_SENSE1 = IN_WASTE_LSW1,
-        WASTE_DOOR_SENSE2 = IN_WASTE_LSW2
+        WASTE_DOOR_SENSE2 = IN_WASTE_LSW2,
+        // Members the application (003) uses.
+        Pin5_Uv
     }
 }

@@ -21,7 +21,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         // Pin numbers of the same outputs (OUTPUTn is bit n-1).
         OUTPUT1 = OUT_TEACH,
         OUTPUT2 = OUT_LOCK_DOOR,
-        OUTPUT8 = OUT_BALLAST_ON
+        OUTPUT8 = OUT_BALLAST_ON,
+        // Members the application (003) uses.
+        PIN_GP_CONTROLLED_POWER_1
     }
 
 

@@ -9,6 +9,13 @@ namespace Agilent.Exquisitor.Compact.BlueJay
     public enum MotorRotationCountOption
     {
         Disable = 0,
-        Enable
+        Enable,
+        // Members the application (003) uses.
+        CumulativeMode,
+        IncrementalMode,
+        Off,
+        On,
+        RESETCOUNT,
+        ResetCounters
     }
 }

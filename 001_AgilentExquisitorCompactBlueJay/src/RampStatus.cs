@@ -12,6 +12,10 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// Has the same value as Overshoot, so the two cannot be told apart at run time.
         /// </summary>
         Undershoot = Overshoot,//Ramp mode
-        PIDRegion//PID Mode
+        PIDRegion,//PID Mode
+        // Members the application (003) uses.
+        COMPLETING,
+        Plateau,
+        RampStatus_Reached
     }
 }

@@ -6,6 +6,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay
     public enum SteppperMotorDimension
     {
         X = 0,
-        Z = 1
+        Z = 1,
+        // Members the application (003) uses.
+        LID_MOTOR,
+        LIFTER_MOTOR,
+        TRIAD_MOTOR,
+        ColdTophat,
+        Heatsink,
+        LidPosition,
+        SealPosition
     }
 }

@@ -8,6 +8,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         HardStop = 0,// Runs HardStop
         SoftStop, //Runs SoftStop
         HardHiz, //Runs HardHiz
-        SoftHiz //Runs SoftHiz
+        SoftHiz, //Runs SoftHiz
+        // Members the application (003) uses.
+        Hold,
+        CAN_BE_RESUME
     }
 }

@@ -49,5 +49,12 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// Hold Infinite
         /// </summary>
         HoldInfinite,
+        // Members the application (003) uses.
+        HEATER_ON,
+        READY,
+        Reset,
+        StartStop,
+        BusyRunningPCR,
+        BusyRunningUserProgram
     }
 }

@@ -27,6 +27,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// </summary>
         None = 0,
         PostCapture,
-        PreCapture
+        PreCapture,
+        // Members the application (003) uses.
+        RNA
     }
 }

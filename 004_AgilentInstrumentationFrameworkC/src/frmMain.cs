@@ -863,6 +863,9 @@ namespace Agilent.Instrumentation.Framework.Core
 			this.ClientSize = new System.Drawing.Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
 			this.ControlBox = false;
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			// Full screen from the top left corner, where a form starts on the device.
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+			this.Location = new System.Drawing.Point(0, 0);
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
 			this.Name = "frmMain";

@@ -2,10 +2,14 @@ using Agilent.Common.Compact.IO;
 using Agilent.Instrumentation.Framework.Comm;
 using Agilent.Instrumentation.Framework.Comm.CANBus;
 using Agilent.Instrumentation.Framework.Comm.Connection;
+using Agilent.Instrumentation.Framework.Comm.MsgQueue;
+using Agilent.Instrumentation.Framework.Comm.Protocol;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 
 namespace CommonCompactTestProject
 {
@@ -35,7 +39,25 @@ namespace CommonCompactTestProject
             Assert.IsNotNull(connection);
             connection.Protocol.Receiver.StartReceive(258);
             CANBase can = (CANBase)connection.Protocol.Receiver.Handler;
+            try
+            {
+                SetThenGet(can);
+            }
+            finally
+            {
+                // The queue is read on a foreground thread that loops for ever in a native wait:
+                // abort it and wake the wait with one more frame, so the test host can exit.
+                BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+                ProtocolBase queue = (ProtocolBase)typeof(CANBase).GetField("MsgQProtocol", field).GetValue(can);
+                Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", field).GetValue(queue.Receiver.Handler);
+                receiving.Abort();
+                can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null));
+                receiving.Join(5000);
+            }
+        }
 
+        private static void SetThenGet(CANBase can)
+        {
             BlockingCollection<CANData> replies = new BlockingCollection<CANData>();
             can.CANResponseReceived += (sender, e) => replies.Add(e.Data);
 

@@ -213,6 +213,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                         int length = m_currentStream.Read(data, 0, data.Length); //block here to wait for client send data.
                         if (length == 0)
                         {
+                            m_isConnected = false;
                             continue;
                         }
                         var bytes = new byte[length];

@@ -58,6 +58,17 @@ namespace Agilent.Exquisitor.Compact.BlueJay.AutoTeach
         /// <summary>
         /// The save calibration.
         /// </summary>
-        SaveCalibration
+        SaveCalibration,
+        // Members the application (003) uses.
+        Start,
+        IsDone,
+        Failed,
+        Abort,
+        Corrupted,
+        GantryTeaching,
+        DeckManualTeachXY,
+        DeckManualTeachZ,
+        StripTubeManualTeachZ,
+        TipsWasteManualTeachZ
     }
 }

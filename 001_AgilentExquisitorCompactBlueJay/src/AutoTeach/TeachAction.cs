@@ -14,5 +14,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.AutoTeach
         /// The verify.
         /// </summary>
         VERIFY,
+        // Members the application (003) uses.
+        AUTO_ALL,
+        Gantry
     }
 }

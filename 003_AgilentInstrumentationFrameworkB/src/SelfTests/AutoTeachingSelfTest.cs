@@ -244,7 +244,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                        CoreIntergration.Instance.ModuleController.GantryXYZ.Abort();
                    }
                    CoreIntergration.Instance.ModuleController.GantryXYZ.Goto(Dimension.Z, 0);
-                   CoreIntergration.Instance.ModuleController.GantryXYZ.SafeGoto();
+                   CoreIntergration.Instance.ModuleController.GantryXYZ.Home();
                }
                CoreIntergration.Instance.ModuleController.Barcode.AutoTeachingInfo = null;
                CoreIntergration.Instance.ModuleController.GantryXYZ.ResetDefaultParam(Dimension.Z);

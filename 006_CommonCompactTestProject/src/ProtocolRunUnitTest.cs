@@ -1,0 +1,122 @@
+using Agilent.Common.Compact.Logging;
+using Agilent.Exquisitor.Compact.BlueJay;
+using Agilent.Exquisitor.Compact.BlueJay.Modules;
+using Agilent.Exquisitor.Compact.Infrastructure;
+using Agilent.Exquisitor.Compact.ProtocolServices;
+using Agilent.Instrumentation.Framework.Comm;
+using Agilent.Instrumentation.Framework.Comm.CANBus;
+using Agilent.Instrumentation.Framework.Comm.Connection;
+using Agilent.Instrumentation.Framework.Core.Settings;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// A protocol run as the run page starts it: 008's ProtocolHandler dispatching to 001's module
+    /// controller on the CAN bus as the program opens it (the shipped CANBus connection, CANBase, the
+    /// device stand-in in stubs/native). The protocol is the one in the shipped template package
+    /// (set the thermal cycler to 37, the chiller to 4, dwell 15 s, stop the thermal cycler).
+    /// </summary>
+    [TestClass]
+    public class ProtocolRunUnitTest
+    {
+        private const int DWELL_ID = 3;
+        private const int STOP_THERMAL_ID = 4;
+
+        private static BlueJayModulesController s_controller;
+        private ProtocolHandler m_handler;
+        private ConcurrentQueue<int> m_startedOperations = new ConcurrentQueue<int>();
+        private BlockingCollection<RunCompletedEventArgs> m_runCompleted = new BlockingCollection<RunCompletedEventArgs>();
+
+        /// <summary>
+        /// The program opens the CAN bus and builds the module controller once; so does this class.
+        /// A second receiver on the same bus would take replies meant for the first.
+        /// </summary>
+        [ClassInitialize]
+        public static void OpenModulesController(TestContext context)
+        {
+            Logger.Instance.LogData = data => { };
+            if (ConnectionLoader.Connection["CANBus"] == null)
+            {
+                AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "ProtocolRunUnitTest");
+                Directory.CreateDirectory(AppSetting.AppRootFolder);
+                CommSetting.CommFolder = "/Comm/";
+                ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
+                ConnectionLoader.Connection["CANBus"].Protocol.Receiver.StartReceive(258);
+            }
+            CANBase can = (CANBase)ConnectionLoader.Connection["CANBus"].Protocol.Receiver.Handler;
+            s_controller = new BlueJayModulesController(can, null, new Configuration(), new Calibration());
+        }
+
+        [TestInitialize]
+        public void OpenProtocolHandler()
+        {
+            Logger.Instance.LogData = data => { };
+            m_handler = new ProtocolHandler();
+            m_handler.AddModulesController(s_controller);
+            m_handler.ProtocolMode = ProtocolMode.Protocol;
+            m_handler.OperationStarted += (sender, e) => m_startedOperations.Enqueue(e.OperationID);
+            m_handler.RunCompleted += (sender, e) => m_runCompleted.Add(e);
+
+            // Read as the app's ProtocolConfigurationUtility reads a protocol file: the host operations
+            // and the controller's supported operations are the serializer's extra types.
+            List<Type> operationTypes = new List<Type>(Util.SupportedHostOperationsType);
+            operationTypes.AddRange(s_controller.GetSupportedOperationsType());
+            using (StreamReader reader = new StreamReader("Data/ProtocolRun/Protocol.xml"))
+            {
+                m_handler.Protocol = (Protocol)new XmlSerializer(typeof(Protocol), operationTypes.ToArray()).Deserialize(reader);
+            }
+        }
+
+        /// <summary>
+        /// Every step runs in order and reaches the instrument (the thermal cycler's hold segment
+        /// reads back 37), and the run completes as passed with the handler idle again.
+        /// </summary>
+        [TestMethod]
+        public void ProtocolRunCompletedTest()
+        {
+            // The simulator connection makes every dwell last 1 s.
+            m_handler.SimulatorProtocolState(ConnectionType.Simulator);
+            m_handler.Run();
+
+            RunCompletedEventArgs completed;
+            Assert.IsTrue(m_runCompleted.TryTake(out completed, 20000), "the run did not complete");
+            Assert.AreEqual(Result.Passed, completed.Result);
+            CollectionAssert.AreEqual(new int[] { 1, 2, DWELL_ID, STOP_THERMAL_ID }, m_startedOperations.ToArray());
+            Assert.AreEqual(RunningState.Idle, m_handler.IsRunning);
+            Assert.AreEqual(37.0, s_controller.ThermalCycler.ReadProfileTemperaturePlateauDuration(1, 0).Temperature, 0.001);
+        }
+
+        /// <summary>
+        /// A user abort during the 15 s dwell ends the run at once as aborted by the user: the steps
+        /// after the dwell never start and every module is told to abort.
+        /// </summary>
+        [TestMethod]
+        public void ProtocolAbortTest()
+        {
+            m_handler.Run();
+            DateTime deadline = DateTime.Now.AddSeconds(10);
+            while (!m_startedOperations.Contains(DWELL_ID) && DateTime.Now < deadline)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.IsTrue(m_startedOperations.Contains(DWELL_ID), "the dwell did not start");
+
+            m_handler.AbortProtocol(Result.AbortedByUser);
+
+            RunCompletedEventArgs completed;
+            Assert.IsTrue(m_runCompleted.TryTake(out completed, 10000), "the run did not end within the dwell");
+            Assert.AreEqual(Result.AbortedByUser, completed.Result);
+            CollectionAssert.DoesNotContain(m_startedOperations.ToArray(), STOP_THERMAL_ID);
+            Assert.AreEqual(RunningState.Idle, m_handler.IsRunning);
+            Assert.AreEqual(s_controller.GetModules().Count, m_handler.AbortModuleTable.Count);
+            CollectionAssert.DoesNotContain(new List<bool>(m_handler.AbortModuleTable.Values), false);
+        }
+    }
+}
