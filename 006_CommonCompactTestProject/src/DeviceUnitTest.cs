@@ -6,6 +6,7 @@ using Agilent.Instrumentation.Framework.Comm.MsgQueue;
 using Agilent.Instrumentation.Framework.Comm.Protocol;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
@@ -31,51 +32,73 @@ namespace CommonCompactTestProject
         [TestMethod]
         public void CANBusSetThenGetTest()
         {
-            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "DeviceUnitTest");
-            Directory.CreateDirectory(AppSetting.AppRootFolder);
-            CommSetting.CommFolder = "/Comm/";
-            ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
-            ConnectionBase connection = ConnectionLoader.Connection["CANBus"];
-            Assert.IsNotNull(connection);
-            connection.Protocol.Receiver.StartReceive(258);
-            CANBase can = (CANBase)connection.Protocol.Receiver.Handler;
+            CANBase can = OpenCANBus();
+            BlockingCollection<CANData> replies = new BlockingCollection<CANData>();
+            EventHandler<CANDataReceivedEventArgs> received = (sender, e) => { if (e.Data.DataID == COMMAND) replies.Add(e.Data); };
+            can.CANResponseReceived += received;
             try
             {
-                SetThenGet(can);
+                CANData reply;
+                Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x04, COMMAND, new byte[] { 0x09, 0xF6 })));
+                Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the SET");
+                Assert.AreEqual(PCR, reply.SourceAddress);
+                Assert.AreEqual(can.DeviceID, reply.DestinationAddress);
+                Assert.AreEqual(0x03, reply.Command);
+                Assert.AreEqual(0x00, reply.DataBytes[0]);
+
+                Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null)));
+                Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the GET");
+                Assert.AreEqual(0x02, reply.Command);
+                Assert.AreEqual(2, reply.DataSize);
+                CollectionAssert.AreEqual(new byte[] { 0x09, 0xF6 }, new byte[] { reply.DataBytes[0], reply.DataBytes[1] });
             }
             finally
             {
-                // The queue is read on a foreground thread that loops for ever in a native wait:
-                // abort it and wake the wait with one more frame, so the test host can exit.
-                BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
-                ProtocolBase queue = (ProtocolBase)typeof(CANBase).GetField("MsgQProtocol", field).GetValue(can);
-                Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", field).GetValue(queue.Receiver.Handler);
-                receiving.Abort();
-                can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null));
-                receiving.Join(5000);
+                can.CANResponseReceived -= received;
             }
         }
 
-        private static void SetThenGet(CANBase can)
+        /// <summary>
+        /// Opens the shipped CANBus connection once per test run, as the program does at start; a
+        /// second receiver on the same queue would take replies meant for the first.
+        /// </summary>
+        internal static CANBase OpenCANBus()
         {
-            BlockingCollection<CANData> replies = new BlockingCollection<CANData>();
-            can.CANResponseReceived += (sender, e) => replies.Add(e.Data);
+            if (ConnectionLoader.Connection["CANBus"] == null)
+            {
+                AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "DeviceUnitTest");
+                Directory.CreateDirectory(AppSetting.AppRootFolder);
+                CommSetting.CommFolder = "/Comm/";
+                ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
+                ConnectionLoader.Connection["CANBus"].Protocol.Receiver.StartReceive(258);
+            }
+            return (CANBase)ConnectionLoader.Connection["CANBus"].Protocol.Receiver.Handler;
+        }
 
-            CANData reply;
-            Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x04, COMMAND, new byte[] { 0x09, 0xF6 })));
-            Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the SET");
-            Assert.AreEqual(PCR, reply.SourceAddress);
-            Assert.AreEqual(can.DeviceID, reply.DestinationAddress);
-            Assert.AreEqual(COMMAND, reply.DataID);
-            Assert.AreEqual(0x03, reply.Command);
-            Assert.AreEqual(0x00, reply.DataBytes[0]);
-
-            Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null)));
-            Assert.IsTrue(replies.TryTake(out reply, 5000), "no reply to the GET");
-            Assert.AreEqual(0x02, reply.Command);
-            Assert.AreEqual(COMMAND, reply.DataID);
-            Assert.AreEqual(2, reply.DataSize);
-            CollectionAssert.AreEqual(new byte[] { 0x09, 0xF6 }, new byte[] { reply.DataBytes[0], reply.DataBytes[1] });
+        /// <summary>
+        /// The receive queue is read on a foreground thread that loops for ever in a native wait:
+        /// abort it and wake the wait with a frame, so the test host can exit.
+        /// </summary>
+        [AssemblyCleanup]
+        public static void CloseCANBus()
+        {
+            BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            foreach (ConnectionBase connection in ConnectionLoader.Connection)
+            {
+                CANBase can = connection.Protocol.Receiver.Handler as CANBase;
+                ProtocolBase queue = (can == null) ? null : (ProtocolBase)typeof(CANBase).GetField("MsgQProtocol", field).GetValue(can);
+                if (queue == null)
+                {
+                    continue;
+                }
+                Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", field).GetValue(queue.Receiver.Handler);
+                receiving.Abort();
+                for (int i = 0; i < 5 && receiving.IsAlive; i++)
+                {
+                    can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null));
+                    receiving.Join(1000);
+                }
+            }
         }
     }
 }

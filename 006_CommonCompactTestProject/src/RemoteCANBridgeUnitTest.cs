@@ -55,6 +55,10 @@ namespace CommonCompactTestProject
         [TestCleanup]
         public void StopRemoteCAN()
         {
+            if (m_remoteCAN == null)
+            {
+                return;
+            }
             if (!m_remoteCAN.HasExited)
             {
                 m_remoteCAN.Kill();
