@@ -8,7 +8,9 @@ using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Container;
 using Agilent.Instrumentation.Framework.Core.Menu;
 using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.UI.UIButton;
 using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.UI.UITextBox;
@@ -17,7 +19,8 @@ namespace CommonCompactTestProject
 {
     /// <summary>
     /// The program's start as shipped: the core reads Settings/AppSetting.xml beside itself, then
-    /// its loader builds the containers and the start screens from the application's dialog folder.
+    /// its loader builds the containers and the start screens from the application's dialog folder;
+    /// a shipped screen then works on the controls its dialog file gives it.
     /// </summary>
     [TestClass]
     public class StartUnitTest
@@ -30,6 +33,21 @@ namespace CommonCompactTestProject
             "MainPanel", "LoginPanel", "PopupPanel", "BottomPanel", "SetupProgressIndicatorPanel",
             "RunDataCategoriesPanel", "RunTimeErrorPanel", "FWUpgradeStatusPanel"
         };
+
+        /// <summary>
+        /// The loader reads &lt;folder&gt;&lt;W&gt;x&lt;H&gt;/&lt;W&gt;x&lt;H&gt;_*.xml for the size of this display; the
+        /// shipped 1024x600 files are put under that name in a copy of the application folder.
+        /// </summary>
+        private static string CopyDialogFolder()
+        {
+            string exeFolder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
+            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
+            string folder = Path.Combine(Path.GetTempPath(), "StartUnitTest") + "/";
+            Directory.CreateDirectory(folder + prefix);
+            foreach (string file in Directory.GetFiles(exeFolder + AppSetting.AppFolder + "1024x600"))
+                File.Copy(file, folder + prefix + "/" + Path.GetFileName(file).Replace("1024x600", prefix), true);
+            return folder;
+        }
 
         /// <summary>
         /// The settings of a form the loader registered (AppLoader.Apps[form].Controls[name]).
@@ -58,17 +76,9 @@ namespace CommonCompactTestProject
             CollectionAssert.Contains(settings.StartupInit.StartupRoutine, "GenesisStartup");
             Assembly app = Assembly.LoadFrom(Path.Combine(exeFolder, AppDll.Name));
 
-            // The loader reads <folder><W>x<H>/<W>x<H>_*.xml for the size of this display; the
-            // shipped 1024x600 files are put under that name in a copy of the folder.
-            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
-            string folder = Path.Combine(Path.GetTempPath(), "StartUnitTest") + "/";
-            Directory.CreateDirectory(folder + prefix);
-            foreach (string file in Directory.GetFiles(exeFolder + AppSetting.AppFolder + "1024x600"))
-                File.Copy(file, folder + prefix + "/" + Path.GetFileName(file).Replace("1024x600", prefix), true);
-
             using (frmSplash splash = new frmSplash(settings.StartupInit.SplashScreen))
             {
-                Loader.Instance.LoadUI(folder, splash);
+                Loader.Instance.LoadUI(CopyDialogFolder(), splash);
             }
 
             foreach (string name in AppContainers)
@@ -93,6 +103,37 @@ namespace CommonCompactTestProject
             Assert.IsInstanceOfType(GetControl("Login", "UsernameTextBox"), typeof(UITextBoxProperties));
             Assert.IsInstanceOfType(GetControl("Login", "PasswordTextBox"), typeof(UITextBoxProperties));
             Assert.IsInstanceOfType(GetControl("Login", "ErrorMessageLabel"), typeof(UILayerProperties));
+        }
+
+        /// <summary>
+        /// The add-user screen built from its shipped dialog file, with its screen class joined the
+        /// way CoreForm joins it: a confirmation that differs from the password is refused with a
+        /// message, and no user is added.
+        /// </summary>
+        [TestMethod]
+        public void TestAddUserWithMismatchedPasswordRefused()
+        {
+            new SettingLoader();
+            UserManagement.Instance.Initialize();
+            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
+
+            Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
+            appLoader.GetMethod("CreateApp").Invoke(null, new object[] { "AddEditUser" });
+            Loader.Instance.LoadUIProperties(CopyDialogFolder() + prefix + "/" + prefix + "_AddEditUser.dlg.xml");
+            object apps = appLoader.GetProperty("Apps").GetValue(null, null);
+            object form = apps.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(apps, new object[] { "AddEditUser" });
+            object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
+            SmoothListbox page = (SmoothListbox)controls.GetType().GetMethod("LoadBegin", Type.EmptyTypes).Invoke(controls, null);
+            page.CreatePluginClass("AddEditUser");
+            LoadedCollection colControls = page.CurrentLoadedControls;
+
+            colControls["txtUserName"].MainText = "operator1";
+            colControls["txtPassword"].MainText = "abc123";
+            colControls["txtConfirmPassword"].MainText = "abc124";
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(colControls["btnOKAddEditUser"], new object[] { EventArgs.Empty });
+
+            StringAssert.StartsWith(colControls["lblErrorMessage"].MainText, "Passwords do not match");
+            Assert.IsFalse(UserManagement.Instance.UserList.Exists(u => u.Username == "operator1"));
         }
     }
 }

@@ -733,6 +733,135 @@ EXPORT BOOL GetStoreInformation(STORE_INFORMATION *lpsi)
 	return TRUE;
 }
 
+/* ------------------------------------------------------------- clock and time zone ---- */
+
+/* SYSTEMTIME (004 ExternalRTCManager, DateTimeHelper): eight 16-bit fields. */
+typedef struct
+{
+	uint16_t Year, Month, DayOfWeek, Day, Hour, Minute, Second, MilliSecond;
+} SYSTEMTIME;
+
+/* TIME_ZONE_INFORMATION (004 DateTimeHelper): names are 32 UTF-16 characters. */
+typedef struct
+{
+	int32_t Bias;
+	uint16_t StandardName[32];
+	SYSTEMTIME StandardDate;
+	int32_t StandardBias;
+	uint16_t DaylightName[32];
+	SYSTEMTIME DaylightDate;
+	int32_t DaylightBias;
+} TIME_ZONE_INFORMATION;
+
+/* The OS clock is this machine's UTC plus an offset moved by SetLocalTime; local time is that
+ * minus the zone's Bias (minutes). The zone starts as this machine's current offset, with no
+ * daylight-saving rule, so local time starts equal to the machine's. */
+static long long s_clockOffset = 0;
+static TIME_ZONE_INFORMATION s_zone;
+static int s_zoneSet = 0;
+
+static void zone_init(void)
+{
+	if (s_zoneSet)
+		return;
+	time_t now = time(NULL);
+	struct tm lt;
+	localtime_r(&now, &lt);
+	memset(&s_zone, 0, sizeof s_zone);
+	s_zone.Bias = (int32_t)(-lt.tm_gmtoff / 60);
+	for (int i = 0; lt.tm_zone && lt.tm_zone[i] && i < 31; i++)
+		s_zone.StandardName[i] = (uint16_t)(unsigned char)lt.tm_zone[i];
+	s_zoneSet = 1;
+}
+
+static int systemtime_to_tm(const SYSTEMTIME *st, struct tm *t, time_t *out)
+{
+	memset(t, 0, sizeof *t);
+	t->tm_year = st->Year - 1900;
+	t->tm_mon = st->Month - 1;
+	t->tm_mday = st->Day;
+	t->tm_hour = st->Hour;
+	t->tm_min = st->Minute;
+	t->tm_sec = st->Second;
+	*out = timegm(t);
+	struct tm check;
+	gmtime_r(out, &check);
+	return st->Month >= 1 && st->Month <= 12 && check.tm_mday == st->Day && check.tm_mon == t->tm_mon
+		&& st->Hour <= 23 && st->Minute <= 59 && st->Second <= 59 && st->MilliSecond <= 999;
+}
+
+EXPORT BOOL SetLocalTime(const SYSTEMTIME *lpSystemTime)
+{
+	struct tm t;
+	time_t wanted;
+	if (!lpSystemTime || !systemtime_to_tm(lpSystemTime, &t, &wanted))
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return FALSE;
+	}
+	pthread_mutex_lock(&s_lock);
+	zone_init();
+	s_clockOffset = (long long)wanted + s_zone.Bias * 60LL - (long long)time(NULL);
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
+EXPORT void GetLocalTime(SYSTEMTIME *lpSystemTime)
+{
+	struct timespec now;
+	struct tm t;
+	if (!lpSystemTime)
+		return;
+	clock_gettime(CLOCK_REALTIME, &now);
+	pthread_mutex_lock(&s_lock);
+	zone_init();
+	time_t local = (time_t)((long long)now.tv_sec + s_clockOffset - s_zone.Bias * 60LL);
+	pthread_mutex_unlock(&s_lock);
+	gmtime_r(&local, &t);
+	lpSystemTime->Year = (uint16_t)(t.tm_year + 1900);
+	lpSystemTime->Month = (uint16_t)(t.tm_mon + 1);
+	lpSystemTime->DayOfWeek = (uint16_t)t.tm_wday;
+	lpSystemTime->Day = (uint16_t)t.tm_mday;
+	lpSystemTime->Hour = (uint16_t)t.tm_hour;
+	lpSystemTime->Minute = (uint16_t)t.tm_min;
+	lpSystemTime->Second = (uint16_t)t.tm_sec;
+	lpSystemTime->MilliSecond = (uint16_t)(now.tv_nsec / 1000000);
+}
+
+/* Returns TIME_ZONE_ID_UNKNOWN (0) for a zone without a daylight rule, else TIME_ZONE_ID_STANDARD
+ * (1): the stand-in does not switch to daylight time. */
+EXPORT int32_t GetTimeZoneInformation(TIME_ZONE_INFORMATION *lpTimeZoneInformation)
+{
+	if (!lpTimeZoneInformation)
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return -1;
+	}
+	pthread_mutex_lock(&s_lock);
+	zone_init();
+	*lpTimeZoneInformation = s_zone;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return s_zone.DaylightDate.Month == 0 ? 0 : 1;
+}
+
+/* The local time follows the new Bias, as on the device. */
+EXPORT BOOL SetTimeZoneInformation(const TIME_ZONE_INFORMATION *lpTimeZoneInformation)
+{
+	if (!lpTimeZoneInformation)
+	{
+		set_error(ERROR_INVALID_PARAMETER);
+		return FALSE;
+	}
+	pthread_mutex_lock(&s_lock);
+	s_zone = *lpTimeZoneInformation;
+	s_zoneSet = 1;
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return TRUE;
+}
+
 /* ------------------------------------------------------------------ windows, input ---- */
 
 /* The shell's taskbar ("HHTaskBar") and the window longs set on any other handle. */
@@ -872,11 +1001,6 @@ EXPORT void mouse_event(uint32_t dwFlags, int32_t dx, int32_t dy, int32_t dwData
 
 /* ------------------------------------------------------ LobsterLib: board, external RTC ---- */
 
-/* SYSTEMTIME (004 ExternalRTCManager): eight 16-bit fields. */
-typedef struct
-{
-	uint16_t Year, Month, DayOfWeek, Day, Hour, Minute, Second, MilliSecond;
-} SYSTEMTIME;
 
 #define RTC_INVALID_SET_DATE 0x50C
 #define HARDWARE_REVISION 0x0002
@@ -910,18 +1034,8 @@ EXPORT uint32_t SetExternalRTC(SYSTEMTIME pTime)
 	if (s_simulationError)
 		return s_simulationError;
 	struct tm t;
-	memset(&t, 0, sizeof t);
-	t.tm_year = pTime.Year - 1900;
-	t.tm_mon = pTime.Month - 1;
-	t.tm_mday = pTime.Day;
-	t.tm_hour = pTime.Hour;
-	t.tm_min = pTime.Minute;
-	t.tm_sec = pTime.Second;
-	time_t wanted = timegm(&t);
-	struct tm check;
-	gmtime_r(&wanted, &check);
-	if (pTime.Month < 1 || pTime.Month > 12 || check.tm_mday != pTime.Day || check.tm_mon != t.tm_mon
-		|| pTime.Hour > 23 || pTime.Minute > 59 || pTime.Second > 59)
+	time_t wanted;
+	if (!systemtime_to_tm(&pTime, &t, &wanted))
 		return RTC_INVALID_SET_DATE;
 	pthread_mutex_lock(&s_lock);
 	s_rtcOffset = (long long)wanted - local_now();
