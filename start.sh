@@ -58,12 +58,15 @@ if [ -n "$ADAPTER" ]; then
 	if [ ! -f "$REGKEY/values.xml" ]; then
 		CIDR="$(ip -o -4 addr show dev "$ADAPTER" | awk '{print $4; exit}')"
 		GATEWAY="$(ip -4 route show default 2>/dev/null | awk '{print $3; exit}')"
+		BITS="${CIDR#*/}"
+		MASKNUM=$(( (0xFFFFFFFF << (32 - BITS)) & 0xFFFFFFFF ))
+		MASK="$(( MASKNUM >> 24 & 255 )).$(( MASKNUM >> 16 & 255 )).$(( MASKNUM >> 8 & 255 )).$(( MASKNUM & 255 ))"
 		mkdir -p "$REGKEY"
 		cat > "$REGKEY/values.xml" <<EOF
 <values>
 <value name="EnableDHCP" type="int">1</value>
 <value name="IpAddress" type="string-array"><string>${CIDR%/*}</string></value>
-<value name="Subnetmask" type="string-array"><string>255.255.255.0</string></value>
+<value name="Subnetmask" type="string-array"><string>$MASK</string></value>
 <value name="DefaultGateway" type="string-array"><string>${GATEWAY:-0.0.0.0}</string></value>
 <value name="DhcpServer" type="string">${GATEWAY:-0.0.0.0}</value>
 </values>

@@ -136,6 +136,46 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         }
 
         /* 
+         * Summary: This function is called each time the page is shown; it fills the boxes from the adapter's settings.
+         * Parameter: "objParams" is data from the previous page
+         * Return: None
+         */
+        public override void OnDataFromPreviousForm(params object[] objParams)
+        {
+            DisconnectedReset();
+            StaticControl.Instance.CloseProgressDialog();
+            base.OnDataFromPreviousForm(objParams);
+        }
+
+        /* 
+         * Summary: This function is to apply the static IP address, subnet and gateway; an invalid value is refused.
+         * Parameter: "sender" is payload object, "e" is payload event arguments
+         * Return: None
+         */
+        [EventSubscription("LANSetting.Apply.Click", typeof(Agilent.Instrumentation.Framework.EventBroker.Handlers.UserInterface))]
+        public void Apply_OnClick(Object sender, EventArgs e)
+        {
+            try
+            {
+                string ipAddr = GetMainText(IP_ADDRESS);
+                string subnet = GetMainText(SUBNET);
+                string gateway = GetMainText(GATEWAY);
+                if (!IsValidIP(ipAddr))
+                    PromptErrorMessage(IP_ADDRESS);
+                else if (!IsValidIP(subnet))
+                    PromptErrorMessage(SUBNET);
+                else if (!IsValidIP(gateway))
+                    PromptErrorMessage(GATEWAY);
+                else if (SetStaticIP(ipAddr, subnet, gateway, GetMainText(DHCP_SERVER)) && LANSettingChangedEvent != null)
+                    LANSettingChangedEvent(this, null);
+            }
+            catch (Exception err)
+            {
+                HandleException.Process("Error LANSetting.cs - Apply_OnClick: " + err.Message);
+            }
+        }
+
+        /* 
          * Summary: This function is called when the form is closed.
          * Parameter: None
          * Return: None
@@ -742,9 +782,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay
          */
         private bool GetAdapterName()
         {
-            // Preallocated 255-char buffer; its length matches the output size passed to
-            // DeviceIoControl below.
-            string na = new string(' ', 255);
+            // Preallocated 255-char (UTF-16) buffer; its length is the output size passed to
+            // DeviceIoControl below. A string buffer is not filled in by the call on Mono.
+            byte[] na = new byte[255 * 2];
             int retLen = 0;
             int handle = 0;
             bool ret = false;
@@ -760,13 +800,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                     {
                         return ret;
                     }
-                    if (NativeMethod.DeviceIoControl(handle, IOCTL_NDIS_GET_ADAPTER_NAMES, null, 0, na, 255, ref retLen, 0) == 0)
+                    if (!NativeMethod.DeviceIoControl(handle, IOCTL_NDIS_GET_ADAPTER_NAMES, null, 0, na, na.Length, ref retLen, 0))
                     {
                         return ret;
                     }
                     // The driver fills the 255-char buffer with names separated by nulls; only the
                     // first name, up to the first null, is kept.
-                    m_Adapter = na.Substring(0, na.IndexOf('\0'));
+                    string names = System.Text.Encoding.Unicode.GetString(na);
+                    m_Adapter = names.Substring(0, names.IndexOf('\0'));
                     if (!string.IsNullOrEmpty(m_Adapter))
                     {
                         // The adapter name and its registry path are static, so they are looked up

@@ -49,6 +49,7 @@ namespace CommonCompactTestProject
         public void TestErrorLookupThroughCoreIntergration()
         {
             string file = Path.GetTempFileName();
+            ErrorLibrary previous = CoreIntergration.Instance.ErrorLibrary;
             try
             {
                 File.WriteAllText(file, ErrorLibraryXml);
@@ -62,6 +63,7 @@ namespace CommonCompactTestProject
             }
             finally
             {
+                CoreIntergration.Instance.ErrorLibrary = previous;
                 File.Delete(file);
             }
         }

@@ -14,9 +14,12 @@
  * into the receive queue "canRx_input" as the driver would: 0x03 (done, first data byte 0) for a
  * SET (0x04), 0x02 for a GET (0x05) carrying the last value SET for that board and command, else
  * eight zero bytes, 0x07 with zero data for a DEBUG request (0x07).
+ * Error and warning codes (DataID 0x15) follow each board's error state (see error_codes_set).
+ * The power/misc board's door inputs follow its lock output (see power_misc_io).
  */
 #define _GNU_SOURCE
 #include <errno.h>
+#include <fcntl.h>
 #include <ifaddrs.h>
 #include <net/if.h>
 #include <netinet/in.h>
@@ -28,6 +31,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <sys/stat.h>
 #include <sys/statvfs.h>
 #include <sys/sysinfo.h>
 #include <time.h>
@@ -126,7 +130,7 @@ typedef struct Queue
 #define MAX_QUEUES 64
 static Queue *s_queues[MAX_QUEUES];
 
-enum HandleKind { H_FREE = 0, H_CAN, H_QUEUE_READ, H_QUEUE_WRITE };
+enum HandleKind { H_FREE = 0, H_CAN, H_QUEUE_READ, H_QUEUE_WRITE, H_NDIS };
 
 typedef struct
 {
@@ -480,12 +484,139 @@ static void frame_encode(const Frame *f, uint8_t *raw)
 	memcpy(raw + 5, f->data, f->size);
 }
 
+/* Error and warning codes (DataID 0x15, 001 BlueJayModuleBase.SetErrorCodeReport/ResetErrorCode/
+ * GetErrorCodeReportCode/GetErrorCodeReportMask): each board keeps its reported codes and mask (4 bytes
+ * each). A SET carries code[4], mask action, error action and a big-endian delay (ms): mask action
+ * 0 clears the mask, 1 sets the code's bits in it, 2 clears them; error action 0 clears the reported
+ * codes, 1 adds the code's bits after the delay and then reports them. A board with codes set reports
+ * them (0x01, DataID 0x15, the 4 code bytes) after acknowledging each further SET, until cleared. A GET
+ * with selector 0 returns the codes, with selector 1 the mask. Called with s_lock held. */
+#define ERROR_CODES_ID 0x15
+static uint8_t s_errorCodes[256][4];
+static uint8_t s_errorMask[256][4];
+
+typedef struct
+{
+	uint8_t board, host, priority, extendedID;
+	uint8_t code[4];
+	uint16_t delay;
+} PendingError;
+
+static void error_report(uint8_t board, uint8_t host, uint8_t priority, uint8_t extendedID)
+{
+	Frame f;
+	memset(&f, 0, sizeof f);
+	f.priority = priority;
+	f.command = 0x01;
+	f.source = board;
+	f.destination = host;
+	f.dataID = ERROR_CODES_ID;
+	f.extendedID = extendedID;
+	f.size = 4;
+	memcpy(f.data, s_errorCodes[board], 4);
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	uint8_t message[14];
+	message[0] = 0;
+	frame_encode(&f, message + 1);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
+		queue_put(q, message, sizeof message, 0);
+}
+
+static int error_is_set(uint8_t board)
+{
+	return (s_errorCodes[board][0] | s_errorCodes[board][1] | s_errorCodes[board][2] | s_errorCodes[board][3]) != 0;
+}
+
+/* The delayed part of error action 1: waits, adds the code and reports (after the SET's ack). */
+static void *error_raise(void *arg)
+{
+	PendingError *e = (PendingError *)arg;
+	if (e->delay > 0)
+		usleep((useconds_t)e->delay * 1000);
+	pthread_mutex_lock(&s_lock);
+	for (int i = 0; i < 4; i++)
+		s_errorCodes[e->board][i] |= e->code[i];
+	if (error_is_set(e->board))
+		error_report(e->board, e->host, e->priority, e->extendedID);
+	pthread_mutex_unlock(&s_lock);
+	free(e);
+	return NULL;
+}
+
+static void error_codes_set(const Frame *req)
+{
+	uint8_t board = req->destination;
+	uint8_t maskAction = req->data[4], errorAction = req->data[5];
+	for (int i = 0; i < 4; i++)
+	{
+		if (maskAction == 0)
+			s_errorMask[board][i] = 0;
+		else if (maskAction == 1)
+			s_errorMask[board][i] |= req->data[i];
+		else if (maskAction == 2)
+			s_errorMask[board][i] &= (uint8_t)~req->data[i];
+	}
+	if (errorAction == 0)
+		memset(s_errorCodes[board], 0, 4);
+	else if (errorAction == 1)
+	{
+		PendingError *e = malloc(sizeof *e);
+		pthread_t thread;
+		if (!e)
+			return;
+		e->board = board;
+		e->host = req->source;
+		e->priority = req->priority;
+		e->extendedID = req->extendedID;
+		memcpy(e->code, req->data, 4);
+		e->delay = (uint16_t)((req->data[6] << 8) | req->data[7]);
+		if (pthread_create(&thread, NULL, error_raise, e) == 0)
+			pthread_detach(thread);
+		else
+			free(e);
+	}
+}
+
+/* The power/misc board's I/O (board 0x08; 001 PowerMiscModule.IoOutput/IoInput/IoInput2): a SET of
+ * IO_OUTPUT (0x42) carries a pin mask and a state (0xFF on, 0x00 off) for the output port. The
+ * instrument door and the waste bin door are closed (no one opens them here), so IO_INPUT (0x40)
+ * reads both door sensors and the door-closed input set, plus the lock sense while the lock output
+ * (OUT_LOCK_DOOR) is on; IO_INPUT_2Pin (0x41) reads both waste bin switches closed and no door open.
+ * Called with s_lock held. */
+#define POWER_MISC_BOARD 0x08
+#define IO_INPUT_ID 0x40
+#define IO_INPUT_2PIN_ID 0x41
+#define IO_OUTPUT_ID 0x42
+static uint8_t s_pmOutputs = 0;
+
+static int power_misc_io(const Frame *req, Frame *rsp)
+{
+	if (req->destination != POWER_MISC_BOARD)
+		return 0;
+	if (req->command == 0x04 && req->dataID == IO_OUTPUT_ID)
+	{
+		s_pmOutputs = (uint8_t)((s_pmOutputs & ~req->data[0]) | (req->data[0] & req->data[1]));
+		return 0;
+	}
+	if (req->command != 0x05 || (req->dataID != IO_INPUT_ID && req->dataID != IO_INPUT_2PIN_ID))
+		return 0;
+	rsp->size = 1;
+	if (req->dataID == IO_INPUT_ID)
+		rsp->data[0] = (uint8_t)(0x01 | 0x02 | 0x04 | ((s_pmOutputs & 0x02) ? 0x10 : 0x00));
+	else
+		rsp->data[0] = (uint8_t)(0x08 | 0x10);
+	return 1;
+}
+
 /* The addressed board answers; the driver hands the reply to the receive queue as one message:
  * a message-ID byte (0) followed by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct
  * reads. Called with s_lock held. */
+static int firmware_answer(const Frame *req);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
+	if (firmware_answer(req))
+		return;
 	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
 		return;
 	memset(&rsp, 0, sizeof rsp);
@@ -503,12 +634,21 @@ static void board_answer(const Frame *req)
 		memcpy(v->data, req->data, sizeof v->data);
 		rsp.command = 0x03;
 		rsp.size = 1;
+		if (req->dataID == ERROR_CODES_ID)
+			error_codes_set(req);
+		power_misc_io(req, &rsp);
 		break;
 	case 0x05:
 		rsp.command = 0x02;
 		rsp.size = v->valid ? v->size : 8;
 		if (v->valid)
 			memcpy(rsp.data, v->data, v->size);
+		power_misc_io(req, &rsp);
+		if (req->dataID == ERROR_CODES_ID)
+		{
+			rsp.size = 4;
+			memcpy(rsp.data, req->data[0] == 1 ? s_errorMask[req->destination] : s_errorCodes[req->destination], 4);
+		}
 		break;
 	case 0x07:
 		rsp.command = 0x07;
@@ -523,13 +663,21 @@ static void board_answer(const Frame *req)
 	frame_encode(&rsp, message + 1);
 	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
 		queue_put(q, message, sizeof message, 0);
+	if (req->command == 0x04 && req->dataID != ERROR_CODES_ID && error_is_set(req->destination))
+		error_report(req->destination, req->source, req->priority, req->extendedID);
 }
+
+/* NDIS (LAN settings page) and storage notifications (USB export pages): defined at the end. */
+static int32_t ndis_open(void);
+static BOOL ndis_ioctl(int32_t code, const uint8_t *in, int32_t inSize, uint8_t *out, int32_t outSize, int32_t *returned);
 
 EXPORT int32_t CreateFile(const char *lpFileName, int32_t dwDesiredAccess, int32_t dwShareMode, int32_t lpSecurityAttributes,
 	int32_t dwCreationDisposition, int32_t dwFlagsAndAttributes, int32_t hTemplateFile)
 {
 	(void)dwDesiredAccess; (void)dwShareMode; (void)lpSecurityAttributes;
 	(void)dwCreationDisposition; (void)dwFlagsAndAttributes; (void)hTemplateFile;
+	if (lpFileName && strcasecmp(lpFileName, "NDS0:") == 0)
+		return ndis_open();
 	if (!lpFileName || strcasecmp(lpFileName, "SSP1:") != 0)
 	{
 		set_error(ERROR_FILE_NOT_FOUND);
@@ -553,6 +701,11 @@ EXPORT BOOL DeviceIoControl(int32_t hDevice, int32_t dwIoControlCode, const uint
 	(void)lpOutBuffer; (void)nOutBufferSize; (void)lpOverlapped;
 	pthread_mutex_lock(&s_lock);
 	Handle *hd = handle_get(hDevice);
+	if (hd && hd->kind == H_NDIS)
+	{
+		pthread_mutex_unlock(&s_lock);
+		return ndis_ioctl(dwIoControlCode, lpInBuffer, nInBufferSize, lpOutBuffer, nOutBufferSize, lpBytesReturned);
+	}
 	if (!hd || hd->kind != H_CAN)
 	{
 		pthread_mutex_unlock(&s_lock);
@@ -603,10 +756,31 @@ EXPORT BOOL CloseHandle(int32_t hObject)
 
 /* ---------------------------------------------------------------- power and memory ---- */
 
-/* Accepts the request; the stand-in device does not restart the process on POWER_STATE_RESET. */
+/* POWER_STATE_RESET restarts the device: the program starts again as it was started (same
+ * command line, folder and environment); other requests are accepted. */
+#define POWER_STATE_RESET 0x00800000
 EXPORT int32_t SetSystemPowerState(const char *psState, int32_t StateFlags, int32_t Options)
 {
-	(void)psState; (void)StateFlags; (void)Options;
+	(void)psState; (void)Options;
+	if (StateFlags & POWER_STATE_RESET)
+	{
+		static char line[4096];
+		char *argv[64];
+		int argc = 0;
+		FILE *f = fopen("/proc/self/cmdline", "rb");
+		size_t n = f ? fread(line, 1, sizeof line - 1, f) : 0;
+		if (f)
+			fclose(f);
+		for (size_t i = 0; i < n && argc < 63; i += strlen(line + i) + 1)
+			argv[argc++] = line + i;
+		argv[argc] = NULL;
+		fprintf(stderr, "device stand-in: reset (POWER_STATE_RESET), restarting %s\n", argc > 1 ? argv[1] : "");
+		for (int fd = 3; fd < 1024; fd++)
+			fcntl(fd, F_SETFD, FD_CLOEXEC);
+		if (argc > 0)
+			execv("/proc/self/exe", argv);
+		_exit(0);
+	}
 	return ERROR_SUCCESS;
 }
 
@@ -1187,4 +1361,323 @@ EXPORT uint32_t GetAdaptersInfo(uint8_t *pAdapterInfo, uint32_t *pOutBufLen)
 		inet_ntop(AF_INET, &((struct sockaddr_in *)inet->ifa_netmask)->sin_addr, (char *)p + OFS_IP_LIST + 20, 16);
 	freeifaddrs(list);
 	return ERROR_SUCCESS;
+}
+
+/* ------------------------------------------- NDIS "NDS0:" and storage notifications ---- */
+
+/* The NDIS device of the LAN settings page: IOCTL_NDIS_GET_ADAPTER_NAMES gives this machine's
+ * first IPv4 adapter (not loopback) as a null-terminated UTF-16 list, the name the start command
+ * gave the adapter's HKLM\Comm\<name>\Parms\TcpIp key; IOCTL_NDIS_REBIND_ADAPTER accepts only that
+ * name (the caller's string, marshalled as a C string) and counts the rebinds. */
+#define IOCTL_NDIS_REBIND_ADAPTER 0x17002E
+#define IOCTL_NDIS_GET_ADAPTER_NAMES 0x17003A
+static int s_ndisRebinds;
+
+static int first_adapter(char *name, size_t size)
+{
+	struct ifaddrs *list, *a;
+	name[0] = 0;
+	if (getifaddrs(&list) != 0)
+		return 0;
+	for (a = list; a; a = a->ifa_next)
+		if (a->ifa_addr && a->ifa_addr->sa_family == AF_INET && !(a->ifa_flags & IFF_LOOPBACK))
+		{
+			strncpy(name, a->ifa_name, size - 1);
+			name[size - 1] = 0;
+			break;
+		}
+	freeifaddrs(list);
+	return name[0] != 0;
+}
+
+static int32_t ndis_open(void)
+{
+	pthread_mutex_lock(&s_lock);
+	intptr_t h = handle_new(H_NDIS, NULL);
+	pthread_mutex_unlock(&s_lock);
+	set_error(h ? ERROR_SUCCESS : ERROR_NOT_SUPPORTED);
+	return h ? (int32_t)h : INVALID_HANDLE_VALUE;
+}
+
+static BOOL ndis_ioctl(int32_t code, const uint8_t *in, int32_t inSize, uint8_t *out, int32_t outSize, int32_t *returned)
+{
+	char name[64];
+	if (!first_adapter(name, sizeof name))
+	{
+		set_error(ERROR_NOT_SUPPORTED);
+		return FALSE;
+	}
+	size_t length = strlen(name);
+	if (code == IOCTL_NDIS_GET_ADAPTER_NAMES)
+	{
+		/* The name, its null and the list's closing null, two bytes a character. */
+		if (!out || outSize < (int32_t)(length + 2) * 2)
+		{
+			set_error(ERROR_INVALID_PARAMETER);
+			return FALSE;
+		}
+		memset(out, 0, (size_t)(length + 2) * 2);
+		for (size_t i = 0; i < length; i++)
+			out[i * 2] = (uint8_t)name[i];
+		if (returned)
+			*returned = (int32_t)(length + 2) * 2;
+		set_error(ERROR_SUCCESS);
+		return TRUE;
+	}
+	if (code == IOCTL_NDIS_REBIND_ADAPTER)
+	{
+		if (!in || inSize <= 0 || strncmp((const char *)in, name, length + 1) != 0)
+		{
+			set_error(ERROR_INVALID_PARAMETER);
+			return FALSE;
+		}
+		pthread_mutex_lock(&s_lock);
+		s_ndisRebinds++;
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_SUCCESS);
+		return TRUE;
+	}
+	set_error(ERROR_NOT_SUPPORTED);
+	return FALSE;
+}
+
+/* Device notifications: with fAll the devices present are announced at once, as DEVDETAIL
+ * messages (class GUID, reserved, attached, name byte count, UTF-16 name) into the caller's queue.
+ * The USB drive is the stand-in folder "/USB Disk" (linked by the start command): while it exists
+ * it is the block device "DSK3:" and the file system mount "USB Disk". */
+static const uint8_t BLOCK_DRIVER_GUID[16] = { 0xDA, 0xED, 0xE7, 0xA4, 0x75, 0xE5, 0x52, 0x42, 0x9D, 0x6B, 0x41, 0x95, 0xD4, 0x8B, 0xB8, 0x65 };
+static const uint8_t FSD_MOUNT_GUID[16] = { 0xE8, 0xED, 0x77, 0x8C, 0xB9, 0x47, 0xAE, 0x45, 0x8B, 0xC9, 0x86, 0xE7, 0xB8, 0xD0, 0x0E, 0xDD };
+#define USB_FOLDER "/USB Disk"
+
+static void notify_device(Queue *q, const uint8_t *guid, const char *name)
+{
+	uint8_t message[28 + 64 * 2];
+	size_t length = strlen(name);
+	int32_t cbName = (int32_t)(length + 1) * 2;
+	memset(message, 0, sizeof message);
+	memcpy(message, guid, 16);
+	put32(message + 20, 1);
+	put32(message + 24, (uint32_t)cbName);
+	for (size_t i = 0; i < length && i < 63; i++)
+		message[28 + i * 2] = (uint8_t)name[i];
+	if (q->cbMaxMessage >= 28 + cbName && !queue_full(q))
+		queue_put(q, message, 28 + cbName, 0);
+}
+
+EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMsgQ, BOOL fAll)
+{
+	struct stat st;
+	pthread_mutex_lock(&s_lock);
+	Handle *hd = handle_get(hMsgQ);
+	if (!hd || !hd->queue || !devclass)
+	{
+		pthread_mutex_unlock(&s_lock);
+		set_error(ERROR_INVALID_PARAMETER);
+		return 0;
+	}
+	if (fAll && stat(USB_FOLDER, &st) == 0 && S_ISDIR(st.st_mode))
+	{
+		if (memcmp(devclass, BLOCK_DRIVER_GUID, 16) == 0)
+			notify_device(hd->queue, devclass, "DSK3:");
+		else if (memcmp(devclass, FSD_MOUNT_GUID, 16) == 0)
+			notify_device(hd->queue, devclass, USB_FOLDER + 1);
+	}
+	pthread_mutex_unlock(&s_lock);
+	set_error(ERROR_SUCCESS);
+	return hMsgQ;
+}
+
+EXPORT BOOL StopDeviceNotifications(intptr_t h)
+{
+	(void)h;
+	return TRUE;
+}
+
+/* ------------------------------------------------------------ board firmware update ---- */
+
+/* Firmware update of the boards (003 FirmwareUpgrade): SET frames with DataID 0x20, to one board
+ * or broadcast (0x1F), carry messages [length LE16][command][sub][data][CRC32 LE] cut into 8-byte
+ * frames; the length counts the bytes after it, the CRC (MSB first, polynomial 0x04C11DB7, start
+ * 0xFFFFFFFF) covers every byte before it. Each board of the stand-in instrument (the boards of
+ * an "LP" instrument) puts the frames together, checks the CRC (a bad message gets no answer) and
+ * answers in the same form (0x03 frames, DataID 0x20): process start/end FA/FB and reboot FE are
+ * echoed, download start E0 -> 7A (image cleared), data E1 -> 7B (block appended), last data E2
+ * -> 7C + image size LE32 (the host checks the CRC of that part, sent as a second frame),
+ * download end E3 -> 7D, abort E4 -> 80. On reboot the received image becomes the running
+ * firmware; its first six bytes are its version record (boot, GRB, main FW hi/lo, app FW hi/lo),
+ * the answer to GET_MODULE_FW_VERSION (0xB0) from then on. Called with s_lock held. */
+#define FW_UPGRADE_ID 0x20
+#define FW_VERSION_ID 0xB0
+static const uint8_t s_fwBoards[] = { 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x0A, 0x0D };
+
+typedef struct
+{
+	uint8_t rx[0x110];
+	int rxLength;
+	uint8_t *image;
+	uint32_t imageLength, imageCapacity;
+	uint8_t running[6];
+	int hasRunning;
+} FwBoard;
+static FwBoard s_fw[256];
+
+static uint32_t fw_crc32(const uint8_t *p, int n)
+{
+	uint32_t c = 0xFFFFFFFFu;
+	for (int i = 0; i < n; i++)
+	{
+		c ^= (uint32_t)p[i] << 24;
+		for (int b = 0; b < 8; b++)
+			c = (c & 0x80000000u) ? (c << 1) ^ 0x04C11DB7u : (c << 1);
+	}
+	return c;
+}
+
+static void fw_reply(uint8_t board, const Frame *req, const uint8_t *body, int bodyLength)
+{
+	uint8_t message[32];
+	int total = 2 + bodyLength + 4;
+	message[0] = (uint8_t)((bodyLength + 4) & 0xFF);
+	message[1] = (uint8_t)((bodyLength + 4) >> 8);
+	memcpy(message + 2, body, bodyLength);
+	uint32_t crc = fw_crc32(message, 2 + bodyLength);
+	for (int i = 0; i < 4; i++)
+		message[2 + bodyLength + i] = (uint8_t)(crc >> (8 * i));
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	for (int offset = 0; offset < total; offset += 8)
+	{
+		Frame f;
+		uint8_t raw[14];
+		memset(&f, 0, sizeof f);
+		f.priority = req->priority;
+		f.command = 0x03;
+		f.source = board;
+		f.destination = req->source;
+		f.dataID = FW_UPGRADE_ID;
+		f.extendedID = req->extendedID;
+		f.size = (uint8_t)(total - offset < 8 ? total - offset : 8);
+		memcpy(f.data, message + offset, f.size);
+		raw[0] = 0;
+		frame_encode(&f, raw + 1);
+		if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
+			queue_put(q, raw, sizeof raw, 0);
+	}
+}
+
+static void fw_message(uint8_t board, const Frame *req, const uint8_t *m, int length)
+{
+	FwBoard *b = &s_fw[board];
+	uint32_t stored = 0;
+	const uint8_t *data = m + 4;
+	int dataLength = length - 8;
+	uint8_t answer[6] = { m[2], m[3] };
+	int answerLength = 2;
+	if (fw_crc32(m, length - 4) != (uint32_t)(m[length - 4] | m[length - 3] << 8 | m[length - 2] << 16 | (uint32_t)m[length - 1] << 24))
+		return;
+	if (m[2] == 0xF3)
+	{
+		switch (m[3])
+		{
+		case 0xE0:
+			b->imageLength = 0;
+			answer[1] = 0x7A;
+			break;
+		case 0xE1:
+		case 0xE2:
+			if (b->imageLength + (uint32_t)dataLength > b->imageCapacity)
+			{
+				uint32_t capacity = b->imageCapacity ? b->imageCapacity * 2 : 0x10000;
+				while (capacity < b->imageLength + (uint32_t)dataLength)
+					capacity *= 2;
+				uint8_t *image = realloc(b->image, capacity);
+				if (!image)
+					return;
+				b->image = image;
+				b->imageCapacity = capacity;
+			}
+			memcpy(b->image + b->imageLength, data, dataLength);
+			b->imageLength += (uint32_t)dataLength;
+			answer[1] = m[3] == 0xE1 ? 0x7B : 0x7C;
+			if (m[3] == 0xE2)
+			{
+				stored = b->imageLength;
+				for (int i = 0; i < 4; i++)
+					answer[2 + i] = (uint8_t)(stored >> (8 * i));
+				answerLength = 6;
+			}
+			break;
+		case 0xE3:
+			answer[1] = 0x7D;
+			break;
+		case 0xE4:
+			b->imageLength = 0;
+			answer[1] = 0x80;
+			break;
+		default:
+			return;
+		}
+	}
+	else if (m[2] == 0xFE && b->imageLength >= 6)
+	{
+		memcpy(b->running, b->image, 6);
+		b->hasRunning = 1;
+		b->imageLength = 0;
+	}
+	else if (m[2] != 0xFA && m[2] != 0xFB && m[2] != 0xFE)
+		return;
+	fw_reply(board, req, answer, answerLength);
+}
+
+static void fw_frame(uint8_t board, const Frame *req)
+{
+	FwBoard *b = &s_fw[board];
+	if (b->rxLength + req->size > (int)sizeof b->rx)
+		b->rxLength = 0;
+	memcpy(b->rx + b->rxLength, req->data, req->size);
+	b->rxLength += req->size;
+	if (b->rxLength < 2)
+		return;
+	int length = 2 + (b->rx[0] | b->rx[1] << 8);
+	if (length < 8 || length > (int)sizeof b->rx)
+	{
+		b->rxLength = 0;
+		return;
+	}
+	if (b->rxLength >= length)
+	{
+		b->rxLength = 0;
+		fw_message(board, req, b->rx, length);
+	}
+}
+
+/* Answers the firmware-update frames and, for a board running an uploaded image, its version;
+ * returns 1 when the request was one of those. */
+static int firmware_answer(const Frame *req)
+{
+	uint8_t destination = req->destination & 0x7F;
+	if (req->command == 0x04 && req->dataID == FW_UPGRADE_ID)
+	{
+		for (size_t i = 0; i < sizeof s_fwBoards; i++)
+			if (destination == CAN_BROADCAST || destination == s_fwBoards[i])
+				fw_frame(s_fwBoards[i], req);
+		return 1;
+	}
+	if (req->command == 0x05 && req->dataID == FW_VERSION_ID && s_fw[req->destination].hasRunning)
+	{
+		Frame f = *req;
+		uint8_t raw[14];
+		f.command = 0x02;
+		f.source = req->destination;
+		f.destination = req->source;
+		f.size = 6;
+		memset(f.data, 0, sizeof f.data);
+		memcpy(f.data, s_fw[req->destination].running, 6);
+		raw[0] = 0;
+		frame_encode(&f, raw + 1);
+		Queue *q = queue_find(CAN_RX_QUEUE);
+		if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
+			queue_put(q, raw, sizeof raw, 0);
+		return 1;
+	}
+	return 0;
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 using Agilent.Common.Compact.IO;
@@ -97,8 +98,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         }
 
         /// <summary>
-        /// Reads the gantry settings the calibration file does not carry from the EEPROM: tips-on
-        /// current limit, Z coefficient, illegal zones and layout version.
+        /// Reads the gantry settings kept in the EEPROM into the calibration: tips-on current
+        /// limit, Z coefficient, taught positions, illegal zones and layout version.
         /// </summary>
         public override bool UpdateCalibrationSettingsFromEeprom(bool isAutoUpdate)
         {
@@ -109,6 +110,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 ShowDebugMessage("Update calibration settings from EEPROM for Gantry");
                 GantryCalibration.TipsOnCurrentLimit = ReadEepromInteger(Eeprom.GANTRY_TIPS_ON_CURRENT_LIMIT, true);
                 GantryCalibration.ZCoefficient = ReadEepromInteger(Eeprom.GANTRY_Z_COEFFICIENT, true);
+                UpdateTeachAreaToCalibration();
                 UpdateIllegalZoneToCalibration();
                 ReadLayoutVersion();
             }
@@ -530,6 +532,29 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         #endregion
 
         #region Private methods
+        /// <summary>
+        /// Reads the taught position (X, Y, Z distance from home) of each calibration teach area
+        /// from its three EEPROM slots: station n (ThermalCycler = 1 ... TubeHolder = 15, the
+        /// DeckStation order) starts at Eeprom.TEACHAREA_THERMAL_CYCLER_HOMEX + 3 (n - 1).
+        /// </summary>
+        private void UpdateTeachAreaToCalibration()
+        {
+            foreach (TeachArea area in Calibration.TeachArea.OfType<TeachArea>())
+            {
+                if (!Enum.IsDefined(typeof(DeckStation), area.Module ?? string.Empty))
+                    continue;
+
+                DeckStation station = (DeckStation)Enum.Parse(typeof(DeckStation), area.Module);
+                if (station < DeckStation.ThermalCycler || station > DeckStation.TubeHolder)
+                    continue;
+
+                int index = Eeprom.TEACHAREA_THERMAL_CYCLER_HOMEX + (3 * (station - DeckStation.ThermalCycler));
+                area.HomeX = ReadEepromInteger(index, true);
+                area.HomeY = ReadEepromInteger(index + 1, true);
+                area.DistanceFromHomeZ = ReadEepromInteger(index + 2, true);
+            }
+        }
+
         private byte GetDeviceID(Dimension dimension)
         {
             switch (dimension)

@@ -143,7 +143,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         /// </summary>
         public bool InitModulesController(bool bypassExceptionRaisedEvent, bool bypassInitializeController)
         {
-            ModuleController.CANCommunication = (ICANCommunication)m_conn.Protocol;
+            ModuleController.CANCommunication = (ICANCommunication)m_conn.Protocol.Receiver.Handler;
             ModuleController.Configuration = m_currentProtocolConfiguration;
             ModuleController.Calibration = m_instrumentCalibration;
             ModuleController.UserPreference = m_userPreference;

@@ -74,14 +74,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         //Error message
         private const string ERROR_MESSAGE = "Error:{0} - Firmware upgrade state:{1} \nResponsed Modules:{2}";
         //Upgrade Files name or folder name and path
-        private const string APP_FODLER_NAME = "agilent.instrumentation.framework.core";
+        private const string APP_FODLER_NAME = "Agilent.Instrumentation.Framework.Core";
         private const string NK_FILE_NAME = "NK.NB0";
         private const string REMOTE_CAN_FOLDER_NAME = "RemoteCAN";
         private const string FW_BIN_FILE_NAME = "fw.bin";
         private const string TEMP_FOLDER_NAME = "TempUnzip";
         // Destination address 
         private const string APP_MAIN_FOLDER = "agilent.instrumentation.framework.core";
-        private const string COMMMON_DLL_IO = "Agilent.common.compact.io.dll";
+        private const string COMMMON_DLL_IO = "Agilent.Common.Compact.IO.dll";
         private const string COMPACT_DLL_BLUEJAY = "Agilent.Exquisitor.Compact.BlueJay.dll";
         private const string COMPACT_DLL_INFRASTRUCTURE = "Agilent.Exquisitor.Compact.Infrastructure.dll";
         private const string COMPACT_DLL_PROTOCOL_SERVICES = "Agilent.Exquisitor.Compact.ProtocolServices.dll";
