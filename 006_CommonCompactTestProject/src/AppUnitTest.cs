@@ -15,7 +15,7 @@ namespace CommonCompactTestProject
         private const string ErrorLibraryXml =
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
             "<ErrorList>\n" +
-            "  <ErrorHandlingData ErrorCode=\"1\" Name=\"MOTOR_STALL\" ModuleName=\"GANTRY_X\" ActionType=\"Retry\" ErrorType=\"FIRMWARE_ERROR\" EndUserErrorText=\"Gantry X motor stalled.\" />\n" +
+            "  <ErrorHandlingData ErrorCode=\"1\" UniqueErrorCode=\"1301\" Name=\"MOTOR_STALL\" ModuleName=\"GANTRY_X\" ActionType=\"Retry\" ErrorType=\"FIRMWARE_ERROR\" EndUserErrorText=\"Gantry X motor stalled.\" />\n" +
             "</ErrorList>\n";
 
         [TestInitialize]
@@ -59,7 +59,7 @@ namespace CommonCompactTestProject
 
                 // Firmware error 1 of module 0x04 (Gantry X) is found in the library.
                 string result = CoreIntergration.Instance.SimulateErrorDialog("E-4-1");
-                StringAssert.Contains(result, "=GANTRY_X=Gantry X motor stalled.=");
+                StringAssert.Contains(result, "\n=1301=GANTRY_X=Gantry X motor stalled.=");
             }
             finally
             {

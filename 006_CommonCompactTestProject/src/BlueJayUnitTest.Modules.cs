@@ -1,12 +1,8 @@
 using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
-using Agilent.Instrumentation.Framework.Comm;
 using Agilent.Instrumentation.Framework.Comm.CANBus;
-using Agilent.Instrumentation.Framework.Comm.Connection;
-using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using System.IO;
 
 namespace CommonCompactTestProject
 {
@@ -22,13 +18,7 @@ namespace CommonCompactTestProject
         public void ThermalCyclerSetTemperatureTest()
         {
             Logger.Instance.LogData = data => { };
-            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "BlueJayUnitTest");
-            Directory.CreateDirectory(AppSetting.AppRootFolder);
-            CommSetting.CommFolder = "/Comm/";
-            ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
-            ConnectionBase connection = ConnectionLoader.Connection["CANBus"];
-            connection.Protocol.Receiver.StartReceive(258);
-            CANBase can = (CANBase)connection.Protocol.Receiver.Handler;
+            CANBase can = DeviceUnitTest.OpenCANBus();
 
             ThermalCyclerModule thermalCycler = new ThermalCyclerModule(can, new Calibration());
             thermalCycler.SetTemperature(ThermalZone.ZoneA, 65.5f);

@@ -3,6 +3,10 @@ using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.ProtocolServices;
+using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using ProtocolDetails = Agilent.Instrumentation.Framework.Bluejay.Model.ProtocolDetails;
+using ProtocolVersion = Agilent.Instrumentation.Framework.Bluejay.Model.ProtocolVersion;
 using Agilent.Instrumentation.Framework.Comm;
 using Agilent.Instrumentation.Framework.Comm.CANBus;
 using Agilent.Instrumentation.Framework.Comm.Connection;
@@ -12,20 +16,23 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Xml.Serialization;
 
 namespace CommonCompactTestProject
 {
     /// <summary>
-    /// A protocol run as the run page starts it: 008's ProtocolHandler dispatching to 001's module
-    /// controller on the CAN bus as the program opens it (the shipped CANBus connection, CANBase, the
-    /// device stand-in in stubs/native). The protocol is the one in the shipped template package
-    /// (set the thermal cycler to 37, the chiller to 4, dwell 15 s, stop the thermal cycler).
+    /// The shipped protocol package and its run. The package is installed from the app's Template
+    /// folder by ProtocolFileManager. The run is as the run page starts it: 008's ProtocolHandler
+    /// dispatching to 001's module controller on the CAN bus as the program opens it (the shipped
+    /// CANBus connection, CANBase, the device stand-in in stubs/native). The protocol is the one in the
+    /// package (set the thermal cycler to 37, the chiller to 4, dwell 15 s, stop the thermal cycler).
     /// </summary>
     [TestClass]
     public class ProtocolRunUnitTest
     {
+        private const string PROTOCOL_NAME = "Basic Incubation";
         private const int DWELL_ID = 3;
         private const int STOP_THERMAL_ID = 4;
 
@@ -71,6 +78,52 @@ namespace CommonCompactTestProject
             using (StreamReader reader = new StreamReader("Data/ProtocolRun/Protocol.xml"))
             {
                 m_handler.Protocol = (Protocol)new XmlSerializer(typeof(Protocol), operationTypes.ToArray()).Deserialize(reader);
+            }
+        }
+
+        /// <summary>
+        /// The template package verifies and is installed under its name and version (package kept,
+        /// files unpacked, version selected in the protocol list); a file in the Template folder that
+        /// is not a signed package is refused and the rest still install. A listed protocol without
+        /// an application gets it from the embedded ProtocolApplication.xml.
+        /// </summary>
+        [TestMethod]
+        public void ProtocolPackageInstallTest()
+        {
+            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "ProtocolPackageUnitTest");
+            if (Directory.Exists(AppSetting.AppRootFolder))
+            {
+                Directory.Delete(AppSetting.AppRootFolder, true);
+            }
+            Directory.CreateDirectory(PathCollection.ProtocolFilesPath);
+            ProtocolDetails listed = new ProtocolDetails { Protocols = new List<Agilent.Instrumentation.Framework.Bluejay.Model.Protocol>() };
+            listed.Protocols.Add(new Agilent.Instrumentation.Framework.Bluejay.Model.Protocol { ProtocolName = PROTOCOL_NAME, Version = new List<ProtocolVersion>() });
+            listed.Serialize(listed, PathCollection.SupportedProtocolListFilePath);
+            string notAPackage = Path.Combine(PathCollection.TemplateFolderPath, "Not a package_v1.0.bjp");
+            File.WriteAllText(notAPackage, "<FileInfo Version=\"2.0\" ProtocolName=\"" + PROTOCOL_NAME + "\" />");
+            try
+            {
+                ProtocolFileManager manager = new ProtocolFileManager();
+                // The constructor checks the list on its own thread (nothing to mend here); let it end.
+                System.Threading.Thread.Sleep(500);
+                manager.LoadDefaultProtocol();
+
+                ProtocolVersion installed = manager.GetSelectedProtocolVersion(PROTOCOL_NAME);
+                Assert.IsNotNull(installed);
+                Assert.AreEqual("1.0", installed.Version);
+                Assert.AreEqual("/Files/Protocols/Basic Incubation/Basic Incubation_v1.0.bjp", installed.Path);
+                Assert.AreEqual(1, new ProtocolDetails().Deserializer(PathCollection.SupportedProtocolListFilePath).Protocols[0].Version.Count);
+                CollectionAssert.AreEqual(new string[] { "Basic Incubation_v1.0.bjp" },
+                    Directory.GetFiles(Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME)).Select(Path.GetFileName).ToArray());
+                string unpacked = Path.Combine(PathCollection.ProtocolUnzipPath, PROTOCOL_NAME, "1.0");
+                Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo fileInfo =
+                    Agilent.Instrumentation.Framework.Core.XMLSerialization.Deserialize<Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo>(Path.Combine(unpacked, "FileInfo.xml"));
+                Assert.AreEqual(string.Empty, fileInfo.CheckFileExists(unpacked));
+                CollectionAssert.AreEqual(new string[] { "Sample Preparation" }, manager.GetApplicationList());
+            }
+            finally
+            {
+                File.Delete(notAPackage);
             }
         }
 

@@ -635,7 +635,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     return false;
                 }
                 m_runDataModel.ProtocolVersion = protocolVersion.Version;
-                m_runDataModel.ProtocolFilePath = "\\" + AppSetting.AppRootFolder + protocolVersion.Path;
+                m_runDataModel.ProtocolFilePath = "/" + AppSetting.AppRootFolder + protocolVersion.Path;
 
                 m_selectedProtocolFolderPath = string.Format("{0}/{1}/{2}",
                     PathCollection.ProtocolUnzipPath, m_runDataModel.ProtocolName,

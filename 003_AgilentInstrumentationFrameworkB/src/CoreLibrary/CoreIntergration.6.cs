@@ -99,8 +99,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 foreach (ErrorHandlingData data in dataList)
                 {
-                    ErrorLogger.Instance.AddError(data.UniqueErrorCode, moduleName, data.EndUserErrorText, LogType.HardwareErr);
-                    logList.Add(new ErrorLogging(data.UniqueErrorCode, moduleName, data.EndUserErrorText, data.ErrorType));
+                    // An error the library does not define carries only the module's own text.
+                    string text = !string.IsNullOrEmpty(data.EndUserErrorText) ? data.EndUserErrorText
+                        : !string.IsNullOrEmpty(data.ErrorText) ? data.ErrorText : ex.Message;
+                    ErrorLogger.Instance.AddError(data.UniqueErrorCode, moduleName, text, LogType.HardwareErr);
+                    logList.Add(new ErrorLogging(data.UniqueErrorCode, moduleName, text, data.ErrorType));
                 }
             }
             else

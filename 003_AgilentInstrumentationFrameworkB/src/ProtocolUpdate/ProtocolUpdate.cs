@@ -370,7 +370,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                         {
                             DebugLogger.Instance.AddDebug("ProtocolUpdate", "ImportSelectedProtocol()", string.Format("protocol name: {0}", newProtocol.ProtocolName));
                             newProtocol.Application = m_application ;
-                            newProtocol.Version.Add(new ProtocolVersion { Version = m_version, Selected = false, Path = Path.Combine(m_protocolFilesPath + "\\" + m_protocolName, protocolNameWithVersion + ".bjp") });
+                            newProtocol.Version.Add(new ProtocolVersion { Version = m_version, Selected = false, Path = Path.Combine(m_protocolFilesPath + "/" + m_protocolName, protocolNameWithVersion + ".bjp") });
                             //move new protocol to the top
                             m_protocolDetails.Protocols.Remove(newProtocol);
                             m_protocolDetails.Protocols.Insert(0, newProtocol);
@@ -471,7 +471,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 ProtocolName = m_protocolName,
                 Version = new List<ProtocolVersion>
                 {
-                    new ProtocolVersion { Version = m_version, Selected = true, Path = Path.Combine(m_protocolFilesPath + "\\" + m_protocolName, protocolNameWithVersion + ".bjp") }
+                    new ProtocolVersion { Version = m_version, Selected = true, Path = Path.Combine(m_protocolFilesPath + "/" + m_protocolName, protocolNameWithVersion + ".bjp") }
                 },
             };
             m_protocolDetails.Protocols.Insert(0, newProtocol);

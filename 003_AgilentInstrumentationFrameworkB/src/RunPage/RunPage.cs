@@ -147,7 +147,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		private string m_errorHandlerFilePath = string.Empty;
 		private string m_completeFilePath = string.Empty;
 		private bool m_isComplete;
-		private string m_appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase); //GET PATH for images
+		private string m_appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); //GET PATH for images
 		private int m_timeRemaining = 0;
         private bool m_triggerTimer = true;
 		private bool m_increaseTime = false;

@@ -72,7 +72,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             m_USBChecked = true;
             ChangeDisplayMode();
 
-            m_tempFilePath = "\\" + AppSetting.AppRootFolder + "/temp\\";
+            m_tempFilePath = "/" + AppSetting.AppRootFolder + "/temp/";
 
             m_sampleIDList.Clear();
 
