@@ -682,9 +682,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                         ShowMessageBox("Unable to detect network card.", MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                         return false;
                     }
-                    // Written as an unsigned 32-bit value, while SetStaticIP writes a plain int 0
-                    // for the same value.
-                    key.SetValue("EnableDHCP", Convert.ToUInt32(1));
+                    // Written as a DWORD (int), as SetStaticIP writes 0; a UInt32 is stored as a
+                    // string by Mono's registry, which GetEnableDHCP would not read as 1.
+                    key.SetValue("EnableDHCP", 1);
                     // Zeroed static fields leave the addresses to be filled in by DHCP after the
                     // rebind.
                     key.SetValue("IpAddress", "0.0.0.0");
