@@ -63,7 +63,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
         private string m_tempUnzipFilePath = Path.Combine(BluejaySettings.PathCollection.TempPath, "TempUnzip");
         private string[] m_fileFilterList = { "bjp" };
         private string m_appSettingXmlPath = BluejaySettings.PathCollection.SupportedProtocolListFilePath;
-        private string m_protocolFilesPath = BluejaySettings.PathCollection.ProtocolFilesPath;
+        // The list keeps paths from the storage root ("/Files/Protocols/..."), as ProtocolFileManager writes them and CoreIntergration reads them.
+        private string m_protocolFilesPath = "/Files/Protocols";
         private Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo m_currentProtocolFileInfo;
 
         #endregion

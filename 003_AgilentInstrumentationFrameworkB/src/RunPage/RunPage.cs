@@ -1672,7 +1672,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			tc.CurrentOperation = null;
 			// The steps-per-mm value is read as a float from four raw tuning bytes.
 			float stepsPerMM = BitConverter.ToSingle(tc.ReadTuning(66, 245), 0);
-			int posClosed = tc.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.SealPosition);
+			int posClosed = tc.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.Z);
 			// Seal distance is picked in this order: the non-volcano default, then the volcano
 			// default when the labware serial number starts with "&", then a custom value from the
 			// hot-top settings file.
@@ -1744,8 +1744,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			// The lid is opened, moved to its compatible closed position, and then the seal is
 			// driven to the computed step count.
 			tc.OpenLid();
-			tc.Goto(SteppperMotorDimension.LidPosition, tc.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.LidPosition));
-			tc.Goto(SteppperMotorDimension.SealPosition, Convert.ToInt32(distance * stepsPerMM));
+			tc.Goto(SteppperMotorDimension.X, tc.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.X));
+			tc.Goto(SteppperMotorDimension.Z, Convert.ToInt32(distance * stepsPerMM));
 
 			StaticControl.Instance.CloseProgressDialog();
         }
@@ -2523,7 +2523,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 						m_isComplete = false;
 						StartCompleteThread(false, false);
 					}
-					else if (ProtocolHandler.IsRunning == RunningState.Running || ProtocolHandler.IsRunning == RunningState.Pause)
+					else if (ProtocolHandler.IsRunning == RunningState.Running || ProtocolHandler.IsRunning == RunningState.Pause || ProtocolHandler.IsRunning == RunningState.WaitErrorDialog)
 					{
 						// Only non-idle errors that do not request an abort open the run-time
 						// error panel. Any error carrying an AbortProtocol action takes the abort

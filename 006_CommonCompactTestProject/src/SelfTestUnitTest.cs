@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Agilent.Common.Compact.Logging;
+using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using Agilent.Instrumentation.Framework.Bluejay.Model;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Module = Agilent.Instrumentation.Framework.Bluejay.Model.Module;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The instrument health check as the application runs it: the SelfTest orchestrator runs a
+    /// test case of the self-test list on its SelfTests module against the device stand-in behind
+    /// the CAN bus, then saves the report and the last-run status.
+    /// </summary>
+    [TestClass]
+    public class SelfTestUnitTest
+    {
+        private const byte GANTRY_X = 4;
+
+        /// <summary>
+        /// Gantry homing answers on every axis: the test case passes, a report is written to the
+        /// IHC results and Diag_Info.txt records the run as passed.
+        /// </summary>
+        [TestMethod]
+        public void HealthCheckPassWritesReport()
+        {
+            SelfTestList list = RunGantryHoming();
+
+            Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), list.ModuleList[0].TestCaseList[0].Result);
+            Assert.AreEqual(1, list.DiagResList.PassCount);
+            string report = Directory.GetFiles(PathCollection.IHCResultsPath, "IHCResult_*.res").OrderBy(f => File.GetLastWriteTime(f)).Last();
+            Assert.IsTrue(File.GetLastWriteTime(report) > DateTime.Now.AddMinutes(-1));
+            StringAssert.Contains(File.ReadAllText(PathCollection.DiagnosticInfoFileFullPath), "InstrumentHealthCheckStatus=Passed");
+        }
+
+        /// <summary>
+        /// The gantry X board reports an error code through ErrorCodeReport (the call the home
+        /// screen's error trigger makes): homing then fails with that firmware error and the run
+        /// is recorded as failed.
+        /// </summary>
+        [TestMethod]
+        public void HealthCheckFailsOnModuleError()
+        {
+            var gantry = CoreIntergration.Instance.ModuleController.GantryXYZ;
+            OpenModules();
+            try
+            {
+                DeviceUnitTest.OpenCANBus().CANResponseReceived += (o, e) => Console.Error.WriteLine("J15 rx src={0} dst={1} cmd={2} id={3} size={4}", e.Data.SourceAddress, e.Data.DestinationAddress, e.Data.Command, e.Data.DataID, e.Data.DataSize);
+                Console.Error.WriteLine("J15 before report {0}", DateTime.Now.Second);
+                gantry.ErrorCodeReport(GANTRY_X, new byte[] { 0x00, 0x00, 0x00, 0x01 }, 0);
+                for (int i = 0; i < 50 && !gantry.IsModuleError(GANTRY_X); i++)
+                    Thread.Sleep(100);
+                Console.Error.WriteLine("J15 poll done {0} {1}", DateTime.Now.Second, gantry.IsModuleError(GANTRY_X));
+                Assert.IsTrue(gantry.IsModuleError(GANTRY_X), "the board did not report its error");
+
+                SelfTestList list = RunGantryHoming();
+
+                TestCase homing = list.ModuleList[0].TestCaseList[0];
+                Assert.AreEqual(DiagUserTestStatus.Error.ToString(), homing.Result);
+                StringAssert.Contains(homing.ErrDiscription, "Received error from");
+                StringAssert.Contains(File.ReadAllText(PathCollection.DiagnosticInfoFileFullPath), "InstrumentHealthCheckStatus=Failed");
+            }
+            finally
+            {
+                gantry.ResetErrorCode(GANTRY_X);
+            }
+        }
+
+        private static void OpenModules()
+        {
+            Logger.Instance.LogData = data => { };
+            CoreIntergration.Instance.ModuleController.CANCommunication = DeviceUnitTest.OpenCANBus();
+        }
+
+        /// <summary>
+        /// A one-case list (Gantry Homing, enabled on IHC) run as the health check.
+        /// </summary>
+        private static SelfTestList RunGantryHoming()
+        {
+            OpenModules();
+            SelfTestList list = new SelfTestList()
+            {
+                ModuleList = new List<Module>() { new Module() { Name = "Gantry", Id = "300", TestCaseList = new List<TestCase>() { new TestCase() { Name = "Homing", ID = "302", EnableOnIHC = true } } } },
+                DiagResList = new DiagnosticResult()
+            };
+            list.Initialize(true);
+            new SelfTest().PerformInstrumentHealthCheck(true, list, false, false);
+            return list;
+        }
+    }
+}
