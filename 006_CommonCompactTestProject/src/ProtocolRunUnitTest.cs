@@ -7,9 +7,6 @@ using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using ProtocolDetails = Agilent.Instrumentation.Framework.Bluejay.Model.ProtocolDetails;
 using ProtocolVersion = Agilent.Instrumentation.Framework.Bluejay.Model.ProtocolVersion;
-using Agilent.Instrumentation.Framework.Comm;
-using Agilent.Instrumentation.Framework.Comm.CANBus;
-using Agilent.Instrumentation.Framework.Comm.Connection;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
@@ -42,23 +39,13 @@ namespace CommonCompactTestProject
         private BlockingCollection<RunCompletedEventArgs> m_runCompleted = new BlockingCollection<RunCompletedEventArgs>();
 
         /// <summary>
-        /// The program opens the CAN bus and builds the module controller once; so does this class.
-        /// A second receiver on the same bus would take replies meant for the first.
+        /// The program builds the module controller once on the CAN bus it opened; so does this class.
         /// </summary>
         [ClassInitialize]
         public static void OpenModulesController(TestContext context)
         {
             Logger.Instance.LogData = data => { };
-            if (ConnectionLoader.Connection["CANBus"] == null)
-            {
-                AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "ProtocolRunUnitTest");
-                Directory.CreateDirectory(AppSetting.AppRootFolder);
-                CommSetting.CommFolder = "/Comm/";
-                ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
-                ConnectionLoader.Connection["CANBus"].Protocol.Receiver.StartReceive(258);
-            }
-            CANBase can = (CANBase)ConnectionLoader.Connection["CANBus"].Protocol.Receiver.Handler;
-            s_controller = new BlueJayModulesController(can, null, new Configuration(), new Calibration());
+            s_controller = new BlueJayModulesController(DeviceUnitTest.OpenCANBus(), null, new Configuration(), new Calibration());
         }
 
         [TestInitialize]
@@ -104,7 +91,7 @@ namespace CommonCompactTestProject
             try
             {
                 ProtocolFileManager manager = new ProtocolFileManager();
-                // The constructor checks the list on its own thread (nothing to mend here); let it end.
+                // The constructor checks the list on its own thread; let that end before installing.
                 System.Threading.Thread.Sleep(500);
                 manager.LoadDefaultProtocol();
 

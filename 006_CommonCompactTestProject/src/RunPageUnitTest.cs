@@ -1,8 +1,11 @@
+using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 
 namespace CommonCompactTestProject
@@ -28,6 +31,12 @@ namespace CommonCompactTestProject
                 Directory.Delete(AppSetting.AppRootFolder, true);
             }
             Directory.CreateDirectory(AppSetting.AppRootFolder);
+            // A new model takes its run mode from the control settings CoreIntergration.Initialize loads.
+            FieldInfo controlSettings = typeof(CoreIntergration).GetField("m_controlSettings", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (controlSettings.GetValue(CoreIntergration.Instance) == null)
+            {
+                controlSettings.SetValue(CoreIntergration.Instance, new ControlSettings());
+            }
 
             RunDataModel model = new RunDataModel();
             model.ExperimentName = "Run_1";

@@ -38,7 +38,7 @@ namespace CommonCompactTestProject
         /// The loader reads &lt;folder&gt;&lt;W&gt;x&lt;H&gt;/&lt;W&gt;x&lt;H&gt;_*.xml for the size of this display; the
         /// shipped 1024x600 files are put under that name in a copy of the application folder.
         /// </summary>
-        private static string CopyDialogFolder()
+        internal static string CopyDialogFolder()
         {
             string exeFolder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
             string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
@@ -115,17 +115,7 @@ namespace CommonCompactTestProject
         {
             new SettingLoader();
             UserManagement.Instance.Initialize();
-            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
-
-            Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
-            appLoader.GetMethod("CreateApp").Invoke(null, new object[] { "AddEditUser" });
-            Loader.Instance.LoadUIProperties(CopyDialogFolder() + prefix + "/" + prefix + "_AddEditUser.dlg.xml");
-            object apps = appLoader.GetProperty("Apps").GetValue(null, null);
-            object form = apps.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(apps, new object[] { "AddEditUser" });
-            object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
-            SmoothListbox page = (SmoothListbox)controls.GetType().GetMethod("LoadBegin", Type.EmptyTypes).Invoke(controls, null);
-            page.CreatePluginClass("AddEditUser");
-            LoadedCollection colControls = page.CurrentLoadedControls;
+            LoadedCollection colControls = LoadPage("AddEditUser");
 
             colControls["txtUserName"].MainText = "operator1";
             colControls["txtPassword"].MainText = "abc123";
@@ -134,6 +124,24 @@ namespace CommonCompactTestProject
 
             StringAssert.StartsWith(colControls["lblErrorMessage"].MainText, "Passwords do not match");
             Assert.IsFalse(UserManagement.Instance.UserList.Exists(u => u.Username == "operator1"));
+        }
+
+        /// <summary>
+        /// A screen built from its shipped dialog file, with its screen class joined the way
+        /// CoreForm joins it; returns the screen's controls.
+        /// </summary>
+        internal static LoadedCollection LoadPage(string formName)
+        {
+            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
+            Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
+            appLoader.GetMethod("CreateApp").Invoke(null, new object[] { formName });
+            Loader.Instance.LoadUIProperties(CopyDialogFolder() + prefix + "/" + prefix + "_" + formName + ".dlg.xml");
+            object apps = appLoader.GetProperty("Apps").GetValue(null, null);
+            object form = apps.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(apps, new object[] { formName });
+            object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
+            SmoothListbox page = (SmoothListbox)controls.GetType().GetMethod("LoadBegin", Type.EmptyTypes).Invoke(controls, null);
+            page.CreatePluginClass(formName);
+            return page.CurrentLoadedControls;
         }
     }
 }

@@ -420,6 +420,9 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 			{
 				if (e.ExceptionState is Result)
 					result = (Result)e.ExceptionState;
+				// Mono raises a pending abort again at the end of any catch inside this one; the
+				// module aborts below must run, and the thread ends after the finally anyway.
+				Thread.ResetAbort();
 				
 				Logger.Instance.LogData(new LogData
 										{
@@ -660,6 +663,9 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 				// When no Result was passed with the abort, result stays Passed.
 				if (e.ExceptionState is Result)
 					result = (Result) e.ExceptionState;
+				// Mono raises a pending abort again at the end of any catch inside this one; the
+				// module aborts below must run, and the thread ends after the finally anyway.
+				Thread.ResetAbort();
 
 				Logger.Instance.LogData(new LogData
 				                        	{

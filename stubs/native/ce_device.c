@@ -489,7 +489,8 @@ static void frame_encode(const Frame *f, uint8_t *raw)
  * each). A SET carries code[4], mask action, error action and a big-endian delay (ms): mask action
  * 0 clears the mask, 1 sets the code's bits in it, 2 clears them; error action 0 clears the reported
  * codes, 1 adds the code's bits after the delay and then reports them. A board with codes set reports
- * them (0x01, DataID 0x15, the 4 code bytes) after acknowledging each further SET, until cleared. A GET
+ * them (0x01, DataID 0x15, the 4 code bytes) ahead of its acknowledgement of each further SET, until
+ * the codes are cleared. A GET
  * with selector 0 returns the codes, with selector 1 the mask. Called with s_lock held. */
 #define ERROR_CODES_ID 0x15
 static uint8_t s_errorCodes[256][4];
@@ -612,10 +613,11 @@ static int power_misc_io(const Frame *req, Frame *rsp)
  * a message-ID byte (0) followed by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct
  * reads. Called with s_lock held. */
 static int firmware_answer(const Frame *req);
+static int eeprom_answer(const Frame *req);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
-	if (firmware_answer(req))
+	if (firmware_answer(req) || eeprom_answer(req))
 		return;
 	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
 		return;
@@ -629,6 +631,8 @@ static void board_answer(const Frame *req)
 	switch (req->command)
 	{
 	case 0x04:
+		if (req->dataID != ERROR_CODES_ID && error_is_set(req->destination))
+			error_report(req->destination, req->source, req->priority, req->extendedID);
 		v->valid = 1;
 		v->size = req->size;
 		memcpy(v->data, req->data, sizeof v->data);
@@ -663,8 +667,6 @@ static void board_answer(const Frame *req)
 	frame_encode(&rsp, message + 1);
 	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
 		queue_put(q, message, sizeof message, 0);
-	if (req->command == 0x04 && req->dataID != ERROR_CODES_ID && error_is_set(req->destination))
-		error_report(req->destination, req->source, req->priority, req->extendedID);
 }
 
 /* NDIS (LAN settings page) and storage notifications (USB export pages): defined at the end. */
@@ -1680,4 +1682,72 @@ static int firmware_answer(const Frame *req)
 		return 1;
 	}
 	return 0;
+}
+
+/* ------------------------------------------------------------------- board EEPROM ---- */
+
+/* Each board keeps 4-byte EEPROM slots behind DataID 0xB5 (001 Eeprom_Write/Eeprom_Read): a SET
+ * [index hi, index lo, 4 data bytes] stores the slot, a GET [index hi, index lo] answers its 4 bytes
+ * as they were written (big-endian). The gantry board (0x04) leaves the factory with the values
+ * 001 Eeprom.cs documents for its slots (taught deck positions, illegal zones, Z coefficient);
+ * every other slot reads 0 until written. Called with s_lock held. */
+#define EEPROM_ID 0xB5
+#define EEPROM_SLOTS 1024
+#define EEPROM_GANTRY 0x04
+static uint8_t s_eeprom[256][EEPROM_SLOTS][4];
+static int s_eepromFactoryLoaded;
+static const struct { uint16_t slot; int32_t value; } s_gantryFactory[] = {
+	{ 33, 1 }, { 51, 12800 }, { 52, 12700 }, { 53, 10250 }, { 54, 9500 }, { 55, 30650 }, { 56, 10950 },
+	{ 57, 9800 }, { 58, 35000 }, { 59, 14490 }, { 60, 28200 }, { 61, 35000 }, { 62, 8850 }, { 63, 28765 },
+	{ 64, 9710 }, { 65, 13200 }, { 66, 28765 }, { 67, 9710 }, { 68, 8500 }, { 69, 28765 }, { 70, 18815 },
+	{ 71, 13200 }, { 72, 28765 }, { 73, 18815 }, { 74, 8500 }, { 75, 9000 }, { 76, 30350 }, { 77, 11000 },
+	{ 78, 31500 }, { 79, 22450 }, { 80, 4500 }, { 81, 19100 }, { 82, 39980 }, { 83, 4300 }, { 84, 31500 },
+	{ 85, 39900 }, { 86, 4300 }, { 87, 20600 }, { 88, 24000 }, { 89, 12690 }, { 90, 28200 }, { 91, 9710 },
+	{ 92, 10450 }, { 93, 9190 }, { 94, 43140 }, { 105, 14800 }, { 106, 15050 }, { 107, 11200 }, { 108, 17200 },
+	{ 109, 18000 }, { 110, 11900 }, { 111, 19550 }, { 112, 15500 }, { 113, 12500 }, { 114, 21950 },
+	{ 115, 17500 }, { 116, 13990 }, { 117, 12350 }, { 118, 15500 }, { 119, 12500 }, { 120, 14750 },
+	{ 121, 17500 }, { 122, 13990 }, { 123, 18575 }, { 124, 17900 }, { 125, 11100 }, { 126, 23400 },
+	{ 127, 30470 }, { 128, 17990 }
+};
+
+static int eeprom_answer(const Frame *req)
+{
+	if (req->dataID != EEPROM_ID || (req->command != 0x04 && req->command != 0x05) || req->size < 2)
+		return 0;
+	if (!s_eepromFactoryLoaded)
+	{
+		for (size_t i = 0; i < sizeof s_gantryFactory / sizeof s_gantryFactory[0]; i++)
+			for (int b = 0; b < 4; b++)
+				s_eeprom[EEPROM_GANTRY][s_gantryFactory[i].slot][b] = (uint8_t)((uint32_t)s_gantryFactory[i].value >> (8 * (3 - b)));
+		s_eepromFactoryLoaded = 1;
+	}
+	uint16_t slot = (uint16_t)((req->data[0] << 8) | req->data[1]);
+	if (slot >= EEPROM_SLOTS)
+		return 0;
+	Frame rsp;
+	uint8_t raw[14];
+	memset(&rsp, 0, sizeof rsp);
+	rsp.priority = req->priority;
+	rsp.source = req->destination;
+	rsp.destination = req->source;
+	rsp.dataID = req->dataID;
+	rsp.extendedID = req->extendedID;
+	if (req->command == 0x04)
+	{
+		memcpy(s_eeprom[req->destination][slot], req->data + 2, 4);
+		rsp.command = 0x03;
+		rsp.size = 1;
+	}
+	else
+	{
+		rsp.command = 0x02;
+		rsp.size = 4;
+		memcpy(rsp.data, s_eeprom[req->destination][slot], 4);
+	}
+	raw[0] = 0;
+	frame_encode(&rsp, raw + 1);
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
+		queue_put(q, raw, sizeof raw, 0);
+	return 1;
 }

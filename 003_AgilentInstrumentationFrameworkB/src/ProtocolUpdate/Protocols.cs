@@ -45,8 +45,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
             base.OnDataFromPreviousForm(objParams);
 
             this.stProtocolsTable = (UIScrollTable)this.colControls[PROTOCOL_SCROLL_TABLE];
-            // The handler is added on every entry and removed only by the close button, so leaving
-            // another way leaves it attached and re-entry adds it twice.
+            // The handler is added on every entry; one left from an earlier entry is dropped first,
+            // so a double-click opens the version dialog once.
+            this.stProtocolsTable.DoubleClick -= new EventHandler(this.scrollTable_onDoubleClick);
             this.stProtocolsTable.DoubleClick += new EventHandler(this.scrollTable_onDoubleClick);
 
             // The list is filled on a worker thread so the page can show while the protocol file
@@ -163,6 +164,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
         {
             try
             {
+                // Mono raises DoubleClick before it releases the mouse capture: the modal version
+                // dialog would otherwise send every later click back to the table.
+                this.stProtocolsTable.Capture = false;
                 this.DoubleClickScrollTableMethod(sender, e);
             }
             catch (Exception ex)
