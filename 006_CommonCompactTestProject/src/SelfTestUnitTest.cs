@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Agilent.Common.Compact.IO;
 using Agilent.Common.Compact.Logging;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
@@ -50,8 +51,16 @@ namespace CommonCompactTestProject
             OpenModules();
             try
             {
-                gantry.ErrorCodeReport(GANTRY_X, new byte[] { 0x00, 0x00, 0x00, 0x01 }, 0);
-                for (int i = 0; i < 50 && gantry.GetErrorCodeReportCode(GANTRY_X).CANData.DataBytes.Take(4).All(b => b == 0); i++)
+                // The idle board's report goes to the controller's exception event, which clears it.
+                using (ManualResetEvent reported = new ManualResetEvent(false))
+                {
+                    EventHandler<CANDataReceivedEventArgs> watch = (sender, e) => { if (e.Data.SourceAddress == GANTRY_X && e.Data.Command == 0x01) reported.Set(); };
+                    DeviceUnitTest.OpenCANBus().CANResponseReceived += watch;
+                    gantry.ErrorCodeReport(GANTRY_X, new byte[] { 0x00, 0x00, 0x00, 0x01 }, 0);
+                    Assert.IsTrue(reported.WaitOne(5000), "the board did not report its error");
+                    DeviceUnitTest.OpenCANBus().CANResponseReceived -= watch;
+                }
+                for (int i = 0; i < 50 && gantry.IsModuleError(GANTRY_X); i++)
                     Thread.Sleep(100);
 
                 SelfTestList list = RunGantryHoming();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
@@ -43,21 +44,19 @@ namespace CommonCompactTestProject
                 CoreIntergration.Instance.OnUserChanged = delegate { };
                 UserManagement.Instance.Initialize();
                 UserManagement.Instance.Logout();
-                LoadedCollection colControls = StartUnitTest.LoadPage("Login");
+                SmoothListbox page = StartUnitTest.LoadPage("Login");
+                ((AppBase)page.PluginClass).OnLoad();
+                LoadedCollection colControls = page.CurrentLoadedControls;
                 // The check runs on a worker thread that hands its result to the panel's window.
                 IntPtr handle = ((Control)colControls["UsernameTextBox"]).Handle;
                 colControls["UsernameTextBox"].MainText = "admin";
                 colControls["PasswordTextBox"].MainText = "admin";
 
-                colControls["PasswordTextBox"].MainText = ""; Click((Control)colControls["LoginButton"]); Console.WriteLine("DBG pre=[" + colControls["ErrorMessageLabel"].MainText + "]"); colControls["PasswordTextBox"].MainText = "admin";
                 Click((Control)colControls["LoginButton"]);
                 DateTime end = DateTime.Now.AddSeconds(10);
                 while (InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.LastLoginUser) != "Admin" && DateTime.Now < end)
                     Application.DoEvents();
 
-                foreach (var ae in Agilent.Instrumentation.Framework.Core.Logger.ErrorLogger.Instance.AppError) Console.WriteLine("DBG err " + ae.ErrorTitle + " | " + ae.ErrorDescription);
-                Console.WriteLine("DBG enabled=" + colControls["LoginButton"].UIEnabled + " prog=" + StaticControl.Instance.isProgressDialogON + " ld=[" + CoreSetting.loadingDialog.name + "]");
-                Console.WriteLine("DBG msg=[" + colControls["ErrorMessageLabel"].MainText + "] user=[" + colControls["UsernameTextBox"].MainText + "] pw=[" + colControls["PasswordTextBox"].MainText + "]");
                 Assert.IsTrue(UserManagement.Instance.IsLogin);
                 Assert.AreEqual("Admin", InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.LastLoginUser));
                 Assert.AreEqual("Admin", UserManagement.Instance.LastLoginUsername);
@@ -82,7 +81,9 @@ namespace CommonCompactTestProject
             CoreIntergration.Instance.OnUserChanged = delegate { };
             UserManagement.Instance.Initialize();
             Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
-            LoadedCollection colControls = StartUnitTest.LoadPage("PopUpBar");
+            SmoothListbox page = StartUnitTest.LoadPage("PopUpBar");
+            ((AppBase)page.PluginClass).OnLoad();
+            LoadedCollection colControls = page.CurrentLoadedControls;
             StaticControl.Instance.popupType = PopupType.UserSetting;
             StaticControl.Instance.UserArrow = StaticControl.Instance.mTitle;
 

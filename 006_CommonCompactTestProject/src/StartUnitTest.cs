@@ -115,7 +115,7 @@ namespace CommonCompactTestProject
         {
             new SettingLoader();
             UserManagement.Instance.Initialize();
-            LoadedCollection colControls = LoadPage("AddEditUser");
+            LoadedCollection colControls = LoadPage("AddEditUser").CurrentLoadedControls;
 
             colControls["txtUserName"].MainText = "operator1";
             colControls["txtPassword"].MainText = "abc123";
@@ -128,9 +128,9 @@ namespace CommonCompactTestProject
 
         /// <summary>
         /// A screen built from its shipped dialog file, with its screen class joined the way
-        /// CoreForm joins it; returns the screen's controls.
+        /// CoreForm joins it.
         /// </summary>
-        internal static LoadedCollection LoadPage(string formName)
+        internal static SmoothListbox LoadPage(string formName)
         {
             string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
             Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
@@ -141,7 +141,7 @@ namespace CommonCompactTestProject
             object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
             SmoothListbox page = (SmoothListbox)controls.GetType().GetMethod("LoadBegin", Type.EmptyTypes).Invoke(controls, null);
             page.CreatePluginClass(formName);
-            return page.CurrentLoadedControls;
+            return page;
         }
     }
 }

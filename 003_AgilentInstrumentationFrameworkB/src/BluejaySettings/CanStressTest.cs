@@ -535,7 +535,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             {
                 try
                 {
-                    CoreIntergration.Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ThermalCycler);
+                    CoreIntergration.Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
                 }
                 catch (Exception ex)
                 {

@@ -853,7 +853,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             {
                 try
                 {
-                    CoreIntergration.Instance.ModuleController.ThermalCycler.OperationHoming(SteppperMotorDimension.LIFTER_MOTOR);
+                    CoreIntergration.Instance.ModuleController.ThermalCycler.OperationHoming(SteppperMotorDimension.Z);
 
                     //To make sure it reach home position
                     CoreIntergration.Instance.ModuleController.ThermalCycler.Abort();
@@ -925,7 +925,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 {
                     HeaterShakerMagnetModule module = CoreIntergration.Instance.ModuleController.HSM;
 
-                    module.MagnetGoto(SteppperMotorDimension.TRIAD_MOTOR, 0);
+                    module.MagnetGoto(SteppperMotorDimension.X, 0);
                    
                     Random rnd = new Random();
 
@@ -977,7 +977,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             {
                 HeaterShakerMagnetModule module = CoreIntergration.Instance.ModuleController.HSM;
 
-                module.MagnetGoto(SteppperMotorDimension.TRIAD_MOTOR, (int)(63f * module.Calibration.HSMCalibration.X_Resolution));
+                module.MagnetGoto(SteppperMotorDimension.X, (int)(63f * module.Calibration.HSMCalibration.X_Resolution));
             }
             catch (ThreadAbortException)
             {
@@ -1001,17 +1001,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             ThermalCyclerModule module = CoreIntergration.Instance.ModuleController.ThermalCycler;
 
-            StepperMotorState motor1_state = module.GetMotorStatus(SteppperMotorDimension.LIFTER_MOTOR);
-            StepperMotorState motor0_state = module.GetMotorStatus(SteppperMotorDimension.LID_MOTOR);
+            StepperMotorState motor1_state = module.GetMotorStatus(SteppperMotorDimension.Z);
+            StepperMotorState motor0_state = module.GetMotorStatus(SteppperMotorDimension.X);
 
             if (motor1_state == StepperMotorState.Busy || motor0_state == StepperMotorState.Busy)
             {
                 module.ValidateGantryPosition();
             }
 
-            module.OperationHoming(SteppperMotorDimension.LIFTER_MOTOR);
+            module.OperationHoming(SteppperMotorDimension.Z);
 
-            module.OperationHoming(SteppperMotorDimension.LID_MOTOR);
+            module.OperationHoming(SteppperMotorDimension.X);
         }
 
         /// <summary>
@@ -1025,23 +1025,23 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             // this condition is to prevent pipetteOverlap error if open thermal lid command is not by stress test.
             module.ValidateGantryPosition();
 
-            StepperMotorState motor1_state = module.GetMotorStatus(SteppperMotorDimension.LIFTER_MOTOR);
-            StepperMotorState motor0_state = module.GetMotorStatus(SteppperMotorDimension.LID_MOTOR);
+            StepperMotorState motor1_state = module.GetMotorStatus(SteppperMotorDimension.Z);
+            StepperMotorState motor0_state = module.GetMotorStatus(SteppperMotorDimension.X);
 
             // if previous command is not completed, resume back to home position first.
             if (motor1_state == StepperMotorState.Busy)
             {
-                module.OperationHoming(SteppperMotorDimension.LIFTER_MOTOR);
+                module.OperationHoming(SteppperMotorDimension.Z);
             }
 
             if (motor0_state == StepperMotorState.Busy)
             {
-                module.OperationHoming(SteppperMotorDimension.LID_MOTOR);
+                module.OperationHoming(SteppperMotorDimension.X);
             }
 
             if (BitConverter.ToInt32(module.ReadTuning(66, 78), 0) != 0)
             {            
-                module.OperationHoming(SteppperMotorDimension.LIFTER_MOTOR);
+                module.OperationHoming(SteppperMotorDimension.Z);
             }
 
             // Checked before any closing move, because the close positions below come from the
@@ -1051,8 +1051,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
             // The lid motor closes before the lifter. Keep this order in line with the homing
             // order in OpenLid.
-            module.Goto(SteppperMotorDimension.LID_MOTOR, module.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.LID_MOTOR));
-            module.Goto(SteppperMotorDimension.LIFTER_MOTOR, module.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.LIFTER_MOTOR));
+            module.Goto(SteppperMotorDimension.X, module.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.X));
+            module.Goto(SteppperMotorDimension.Z, module.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.Z));
         }
         #endregion
     }

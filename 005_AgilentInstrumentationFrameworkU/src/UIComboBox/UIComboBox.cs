@@ -47,6 +47,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         private Agilent.Instrumentation.Framework.UI.UILayer.LText m_cbMainTxt = null;
         private Agilent.Instrumentation.Framework.UI.UILayer.LText m_cbSubTxt = null;
         private string m_SelectedItem = string.Empty;
+        private Point m_lastMouseLocation;
         private int intSelectedIndex = -1;
         private string strSelectedValue = string.Empty;
         private Agilent.Instrumentation.Framework.Core.UI.UIListBoxItem.UIListBoxItem m_SelectedListBoxItem = null;
@@ -650,11 +651,14 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         }
 
         /// <summary>
-        /// Any mouse move over the box closes the list.
+        /// A mouse move over the box closes the list.
         /// </summary>
         protected override void UIBaseMouseMove(object sender, MouseEventArgs e)
         {
-            comboListVisible(false);
+            // Mono repeats a move at the pointer's place after a click: only a real move closes it.
+            if (e.Location != m_lastMouseLocation)
+                comboListVisible(false);
+            m_lastMouseLocation = e.Location;
             base.UIBaseMouseMove(sender, e);
         }
 
@@ -685,10 +689,8 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         /// </summary>
         private void UIComboBox_LostFocus(object sender, EventArgs e)
         {
-            if (!comboList.Focused)
-            {
-                comboListVisible(false);
-            }
+            // Mono raises LostFocus before the list has taken the focus: checked once it has moved.
+            BeginInvoke((Action)(() => { if (!comboList.Focused && !Focused) comboListVisible(false); }));
         }
         //> EVENT HANDLING (FOCUS CHANGED)
         private void comboList_LostFocus(object sender, EventArgs e)
