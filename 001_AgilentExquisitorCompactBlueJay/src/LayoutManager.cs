@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using Agilent.Exquisitor.Compact.Infrastructure;
@@ -45,5 +46,27 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         }
 
         public AutoTeachingInfo AutoTeachingInfo { get; set; }
+    }
+    /// <summary>
+    /// Reads the layout file (Resources.LAYOUT_FILENAME beside this assembly) and gives the layout
+    /// defined for a layout version.
+    /// </summary>
+    public static class LayoutManager
+    {
+        public static LayoutInfo GetLayoutInfo(int layoutVersion)
+        {
+            string fileName = Path.Combine(Path.GetDirectoryName(typeof(LayoutManager).Assembly.Location), Resources.LAYOUT_FILENAME);
+            Layout layout;
+            using (XmlReader reader = XmlReader.Create(fileName))
+            {
+                layout = (Layout)new XmlSerializer(typeof(Layout)).Deserialize(reader);
+            }
+
+            LayoutInfo layoutInfo = layout.Find(n => n.LayoutVersion == layoutVersion);
+            if (layoutInfo == null)
+                throw ErrorResources.GetSystemException(ErrorResources.FAIL_GET_LAYOUT_DEFINITION, layoutVersion);
+
+            return layoutInfo;
+        }
     }
 }

@@ -56,6 +56,9 @@ namespace CommonCompactTestProject
                 DateTime end = DateTime.Now.AddSeconds(10);
                 while (InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.LastLoginUser) != "Admin" && DateTime.Now < end)
                     Application.DoEvents();
+                // The worker then hands the closing of the progress dialog to this thread too.
+                for (end = DateTime.Now.AddSeconds(2); DateTime.Now < end; )
+                    Application.DoEvents();
 
                 Assert.IsTrue(UserManagement.Instance.IsLogin);
                 Assert.AreEqual("Admin", InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.LastLoginUser));
@@ -87,14 +90,7 @@ namespace CommonCompactTestProject
             StaticControl.Instance.popupType = PopupType.UserSetting;
             StaticControl.Instance.UserArrow = StaticControl.Instance.mTitle;
 
-            try
-            {
-                Click((Control)colControls["btnOption1"]);
-            }
-            catch (TargetInvocationException)
-            {
-                // Sliding the pop-up away needs the program's window; the log out comes first.
-            }
+            Click((Control)colControls["btnOption1"]);
 
             Assert.IsFalse(UserManagement.Instance.IsLogin);
             Assert.IsNull(UserManagement.Instance.CurrentUser);

@@ -115,6 +115,9 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
             this.Menu = this.mainMenu1;
             this.MinimizeBox = false;
             this.Name = "RemoteCANForm";
+            // From the top left corner, where a form starts on the device.
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+            this.Location = new System.Drawing.Point(0, 0);
             this.Text = "RemoteCAN TCP Recovery 1.4";
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
             this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);

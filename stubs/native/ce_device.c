@@ -16,6 +16,8 @@
  * eight zero bytes, 0x07 with zero data for a DEBUG request (0x07).
  * Error and warning codes (DataID 0x15) follow each board's error state (see error_codes_set).
  * The power/misc board's door inputs follow its lock output (see power_misc_io).
+ * The gantry's motor drives keep their position and travel (see gantry_motor).
+ * The camera board reads the barcodes of the labware placed on the deck (see camera_answer).
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -609,15 +611,62 @@ static int power_misc_io(const Frame *req, Frame *rsp)
 	return 1;
 }
 
+/* The gantry's motor drives (boards 0x04 X, 0x05 Y, 0x07 Z; 001 GantryXYZModule): each keeps its
+ * position in steps and its travel, from WAVE_MotorMinPosition (0x95) to WAVE_MotorMaxPosition (0x94).
+ * GotoAbsolutePosition (0x09) moves the axis to the big-endian step count it carries, Homing (0x10)
+ * to 0; a SET of 0x94/0x95 sets the travel. A GET of MOTOR_POSITION (0x31), 0x94 or 0x95 answers
+ * the value. Numbers go big-endian both ways, as the module sends them and CANBase reads them. The
+ * drives power up with the travel below, which holds every factory teach point and the 81 mm tip
+ * sensing pass past TipBox1. Called with s_lock held. */
+#define GANTRY_GOTO_ID 0x09
+#define GANTRY_HOMING_ID 0x10
+#define GANTRY_POSITION_ID 0x31
+#define GANTRY_MAX_ID 0x94
+#define GANTRY_MIN_ID 0x95
+static int32_t s_gantryPosition[3];
+static int32_t s_gantryMax[3] = { 100000, 100000, 40000 };
+static int32_t s_gantryMin[3];
+
+static int gantry_motor(const Frame *req, Frame *rsp)
+{
+	int axis = req->destination == 0x04 ? 0 : req->destination == 0x05 ? 1 : req->destination == 0x07 ? 2 : -1;
+	int32_t *value;
+	if (axis < 0)
+		return 0;
+	if (req->dataID == GANTRY_POSITION_ID || req->dataID == GANTRY_GOTO_ID)
+		value = &s_gantryPosition[axis];
+	else if (req->dataID == GANTRY_MAX_ID)
+		value = &s_gantryMax[axis];
+	else if (req->dataID == GANTRY_MIN_ID)
+		value = &s_gantryMin[axis];
+	else if (req->dataID == GANTRY_HOMING_ID && req->command == 0x04)
+	{
+		s_gantryPosition[axis] = 0;
+		return 0;
+	}
+	else
+		return 0;
+	if (req->command == 0x04 && req->size >= 4)
+		*value = (int32_t)(((uint32_t)req->data[0] << 24) | ((uint32_t)req->data[1] << 16) | ((uint32_t)req->data[2] << 8) | req->data[3]);
+	else if (req->command == 0x05 && req->dataID != GANTRY_GOTO_ID)
+	{
+		rsp->size = 4;
+		for (int i = 0; i < 4; i++)
+			rsp->data[i] = (uint8_t)((uint32_t)*value >> (8 * (3 - i)));
+	}
+	return 0;
+}
+
 /* The addressed board answers; the driver hands the reply to the receive queue as one message:
  * a message-ID byte (0) followed by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct
  * reads. Called with s_lock held. */
 static int firmware_answer(const Frame *req);
 static int eeprom_answer(const Frame *req);
+static int camera_answer(const Frame *req);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
-	if (firmware_answer(req) || eeprom_answer(req))
+	if (firmware_answer(req) || eeprom_answer(req) || camera_answer(req))
 		return;
 	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
 		return;
@@ -641,6 +690,7 @@ static void board_answer(const Frame *req)
 		if (req->dataID == ERROR_CODES_ID)
 			error_codes_set(req);
 		power_misc_io(req, &rsp);
+		gantry_motor(req, &rsp);
 		break;
 	case 0x05:
 		rsp.command = 0x02;
@@ -648,6 +698,7 @@ static void board_answer(const Frame *req)
 		if (v->valid)
 			memcpy(rsp.data, v->data, v->size);
 		power_misc_io(req, &rsp);
+		gantry_motor(req, &rsp);
 		if (req->dataID == ERROR_CODES_ID)
 		{
 			rsp.size = 4;
@@ -1653,11 +1704,13 @@ static void fw_frame(uint8_t board, const Frame *req)
 }
 
 /* Answers the firmware-update frames and, for a board running an uploaded image, its version;
- * returns 1 when the request was one of those. */
+ * returns 1 when the request was one of those. Firmware frames always carry data: a SET 0x20
+ * without data is the barcode board's CAM_NEW_INIT (001 BarcodeModule.BarcodeNewInit), acked as
+ * any SET. */
 static int firmware_answer(const Frame *req)
 {
 	uint8_t destination = req->destination & 0x7F;
-	if (req->command == 0x04 && req->dataID == FW_UPGRADE_ID)
+	if (req->command == 0x04 && req->dataID == FW_UPGRADE_ID && req->size > 0)
 	{
 		for (size_t i = 0; i < sizeof s_fwBoards; i++)
 			if (destination == CAN_BROADCAST || destination == s_fwBoards[i])
@@ -1743,6 +1796,71 @@ static int eeprom_answer(const Frame *req)
 		rsp.command = 0x02;
 		rsp.size = 4;
 		memcpy(rsp.data, s_eeprom[req->destination][slot], 4);
+	}
+	raw[0] = 0;
+	frame_encode(&rsp, raw + 1);
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
+		queue_put(q, raw, sizeof raw, 0);
+	return 1;
+}
+
+/* ------------------------------------------------------------------ camera barcode ---- */
+
+/* The camera/barcode board (0x03; 001 BarcodeModule.RetrieveBarcodeEx): CAM_SCAN_EX (0x27) SET
+ * [station, 0, 0, 0] reads the barcode of the labware placed at that barcode station (001
+ * BarcodeStationEnum number) and answers its length in the ack's data byte; CAM_GET_EX (0x28) GET
+ * [offset] answers 8 bytes of the last read from that offset (zero padded). The labware on the
+ * deck is set when the program starts, from CE_DECK_BARCODES="station=barcode[,station=barcode]"
+ * (e.g. "20=R123456": the reagent plate); a station with no labware reads length 0. Called with
+ * s_lock held. */
+#define CAMERA_BOARD 0x03
+#define CAM_SCAN_EX_ID 0x27
+#define CAM_GET_EX_ID 0x28
+static char s_deckBarcode[64][33];
+static int s_deckLoaded;
+static char s_lastBarcode[33];
+
+static int camera_answer(const Frame *req)
+{
+	if (req->destination != CAMERA_BOARD || req->size < 1
+		|| !((req->command == 0x04 && req->dataID == CAM_SCAN_EX_ID) || (req->command == 0x05 && req->dataID == CAM_GET_EX_ID)))
+		return 0;
+	if (!s_deckLoaded)
+	{
+		const char *deck = getenv("CE_DECK_BARCODES");
+		int station, used;
+		char code[33];
+		while (deck && sscanf(deck, "%d=%32[^,]%n", &station, code, &used) == 2)
+		{
+			if (station > 0 && station < 64)
+				strcpy(s_deckBarcode[station], code);
+			deck += used;
+			deck += (*deck == ',');
+		}
+		s_deckLoaded = 1;
+	}
+	Frame rsp;
+	uint8_t raw[14];
+	memset(&rsp, 0, sizeof rsp);
+	rsp.priority = req->priority;
+	rsp.source = req->destination;
+	rsp.destination = req->source;
+	rsp.dataID = req->dataID;
+	rsp.extendedID = req->extendedID;
+	if (req->command == 0x04)
+	{
+		strcpy(s_lastBarcode, req->data[0] < 64 ? s_deckBarcode[req->data[0]] : "");
+		rsp.command = 0x03;
+		rsp.size = 1;
+		rsp.data[0] = (uint8_t)strlen(s_lastBarcode);
+	}
+	else
+	{
+		rsp.command = 0x02;
+		rsp.size = 8;
+		for (int i = 0; i < 8 && req->data[0] + i < (int)strlen(s_lastBarcode); i++)
+			rsp.data[i] = (uint8_t)s_lastBarcode[req->data[0] + i];
 	}
 	raw[0] = 0;
 	frame_encode(&rsp, raw + 1);

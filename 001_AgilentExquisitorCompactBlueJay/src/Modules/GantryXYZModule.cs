@@ -487,7 +487,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         }
 
         /// <summary>
-        /// Reads the instrument's layout version into the calibration and configuration.
+        /// Reads the instrument's layout version into the calibration and configuration, and hands
+        /// that layout's teaching info (Layout.xml) to the gantry and its barcode stations to the
+        /// configuration. A version the layout file does not define is refused.
         /// </summary>
         public void ReadLayoutVersion()
         {
@@ -498,6 +500,13 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             if (Configuration != null)
                 Configuration.LayoutVersion = layoutVersion;
+
+            AutoTeachingInfo = null;
+            LayoutInfo layoutInfo = LayoutManager.GetLayoutInfo(layoutVersion);
+            AutoTeachingInfo = layoutInfo.AutoTeachingInfo;
+
+            if (Configuration != null)
+                Configuration.BarcodeInfo = layoutInfo.BarcodeInfo;
         }
 
         /// <summary>

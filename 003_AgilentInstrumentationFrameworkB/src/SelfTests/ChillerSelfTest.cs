@@ -38,7 +38,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
     {
       var temperature = 0.0;
       var module = CoreIntergration.Instance.ModuleController;
-      temperature = module.Chiller.GetChillerHeatSinkInfo(ChillerBoardType.HOTTOP);
+      temperature = module.Chiller.GetChillerHeatSinkInfo(ChillerBoardType.ChillerBoard1);
       m_isSelfTestPass = IsWithinRange((float)temperature, lowSpec, highSpec);
       var msg = string.Format("result = {0}, temperature = {1}, lowSpec = {2}, highSpec = {3}", m_isSelfTestPass, temperature, lowSpec, highSpec);
       LoggerManager.Instance.AddDebugLog("ChillerSelfTest", "FanMotor", msg);
@@ -56,18 +56,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
       var module = CoreIntergration.Instance.ModuleController;
       // The status, config, cycle count and plateau must all be written before the start
       // instruction, which then runs with these settings.
-      module.Chiller.SetChillerStatus(ChillerBoardType.HOTTOP, ThermalCyclerStatus.READY);
-      module.Chiller.WriteChillerGeneralConfig(ChillerBoardType.HOTTOP, (byte)1);
-      module.Chiller.WriteChillerPlateauCycleNumber(ChillerBoardType.HOTTOP, 0, (byte)1, 1);
-      module.Chiller.WriteChillerProfileTemperaturePlateauDuration(ChillerBoardType.HOTTOP, 0, 0, CHILLER_TEMPERATURE_DEGC, (short)CHILLER_DURATION_SEC);
-      module.Chiller.InstructionStartChiller(ChillerBoardType.HOTTOP, true);
+      module.Chiller.SetChillerStatus(ChillerBoardType.ChillerBoard1, ThermalCyclerStatus.READY);
+      module.Chiller.WriteChillerGeneralConfig(ChillerBoardType.ChillerBoard1, (byte)1);
+      module.Chiller.WriteChillerPlateauCycleNumber(ChillerBoardType.ChillerBoard1, 0, (byte)1, 1);
+      module.Chiller.WriteChillerProfileTemperaturePlateauDuration(ChillerBoardType.ChillerBoard1, 0, 0, CHILLER_TEMPERATURE_DEGC, (short)CHILLER_DURATION_SEC);
+      module.Chiller.InstructionStartChiller(ChillerBoardType.ChillerBoard1, true);
 
-      var result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.HOTTOP);
+      var result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
       // Polls once a second with no timeout, so the caller blocks until the chiller reports
       // COMPLETING.
       while (result.RampStatus != RampStatus.COMPLETING)
       {
-        result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.HOTTOP);
+        result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
         var peltierInfo = module.Chiller.GetChillerPeltierInfo();
         Thread.Sleep(CHILLER_WAITTIME_MSEC);
       }
