@@ -18,6 +18,7 @@
  * The power/misc board's door inputs follow its lock output (see power_misc_io).
  * The gantry's motor drives keep their position and travel (see gantry_motor).
  * The camera board reads the barcodes of the labware placed on the deck (see camera_answer).
+ * The thermal boards' thermistors read room temperature (see thermistor_read).
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -663,6 +664,7 @@ static int gantry_motor(const Frame *req, Frame *rsp)
 static int firmware_answer(const Frame *req);
 static int eeprom_answer(const Frame *req);
 static int camera_answer(const Frame *req);
+static void thermistor_read(const Frame *req, Frame *rsp);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
@@ -699,6 +701,7 @@ static void board_answer(const Frame *req)
 			memcpy(rsp.data, v->data, v->size);
 		power_misc_io(req, &rsp);
 		gantry_motor(req, &rsp);
+		thermistor_read(req, &rsp);
 		if (req->dataID == ERROR_CODES_ID)
 		{
 			rsp.size = 4;
@@ -1809,17 +1812,41 @@ static int eeprom_answer(const Frame *req)
 
 /* The camera/barcode board (0x03; 001 BarcodeModule.RetrieveBarcodeEx): CAM_SCAN_EX (0x27) SET
  * [station, 0, 0, 0] reads the barcode of the labware placed at that barcode station (001
- * BarcodeStationEnum number) and answers its length in the ack's data byte; CAM_GET_EX (0x28) GET
- * [offset] answers 8 bytes of the last read from that offset (zero padded). The labware on the
- * deck is set when the program starts, from CE_DECK_BARCODES="station=barcode[,station=barcode]"
- * (e.g. "20=R123456": the reagent plate); a station with no labware reads length 0. Called with
- * s_lock held. */
+ * BarcodeStationEnum number): the ack's data byte is its length, and a found barcode is a pending
+ * task (non-zero first byte) whose completion (0x01) follows when the read is done; CAM_GET_EX
+ * (0x28) GET [offset] answers 8 bytes of the last read from that offset, zero padded, in the
+ * reversed order the module turns back. The labware on the deck is set when the program starts,
+ * from CE_DECK_BARCODES="station=barcode[,station=barcode]" (e.g. "20=R123456": the reagent
+ * plate); a station with no labware reads length 0. Called with s_lock held. */
 #define CAMERA_BOARD 0x03
 #define CAM_SCAN_EX_ID 0x27
 #define CAM_GET_EX_ID 0x28
+#define CAMERA_READ_MS 50
 static char s_deckBarcode[64][33];
 static int s_deckLoaded;
 static char s_lastBarcode[33];
+
+static void camera_send(const Frame *f)
+{
+	uint8_t raw[14];
+	raw[0] = 0;
+	frame_encode(f, raw + 1);
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
+		queue_put(q, raw, sizeof raw, 0);
+}
+
+/* The end of a read: the completion notification, after the ack. */
+static void *camera_read_done(void *arg)
+{
+	Frame *f = (Frame *)arg;
+	usleep(CAMERA_READ_MS * 1000);
+	pthread_mutex_lock(&s_lock);
+	camera_send(f);
+	pthread_mutex_unlock(&s_lock);
+	free(f);
+	return NULL;
+}
 
 static int camera_answer(const Frame *req)
 {
@@ -1841,7 +1868,6 @@ static int camera_answer(const Frame *req)
 		s_deckLoaded = 1;
 	}
 	Frame rsp;
-	uint8_t raw[14];
 	memset(&rsp, 0, sizeof rsp);
 	rsp.priority = req->priority;
 	rsp.source = req->destination;
@@ -1854,18 +1880,49 @@ static int camera_answer(const Frame *req)
 		rsp.command = 0x03;
 		rsp.size = 1;
 		rsp.data[0] = (uint8_t)strlen(s_lastBarcode);
+		camera_send(&rsp);
+		Frame *done = rsp.data[0] > 0 ? malloc(sizeof *done) : NULL;
+		pthread_t thread;
+		if (!done)
+			return 1;
+		*done = rsp;
+		done->command = 0x01;
+		done->dataID = 0x01;
+		done->data[0] = 0;
+		if (pthread_create(&thread, NULL, camera_read_done, done) == 0)
+			pthread_detach(thread);
+		else
+			free(done);
+		return 1;
 	}
-	else
-	{
-		rsp.command = 0x02;
-		rsp.size = 8;
-		for (int i = 0; i < 8 && req->data[0] + i < (int)strlen(s_lastBarcode); i++)
-			rsp.data[i] = (uint8_t)s_lastBarcode[req->data[0] + i];
-	}
-	raw[0] = 0;
-	frame_encode(&rsp, raw + 1);
-	Queue *q = queue_find(CAN_RX_QUEUE);
-	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
-		queue_put(q, raw, sizeof raw, 0);
+	rsp.command = 0x02;
+	rsp.size = 8;
+	for (int i = 0; i < 8 && req->data[0] + i < (int)strlen(s_lastBarcode); i++)
+		rsp.data[7 - i] = (uint8_t)s_lastBarcode[req->data[0] + i];
+	camera_send(&rsp);
 	return 1;
+}
+
+/* ------------------------------------------------------------ thermal board sensors ---- */
+
+/* The thermal boards' thermistors (PCR 0x02 and HSM heater 0x0D: DataID 0x27 thermistors 1-4, 0x28
+ * thermistors 5-8 with hot top and heat sink; chiller 0x0A: 13 peltier, 14 heat sink; 001
+ * ThermalCyclerModule.GetPeltierInfo/GetPeltierHotTopHeatSinkInfo, HeaterShakerMagnetModule.
+ * HeaterGetPeltierInfo, ChillerModule.GetChillerPeltierInfo/GetChillerHeatSinkInfo): no block is
+ * heated or cooled here, so every sensor reads the room the instrument stands in, 25.00 degC, each
+ * reading a big-endian count of hundredths. Called with s_lock held. */
+#define ROOM_TEMPERATURE_CENTI 2500
+
+static void thermistor_read(const Frame *req, Frame *rsp)
+{
+	uint8_t board = req->destination;
+	if (!(((board == 0x02 || board == 0x0D) && (req->dataID == 0x27 || req->dataID == 0x28))
+		|| (board == 0x0A && (req->dataID == 13 || req->dataID == 14))))
+		return;
+	rsp->size = 8;
+	for (int i = 0; i < 8; i += 2)
+	{
+		rsp->data[i] = (uint8_t)(ROOM_TEMPERATURE_CENTI >> 8);
+		rsp->data[i + 1] = (uint8_t)(ROOM_TEMPERATURE_CENTI & 0xFF);
+	}
 }
