@@ -664,11 +664,12 @@ static int gantry_motor(const Frame *req, Frame *rsp)
 static int firmware_answer(const Frame *req);
 static int eeprom_answer(const Frame *req);
 static int camera_answer(const Frame *req);
+static int camera_decoder_answer(const Frame *req);
 static void thermistor_read(const Frame *req, Frame *rsp);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
-	if (firmware_answer(req) || eeprom_answer(req) || camera_answer(req))
+	if (firmware_answer(req) || eeprom_answer(req) || camera_answer(req) || camera_decoder_answer(req))
 		return;
 	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
 		return;
@@ -1708,8 +1709,8 @@ static void fw_frame(uint8_t board, const Frame *req)
 
 /* Answers the firmware-update frames and, for a board running an uploaded image, its version;
  * returns 1 when the request was one of those. Firmware frames always carry data: a SET 0x20
- * without data is the barcode board's CAM_NEW_INIT (001 BarcodeModule.BarcodeNewInit), acked as
- * any SET. */
+ * without data is the barcode board's CAM_NEW_INIT (001 BarcodeModule.BarcodeNewInit), answered
+ * by camera_decoder_answer. */
 static int firmware_answer(const Frame *req)
 {
 	uint8_t destination = req->destination & 0x7F;
@@ -1925,4 +1926,42 @@ static void thermistor_read(const Frame *req, Frame *rsp)
 		rsp->data[i] = (uint8_t)(ROOM_TEMPERATURE_CENTI >> 8);
 		rsp->data[i + 1] = (uint8_t)(ROOM_TEMPERATURE_CENTI & 0xFF);
 	}
+}
+
+/* ------------------------------------------------------------------ camera decoder ---- */
+
+/* The camera's barcode decoder (board 0x03; 001 BarcodeModule.BarcodeNewInit, BarcodeGetDecoderVersion):
+ * CAM_NEW_INIT (SET 0x20 without data) restarts the decoder, which then holds its version text as
+ * its response; CAM_GET_RESPONSE (GET 0x26 without data) answers the response's length (one byte);
+ * CAM_GET_EX reads the text as it reads a barcode (camera_answer). The decoder version is the
+ * simulated camera's own, like a board's firmware version. Called with s_lock held. */
+#define CAM_NEW_INIT_ID 0x20
+#define CAM_GET_RESPONSE_ID 0x26
+#define CAMERA_DECODER_VERSION "1.0"
+
+static int camera_decoder_answer(const Frame *req)
+{
+	if (req->destination != CAMERA_BOARD || req->size != 0
+		|| !((req->command == 0x04 && req->dataID == CAM_NEW_INIT_ID) || (req->command == 0x05 && req->dataID == CAM_GET_RESPONSE_ID)))
+		return 0;
+	Frame rsp;
+	memset(&rsp, 0, sizeof rsp);
+	rsp.priority = req->priority;
+	rsp.source = req->destination;
+	rsp.destination = req->source;
+	rsp.dataID = req->dataID;
+	rsp.extendedID = req->extendedID;
+	rsp.size = 1;
+	if (req->command == 0x04)
+	{
+		strcpy(s_lastBarcode, CAMERA_DECODER_VERSION);
+		rsp.command = 0x03;
+	}
+	else
+	{
+		rsp.command = 0x02;
+		rsp.data[0] = (uint8_t)strlen(s_lastBarcode);
+	}
+	camera_send(&rsp);
+	return 1;
 }
