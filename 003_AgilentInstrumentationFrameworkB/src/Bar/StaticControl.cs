@@ -635,9 +635,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             if (AppSetting.IsByPassHardware || AppSetting.IsByPassDoor)
                 return true;
 
+            ShowProgressDialog(UNLOCKING_DOOR);
             bool result = CoreIntergration.Instance.UnLockInstrumentDoor();
             if (result)
                 UpdateDoorStatus(InstrumentDoorStatus.Unlocked);
+            CloseProgressDialog();
             return result;
         }
 
