@@ -93,6 +93,8 @@ namespace CommonCompactTestProject
                 ProtocolFileManager manager = new ProtocolFileManager();
                 // The constructor checks the list on its own thread; let that end before installing.
                 System.Threading.Thread.Sleep(500);
+                for (int i = 0; i < 50 && manager.IsChecking; i++)
+                    System.Threading.Thread.Sleep(100);
                 manager.LoadDefaultProtocol();
 
                 ProtocolVersion installed = manager.GetSelectedProtocolVersion(PROTOCOL_NAME);

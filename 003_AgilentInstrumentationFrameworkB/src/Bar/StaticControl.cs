@@ -449,6 +449,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         {
             this.isRunDataTab = isRunDataTab;
             ExperimentTabState = state;
+            // A new run's tab is the run setup, the status ConfirmSetup and ConfirmSetup_2 start a run in.
+            if (isVisible && !isRunDataTab && m_instrumentStatus == InstrumentStatus.Ready) InstrumentStatus = InstrumentStatus.RunSetup;
+            else if (!isVisible && m_instrumentStatus == InstrumentStatus.RunSetup) InstrumentStatus = InstrumentStatus.Ready;
             InvokeOnUI(() =>
             {
                 if (mExperimentTab != null)

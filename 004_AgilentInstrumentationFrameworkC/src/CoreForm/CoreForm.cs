@@ -1580,6 +1580,9 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             {
                 foreach (ContainerBase appBase in ContainerLoader.Container)
                 {
+                    if (!enable)
+                        appBase.Enable = true;
+
                     if (appBase.Visible)
                     {
                         if ((appBase.ContainerName == KEYBOARD_CONTAINER && KeyboardShowed == false) ||
@@ -1587,6 +1590,11 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
                             (appBase.ContainerName == DEFAULT_DIALOG_CONTAINER && DialogBoxShowed == false) ||
                             (appBase.ContainerName == DEFAULT_MSGBOX_CONTAINER && MsgBoxShowed == false))
                             continue;
+
+                        // The base layer's handler only scrolls; the panel is disabled too so its
+                        // buttons, which raise Click themselves, take no input behind the modal.
+                        if (enable && appBase.ContainerName != strCurrentActiveContainer)
+                            appBase.Enable = false;
 
                         foreach (Control c in ((frmMain)getMainApp()).GetContainer(appBase.ContainerName).Controls)
                         {
@@ -1734,6 +1742,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             else
                 CurrentControlType = ControlType.Form;
 
+            ContainerLoader.Container[strCurrentActiveContainer].Enable = true;
             foreach (Control c in ((frmMain)getMainApp()).GetContainer(strCurrentActiveContainer).Controls)
             {
                 if (c.GetType().FullName == typeof(SmoothListbox).FullName)
