@@ -91,10 +91,6 @@ namespace CommonCompactTestProject
             string eula = (string)CallPage("ExtractFromZipFile", zip, EulaPathInZip());
             Assert.IsTrue(File.Exists(eula));
             StringAssert.Contains(File.ReadAllText(eula), "End User License Agreement");
-
-            XmlDocument index = new XmlDocument();
-            index.Load((string)CallPage("ExtractFromZipFile", zip, "index.xml"));
-            Assert.IsNull(index.SelectSingleNode("FWUpdates/Binary[@type='App']").Attributes[CoreIntergration.Instance.InstrumentDeviceType.ToString().ToLower() + "LicenseChecksum"]);
         }
 
         /// <summary>

@@ -636,7 +636,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         public bool UnLockDoor()
         {
             if (AppSetting.IsByPassHardware || AppSetting.IsByPassDoor)
+            {
+                CloseProgressDialog();
                 return true;
+            }
 
             ShowProgressDialog(UNLOCKING_DOOR);
             bool result = CoreIntergration.Instance.UnLockInstrumentDoor();
