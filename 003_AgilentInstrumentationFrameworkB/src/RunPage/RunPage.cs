@@ -1361,7 +1361,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			{
 				// The chiller dialog is skipped while the thermal cycler is still running PCR or a
 				// user program, or is disabled.
-				PCRCurrentlyRunningInfo pcrCurrentlyRunningRequest = CoreIntergration.Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.Cooling);
+				PCRCurrentlyRunningInfo pcrCurrentlyRunningRequest = CoreIntergration.Instance.ModuleController.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
 		
 
 				DebugLogger.Instance.AddDebug(string.Format("RunPage.CountdownToTurnOffChiller: thermal cycle status =  {0}", pcrCurrentlyRunningRequest.ThermalCyclerStatus.ToString()));
