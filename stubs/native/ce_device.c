@@ -1005,6 +1005,18 @@ static void zone_init(void)
 	s_zoneSet = 1;
 }
 
+static void tm_to_systemtime(const struct tm *t, uint16_t milliSecond, SYSTEMTIME *st)
+{
+	st->Year = (uint16_t)(t->tm_year + 1900);
+	st->Month = (uint16_t)(t->tm_mon + 1);
+	st->DayOfWeek = (uint16_t)t->tm_wday;
+	st->Day = (uint16_t)t->tm_mday;
+	st->Hour = (uint16_t)t->tm_hour;
+	st->Minute = (uint16_t)t->tm_min;
+	st->Second = (uint16_t)t->tm_sec;
+	st->MilliSecond = milliSecond;
+}
+
 static int systemtime_to_tm(const SYSTEMTIME *st, struct tm *t, time_t *out)
 {
 	memset(t, 0, sizeof *t);
@@ -1050,14 +1062,7 @@ EXPORT void GetLocalTime(SYSTEMTIME *lpSystemTime)
 	time_t local = (time_t)((long long)now.tv_sec + s_clockOffset - s_zone.Bias * 60LL);
 	pthread_mutex_unlock(&s_lock);
 	gmtime_r(&local, &t);
-	lpSystemTime->Year = (uint16_t)(t.tm_year + 1900);
-	lpSystemTime->Month = (uint16_t)(t.tm_mon + 1);
-	lpSystemTime->DayOfWeek = (uint16_t)t.tm_wday;
-	lpSystemTime->Day = (uint16_t)t.tm_mday;
-	lpSystemTime->Hour = (uint16_t)t.tm_hour;
-	lpSystemTime->Minute = (uint16_t)t.tm_min;
-	lpSystemTime->Second = (uint16_t)t.tm_sec;
-	lpSystemTime->MilliSecond = (uint16_t)(now.tv_nsec / 1000000);
+	tm_to_systemtime(&t, (uint16_t)(now.tv_nsec / 1000000), lpSystemTime);
 }
 
 /* Returns TIME_ZONE_ID_UNKNOWN (0) for a zone without a daylight rule, else TIME_ZONE_ID_STANDARD
@@ -1282,14 +1287,7 @@ EXPORT uint32_t GetExternalRTC(SYSTEMTIME *pTime)
 	pthread_mutex_lock(&s_lock);
 	rtc_read(&t);
 	pthread_mutex_unlock(&s_lock);
-	pTime->Year = (uint16_t)(t.tm_year + 1900);
-	pTime->Month = (uint16_t)(t.tm_mon + 1);
-	pTime->DayOfWeek = (uint16_t)t.tm_wday;
-	pTime->Day = (uint16_t)t.tm_mday;
-	pTime->Hour = (uint16_t)t.tm_hour;
-	pTime->Minute = (uint16_t)t.tm_min;
-	pTime->Second = (uint16_t)t.tm_sec;
-	pTime->MilliSecond = 0;
+	tm_to_systemtime(&t, 0, pTime);
 	return 0;
 }
 
