@@ -487,6 +487,18 @@ static void frame_encode(const Frame *f, uint8_t *raw)
 	memcpy(raw + 5, f->data, f->size);
 }
 
+/* Hands one board frame to the receive queue as the driver does: a message-ID byte (0) followed
+ * by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct reads. Called with s_lock held. */
+static void board_send(const Frame *f)
+{
+	Queue *q = queue_find(CAN_RX_QUEUE);
+	uint8_t message[14];
+	message[0] = 0;
+	frame_encode(f, message + 1);
+	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
+		queue_put(q, message, sizeof message, 0);
+}
+
 /* Error and warning codes (DataID 0x15, 001 BlueJayModuleBase.SetErrorCodeReport/ResetErrorCode/
  * GetErrorCodeReportCode/GetErrorCodeReportMask): each board keeps its reported codes and mask (4 bytes
  * each). A SET carries code[4], mask action, error action and a big-endian delay (ms): mask action
@@ -518,12 +530,7 @@ static void error_report(uint8_t board, uint8_t host, uint8_t priority, uint8_t 
 	f.extendedID = extendedID;
 	f.size = 4;
 	memcpy(f.data, s_errorCodes[board], 4);
-	Queue *q = queue_find(CAN_RX_QUEUE);
-	uint8_t message[14];
-	message[0] = 0;
-	frame_encode(&f, message + 1);
-	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
-		queue_put(q, message, sizeof message, 0);
+	board_send(&f);
 }
 
 static int error_is_set(uint8_t board)
@@ -666,6 +673,12 @@ static int eeprom_answer(const Frame *req);
 static int camera_answer(const Frame *req);
 static int camera_decoder_answer(const Frame *req);
 static void thermistor_read(const Frame *req, Frame *rsp);
+/* The boards' own models (files included at the end): each looks at a request after the plain
+ * answer above is formed in rsp, may change it, and returns non-zero when it answered itself. */
+static int pcr_model(const Frame *req, Frame *rsp);
+static int hsm_model(const Frame *req, Frame *rsp);
+static int chiller_model(const Frame *req, Frame *rsp);
+static int teach_model(const Frame *req, Frame *rsp);
 static void board_answer(const Frame *req)
 {
 	Frame rsp;
@@ -716,12 +729,9 @@ static void board_answer(const Frame *req)
 	default:
 		return;
 	}
-	Queue *q = queue_find(CAN_RX_QUEUE);
-	uint8_t message[14];
-	message[0] = 0;
-	frame_encode(&rsp, message + 1);
-	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof message)
-		queue_put(q, message, sizeof message, 0);
+	if (pcr_model(req, &rsp) || hsm_model(req, &rsp) || chiller_model(req, &rsp) || teach_model(req, &rsp))
+		return;
+	board_send(&rsp);
 }
 
 /* NDIS (LAN settings page) and storage notifications (USB export pages): defined at the end. */
@@ -1722,18 +1732,13 @@ static int firmware_answer(const Frame *req)
 	if (req->command == 0x05 && req->dataID == FW_VERSION_ID && s_fw[req->destination].hasRunning)
 	{
 		Frame f = *req;
-		uint8_t raw[14];
 		f.command = 0x02;
 		f.source = req->destination;
 		f.destination = req->source;
 		f.size = 6;
 		memset(f.data, 0, sizeof f.data);
 		memcpy(f.data, s_fw[req->destination].running, 6);
-		raw[0] = 0;
-		frame_encode(&f, raw + 1);
-		Queue *q = queue_find(CAN_RX_QUEUE);
-		if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
-			queue_put(q, raw, sizeof raw, 0);
+		board_send(&f);
 		return 1;
 	}
 	return 0;
@@ -1780,7 +1785,6 @@ static int eeprom_answer(const Frame *req)
 	if (slot >= EEPROM_SLOTS)
 		return 0;
 	Frame rsp;
-	uint8_t raw[14];
 	memset(&rsp, 0, sizeof rsp);
 	rsp.priority = req->priority;
 	rsp.source = req->destination;
@@ -1799,11 +1803,7 @@ static int eeprom_answer(const Frame *req)
 		rsp.size = 4;
 		memcpy(rsp.data, s_eeprom[req->destination][slot], 4);
 	}
-	raw[0] = 0;
-	frame_encode(&rsp, raw + 1);
-	Queue *q = queue_find(CAN_RX_QUEUE);
-	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
-		queue_put(q, raw, sizeof raw, 0);
+	board_send(&rsp);
 	return 1;
 }
 
@@ -1827,12 +1827,7 @@ static char s_lastBarcode[33];
 
 static void camera_send(const Frame *f)
 {
-	uint8_t raw[14];
-	raw[0] = 0;
-	frame_encode(f, raw + 1);
-	Queue *q = queue_find(CAN_RX_QUEUE);
-	if (q && q->readers > 0 && !queue_full(q) && q->cbMaxMessage >= (int32_t)sizeof raw)
-		queue_put(q, raw, sizeof raw, 0);
+	board_send(f);
 }
 
 /* The end of a read: the completion notification, after the ack. */
@@ -1963,3 +1958,10 @@ static int camera_decoder_answer(const Frame *req)
 	camera_send(&rsp);
 	return 1;
 }
+
+/* ------------------------------------------------------------------- board models ---- */
+
+#include "ce_pcr.c"
+#include "ce_hsm.c"
+#include "ce_chiller.c"
+#include "ce_teach.c"

@@ -1,0 +1,7 @@
+/* placeholder */
+static int pcr_model(const Frame *req, Frame *rsp)
+{
+	(void)req;
+	(void)rsp;
+	return 0;
+}
