@@ -76,6 +76,29 @@ namespace CommonCompactTestProject
             }
         }
 
+        /// <summary>
+        /// The HSM heater ramp loads its 65 °C plateau with a status the heater accepts and waits
+        /// for the ramp state the heater reports at its set-point: the heater reaches 65 °C (within
+        /// 1 °C) and the test case passes instead of being refused or waiting for good.
+        /// </summary>
+        [TestMethod]
+        [Timeout(120000)]
+        public void HeaterRampingReachesPlateau()
+        {
+            OpenModules();
+            SelfTestList list = new SelfTestList()
+            {
+                ModuleList = new List<Module>() { new Module() { Name = "HSM", Id = "700", TestCaseList = new List<TestCase>() { new TestCase() { Name = "HeaterRamping", ID = "707", HiSpec = 300, EnableOnIHC = true } } } },
+                AdjustmentSpec = new List<AdjustmentSpec>() { new AdjustmentSpec() { ItemList = new List<Item>() { new Item() { Name = "therm1TargetSpec", Value = "1" } } } },
+                DiagResList = new DiagnosticResult()
+            };
+            list.Initialize(true);
+            new SelfTest().PerformInstrumentHealthCheck(true, list, false, false);
+
+            TestCase ramping = list.ModuleList[0].TestCaseList[0];
+            Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), ramping.Result, ramping.ErrDiscription);
+        }
+
         private static void OpenModules()
         {
             Logger.Instance.LogData = data => { };

@@ -18,7 +18,9 @@
  * The power/misc board's door inputs follow its lock output (see power_misc_io).
  * The gantry's motor drives keep their position and travel (see gantry_motor).
  * The camera board reads the barcodes of the labware placed on the deck (see camera_answer).
- * The thermal boards' thermistors read room temperature (see thermistor_read).
+ * The thermal boards' thermistors read room temperature (see thermistor_read); the thermal cycler,
+ * the heater/shaker/magnet, the chiller and the camera's auto-teach vision are modelled in the
+ * ce_pcr.c, ce_hsm.c, ce_chiller.c and ce_teach.c files included at the end.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -1749,8 +1751,10 @@ static int firmware_answer(const Frame *req)
 /* Each board keeps 4-byte EEPROM slots behind DataID 0xB5 (001 Eeprom_Write/Eeprom_Read): a SET
  * [index hi, index lo, 4 data bytes] stores the slot, a GET [index hi, index lo] answers its 4 bytes
  * as they were written (big-endian). The gantry board (0x04) leaves the factory with the values
- * 001 Eeprom.cs documents for its slots (taught deck positions, illegal zones, Z coefficient);
- * every other slot reads 0 until written. Called with s_lock held. */
+ * 001 Eeprom.cs documents for its slots (taught deck positions, illegal zones, Z coefficient),
+ * but for tip boxes 2 and 4 taught at the Z of boxes 1 and 3 (13200), where the layout's tip-box
+ * rule (TipBox3's Z plus a height offset of 0) verifies them; every other slot reads 0 until
+ * written. Called with s_lock held. */
 #define EEPROM_ID 0xB5
 #define EEPROM_SLOTS 1024
 #define EEPROM_GANTRY 0x04
@@ -1759,8 +1763,8 @@ static int s_eepromFactoryLoaded;
 static const struct { uint16_t slot; int32_t value; } s_gantryFactory[] = {
 	{ 33, 1 }, { 51, 12800 }, { 52, 12700 }, { 53, 10250 }, { 54, 9500 }, { 55, 30650 }, { 56, 10950 },
 	{ 57, 9800 }, { 58, 35000 }, { 59, 14490 }, { 60, 28200 }, { 61, 35000 }, { 62, 8850 }, { 63, 28765 },
-	{ 64, 9710 }, { 65, 13200 }, { 66, 28765 }, { 67, 9710 }, { 68, 8500 }, { 69, 28765 }, { 70, 18815 },
-	{ 71, 13200 }, { 72, 28765 }, { 73, 18815 }, { 74, 8500 }, { 75, 9000 }, { 76, 30350 }, { 77, 11000 },
+	{ 64, 9710 }, { 65, 13200 }, { 66, 28765 }, { 67, 9710 }, { 68, 13200 }, { 69, 28765 }, { 70, 18815 },
+	{ 71, 13200 }, { 72, 28765 }, { 73, 18815 }, { 74, 13200 }, { 75, 9000 }, { 76, 30350 }, { 77, 11000 },
 	{ 78, 31500 }, { 79, 22450 }, { 80, 4500 }, { 81, 19100 }, { 82, 39980 }, { 83, 4300 }, { 84, 31500 },
 	{ 85, 39900 }, { 86, 4300 }, { 87, 20600 }, { 88, 24000 }, { 89, 12690 }, { 90, 28200 }, { 91, 9710 },
 	{ 92, 10450 }, { 93, 9190 }, { 94, 43140 }, { 105, 14800 }, { 106, 15050 }, { 107, 11200 }, { 108, 17200 },
@@ -1902,9 +1906,10 @@ static int camera_answer(const Frame *req)
 /* The thermal boards' thermistors (PCR 0x02 and HSM heater 0x0D: DataID 0x27 thermistors 1-4, 0x28
  * thermistors 5-8 with hot top and heat sink; chiller 0x0A: 13 peltier, 14 heat sink; 001
  * ThermalCyclerModule.GetPeltierInfo/GetPeltierHotTopHeatSinkInfo, HeaterShakerMagnetModule.
- * HeaterGetPeltierInfo, ChillerModule.GetChillerPeltierInfo/GetChillerHeatSinkInfo): no block is
- * heated or cooled here, so every sensor reads the room the instrument stands in, 25.00 degC, each
- * reading a big-endian count of hundredths. Called with s_lock held. */
+ * HeaterGetPeltierInfo, ChillerModule.GetChillerPeltierInfo/GetChillerHeatSinkInfo): a sensor
+ * reads the room the instrument stands in, 25.00 degC, a big-endian count of hundredths, until a
+ * board model drives its block (thermal cycler ce_pcr.c, HSM heater ce_hsm.c, chiller ce_chiller.c).
+ * Called with s_lock held. */
 #define ROOM_TEMPERATURE_CENTI 2500
 
 static void thermistor_read(const Frame *req, Frame *rsp)

@@ -498,7 +498,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
             if (itemName != "TipBox")
               deckStation = (DeckStation)Enum.Parse(typeof(DeckStation), itemName, true);
             else
-              deckStation = DeckStation.TIPBOX3;
+              deckStation = DeckStation.TipBox3;
 
             // Each station's budget includes the time for finding the Z offset, e.g. a listed
             // Duration of 60 and a FindZOffsetDuration of 30 give 90 seconds both for the
@@ -554,10 +554,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
       {
         // Validation runs only for TIPBOX3, and for MAGNET when the plate is integrated.
         bool validatingTeach = (((deckStation == DeckStation.MAGNET && moudleController.IsIntergratedPlate) ||
-          deckStation == DeckStation.TIPBOX3) ? true : false);
+          deckStation == DeckStation.TipBox3) ? true : false);
         // m_runResult is written here and read by the waiting loop after the event is set; the
         // event signal gives the ordering the read depends on.
-        m_runResult = m_autoTeaching.PerformTeaching(deckStation, TeachAction.AUTO_ALL, 0, 0, 0, validatingTeach, CoreIntergration.Instance.IsIntergratedPlate);
+        m_runResult = m_autoTeaching.PerformTeaching(deckStation, TeachAction.TEACH, 0, 0, 0, validatingTeach, CoreIntergration.Instance.IsIntergratedPlate);
       }
       catch (Exception ex)
       {
@@ -983,7 +983,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
               success = LogWriteOldNewTeachPoints(kvp.Key, kvp.Value, CoreDefine.EEPROM.DeckStationXOffset.READER,
                 CoreDefine.EEPROM.DeckStationYOffset.READER, CoreDefine.EEPROM.DeckStationZOffset.READER, eventLogBuilder);
               break;
-            case DeckStation.TIPBOX3:
+            case DeckStation.TipBox3:
               success = LogWriteOldNewTeachPoints(kvp.Key, kvp.Value, CoreDefine.EEPROM.DeckStationXOffset.TIPBOX3,
                 CoreDefine.EEPROM.DeckStationYOffset.TIPBOX3, CoreDefine.EEPROM.DeckStationZOffset.TIPBOX3, eventLogBuilder);
               break;
@@ -1164,7 +1164,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
               break;
             case CalibrationState.AUTO_TEACH_WITHOUT_TIPS:
               UpdateUIForCalibration(DETECT_TIP, currentIndex);
-              if (!barcodeModule.AutoTeachTipBoxXYZWithoutTips(TeachAction.AUTO_ALL, 0, 0, 0, true, CoreIntergration.Instance.IsIntergratedPlate))
+              if (!barcodeModule.AutoTeachTipBoxXYZWithoutTips(TeachAction.TEACH, 0, 0, 0, true, CoreIntergration.Instance.IsIntergratedPlate))
               {
                 m_errorMsg = "Failed to complete Auto Teaching during the calibration step that does not use tips.";
                 LoggerManager.Instance.AddDebugLog(m_errorMsg);
@@ -1204,7 +1204,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
               state = CalibrationState.AUTO_TEACH_WITH_TIPS;
               break;
             case CalibrationState.AUTO_TEACH_WITH_TIPS:
-              if (!barcodeModule.AutoTeachTipBoxXYZWithTips(TeachAction.AUTO_ALL, 0, 0, 0, true, CoreIntergration.Instance.IsIntergratedPlate))
+              if (!barcodeModule.AutoTeachTipBoxXYZWithTips(TeachAction.TEACH, 0, 0, 0, true, CoreIntergration.Instance.IsIntergratedPlate))
               {
                 m_errorMsg = "Failed to complete Auto Teaching.";
                 LoggerManager.Instance.AddDebugLog(m_errorMsg);

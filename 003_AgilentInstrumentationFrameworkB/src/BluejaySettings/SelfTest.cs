@@ -443,7 +443,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                         bool result = false;
                         try
                         {
-                            DeckStation deckStation = (testCase.Name == TIPBOX) ? DeckStation.TIPBOX3 : (DeckStation)Enum.Parse(typeof(DeckStation), testCase.Name, true);
+                            DeckStation deckStation = (testCase.Name == TIPBOX) ? DeckStation.TipBox3 : (DeckStation)Enum.Parse(typeof(DeckStation), testCase.Name, true);
                             result = autoTeaching.PerformTeaching(deckStation, TeachAction.VERIFY,
                                 Convert.ToInt32(GetAdjustmentSpec(selfTestList, "maxAllowX")),
                                 Convert.ToInt32(GetAdjustmentSpec(selfTestList, "maxAllowY")),

@@ -810,7 +810,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 // The final step change is marshalled onto the UI thread through a control's
                 // Invoke, because SetCurrentStep and SetVerifyLabwareStep touch controls and may
                 // start or stop this same polling loop.
-                colControls["currentTemperatureValueLabel"].Invoke(new Action(() =>
+                colControls["stepImages"].Invoke(new Action(() =>
                     {
                         if (m_currentStepIndex > m_visibleDeckSetupSteps.Count - 1)
                             SetVerifyLabwareStep();

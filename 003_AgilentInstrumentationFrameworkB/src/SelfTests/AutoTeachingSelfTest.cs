@@ -99,7 +99,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                    {
                        break;
                    }
-               case AutoTeachState.IsDone:
+               case AutoTeachState.SaveCalibration:
                    {
                        TeachArea autoTeachArea = new TeachArea();
                        string strName = autoTeachData.SelectedDeckTeachArea.Module;
@@ -147,15 +147,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
 
                        break;
                    }
-               case AutoTeachState.Failed:
+               case AutoTeachState.AutoTeachDeck_VerifyTeachPoint:
                    {
-                       // Failed counts as a test failure only when the teach point has shifted.
+                       // A verified point counts as a test failure only when it has shifted.
                        // Abort and the progress states leave the flag unchanged.
                        if (autoTeachData.IsTeachPointShifted)
                            m_isSelfTestPass = false;
                        break;
                    }
-               case AutoTeachState.Corrupted:
+               case AutoTeachState.Error_MaxRetriesExceeded:
                    {
                        m_isSelfTestPass = false;
 

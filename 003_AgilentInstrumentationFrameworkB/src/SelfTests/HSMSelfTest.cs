@@ -92,7 +92,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 // The heater is switched on and configured, and the plateau profile is written,
                 // before the run is started. Starting first would run without the 65 °C, 180 s
                 // plateau.
-                CoreIntergration.Instance.ModuleController.HSM.HeaterSetHeaterStatus(ThermalCyclerStatus.HEATER_ON);
+                CoreIntergration.Instance.ModuleController.HSM.HeaterSetHeaterStatus(ThermalCyclerStatus.ResetConfig);
                 CoreIntergration.Instance.ModuleController.HSM.HeaterWriteGeneralConfig((byte)HeaterState.ON);
                 CoreIntergration.Instance.ModuleController.HSM.HeaterWritePlateauCycleNumber(0, 1, 1);
 
@@ -114,7 +114,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 // This polls until the ramp reports reached and has no timeout, so a heater that
                 // never reaches the plateau blocks the caller indefinitely. The first status is
                 // read before any sleep, so an already reached ramp skips the loop.
-                while (pcrInfo.RampStatus != RampStatus.RampStatus_Reached)
+                while (pcrInfo.RampStatus != RampStatus.PIDRegion)
                 {
                     pcrInfo = CoreIntergration.Instance.ModuleController.HSM.HeaterGetCurrentlyRunningInfo();
                     Thread.Sleep(HEATER_WAITTIME_MSEC);

@@ -238,7 +238,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // Waits with no timeout until the profile sits in the plateau state of plateau index
             // 2, the third and last of the three written below. If the module never reports that
             // state, this loop never returns.
-            while (!(thermalStatus.PlateauNumber == MAX_PLATEAU && thermalStatus.RampStatus == RampStatus.Plateau))
+            while (!(thermalStatus.PlateauNumber == MAX_PLATEAU && thermalStatus.RampStatus == RampStatus.PIDRegion))
             {
                 thermalStatus = CoreIntergration.Instance.ModuleController.ThermalCycler.GetCurrentlyRunningInfo();
                 Thread.Sleep(1000);
@@ -1106,10 +1106,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             CoreIntergration.Instance.ModuleController.ThermalCycler.StartStopHotTop(HotTopState.Stop);
 
             // Set PCR status to idle state
-            CoreIntergration.Instance.ModuleController.ThermalCycler.SetPCRStatus(ThermalCyclerStatus.StartStop);
+            CoreIntergration.Instance.ModuleController.ThermalCycler.SetPCRStatus(ThermalCyclerStatus.Stop);
 
             // Reset PCR program
-            CoreIntergration.Instance.ModuleController.ThermalCycler.SetPCRStatus(ThermalCyclerStatus.Reset);
+            CoreIntergration.Instance.ModuleController.ThermalCycler.SetPCRStatus(ThermalCyclerStatus.ResetConfig);
         }   
     }
 }
