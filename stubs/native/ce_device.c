@@ -507,9 +507,11 @@ static void board_send(const Frame *f)
  * 0 clears the mask, 1 sets the code's bits in it, 2 clears them; error action 0 clears the reported
  * codes, 1 adds the code's bits after the delay and then reports them. A board with codes set reports
  * them (0x01, DataID 0x15, the 4 code bytes) ahead of its acknowledgement of each further SET, until
- * the codes are cleared. A GET
+ * the codes are cleared or the board reboots (MOTOR_DOOR_ACTION_FW_REBOOT, as the modules' firmware
+ * error handler does). A GET
  * with selector 0 returns the codes, with selector 1 the mask. Called with s_lock held. */
 #define ERROR_CODES_ID 0x15
+#define BOARD_REBOOT_ID 0xC1
 static uint8_t s_errorCodes[256][4];
 static uint8_t s_errorMask[256][4];
 
@@ -698,6 +700,8 @@ static void board_answer(const Frame *req)
 	switch (req->command)
 	{
 	case 0x04:
+		if (req->dataID == BOARD_REBOOT_ID)
+			memset(s_errorCodes[req->destination], 0, 4);
 		if (req->dataID != ERROR_CODES_ID && error_is_set(req->destination))
 			error_report(req->destination, req->source, req->priority, req->extendedID);
 		v->valid = 1;

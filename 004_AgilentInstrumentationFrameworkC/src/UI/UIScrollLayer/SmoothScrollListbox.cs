@@ -90,14 +90,26 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
         }
 
         /// <summary>
-        /// Shows the control at the top left of the scrolled area, sized to it.
+        /// Shows the control filling the scrolled area, which starts at its size; a page that sizes
+        /// the control's Parent to its content sizes the layer with it.
         /// </summary>
         public void AddItem(Control control)
         {
             control.Location = Point.Empty;
             itemsPanel.Size = control.Size;
+            control.Dock = DockStyle.Fill;
             itemsPanel.Controls.Add(control);
             Utils.SetHandlers(control, mouseDownEventHandler, mouseUpEventHandler, mouseMoveEventHandler);
+            control.ControlAdded += new ControlEventHandler(ControlAddedHandler);
+        }
+
+        /// <summary>
+        /// A control put on the layer after it was added (a list built when the page loads) drags
+        /// the layer too.
+        /// </summary>
+        private void ControlAddedHandler(object sender, ControlEventArgs e)
+        {
+            Utils.SetHandlers(e.Control, mouseDownEventHandler, mouseUpEventHandler, mouseMoveEventHandler);
         }
 
         private void MouseDownHandler(object sender, MouseEventArgs e)
