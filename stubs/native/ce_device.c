@@ -505,15 +505,16 @@ static void board_send(const Frame *f)
  * GetErrorCodeReportCode/GetErrorCodeReportMask): each board keeps its reported codes and mask (4 bytes
  * each). A SET carries code[4], mask action, error action and a big-endian delay (ms): mask action
  * 0 clears the mask, 1 sets the code's bits in it, 2 clears them; error action 0 clears the reported
- * codes, 1 adds the code's bits after the delay and then reports them. A board with codes set reports
- * them (0x01, DataID 0x15, the 4 code bytes) ahead of its acknowledgement of each further SET, until
- * the codes are cleared or the board reboots (MOTOR_DOOR_ACTION_FW_REBOOT, as the modules' firmware
- * error handler does). A GET
+ * codes, 1 adds the code's bits after the delay and then reports them (0x01, DataID 0x15, the 4 code
+ * bytes), and once more ahead of its acknowledgement of the next SET, the command the error stops; a
+ * retried command then goes through. The codes stay set until cleared or until the board reboots
+ * (MOTOR_DOOR_ACTION_FW_REBOOT, as the modules' firmware error handler does). A GET
  * with selector 0 returns the codes, with selector 1 the mask. Called with s_lock held. */
 #define ERROR_CODES_ID 0x15
 #define BOARD_REBOOT_ID 0xC1
 static uint8_t s_errorCodes[256][4];
 static uint8_t s_errorMask[256][4];
+static uint8_t s_errorPending[256];
 
 typedef struct
 {
@@ -553,6 +554,7 @@ static void *error_raise(void *arg)
 		s_errorCodes[e->board][i] |= e->code[i];
 	if (error_is_set(e->board))
 		error_report(e->board, e->host, e->priority, e->extendedID);
+	s_errorPending[e->board] = 1;
 	pthread_mutex_unlock(&s_lock);
 	free(e);
 	return NULL;
@@ -702,8 +704,11 @@ static void board_answer(const Frame *req)
 	case 0x04:
 		if (req->dataID == BOARD_REBOOT_ID)
 			memset(s_errorCodes[req->destination], 0, 4);
-		if (req->dataID != ERROR_CODES_ID && error_is_set(req->destination))
+		if (req->dataID != ERROR_CODES_ID && s_errorPending[req->destination] && error_is_set(req->destination))
+		{
 			error_report(req->destination, req->source, req->priority, req->extendedID);
+			s_errorPending[req->destination] = 0;
+		}
 		v->valid = 1;
 		v->size = req->size;
 		memcpy(v->data, req->data, sizeof v->data);
