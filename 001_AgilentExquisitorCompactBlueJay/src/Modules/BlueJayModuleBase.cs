@@ -1474,7 +1474,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             lock (m_syncObject)
             {
                 // Clear response buffers
-                this.m_handshakeUtility.ResponseQueue(deviceID).TrimExcess();
+                this.m_handshakeUtility.ResponseQueue(deviceID).Clear();
                 this.m_handshakeUtility.NotificationQueue(deviceID).TrimExcess();
 
                 this.SendHandshake(deviceID, payload, moduleCommand, setget, out canResponse, out sendSuccess);
