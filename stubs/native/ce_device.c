@@ -489,6 +489,18 @@ static void frame_encode(const Frame *f, uint8_t *raw)
 	memcpy(raw + 5, f->data, f->size);
 }
 
+/* The addressed board's reply to req: same priority, DataID and extended ID, back to the sender,
+ * command and data still zero. */
+static void frame_reply(const Frame *req, Frame *rsp)
+{
+	memset(rsp, 0, sizeof *rsp);
+	rsp->priority = req->priority;
+	rsp->source = req->destination;
+	rsp->destination = req->source;
+	rsp->dataID = req->dataID;
+	rsp->extendedID = req->extendedID;
+}
+
 /* Hands one board frame to the receive queue as the driver does: a message-ID byte (0) followed
  * by the 13 frame bytes, the layout CANBase.ByteArrayReconstruct reads. Called with s_lock held. */
 static void board_send(const Frame *f)
@@ -692,12 +704,7 @@ static void board_answer(const Frame *req)
 		return;
 	if (req->destination == CAN_BROADCAST || req->destination == (CAN_BROADCAST | 0x80))
 		return;
-	memset(&rsp, 0, sizeof rsp);
-	rsp.priority = req->priority;
-	rsp.source = req->destination;
-	rsp.destination = req->source;
-	rsp.dataID = req->dataID;
-	rsp.extendedID = req->extendedID;
+	frame_reply(req, &rsp);
 	SetValue *v = &s_setValues[req->destination][req->dataID];
 	switch (req->command)
 	{
@@ -1798,12 +1805,7 @@ static int eeprom_answer(const Frame *req)
 	if (slot >= EEPROM_SLOTS)
 		return 0;
 	Frame rsp;
-	memset(&rsp, 0, sizeof rsp);
-	rsp.priority = req->priority;
-	rsp.source = req->destination;
-	rsp.destination = req->source;
-	rsp.dataID = req->dataID;
-	rsp.extendedID = req->extendedID;
+	frame_reply(req, &rsp);
 	if (req->command == 0x04)
 	{
 		memcpy(s_eeprom[req->destination][slot], req->data + 2, 4);
@@ -1875,12 +1877,7 @@ static int camera_answer(const Frame *req)
 		s_deckLoaded = 1;
 	}
 	Frame rsp;
-	memset(&rsp, 0, sizeof rsp);
-	rsp.priority = req->priority;
-	rsp.source = req->destination;
-	rsp.destination = req->source;
-	rsp.dataID = req->dataID;
-	rsp.extendedID = req->extendedID;
+	frame_reply(req, &rsp);
 	if (req->command == 0x04)
 	{
 		strcpy(s_lastBarcode, req->data[0] < 64 ? s_deckBarcode[req->data[0]] : "");
@@ -1952,12 +1949,7 @@ static int camera_decoder_answer(const Frame *req)
 		|| !((req->command == 0x04 && req->dataID == CAM_NEW_INIT_ID) || (req->command == 0x05 && req->dataID == CAM_GET_RESPONSE_ID)))
 		return 0;
 	Frame rsp;
-	memset(&rsp, 0, sizeof rsp);
-	rsp.priority = req->priority;
-	rsp.source = req->destination;
-	rsp.destination = req->source;
-	rsp.dataID = req->dataID;
-	rsp.extendedID = req->extendedID;
+	frame_reply(req, &rsp);
 	rsp.size = 1;
 	if (req->command == 0x04)
 	{
