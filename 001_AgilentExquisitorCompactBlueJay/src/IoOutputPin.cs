@@ -23,7 +23,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         OUTPUT2 = OUT_LOCK_DOOR,
         OUTPUT8 = OUT_BALLAST_ON,
         // Members the application (003) uses.
-        PIN_GP_CONTROLLED_POWER_1
+        PIN_GP_CONTROLLED_POWER_1 = OUT_OFF_24V_48V
     }
 
 

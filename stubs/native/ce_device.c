@@ -611,12 +611,34 @@ static void error_codes_set(const Frame *req)
  * instrument door and the waste bin door are closed (no one opens them here), so IO_INPUT (0x40)
  * reads both door sensors and the door-closed input set, plus the lock sense while the lock output
  * (OUT_LOCK_DOOR) is on; IO_INPUT_2Pin (0x41) reads both waste bin switches closed and no door open.
+ * The board counts the seconds the UV ballast output (OUT_BALLAST_ON) is on: each switch-off adds
+ * them to its UV usage (tuning 0xF2, 4 bytes big-endian; 003 reads it, a SET resets it).
  * Called with s_lock held. */
 #define POWER_MISC_BOARD 0x08
 #define IO_INPUT_ID 0x40
 #define IO_INPUT_2PIN_ID 0x41
 #define IO_OUTPUT_ID 0x42
+#define OUT_BALLAST_ON 0x80
+#define UV_USAGE_ID 0xF2
 static uint8_t s_pmOutputs = 0;
+static time_t s_uvOnSince;
+
+static void uv_usage_count(uint8_t outputs)
+{
+	SetValue *v = &s_setValues[POWER_MISC_BOARD][UV_USAGE_ID];
+	if ((outputs & OUT_BALLAST_ON) && !(s_pmOutputs & OUT_BALLAST_ON))
+		s_uvOnSince = time(NULL);
+	if ((outputs & OUT_BALLAST_ON) || !(s_pmOutputs & OUT_BALLAST_ON))
+		return;
+	uint32_t seconds = (uint32_t)(time(NULL) - s_uvOnSince);
+	if (v->valid)
+		seconds += (uint32_t)v->data[0] << 24 | (uint32_t)v->data[1] << 16 | (uint32_t)v->data[2] << 8 | v->data[3];
+	memset(v->data, 0, sizeof v->data);
+	for (int i = 0; i < 4; i++)
+		v->data[i] = (uint8_t)(seconds >> (24 - 8 * i));
+	v->valid = 1;
+	v->size = 4;
+}
 
 static int power_misc_io(const Frame *req, Frame *rsp)
 {
@@ -624,7 +646,9 @@ static int power_misc_io(const Frame *req, Frame *rsp)
 		return 0;
 	if (req->command == 0x04 && req->dataID == IO_OUTPUT_ID)
 	{
-		s_pmOutputs = (uint8_t)((s_pmOutputs & ~req->data[0]) | (req->data[0] & req->data[1]));
+		uint8_t outputs = (uint8_t)((s_pmOutputs & ~req->data[0]) | (req->data[0] & req->data[1]));
+		uv_usage_count(outputs);
+		s_pmOutputs = outputs;
 		return 0;
 	}
 	if (req->command != 0x05 || (req->dataID != IO_INPUT_ID && req->dataID != IO_INPUT_2PIN_ID))
