@@ -633,7 +633,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     };
                 thread = new Thread(threadStart);                
                 thread.Start();               
-                // The wait is released by ZipLogFiles on success or error. On timeout the worker
+                // The wait is released by ZipLogFiles on success or error, and the worker is then
+                // joined so its result is stored before it is read. On timeout the worker
                 // is told to abort through m_isZipAbort, but this method returns false without
                 // waiting for the worker to finish.
                 if (!m_autoWaitEvent_Zip.WaitOne(ZIP_FILE_TIME_OUT_DURATION, false)) //timeOut
@@ -642,6 +643,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     HandleException.Process("CoreIntergration.StartZipResultFiles : Failed to zip file completely.");
                     IsComplete = false;
                 }                     
+                else
+                    thread.Join();
             }
             catch (Exception ex)
             {
