@@ -1881,11 +1881,9 @@ static void *camera_read_done(void *arg)
 	return NULL;
 }
 
-static int camera_answer(const Frame *req)
+/* The labware on the deck, from CE_DECK_BARCODES, read once. */
+static void deck_load(void)
 {
-	if (req->destination != CAMERA_BOARD || req->size < 1
-		|| !((req->command == 0x04 && req->dataID == CAM_SCAN_EX_ID) || (req->command == 0x05 && req->dataID == CAM_GET_EX_ID)))
-		return 0;
 	if (!s_deckLoaded)
 	{
 		const char *deck = getenv("CE_DECK_BARCODES");
@@ -1900,6 +1898,14 @@ static int camera_answer(const Frame *req)
 		}
 		s_deckLoaded = 1;
 	}
+}
+
+static int camera_answer(const Frame *req)
+{
+	if (req->destination != CAMERA_BOARD || req->size < 1
+		|| !((req->command == 0x04 && req->dataID == CAM_SCAN_EX_ID) || (req->command == 0x05 && req->dataID == CAM_GET_EX_ID)))
+		return 0;
+	deck_load();
 	Frame rsp;
 	frame_reply(req, &rsp);
 	if (req->command == 0x04)

@@ -17,9 +17,10 @@
  * "TEACH,found,x,y,left x,left y,right x,right y,END" (both readings of the one mark), the plate
  * "PLATE,found,x,y" then "Dn,x,y" for the 16 dots (left two columns, then right two, row by row)
  * and ",END", the tip "TIP,score,x,y" for tip, tip middle and tip end, then ",END". Nothing within
- * TEACH_VIEW units reads not found (zeros).
+ * TEACH_VIEW units reads not found (zeros), and so does a mark under labware: the labware placed on
+ * the deck (CE_DECK_BARCODES, see camera_answer) covers the mark of the station it sits on.
  * Z hard stop (C_WAV_CMD_FIND_MOTOR_HARD_STOP 0x9D, SET): Z drives down to the labware top of the
- * station under it (its teach Z) or else the floor of its travel (WAVE_MotorMaxPosition), and
+ * station under it (its teach Z) or else the deck floor (TEACH_FLOOR, its power-up travel), and
  * stops TEACH_SPRING steps short when its current limit (WAVE_ZMotorCurLimit2, 0x99) is below
  * TEACH_PUSH_CURRENT, too weak to press the head's spring; the stop height becomes its position
  * and its travel maximum, as the module reads it back. Called with s_lock held.
@@ -35,7 +36,14 @@
 #define TEACH_PUSH_CURRENT 510
 #define TEACH_SPRING 500
 #define TEACH_REACH 3000	/* steps from a station's point that are still on its labware */
+#define TEACH_FLOOR 40000	/* Z steps down to the deck floor */
 static const int32_t s_deckShift[2] = { 150, -100 };
+
+/* Each station's first teach slot and the barcode stations (001 BarcodeStationEnum) on it. */
+static const struct { uint16_t slot; uint8_t first, last; } s_teachCover[] = {
+	{ 51, 15, 16 }, { 54, 1, 1 }, { 57, 20, 20 }, { 60, 21, 26 }, { 63, 11, 11 }, { 66, 12, 12 },
+	{ 69, 13, 13 }, { 72, 14, 14 }, { 75, 10, 10 }, { 78, 17, 17 }, { 81, 18, 18 }, { 93, 2, 9 }
+};
 
 static uint8_t s_teachJob;
 static char s_teachReply[512];
@@ -78,6 +86,16 @@ static void teach_pixel(double u, double v, int seen)
 		snprintf(s_teachReply + n, sizeof s_teachReply - n, ",0,0");
 }
 
+static int teach_covered(uint16_t slot)
+{
+	deck_load();
+	for (size_t i = 0; i < sizeof s_teachCover / sizeof s_teachCover[0]; i++)
+		for (int b = s_teachCover[i].first; s_teachCover[i].slot == slot && b <= s_teachCover[i].last; b++)
+			if (s_deckBarcode[b][0])
+				return 1;
+	return 0;
+}
+
 static void teach_run_job(void)
 {
 	uint16_t slot = teach_station(TEACH_VIEW * TEACH_UNIT);
@@ -105,9 +123,10 @@ static void teach_run_job(void)
 	}
 	else
 	{
-		snprintf(s_teachReply, sizeof s_teachReply, "TEACH,%s", slot ? "true" : "false");
+		int seen = slot && !teach_covered(slot);
+		snprintf(s_teachReply, sizeof s_teachReply, "TEACH,%s", seen ? "true" : "false");
 		for (int i = 0; i < 3; i++)
-			teach_pixel(u, v, slot != 0);
+			teach_pixel(u, v, seen);
 	}
 	strncat(s_teachReply, ",END", sizeof s_teachReply - strlen(s_teachReply) - 1);
 }
@@ -117,7 +136,7 @@ static void teach_hard_stop(void)
 	SetValue *limit = &s_setValues[0x07][0x99];
 	int32_t current = limit->valid ? (int32_t)(((uint32_t)limit->data[0] << 24) | ((uint32_t)limit->data[1] << 16) | ((uint32_t)limit->data[2] << 8) | limit->data[3]) : TEACH_PUSH_CURRENT;
 	uint16_t slot = teach_station(TEACH_REACH);
-	int32_t stop = slot && teach_factory(slot + 2) > 0 && teach_factory(slot + 2) < s_gantryMax[2] ? teach_factory(slot + 2) : s_gantryMax[2];
+	int32_t stop = slot && teach_factory(slot + 2) > 0 ? teach_factory(slot + 2) : TEACH_FLOOR;
 	if (current < TEACH_PUSH_CURRENT)
 		stop -= TEACH_SPRING;
 	s_gantryPosition[2] = stop;
