@@ -1,3 +1,4 @@
+using System;
 using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.AutoTeach;
@@ -11,14 +12,49 @@ namespace CommonCompactTestProject
 {
     /// <summary>
     /// Auto teaching as the Auto Teaching screen runs it, against the device stand-in's camera and
-    /// gantry: the calibration plate formula and the tip-end pixel are measured first, then the
-    /// "TipBox" item is taught and its point comes back through the teach update.
+    /// gantry: the calibration plate formula and the tip-end pixel are measured first, then a
+    /// station is taught and its point (or its failure) comes back through the teach update.
     /// </summary>
     [TestClass]
     public class AutoTeachingUnitTest
     {
+        /// <summary>
+        /// The stand-in's deck, read once at its first camera use: a plate in the thermal cycler
+        /// (barcode station 15), which no other test looks at.
+        /// </summary>
+        [AssemblyInitialize]
+        public static void PlaceDeckLabware(TestContext context)
+        {
+            Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "15=PCRPLATE");
+        }
+
         [TestMethod]
         public void TipBoxIsTaughtOnItsMark()
+        {
+            RunTeaching(teaching =>
+            {
+                Assert.IsTrue(teaching.PerformTeaching(DeckStation.TipBox3, TeachAction.TEACH, 0, 0, 0, true, false));
+
+                // The taught point is where the gantry centred the mark, close to the factory point.
+                TeachArea tipBox3 = teaching.NewTeachPointsDictionary[DeckStation.TipBox3];
+                GantryXYZModule gantry = CoreIntergration.Instance.ModuleController.GantryXYZ;
+                Assert.AreEqual(gantry.ReadEepromInteger(Eeprom.TEACHAREA_TIPBOX3_HOMEX, true), tipBox3.HomeX, 200);
+                Assert.AreEqual(gantry.ReadEepromInteger(Eeprom.TEACHAREA_TIPBOX3_HOMEY, true), tipBox3.HomeY, 200);
+            });
+        }
+
+        /// <summary>
+        /// A station whose mark the camera cannot find ends in the engine's maximum retries, which
+        /// the teaching screen reports as a failed station (Auto Teaching Result).
+        /// </summary>
+        [TestMethod]
+        public void StationUnderLabwareFailsTeaching()
+        {
+            RunTeaching(teaching =>
+                Assert.IsFalse(teaching.PerformTeaching(DeckStation.ThermalCycler, TeachAction.TEACH, 0, 0, 0, true, false)));
+        }
+
+        private static void RunTeaching(Action<AutoTeachingSelfTest> teach)
         {
             Logger.Instance.LogData = data => { };
             BlueJayModulesController controller = CoreIntergration.Instance.ModuleController;
@@ -30,19 +66,13 @@ namespace CommonCompactTestProject
             controller.Calibration.TravelPath = new TravelPath();
             controller.Configuration = ProtocolConfigurationUtility.LoadConfiguration(PathCollection.CanConfigurationFileFullPath);
             BarcodeModule barcode = controller.Barcode;
-            GantryXYZModule gantry = controller.GantryXYZ;
             AutoTeachingSelfTest teaching = new AutoTeachingSelfTest(false);
             teaching.InitAutoTeachSettings();
             try
             {
                 Assert.IsTrue(barcode.BuildFormulaUsingCalibrationPlateState());
                 Assert.IsTrue(barcode.TipEndPixelDetectionState(false));
-                Assert.IsTrue(teaching.PerformTeaching(DeckStation.TipBox3, TeachAction.TEACH, 0, 0, 0, true, false));
-
-                // The taught point is where the gantry centred the mark, close to the factory point.
-                TeachArea tipBox3 = teaching.NewTeachPointsDictionary[DeckStation.TipBox3];
-                Assert.AreEqual(gantry.ReadEepromInteger(Eeprom.TEACHAREA_TIPBOX3_HOMEX, true), tipBox3.HomeX, 200);
-                Assert.AreEqual(gantry.ReadEepromInteger(Eeprom.TEACHAREA_TIPBOX3_HOMEY, true), tipBox3.HomeY, 200);
+                teach(teaching);
             }
             finally
             {
