@@ -39,13 +39,6 @@ static struct
 	double temperature, heldMs, lastMs;
 } s_chiller = { .temperature = ROOM_TEMPERATURE_CENTI };
 
-static double chiller_now_ms(void)
-{
-	struct timespec ts;
-	clock_gettime(CLOCK_MONOTONIC, &ts);
-	return ts.tv_sec * 1000.0 + ts.tv_nsec / 1e6;
-}
-
 /* Moves the temperature toward target for at most ms; returns the time the move took. */
 static double chiller_move(double target, double ms)
 {
@@ -76,7 +69,7 @@ static void chiller_next(void)
 /* Brings the board up to now: ramps, holds and steps through the profile, or drifts to room. */
 static void chiller_update(void)
 {
-	double now = chiller_now_ms(), ms = now - s_chiller.lastMs;
+	double now = clock_seconds() * 1000, ms = now - s_chiller.lastMs;
 	s_chiller.lastMs = now;
 	while (ms > 0)
 	{

@@ -489,6 +489,34 @@ static void frame_encode(const Frame *f, uint8_t *raw)
 	memcpy(raw + 5, f->data, f->size);
 }
 
+/* Numbers in board frames are 4 bytes, big-endian, both ways, as the modules send them and
+ * CANBase reads them. */
+static int32_t be32_get(const uint8_t *b)
+{
+	return (int32_t)(((uint32_t)b[0] << 24) | ((uint32_t)b[1] << 16) | ((uint32_t)b[2] << 8) | b[3]);
+}
+
+static void be32_put(uint8_t *b, int32_t value)
+{
+	for (int i = 0; i < 4; i++)
+		b[i] = (uint8_t)((uint32_t)value >> (8 * (3 - i)));
+}
+
+/* A GET answered with one number. */
+static void reply32(Frame *rsp, int32_t value)
+{
+	rsp->size = 4;
+	be32_put(rsp->data, value);
+}
+
+/* Seconds on the monotonic clock, for the board models that move with time. */
+static double clock_seconds(void)
+{
+	struct timespec t;
+	clock_gettime(CLOCK_MONOTONIC, &t);
+	return t.tv_sec + t.tv_nsec / 1e9;
+}
+
 /* The addressed board's reply to req: same priority, DataID and extended ID, back to the sender,
  * command and data still zero. */
 static void frame_reply(const Frame *req, Frame *rsp)
@@ -632,10 +660,9 @@ static void uv_usage_count(uint8_t outputs)
 		return;
 	uint32_t seconds = (uint32_t)(time(NULL) - s_uvOnSince);
 	if (v->valid)
-		seconds += (uint32_t)v->data[0] << 24 | (uint32_t)v->data[1] << 16 | (uint32_t)v->data[2] << 8 | v->data[3];
+		seconds += (uint32_t)be32_get(v->data);
 	memset(v->data, 0, sizeof v->data);
-	for (int i = 0; i < 4; i++)
-		v->data[i] = (uint8_t)(seconds >> (24 - 8 * i));
+	be32_put(v->data, (int32_t)seconds);
 	v->valid = 1;
 	v->size = 4;
 }
@@ -697,13 +724,9 @@ static int gantry_motor(const Frame *req, Frame *rsp)
 	else
 		return 0;
 	if (req->command == 0x04 && req->size >= 4)
-		*value = (int32_t)(((uint32_t)req->data[0] << 24) | ((uint32_t)req->data[1] << 16) | ((uint32_t)req->data[2] << 8) | req->data[3]);
+		*value = be32_get(req->data);
 	else if (req->command == 0x05 && req->dataID != GANTRY_GOTO_ID)
-	{
-		rsp->size = 4;
-		for (int i = 0; i < 4; i++)
-			rsp->data[i] = (uint8_t)((uint32_t)*value >> (8 * (3 - i)));
-	}
+		reply32(rsp, *value);
 	return 0;
 }
 
@@ -1821,8 +1844,7 @@ static int eeprom_answer(const Frame *req)
 	if (!s_eepromFactoryLoaded)
 	{
 		for (size_t i = 0; i < sizeof s_gantryFactory / sizeof s_gantryFactory[0]; i++)
-			for (int b = 0; b < 4; b++)
-				s_eeprom[EEPROM_GANTRY][s_gantryFactory[i].slot][b] = (uint8_t)((uint32_t)s_gantryFactory[i].value >> (8 * (3 - b)));
+			be32_put(s_eeprom[EEPROM_GANTRY][s_gantryFactory[i].slot], s_gantryFactory[i].value);
 		s_eepromFactoryLoaded = 1;
 	}
 	uint16_t slot = (uint16_t)((req->data[0] << 8) | req->data[1]);

@@ -32,29 +32,10 @@ static struct
 
 static int32_t s_magnetPosition[2];
 
-static double hsm_now(void)
-{
-	struct timespec t;
-	clock_gettime(CLOCK_MONOTONIC, &t);
-	return t.tv_sec + t.tv_nsec / 1e9;
-}
-
-static int32_t hsm_be32(const uint8_t *b)
-{
-	return (int32_t)(((uint32_t)b[0] << 24) | ((uint32_t)b[1] << 16) | ((uint32_t)b[2] << 8) | b[3]);
-}
-
-static void hsm_put32(Frame *rsp, int32_t value)
-{
-	rsp->size = 4;
-	for (int i = 0; i < 4; i++)
-		rsp->data[i] = (uint8_t)((uint32_t)value >> (8 * (3 - i)));
-}
-
 /* Moves the block toward its target for the time passed; a run ends once held its duration. */
 static void heater_update(void)
 {
-	double now = hsm_now(), dt = s_heater.last > 0 ? now - s_heater.last : 0;
+	double now = clock_seconds(), dt = s_heater.last > 0 ? now - s_heater.last : 0;
 	double target = s_heater.running ? s_heater.setPoint : ROOM_TEMPERATURE_CENTI;
 	double gap = target - s_heater.temperature, step = HSM_RATE_CENTI_PER_S * dt;
 	s_heater.last = now;
@@ -72,7 +53,7 @@ static void heater_update(void)
 /* The shaker's encoder position now: the position at the start plus the run so far. */
 static int32_t shaker_position(void)
 {
-	double now = hsm_now();
+	double now = clock_seconds();
 	if (s_shaker.speed == 0)
 		return s_shaker.position;
 	if (s_shaker.end > 0 && now > s_shaker.end)
@@ -120,27 +101,27 @@ static int hsm_model(const Frame *req, Frame *rsp)
 	{
 		if (set && (id == 0x09 || id == 0x10 || id == 0x12 || id == 0x16 || id == 0x17))
 		{
-			s_shaker.position = id == 0x09 ? hsm_be32(req->data) : id == 0x10 ? 0 : shaker_position();
-			s_shaker.speed = (id == 0x16 || id == 0x17) ? hsm_be32(req->data + 1) * (req->data[0] ? -1 : 1) : 0;
-			s_shaker.start = hsm_now();
+			s_shaker.position = id == 0x09 ? be32_get(req->data) : id == 0x10 ? 0 : shaker_position();
+			s_shaker.speed = (id == 0x16 || id == 0x17) ? be32_get(req->data + 1) * (req->data[0] ? -1 : 1) : 0;
+			s_shaker.start = clock_seconds();
 			s_shaker.end = id == 0x17 ? s_shaker.start + ((req->data[5] << 16) | (req->data[6] << 8) | req->data[7]) / 1000.0 : 0;
 		}
 		else if (set && id == 0xD9 && req->size >= 4)
-			s_shaker.countsPerRev = hsm_be32(req->data);
+			s_shaker.countsPerRev = be32_get(req->data);
 		else if (get && id == 0x31)
-			hsm_put32(rsp, shaker_position());
+			reply32(rsp, shaker_position());
 		else if (get && id == 0xD9)
-			hsm_put32(rsp, s_shaker.countsPerRev);
+			reply32(rsp, s_shaker.countsPerRev);
 	}
 	else if (board == 0x0F || board == 0x2F)
 	{
 		int32_t *position = &s_magnetPosition[board == 0x2F];
 		if (set && id == 0x09 && req->size >= 4)
-			*position = hsm_be32(req->data);
+			*position = be32_get(req->data);
 		else if (set && (id == 0x10 || id == 0x0D))
 			*position = 0;
 		else if (get && id == 0x4E)
-			hsm_put32(rsp, *position);
+			reply32(rsp, *position);
 	}
 	return 0;
 }

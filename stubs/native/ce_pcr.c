@@ -75,9 +75,7 @@ static void pcr_next(void)
 /* Brings temperatures and the profile up to now. */
 static void pcr_advance(void)
 {
-	struct timespec now;
-	clock_gettime(CLOCK_MONOTONIC, &now);
-	double t = now.tv_sec + now.tv_nsec / 1e9;
+	double t = clock_seconds();
 	double dt = s_pcr.lastTime > 0 ? t - s_pcr.lastTime : 0, left = dt;
 	s_pcr.lastTime = t;
 	pcr_toward(&s_pcr.hotTop, s_pcr.hotTopOn ? s_pcr.config[3] : PCR_ROOM, PCR_HOTTOP_RATE, dt);
@@ -126,7 +124,7 @@ static int pcr_motor(const Frame *req, Frame *rsp)
 	}
 	else if (req->command == 0x04 && req->dataID == 0x09 && req->size >= 4)
 	{
-		s_pcr.position[axis] = (int32_t)(((uint32_t)req->data[0] << 24) | ((uint32_t)req->data[1] << 16) | ((uint32_t)req->data[2] << 8) | req->data[3]);
+		s_pcr.position[axis] = be32_get(req->data);
 		s_pcr.motorState[axis] = 8;
 	}
 	else if (req->command == 0x05 && req->dataID == 0x1B)
@@ -135,11 +133,7 @@ static int pcr_motor(const Frame *req, Frame *rsp)
 		rsp->data[0] = s_pcr.motorState[axis];
 	}
 	else if (req->command == 0x05 && req->dataID == 0xD0)
-	{
-		rsp->size = 4;
-		for (int i = 0; i < 4; i++)
-			rsp->data[i] = (uint8_t)((uint32_t)s_pcr.position[axis] >> (8 * (3 - i)));
-	}
+		reply32(rsp, s_pcr.position[axis]);
 	return 0;
 }
 

@@ -90,9 +90,10 @@ static int teach_covered(uint16_t slot)
 {
 	deck_load();
 	for (size_t i = 0; i < sizeof s_teachCover / sizeof s_teachCover[0]; i++)
-		for (int b = s_teachCover[i].first; s_teachCover[i].slot == slot && b <= s_teachCover[i].last; b++)
-			if (s_deckBarcode[b][0])
-				return 1;
+		if (s_teachCover[i].slot == slot)
+			for (int b = s_teachCover[i].first; b <= s_teachCover[i].last; b++)
+				if (s_deckBarcode[b][0])
+					return 1;
 	return 0;
 }
 
@@ -134,7 +135,7 @@ static void teach_run_job(void)
 static void teach_hard_stop(void)
 {
 	SetValue *limit = &s_setValues[0x07][0x99];
-	int32_t current = limit->valid ? (int32_t)(((uint32_t)limit->data[0] << 24) | ((uint32_t)limit->data[1] << 16) | ((uint32_t)limit->data[2] << 8) | limit->data[3]) : TEACH_PUSH_CURRENT;
+	int32_t current = limit->valid ? be32_get(limit->data) : TEACH_PUSH_CURRENT;
 	uint16_t slot = teach_station(TEACH_REACH);
 	int32_t stop = slot && teach_factory(slot + 2) > 0 ? teach_factory(slot + 2) : TEACH_FLOOR;
 	if (current < TEACH_PUSH_CURRENT)
