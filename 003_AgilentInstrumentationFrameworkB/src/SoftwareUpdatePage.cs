@@ -658,7 +658,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         {
             try
             {
-                foreach (NotificationBase objDevice in DeviceNotification.StorageNotification.Loader.List)
+                foreach (NotificationBase objDevice in Core.Internals.DeviceNotification.StorageNotification.Loader.List)
                 {
                     if (objDevice.Attached && objDevice.DeviceName != null &&
                         objDevice.DeviceName.Contains(StaticControl.USBDeviceName))
