@@ -25,7 +25,6 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         TipTouch,
         // Members the application (003) uses.
         UNKNOWN,
-        TIPBOX3,
         MAGNET,
         HSM,
         PCR,
