@@ -177,7 +177,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 colControls["CurrentUser"].Invoke(myUpdate, "CurrentUser", "maintext",DebugMode.Instance.CurrentGraphicMemory + "");
             }
             
-            DateTime now = DateTime.Now;
+            DateTime now = Agilent.Instrumentation.Framework.Core.DateAndTime.DateTimeHelper.LocalTime;
             // Date is fixed to a day, short month name, year layout, e.g. "05 Mar 2024"; the time
             // uses the device's long time format.
             colControls["lblDate"].Invoke(myUpdate, "lblDate", "maintext", now.ToString("dd MMM yyyy") ?? "");

@@ -94,10 +94,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 // user asked before leaving.
                 if (m_applyButton.UIEnabled)
                 {
-                    // OK confirms leaving, and the form then goes to ConnectivitySettings. Either
+                    // Yes confirms leaving, and the form then goes to ConnectivitySettings. Either
                     // way ComponentLock is cleared, and a refusal returns and stays on this
                     // screen.
-                    if (base.ShowMessageBox("Changes to Email Alert Settings have not been applied. Are you sure you want to leave this screen?", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.YesNo, true, true) == DialogResult.OK)
+                    if (base.ShowMessageBox("Changes to Email Alert Settings have not been applied. Are you sure you want to leave this screen?", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.YesNo, true, true) == DialogResult.Yes)
                     {
                         base.ComponentLock = false;
                     }

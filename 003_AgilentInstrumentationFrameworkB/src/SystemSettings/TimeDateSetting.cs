@@ -214,39 +214,41 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
             CultureInfo.CurrentCulture.ClearCachedData();
             string AMPM = "";
             string Hour = "";
+            // The device clock, which Apply sets through DateTimeHelper.LocalTime.
+            DateTime now = DateTimeHelper.LocalTime;
 
             // Converts to the 12-hour display. Hour 0 shows "12" AM, 12 shows "12" PM, 13-23 show
             // hour minus 12 as PM, and 1-11 show as AM. For example, 15:07 displays as "03":"07"
             // PM.
-            if (DateTime.Now.Hour == 0)
+            if (now.Hour == 0)
             {
                 Hour = "12";
                 AMPM = "AM";
                 base.colControls["AMPM"].MainText = AMPM;
             }
-            else if (DateTime.Now.Hour == 12)
+            else if (now.Hour == 12)
             {
                 Hour = "12";
                 AMPM = "PM";
                 base.colControls["AMPM"].MainText = AMPM;
             }
-            else if ((DateTime.Now.Hour) > 12)
+            else if ((now.Hour) > 12)
             {
-                Hour = (DateTime.Now.Hour - 12).ToString();
+                Hour = (now.Hour - 12).ToString();
                 AMPM = "PM";
                 base.colControls["AMPM"].MainText = AMPM;
             }
             else
             {
-                Hour = DateTime.Now.Hour.ToString();
+                Hour = now.Hour.ToString();
                 AMPM = "AM";
                 base.colControls["AMPM"].MainText = AMPM;
             }
             base.colControls["Hour"].MainText = ConvTwoDigit(Hour);
-            base.colControls["Minute"].MainText = ConvTwoDigit(DateTime.Now.Minute.ToString());
-            base.colControls["Year"].MainText = DateTime.Now.Year.ToString();
-            base.colControls["Month"].MainText = ConvTwoDigit(DateTime.Now.Month.ToString());
-            base.colControls["Day"].MainText = ConvTwoDigit(DateTime.Now.Day.ToString());
+            base.colControls["Minute"].MainText = ConvTwoDigit(now.Minute.ToString());
+            base.colControls["Year"].MainText = now.Year.ToString();
+            base.colControls["Month"].MainText = ConvTwoDigit(now.Month.ToString());
+            base.colControls["Day"].MainText = ConvTwoDigit(now.Day.ToString());
             //for discard changes
             HOUR = base.colControls["Hour"].MainText;
             MINUTE = base.colControls["Minute"].MainText;
@@ -256,7 +258,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
 
             // This uses 24-hour format to match sTimeApply in Apply_OnClick. Both strings must
             // keep the same format for the comparison to mean anything.
-            m_timeBeforeApply = DateTime.Now.ToString("yyyy-MM-dd_HH:mm");
+            m_timeBeforeApply = now.ToString("yyyy-MM-dd_HH:mm");
         }
 
         /// <summary>
@@ -431,9 +433,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
                 // An enabled Apply button is treated as the marker of unapplied edits.
                 if (base.colControls["Apply"].UIEnabled)
                 {
-                    // A confirmation counts only when the dialog returns OK. Either way
+                    // A confirmation counts only when the dialog returns Yes. Either way
                     // ComponentLock is released so the UI stays usable.
-                    if (this.ShowMessageBox("Changes to Date/Time Settings have not been applied. Are you sure you want to leave this screen?", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.YesNo, true, true) == DialogResult.OK)
+                    if (this.ShowMessageBox("Changes to Date/Time Settings have not been applied. Are you sure you want to leave this screen?", MessageBoxCaption.Warning, MessageBoxIcon.Warning, ButtonType.YesNo, true, true) == DialogResult.Yes)
                     {
                         ComponentLock = false;
                         ExitDateTimePage();
@@ -511,7 +513,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
                     if (string.Compare(m_timeBeforeApply, sTimeApply) != 0)
                     {
                         //Store for rollback purpose
-                        currentTime = DateTime.Now;
+                        currentTime = DateTimeHelper.LocalTime;
 
                         // The system clock is set first and the external RTC second. The rollback
                         // path only covers an RTC failure after the system clock has already
@@ -563,8 +565,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
                         if (SetTimeZone(m_timeZoneComboBox.SelectedItem.MainText))
                         {
                             // After the zone change, the RTC is written with the new local time
-                            // from DateTime.Now, not the time the user entered.
-                            if (CoreIntergration.Instance.SetExternalRTC(DateTime.Now))
+                            // of the device clock, not the time the user entered.
+                            if (CoreIntergration.Instance.SetExternalRTC(DateTimeHelper.LocalTime))
                             {
                                 strText = string.Format("Previous timezone: {0}, New timezone: {1}",
                                     m_timeZoneComboBox.Items[m_currentSelectedIndex].MainText, m_timeZoneComboBox.SelectedItem.MainText);
