@@ -1061,7 +1061,9 @@ typedef struct
 
 /* The OS clock is this machine's UTC plus an offset moved by SetLocalTime; local time is that
  * minus the zone's Bias (minutes). The zone starts as this machine's current offset, with no
- * daylight-saving rule, so local time starts equal to the machine's. */
+ * daylight-saving rule, so local time starts equal to the machine's. Its standard and daylight
+ * names are this machine's tz database name (TZ, else the /etc/localtime link), as 004's
+ * TimeZoneCollection names the zones it lists. */
 static long long s_clockOffset = 0;
 static TIME_ZONE_INFORMATION s_zone;
 static int s_zoneSet = 0;
@@ -1075,8 +1077,18 @@ static void zone_init(void)
 	localtime_r(&now, &lt);
 	memset(&s_zone, 0, sizeof s_zone);
 	s_zone.Bias = (int32_t)(-lt.tm_gmtoff / 60);
-	for (int i = 0; lt.tm_zone && lt.tm_zone[i] && i < 31; i++)
-		s_zone.StandardName[i] = (uint16_t)(unsigned char)lt.tm_zone[i];
+	const char *name = getenv("TZ");
+	char link[256] = "";
+	if (name && *name == ':')
+		name++;
+	if (!name || !*name)
+	{
+		ssize_t length = readlink("/etc/localtime", link, sizeof link - 1);
+		link[length > 0 ? length : 0] = 0;
+		name = strstr(link, "zoneinfo/") ? strstr(link, "zoneinfo/") + 9 : "UTC";
+	}
+	for (int i = 0; name[i] && i < 31; i++)
+		s_zone.StandardName[i] = s_zone.DaylightName[i] = (uint16_t)(unsigned char)name[i];
 	s_zoneSet = 1;
 }
 
