@@ -68,6 +68,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         string m_Gateway = string.Empty;
         string m_DHCPServer = string.Empty;
         bool renew = false;
+        /// <summary>
+        /// The status bar's connection state (CoreIntergration.IsLANConnected) the boxes were last
+        /// filled for.
+        /// </summary>
+        bool m_wasConnected = false;
         RegistryKey m_localhostKey = Registry.LocalMachine;
         UITextBox m_ipAdress1 = null;
         UITextBox m_ipAdress2 = null;
@@ -556,8 +561,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         [EventSubscription("LAN.Disconnected", typeof(Agilent.Instrumentation.Framework.EventBroker.Handlers.UserInterface))]
         public void LANStatusConnection_Event(Object sender, EventArgs e)
         {
-            // Both the connect and the disconnect events lead to the same reset.
-            DisconnectedReset();
+            // The status bar repeats its state on every check: only a change of connection or the
+            // end of a renew reloads the boxes, so what the user types stays until Apply or Cancel.
+            if (renew || m_wasConnected != CoreLibrary.CoreIntergration.Instance.IsLANConnected)
+            {
+                DisconnectedReset();
+            }
         }
 
         /* 
@@ -964,6 +973,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             {
                 // A renew in progress ends with the connection change it caused.
                 renew = false;
+                m_wasConnected = CoreLibrary.CoreIntergration.Instance.IsLANConnected;
                 dhcpEnable = GetEnableDHCP();
                 if (dhcpEnable == 1)
                     DynamicIPEnable();
