@@ -74,6 +74,25 @@ EOF
 	fi
 fi
 
+# The device's shell folders key (HKLM\System\Explorer\Shell Folders), whose folders
+# Core.FileIO.Directory keeps as protected paths, in Mono's file registry.
+SHELLKEY="/etc/mono/registry/LocalMachine/system/explorer/shell folders"
+if [ ! -f "$SHELLKEY/values.xml" ]; then
+	mkdir -p "$SHELLKEY"
+	cat > "$SHELLKEY/values.xml" <<'EOF'
+<values>
+<value name="Application Data" type="string">\Application Data</value>
+<value name="Desktop" type="string">\Windows\Desktop</value>
+<value name="Favorites" type="string">\Windows\Favorites</value>
+<value name="Fonts" type="string">\Windows\Fonts</value>
+<value name="My Documents" type="string">\My Documents</value>
+<value name="Programs" type="string">\Windows\Programs</value>
+<value name="Recent" type="string">\Windows\Recent</value>
+<value name="Startup" type="string">\Windows\StartUp</value>
+</values>
+EOF
+fi
+
 # The screen: a running display is used as it is when KEEP_X=1, otherwise Xvfb is started.
 export DISPLAY=":$DISPLAY_NUM"
 XVFB_PID=""
