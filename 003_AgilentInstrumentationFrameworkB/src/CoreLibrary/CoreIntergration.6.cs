@@ -158,7 +158,20 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 SubscribeExceptionRaisedEvent();
 
             if (!bypassInitializeController && !AppSetting.IsByPassHardware)
+            {
                 ModuleController.InitializeController();
+                // The instrument's layout version goes with the deck the controller now has, as
+                // SetCurrentProtocolConfigurationFile reads it again after each deck change. Left
+                // unread it stays 9999999, which CheckXYLimit reports as FAIL_GET_LAYOUT_VERSION.
+                try
+                {
+                    ModuleController.GantryXYZ.ReadLayoutVersion();
+                }
+                catch (Exception ex)
+                {
+                    LogError(ex, "CoreIntergration.InitModulesController");
+                }
+            }
 
             return true;
         }
