@@ -141,12 +141,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             finally
             {
                 // The progress dialog is always closed on the UI thread, whether the verification
-                // succeeded, failed or threw an exception.
-                m_username.Invoke(new Action(() =>
-                {
-                    StaticControl.Instance.CloseProgressDialog();
-                    Application.DoEvents();
-                }));
+                // succeeded, failed or threw an exception. CloseProgressDialog hands itself to the
+                // UI thread: this page may be disposed by now (Main clears the history it was put on).
+                StaticControl.Instance.CloseProgressDialog();
             }
         }
 
