@@ -60,6 +60,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         // StatusBar
         public AppBase mForm;
         public UIButton mHomeButton;
+        public UIButton mBackButton;
         public UIButton mBtnLan;
         public UIButton mErrorIcon;
         public UILayer mDoorIcon;
@@ -696,7 +697,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         {
             InvokeOnUI(() =>
             {
-                foreach (Control control in new Control[] { mHomeButton, mBtnLan, mErrorIcon, mLblCurrentUser, mCurrentUser, UserArrow, mLblDate, mLblTime })
+                foreach (Control control in new Control[] { mHomeButton, mBackButton, mBtnLan, mErrorIcon, mLblCurrentUser, mCurrentUser, UserArrow, mLblDate, mLblTime })
                 {
                     Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase uiControl = control as Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase;
                     if (uiControl != null)

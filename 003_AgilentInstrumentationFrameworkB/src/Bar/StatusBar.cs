@@ -52,6 +52,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             #region -- UI --
             // UI Button
             StaticControl.Instance.mHomeButton = (UIButton)colControls["btnHome"];
+            StaticControl.Instance.mBackButton = (UIButton)colControls["btnBack"];
             StaticControl.Instance.mBtnLan = (UIButton)colControls["btnLAN"];
             StaticControl.Instance.mErrorIcon = (UIButton)colControls["btnError"];
             StaticControl.Instance.mDoorIcon = (UILayer)colControls["btnDoor"];
@@ -100,6 +101,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             else
             {
                 StaticControl.Instance.HideErrorIcon();
+            }
+
+            // The bar loads behind the login panel: its buttons wait for a login (Login enables them).
+            if (!UserManagement.Instance.IsLogin)
+            {
+                StaticControl.Instance.DisableStatusBar();
             }
 
             // close the loading progress bar
