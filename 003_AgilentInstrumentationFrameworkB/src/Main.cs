@@ -90,6 +90,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         }
 
         /// <summary>
+        /// A page opened over the home page puts it on the history stack, which it emptied: the
+        /// status bar's Back (greyed by the last Back) is offered again while the bar is enabled.
+        /// </summary>
+        public override void OnSavePage()
+        {
+            StaticControl.Instance.mBackButton.UIEnabled = StaticControl.Instance.mHomeButton.UIEnabled;
+            base.OnSavePage();
+        }
+
+        /// <summary>
         /// On data from previous form
         /// </summary>
         /// <param name="objParams"></param>
