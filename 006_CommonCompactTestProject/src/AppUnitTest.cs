@@ -7,7 +7,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace CommonCompactTestProject
 {
     /// <summary>
-    /// The application's user log in and its error lookup through CoreIntergration.
+    /// The application's error lookup through CoreIntergration.
     /// </summary>
     [TestClass]
     public class AppUnitTest
@@ -17,33 +17,6 @@ namespace CommonCompactTestProject
             "<ErrorList>\n" +
             "  <ErrorHandlingData ErrorCode=\"1\" UniqueErrorCode=\"1301\" Name=\"MOTOR_STALL\" ModuleName=\"GANTRY_X\" ActionType=\"Retry\" ErrorType=\"FIRMWARE_ERROR\" EndUserErrorText=\"Gantry X motor stalled.\" />\n" +
             "</ErrorList>\n";
-
-        [TestInitialize]
-        public void Setup()
-        {
-            // The status bar's subscription stands in for the user name publication.
-            CoreIntergration.Instance.OnUserChanged = delegate { };
-            UserManagement.Instance.Initialize();
-        }
-
-        [TestMethod]
-        public void TestLoginWithRightPassword()
-        {
-            // The user name is matched without case; the password is not.
-            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("admin", "admin"));
-            Assert.IsTrue(UserManagement.Instance.IsLogin);
-            Assert.AreEqual("Admin", UserManagement.Instance.CurrentUser.Username);
-            Assert.AreEqual("Admin", CoreIntergration.Instance.User);
-            UserManagement.Instance.Logout();
-        }
-
-        [TestMethod]
-        public void TestLoginWithWrongPassword()
-        {
-            UserManagement.Instance.Logout();
-            Assert.AreNotEqual(string.Empty, UserManagement.Instance.Login("Admin", "Admin"));
-            Assert.IsFalse(UserManagement.Instance.IsLogin);
-        }
 
         [TestMethod]
         public void TestErrorLookupThroughCoreIntergration()

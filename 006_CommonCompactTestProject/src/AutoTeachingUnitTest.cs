@@ -6,6 +6,7 @@ using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.SelfTests;
+using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace CommonCompactTestProject
@@ -20,12 +21,15 @@ namespace CommonCompactTestProject
     {
         /// <summary>
         /// The stand-in's deck, read once at its first camera use: a plate in the thermal cycler
-        /// (barcode station 15), which no other test looks at.
+        /// (barcode station 15), which no other test looks at. The run's device storage is a
+        /// temporary folder; a class that points it elsewhere puts it back.
         /// </summary>
         [AssemblyInitialize]
         public static void PlaceDeckLabware(TestContext context)
         {
             Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "15=PCRPLATE");
+            AppSetting.AppRootFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CommonCompactTestProject");
+            System.IO.Directory.CreateDirectory(AppSetting.AppRootFolder);
         }
 
         [TestMethod]

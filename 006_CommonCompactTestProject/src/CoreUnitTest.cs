@@ -27,6 +27,7 @@ namespace CommonCompactTestProject
             string settingsFolder = Path.Combine(Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location), "Settings");
             string settingsFile = Path.Combine(settingsFolder, "AppSetting.xml");
             string backup = settingsFile + ".bak";
+            string root = AppSetting.AppRootFolder;
             Directory.CreateDirectory(settingsFolder);
             if (File.Exists(settingsFile))
                 File.Copy(settingsFile, backup, true);
@@ -61,6 +62,9 @@ namespace CommonCompactTestProject
                 }
                 else
                     File.Delete(settingsFile);
+                // The settings every other class reads, and the run's device storage, as they were.
+                new SettingLoader();
+                AppSetting.AppRootFolder = root;
             }
         }
 

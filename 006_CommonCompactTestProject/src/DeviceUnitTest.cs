@@ -66,8 +66,6 @@ namespace CommonCompactTestProject
         {
             if (ConnectionLoader.Connection["CANBus"] == null)
             {
-                AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "DeviceUnitTest");
-                Directory.CreateDirectory(AppSetting.AppRootFolder);
                 CommSetting.CommFolder = "/Comm/";
                 ConnectionLoader.LoadConnection(CommLayer.Path + CommSetting.CommFolder + "Connection.xml");
                 ConnectionLoader.Connection["CANBus"].Protocol.Receiver.StartReceive(258);

@@ -56,8 +56,9 @@ namespace CommonCompactTestProject
                 Thread worker = new Thread(delegate() { statusChanged(this, EventArgs.Empty); });
                 worker.Start();
                 // The worker waits in Invoke until this (the UI) thread pumps its messages.
-                while (!worker.Join(10))
+                for (DateTime end = DateTime.Now.AddSeconds(10); !worker.Join(10) && DateTime.Now < end; )
                     Application.DoEvents();
+                Assert.IsFalse(worker.IsAlive, "the handler never ran on the UI thread");
             }
 
             Assert.AreEqual(Thread.CurrentThread.ManagedThreadId, handlerThread);

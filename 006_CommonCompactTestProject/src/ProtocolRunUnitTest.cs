@@ -2,6 +2,7 @@ using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure;
+using Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager;
 using Agilent.Exquisitor.Compact.ProtocolServices;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
@@ -24,7 +25,8 @@ namespace CommonCompactTestProject
     /// folder by ProtocolFileManager. The run is as the run page starts it: 008's ProtocolHandler
     /// dispatching to 001's module controller on the CAN bus as the program opens it (the shipped
     /// CANBus connection, CANBase, the device stand-in in stubs/native). The protocol is the one in the
-    /// package (set the thermal cycler to 37, the chiller to 4, dwell 15 s, stop the thermal cycler).
+    /// installed package (set the thermal cycler to 37, the chiller to 4, dwell 15 s, stop the
+    /// thermal cycler).
     /// </summary>
     [TestClass]
     public class ProtocolRunUnitTest
@@ -34,18 +36,61 @@ namespace CommonCompactTestProject
         private const int STOP_THERMAL_ID = 4;
 
         private static BlueJayModulesController s_controller;
+        private static string s_previousRoot;
         private ProtocolHandler m_handler;
         private ConcurrentQueue<int> m_startedOperations = new ConcurrentQueue<int>();
         private BlockingCollection<RunCompletedEventArgs> m_runCompleted = new BlockingCollection<RunCompletedEventArgs>();
 
         /// <summary>
         /// The program builds the module controller once on the CAN bus it opened; so does this class.
+        /// The device storage is a temporary folder, restored at the end.
         /// </summary>
         [ClassInitialize]
         public static void OpenModulesController(TestContext context)
         {
             Logger.Instance.LogData = data => { };
             s_controller = new BlueJayModulesController(DeviceUnitTest.OpenCANBus(), null, new Configuration(), new Calibration());
+            s_previousRoot = AppSetting.AppRootFolder;
+            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "ProtocolPackageUnitTest");
+        }
+
+        [ClassCleanup]
+        public static void CloseModulesController()
+        {
+            s_controller.CANCommunication = null;
+            AppSetting.AppRootFolder = s_previousRoot;
+        }
+
+        /// <summary>
+        /// Installs the Template folder's packages as the app does at start, on a device whose
+        /// protocol list is seeded from the shipped Settings/SupportedProtocolsList.xml.
+        /// </summary>
+        private static ProtocolFileManager InstallShippedPackages()
+        {
+            if (Directory.Exists(AppSetting.AppRootFolder))
+            {
+                Directory.Delete(AppSetting.AppRootFolder, true);
+            }
+            ProtocolFileManager manager = new ProtocolFileManager();
+            // The constructor checks the list on its own thread; let that end before installing.
+            System.Threading.Thread.Sleep(500);
+            for (int i = 0; i < 50 && manager.IsChecking; i++)
+                System.Threading.Thread.Sleep(100);
+            manager.LoadDefaultProtocol();
+            return manager;
+        }
+
+        /// <summary>
+        /// The selected version's package unpacked as the run set-up does it (CoreIntergration's
+        /// DecrypteProtocol); returns its folder.
+        /// </summary>
+        private static string UnpackSelected(ProtocolFileManager manager)
+        {
+            ProtocolVersion version = manager.GetSelectedProtocolVersion(PROTOCOL_NAME);
+            string unpacked = Path.Combine(PathCollection.ProtocolUnzipPath, PROTOCOL_NAME, version.Version);
+            Directory.CreateDirectory(unpacked);
+            manager.DecryptProtocolFile("/" + AppSetting.AppRootFolder + version.Path, unpacked);
+            return unpacked;
         }
 
         [TestInitialize]
@@ -58,11 +103,16 @@ namespace CommonCompactTestProject
             m_handler.OperationStarted += (sender, e) => m_startedOperations.Enqueue(e.OperationID);
             m_handler.RunCompleted += (sender, e) => m_runCompleted.Add(e);
 
-            // Read as the app's ProtocolConfigurationUtility reads a protocol file: the host operations
-            // and the controller's supported operations are the serializer's extra types.
+            // The protocol file the installed package's FileInfo names, read as the app's
+            // ProtocolConfigurationUtility reads it: the host operations and the controller's
+            // supported operations are the serializer's extra types.
+            string unpacked = UnpackSelected(InstallShippedPackages());
+            Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo fileInfo =
+                Agilent.Instrumentation.Framework.Core.XMLSerialization.Deserialize<Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo>(Path.Combine(unpacked, "FileInfo.xml"));
+            string protocolFile = fileInfo.PackagedProtocolFileSets.SelectMany(set => set.PackagedFiles).First(f => f.Type == FileType.Protocol).FileName;
             List<Type> operationTypes = new List<Type>(Util.SupportedHostOperationsType);
             operationTypes.AddRange(s_controller.GetSupportedOperationsType());
-            using (StreamReader reader = new StreamReader("Data/ProtocolRun/Protocol.xml"))
+            using (StreamReader reader = new StreamReader(Path.Combine(unpacked, protocolFile)))
             {
                 m_handler.Protocol = (Protocol)new XmlSerializer(typeof(Protocol), operationTypes.ToArray()).Deserialize(reader);
             }
@@ -70,32 +120,17 @@ namespace CommonCompactTestProject
 
         /// <summary>
         /// The template package verifies and is installed under its name and version (package kept,
-        /// files unpacked, version selected in the protocol list); a file in the Template folder that
-        /// is not a signed package is refused and the rest still install. A listed protocol without
-        /// an application gets it from the embedded ProtocolApplication.xml.
+        /// files unpacked, version selected in the shipped protocol list); a file in the Template
+        /// folder that is not a signed package is refused and the rest still install.
         /// </summary>
         [TestMethod]
         public void ProtocolPackageInstallTest()
         {
-            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "ProtocolPackageUnitTest");
-            if (Directory.Exists(AppSetting.AppRootFolder))
-            {
-                Directory.Delete(AppSetting.AppRootFolder, true);
-            }
-            Directory.CreateDirectory(PathCollection.ProtocolFilesPath);
-            ProtocolDetails listed = new ProtocolDetails { Protocols = new List<Agilent.Instrumentation.Framework.Bluejay.Model.Protocol>() };
-            listed.Protocols.Add(new Agilent.Instrumentation.Framework.Bluejay.Model.Protocol { ProtocolName = PROTOCOL_NAME, Version = new List<ProtocolVersion>() });
-            listed.Serialize(listed, PathCollection.SupportedProtocolListFilePath);
             string notAPackage = Path.Combine(PathCollection.TemplateFolderPath, "Not a package_v1.0.bjp");
             File.WriteAllText(notAPackage, "<FileInfo Version=\"2.0\" ProtocolName=\"" + PROTOCOL_NAME + "\" />");
             try
             {
-                ProtocolFileManager manager = new ProtocolFileManager();
-                // The constructor checks the list on its own thread; let that end before installing.
-                System.Threading.Thread.Sleep(500);
-                for (int i = 0; i < 50 && manager.IsChecking; i++)
-                    System.Threading.Thread.Sleep(100);
-                manager.LoadDefaultProtocol();
+                ProtocolFileManager manager = InstallShippedPackages();
 
                 ProtocolVersion installed = manager.GetSelectedProtocolVersion(PROTOCOL_NAME);
                 Assert.IsNotNull(installed);
@@ -104,7 +139,7 @@ namespace CommonCompactTestProject
                 Assert.AreEqual(1, new ProtocolDetails().Deserializer(PathCollection.SupportedProtocolListFilePath).Protocols[0].Version.Count);
                 CollectionAssert.AreEqual(new string[] { "Basic Incubation_v1.0.bjp" },
                     Directory.GetFiles(Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME)).Select(Path.GetFileName).ToArray());
-                string unpacked = Path.Combine(PathCollection.ProtocolUnzipPath, PROTOCOL_NAME, "1.0");
+                string unpacked = UnpackSelected(manager);
                 Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo fileInfo =
                     Agilent.Instrumentation.Framework.Core.XMLSerialization.Deserialize<Agilent.Exquisitor.Compact.Infrastructure.ProtocolPackager.FileInfo>(Path.Combine(unpacked, "FileInfo.xml"));
                 Assert.AreEqual(string.Empty, fileInfo.CheckFileExists(unpacked));

@@ -3,8 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
+using Org.BouncyCastle.Bcpg;
+using Org.BouncyCastle.Bcpg.OpenPgp;
+using Org.BouncyCastle.Utilities.IO;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using Agilent.Instrumentation.Framework.Core.App;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using ProtocolDetails = Agilent.Instrumentation.Framework.Bluejay.Model.ProtocolDetails;
@@ -14,10 +21,9 @@ using ProtocolVersion = Agilent.Instrumentation.Framework.Bluejay.Model.Protocol
 namespace CommonCompactTestProject
 {
     /// <summary>
-    /// The protocol import of the ProtocolUpdate page (a .bjp chosen on the USB drive) and the
-    /// sample-ID import of the ImportSampleInfo dialog (a .csv chosen on the USB drive), each
-    /// through the page's own steps in the order its Import button runs them. The device storage
-    /// is a temporary folder.
+    /// The protocol import of the ProtocolUpdate page (a .bjp chosen on the USB drive, through the
+    /// page's Import button) and the sample-ID import of the ImportSampleInfo dialog (a .csv chosen
+    /// on the USB drive, through the dialog's own steps). The device storage is a temporary folder.
     /// </summary>
     [TestClass]
     public class RunSetupUnitTest
@@ -34,6 +40,10 @@ namespace CommonCompactTestProject
             m_previousRoot = AppSetting.AppRootFolder;
             m_previousManager = CoreIntergration.Instance.ProtocolFileManager;
             m_root = Path.Combine(Path.GetTempPath(), "RunSetupUnitTest");
+            // The screens are built with the shipped settings; no loading dialog container exists
+            // outside the program's window.
+            new SettingLoader();
+            CoreSetting.loadingDialog.name = string.Empty;
             AppSetting.AppRootFolder = m_root;
             // Only the files folder is emptied: the error logger keeps writing under the root (a
             // refused package is logged), and its folder vanishing makes the test host crash on Mono.
@@ -66,13 +76,17 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// The protocol file manager the app creates at start, on an empty protocol list; its own
-        /// list check runs on a thread and is let end.
+        /// The protocol file manager the app creates at start, on a device that holds version 0.9 of
+        /// the shipped protocol (selected); its own list check runs on a thread and is let end.
         /// </summary>
         private static ProtocolFileManager StartProtocolFileManager()
         {
-            ProtocolDetails empty = new ProtocolDetails { Protocols = new List<Protocol>() };
-            empty.Serialize(empty, PathCollection.SupportedProtocolListFilePath);
+            ProtocolDetails listed = new ProtocolDetails { Protocols = new List<Protocol>() };
+            listed.Protocols.Add(new Protocol { ProtocolName = PROTOCOL_NAME, Application = "Sample Preparation", Version = new List<ProtocolVersion>
+                { new ProtocolVersion { Version = "0.9", Selected = true, Path = "/Files/Protocols/Basic Incubation/Basic Incubation_v0.9.bjp" } } });
+            Directory.CreateDirectory(Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME));
+            File.Copy(Path.Combine(PathCollection.TemplateFolderPath, PROTOCOL_NAME + "_v1.0.bjp"), Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME + "/" + PROTOCOL_NAME + "_v0.9.bjp"));
+            listed.Serialize(listed, PathCollection.SupportedProtocolListFilePath);
             ProtocolFileManager manager = new ProtocolFileManager();
             Thread.Sleep(200);
             for (int i = 0; i < 50 && manager.IsChecking; i++)
@@ -82,54 +96,85 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// ProtocolUpdate.ImportProtocol's steps for one file: copy to the temp folder, unpack,
-        /// verify, import. Returns the step that failed (or "imported") and the page's message.
+        /// The ProtocolUpdate page built from its dialog file, with the file chosen in its file
+        /// explorer and its Import button clicked; the import runs on the page's thread until the
+        /// page hands its result back to this (the UI) thread. Returns the page's message.
         /// </summary>
-        private static string ImportProtocol(string file, out string message)
+        private static string ImportProtocol(string file)
         {
-            object page = CreatePage("Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate.ProtocolUpdate");
-            string result = "imported";
-            foreach (string step in new string[] { "UnpackProtocolFile", "VerifySelectedProtocol", "ImportSelectedProtocol" })
-            {
-                if (step == "UnpackProtocolFile")
-                    Assert.IsTrue((bool)Call(page, "CopySelectedFileToTempFolder", file));
-                if (!(bool)Call(page, step))
-                {
-                    result = step;
-                    break;
-                }
-            }
-            message = (string)Field(page, "m_message");
-            return result;
+            SmoothListbox screen = StartUnitTest.LoadPage("ProtocolUpdate");
+            LoadedCollection colControls = screen.CurrentLoadedControls;
+            UIFileExplorer explorer = (UIFileExplorer)colControls["PanelFileExplorer"];
+            explorer.Root = Path.GetDirectoryName(file);
+            explorer.SelectedIndex = explorer.CurrentDirectoryContent.FindIndex(entry => entry.Path == file);
+            Control import = (Control)colControls["btnImportProtocol"];
+            AppBase page = (AppBase)screen.PluginClass;
+            // The page hands its result to this thread through the button's window.
+            IntPtr handle = import.Handle;
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(import, new object[] { EventArgs.Empty });
+            // The page's thread releases the component lock when it has handed its result back
+            // (the result's message box needs the program's window, which this test has not).
+            for (DateTime end = DateTime.Now.AddSeconds(20); page.ComponentLock && DateTime.Now < end; )
+                Application.DoEvents();
+            Assert.IsFalse(page.ComponentLock, "the import did not end");
+            // The message box releases the lock before it fails; the page's thread then ends.
+            for (DateTime end = DateTime.Now.AddMilliseconds(500); DateTime.Now < end; )
+                Application.DoEvents();
+            return (string)Field(page, "m_message");
         }
 
         /// <summary>
-        /// The shipped package imports: it is kept under the protocols folder by name and version and
-        /// listed with its application and the list's storage-rooted path, selected as the only
-        /// version. A file that is not a signed package is refused at verification with its message,
-        /// and nothing is added.
+        /// The shipped package imports through the page's Import button: it is kept under the
+        /// protocols folder by name and version and listed with its application and the list's
+        /// storage-rooted path; being the newest version it becomes the selected one and the older
+        /// version is deselected, in the list on disk too. A file that is not a signed package and
+        /// a signed package whose content was changed are refused, and nothing is added.
         /// </summary>
         [TestMethod]
         public void ProtocolImportTest()
         {
             ProtocolFileManager manager = StartProtocolFileManager();
+            string shipped = Path.Combine(PathCollection.TemplateFolderPath, PROTOCOL_NAME + "_v1.0.bjp");
+            string usb = Path.Combine(m_root, "USB");
+            Directory.CreateDirectory(usb);
 
-            string notAPackage = Path.Combine(m_root, "Broken.bjp");
-            File.WriteAllText(notAPackage, "not a package");
-            string message;
-            Assert.AreEqual("VerifySelectedProtocol", ImportProtocol(notAPackage, out message));
-            Assert.AreEqual("FileInfo.xml does not exist in the BJP file. Import a valid BJP file.", message);
-            Assert.AreEqual(0, manager.ProtocolDetails.Protocols.Count);
-            Assert.IsFalse(Directory.Exists(Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME)));
-
-            Assert.AreEqual("imported", ImportProtocol(Path.Combine(PathCollection.TemplateFolderPath, PROTOCOL_NAME + "_v1.0.bjp"), out message));
-            Assert.AreEqual("Successfully imported the .bjp file Basic Incubation_v1.0.", message);
+            string package = Path.Combine(usb, PROTOCOL_NAME + "_v1.0.bjp");
+            File.Copy(shipped, package, true);
+            Assert.AreEqual("Successfully imported the .bjp file Basic Incubation_v1.0.", ImportProtocol(package));
             Assert.IsTrue(File.Exists(Path.Combine(PathCollection.ProtocolFilesPath, PROTOCOL_NAME + "/" + PROTOCOL_NAME + "_v1.0.bjp")));
             Protocol imported = manager.ProtocolDetails.Protocols.Find(p => p.ProtocolName == PROTOCOL_NAME);
             Assert.AreEqual("Sample Preparation", imported.Application);
             ProtocolVersion version = manager.GetSelectedProtocolVersion(PROTOCOL_NAME);
             Assert.AreEqual("1.0", version.Version);
             Assert.AreEqual("/Files/Protocols/Basic Incubation/Basic Incubation_v1.0.bjp", version.Path);
+            List<ProtocolVersion> onDisk = new ProtocolDetails().Deserializer(PathCollection.SupportedProtocolListFilePath).Protocols[0].Version;
+            Assert.AreEqual("0.9=False 1.0=True", string.Join(" ", onDisk.ConvertAll(v => v.Version + "=" + v.Selected)));
+
+            string notAPackage = Path.Combine(usb, "Broken.bjp");
+            File.WriteAllText(notAPackage, "not a package");
+            StringAssert.Matches(ImportProtocol(notAPackage), new System.Text.RegularExpressions.Regex("^(Unable to unpack|.* does not exist in the BJP file)"));
+            string tampered = Path.Combine(usb, "Tampered.bjp");
+            File.WriteAllBytes(tampered, Tamper(File.ReadAllBytes(shipped)));
+            StringAssert.Matches(ImportProtocol(tampered), new System.Text.RegularExpressions.Regex("^(Unable to unpack|.* does not exist in the BJP file)"));
+            Assert.AreEqual(2, manager.ProtocolDetails.Protocols[0].Version.Count);
+        }
+
+        /// <summary>
+        /// The package with one byte of its signed content changed (the first file's XML declaration
+        /// in its literal data, inside the compressed stream, compressed again), so only the
+        /// signature can tell.
+        /// </summary>
+        private static byte[] Tamper(byte[] package)
+        {
+            PgpCompressedData compressed = (PgpCompressedData)new PgpObjectFactory(package).NextPgpObject();
+            byte[] packets = Streams.ReadAll(compressed.GetDataStream());
+            packets[System.Text.Encoding.GetEncoding("iso-8859-1").GetString(packets).IndexOf("<?xml") + 2] ^= 0x01;
+            MemoryStream tampered = new MemoryStream();
+            using (Stream output = new PgpCompressedDataGenerator(CompressionAlgorithmTag.ZLib).Open(tampered))
+            {
+                output.Write(packets, 0, packets.Length);
+            }
+            return tampered.ToArray();
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace CommonCompactTestProject
 {
     /// <summary>
     /// The instrument health check as the application runs it: the SelfTest orchestrator runs a
-    /// test case of the self-test list on its SelfTests module against the device stand-in behind
-    /// the CAN bus, then saves the report and the last-run status.
+    /// test case of the shipped Settings/SelfTestList.xml on its SelfTests module against the device
+    /// stand-in behind the CAN bus, then saves the report and the last-run status.
     /// </summary>
     [TestClass]
     public class SelfTestUnitTest
@@ -32,7 +32,7 @@ namespace CommonCompactTestProject
         {
             SelfTestList list = RunGantryHoming();
 
-            Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), list.ModuleList[0].TestCaseList[0].Result);
+            Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), Homing(list).Result);
             Assert.AreEqual(1, list.DiagResList.PassCount);
             string report = Directory.GetFiles(PathCollection.IHCResultsPath, "IHCResult_*.res").OrderBy(f => File.GetLastWriteTime(f)).Last();
             Assert.IsTrue(File.GetLastWriteTime(report) > DateTime.Now.AddMinutes(-1));
@@ -65,7 +65,7 @@ namespace CommonCompactTestProject
 
                 SelfTestList list = RunGantryHoming();
 
-                TestCase homing = list.ModuleList[0].TestCaseList[0];
+                TestCase homing = Homing(list);
                 Assert.AreEqual(DiagUserTestStatus.Error.ToString(), homing.Result);
                 StringAssert.Contains(homing.ErrDiscription, "Received error from");
                 StringAssert.Contains(File.ReadAllText(PathCollection.DiagnosticInfoFileFullPath), "InstrumentHealthCheckStatus=Failed");
@@ -77,25 +77,17 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// The HSM heater ramp loads its 65 °C plateau with a status the heater accepts and waits
-        /// for the ramp state the heater reports at its set-point: the heater reaches 65 °C (within
-        /// 1 °C) and the test case passes instead of being refused or waiting for good.
+        /// The HSM heater ramp of the shipped list loads its plateau with a status the heater accepts
+        /// and waits for the ramp state the heater reports at its set-point: the test case passes
+        /// within the shipped spec instead of being refused or waiting for good.
         /// </summary>
         [TestMethod]
         [Timeout(120000)]
         public void HeaterRampingReachesPlateau()
         {
-            OpenModules();
-            SelfTestList list = new SelfTestList()
-            {
-                ModuleList = new List<Module>() { new Module() { Name = "HSM", Id = "700", TestCaseList = new List<TestCase>() { new TestCase() { Name = "HeaterRamping", ID = "707", HiSpec = 300, EnableOnIHC = true } } } },
-                AdjustmentSpec = new List<AdjustmentSpec>() { new AdjustmentSpec() { ItemList = new List<Item>() { new Item() { Name = "therm1TargetSpec", Value = "1" } } } },
-                DiagResList = new DiagnosticResult()
-            };
-            list.Initialize(true);
-            new SelfTest().PerformInstrumentHealthCheck(true, list, false, false);
+            SelfTestList list = RunShippedCase("HSM", "HeaterRamping");
 
-            TestCase ramping = list.ModuleList[0].TestCaseList[0];
+            TestCase ramping = list.ModuleList.Find(m => m.Name == "HSM").TestCaseList.Find(t => t.Name == "HeaterRamping");
             Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), ramping.Result, ramping.ErrDiscription);
         }
 
@@ -106,19 +98,43 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// A one-case list (Gantry Homing, enabled on IHC) run as the health check.
+        /// Off the bus again, so later classes that open their own modules get every reply.
         /// </summary>
-        private static SelfTestList RunGantryHoming()
+        [ClassCleanup]
+        public static void CloseModules()
+        {
+            CoreIntergration.Instance.ModuleController.CANCommunication = null;
+        }
+
+        /// <summary>
+        /// The shipped Settings/SelfTestList.xml run as the health check, with only the named
+        /// test case enabled on IHC.
+        /// </summary>
+        private static SelfTestList RunShippedCase(string module, string testCase)
         {
             OpenModules();
-            SelfTestList list = new SelfTestList()
+            SelfTestList list = new SelfTestList().Deserializer(PathCollection.CurrentAppPath + "/Settings/SelfTestList.xml");
+            foreach (Module m in list.ModuleList)
             {
-                ModuleList = new List<Module>() { new Module() { Name = "Gantry", Id = "300", TestCaseList = new List<TestCase>() { new TestCase() { Name = "Homing", ID = "302", EnableOnIHC = true } } } },
-                DiagResList = new DiagnosticResult()
-            };
+                m.TestCaseList.ForEach(t => t.EnableOnIHC = m.Name == module && t.Name == testCase);
+            }
+            list.Reset();
             list.Initialize(true);
             new SelfTest().PerformInstrumentHealthCheck(true, list, false, false);
             return list;
+        }
+
+        /// <summary>
+        /// Gantry Homing of the shipped list run as the health check.
+        /// </summary>
+        private static SelfTestList RunGantryHoming()
+        {
+            return RunShippedCase("Gantry", "Homing");
+        }
+
+        private static TestCase Homing(SelfTestList list)
+        {
+            return list.ModuleList.Find(m => m.Name == "Gantry").TestCaseList.Find(t => t.Name == "Homing");
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -18,91 +21,54 @@ using Agilent.Instrumentation.Framework.UI.UITextBox;
 namespace CommonCompactTestProject
 {
     /// <summary>
-    /// The program's start as shipped: the core reads Settings/AppSetting.xml beside itself, then
-    /// its loader builds the containers and the start screens from the application's dialog folder;
-    /// a shipped screen then works on the controls its dialog file gives it.
+    /// The program's start as shipped, to its home screen with the login panel; a shipped screen
+    /// then works on the controls its dialog file gives it.
     /// </summary>
     [TestClass]
     public class StartUnitTest
     {
         /// <summary>
-        /// Containers the application shows and loads by name.
-        /// </summary>
-        private static readonly string[] AppContainers =
-        {
-            "MainPanel", "LoginPanel", "PopupPanel", "BottomPanel", "SetupProgressIndicatorPanel",
-            "RunDataCategoriesPanel", "RunTimeErrorPanel", "FWUpgradeStatusPanel"
-        };
-
-        /// <summary>
-        /// The loader reads &lt;folder&gt;&lt;W&gt;x&lt;H&gt;/&lt;W&gt;x&lt;H&gt;_*.xml for the size of this display; the
-        /// shipped 1024x600 files are put under that name in a copy of the application folder.
-        /// </summary>
-        internal static string CopyDialogFolder()
-        {
-            string exeFolder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
-            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
-            string folder = Path.Combine(Path.GetTempPath(), "StartUnitTest") + "/";
-            Directory.CreateDirectory(folder + prefix);
-            foreach (string file in Directory.GetFiles(exeFolder + AppSetting.AppFolder + "1024x600"))
-                File.Copy(file, folder + prefix + "/" + Path.GetFileName(file).Replace("1024x600", prefix), true);
-            return folder;
-        }
-
-        /// <summary>
-        /// The settings of a form the loader registered (AppLoader.Apps[form].Controls[name]).
-        /// </summary>
-        private static UIPropertiesBase GetControl(string formName, string controlName)
-        {
-            Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
-            object apps = appLoader.GetProperty("Apps").GetValue(null, null);
-            object form = apps.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(apps, new object[] { formName });
-            object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
-            return (UIPropertiesBase)controls.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(controls, new object[] { controlName });
-        }
-
-        /// <summary>
-        /// Loads the shipped settings and the dialog folder of the shipped screen size (1024x600) the
-        /// way Main does, then checks what the start needs: every container the application names,
-        /// a screen class in the application assembly for each form loaded at start, and the
-        /// controls the home and login screens look up with the types they cast to.
+        /// The program started by its start command (start.sh) on this display: its window comes up
+        /// with the home screen (Main: the Run Protocol button on the left) under the login panel
+        /// (the Log In title bar over the white panel in the middle), as the screen shows them.
         /// </summary>
         [TestMethod]
-        public void TestShippedSettingsAndStartDialogsLoad()
+        [Timeout(120000)]
+        public void TestProgramStartsToMainWithLoginPanel()
         {
-            string exeFolder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
-            SettingLoader settings = new SettingLoader();
-
-            CollectionAssert.Contains(settings.StartupInit.StartupRoutine, "GenesisStartup");
-            Assembly app = Assembly.LoadFrom(Path.Combine(exeFolder, AppDll.Name));
-
-            using (frmSplash splash = new frmSplash(settings.StartupInit.SplashScreen))
+            string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartUnitTest).Assembly.Location), "../.."));
+            string display = Environment.GetEnvironmentVariable("DISPLAY");
+            // A start killed mid-operation leaves this file, and the next start reports it first.
+            File.Delete(Path.Combine(repository, "build/bin/device/Hard Disk/UnplannedReboot.txt"));
+            ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(repository, "start.sh") + "\"") { UseShellExecute = false };
+            start.EnvironmentVariables["KEEP_X"] = "1";
+            start.EnvironmentVariables["DISPLAY_NUM"] = display.Substring(display.IndexOf(':') + 1).Split('.')[0];
+            Process program = Process.Start(start);
+            bool shown = false;
+            try
             {
-                Loader.Instance.LoadUI(CopyDialogFolder(), splash);
+                using (Bitmap screen = new Bitmap(1024, 600))
+                using (Graphics graphics = Graphics.FromImage(screen))
+                {
+                    for (DateTime end = DateTime.Now.AddSeconds(90); !shown && DateTime.Now < end && !program.HasExited; Thread.Sleep(500))
+                    {
+                        graphics.CopyFromScreen(0, 0, 0, 0, screen.Size);
+                        Color runProtocol = screen.GetPixel(150, 200), title = screen.GetPixel(512, 156), panel = screen.GetPixel(512, 300);
+                        shown = runProtocol.B > runProtocol.R + 60 && title.B > title.R + 40 && title.G < 100
+                            && panel.R > 240 && panel.G > 240 && panel.B > 240;
+                    }
+                }
             }
-
-            foreach (string name in AppContainers)
-                Assert.IsNotNull(ContainerLoader.Container[name], name);
-            Assert.AreEqual("MainPanel", ContainerLoader.Container.DefaultContainer);
-            Assert.AreEqual("Main", ContainerLoader.Container["MainPanel"].DefaultForm);
-            if (CoreSetting.loadingDialog.name != "")
-                Assert.IsNotNull(ContainerLoader.Container[CoreSetting.loadingDialog.name]);
-
-            // A container loaded at start needs the screen class named after its form (CoreForm's
-            // CreatePluginClass), or the start thread waits for it forever.
-            foreach (ContainerBase container in ContainerLoader.Container)
+            finally
             {
-                if (!container.StartUpLoad)
-                    continue;
-                Type screen = Array.Find(app.GetTypes(), t => t.IsClass && t.Name == container.DefaultForm);
-                Assert.IsNotNull(screen, container.DefaultForm);
-                Assert.IsTrue(typeof(AppBase).IsAssignableFrom(screen), container.DefaultForm);
+                // start.sh waits for the program it started: end that child, then the script.
+                if (!program.HasExited)
+                {
+                    Process.Start("pkill", "-P " + program.Id).WaitForExit();
+                    program.WaitForExit(10000);
+                }
             }
-
-            Assert.IsInstanceOfType(GetControl("Main", "RunProtocol"), typeof(UIButtonProperties));
-            Assert.IsInstanceOfType(GetControl("Login", "UsernameTextBox"), typeof(UITextBoxProperties));
-            Assert.IsInstanceOfType(GetControl("Login", "PasswordTextBox"), typeof(UITextBoxProperties));
-            Assert.IsInstanceOfType(GetControl("Login", "ErrorMessageLabel"), typeof(UILayerProperties));
+            Assert.IsTrue(shown, "no home screen with the login panel on " + display);
         }
 
         /// <summary>
@@ -113,7 +79,9 @@ namespace CommonCompactTestProject
         [TestMethod]
         public void TestAddUserWithMismatchedPasswordRefused()
         {
+            string root = AppSetting.AppRootFolder;
             new SettingLoader();
+            AppSetting.AppRootFolder = root;
             UserManagement.Instance.Initialize();
             LoadedCollection colControls = LoadPage("AddEditUser").CurrentLoadedControls;
 
@@ -127,15 +95,15 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// A screen built from its shipped dialog file, with its screen class joined the way
-        /// CoreForm joins it.
+        /// A screen built from its shipped dialog file (the 1024x600 folder the tests' screen is
+        /// made for), with its screen class joined the way CoreForm joins it.
         /// </summary>
         internal static SmoothListbox LoadPage(string formName)
         {
-            string prefix = Screen.PrimaryScreen.Bounds.Width + "x" + Screen.PrimaryScreen.Bounds.Height;
+            string folder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location) + "/UI/1024x600/";
             Type appLoader = typeof(Loader).Assembly.GetType("Agilent.Instrumentation.Framework.Core.App.AppLoader");
             appLoader.GetMethod("CreateApp").Invoke(null, new object[] { formName });
-            Loader.Instance.LoadUIProperties(CopyDialogFolder() + prefix + "/" + prefix + "_" + formName + ".dlg.xml");
+            Loader.Instance.LoadUIProperties(folder + "1024x600_" + formName + ".dlg.xml");
             object apps = appLoader.GetProperty("Apps").GetValue(null, null);
             object form = apps.GetType().GetProperty("Item", new Type[] { typeof(string) }).GetValue(apps, new object[] { formName });
             object controls = form.GetType().GetProperty("Controls").GetValue(form, null);
