@@ -29,8 +29,9 @@ namespace CommonCompactTestProject
     {
         /// <summary>
         /// The program started by its start command (start.sh) on this display: its window comes up
-        /// with the home screen (Main: the Run Protocol button on the left) under the login panel
-        /// (the Log In title bar over the white panel in the middle), as the screen shows them.
+        /// with the home screen (Main, which shows the login panel when it loads) covered by the
+        /// login panel (grey over the page area, the Log In title bar over the white box in the
+        /// middle), as the screen shows them.
         /// </summary>
         [TestMethod]
         [Timeout(120000)]
@@ -53,8 +54,8 @@ namespace CommonCompactTestProject
                     for (DateTime end = DateTime.Now.AddSeconds(90); !shown && DateTime.Now < end && !program.HasExited; Thread.Sleep(500))
                     {
                         graphics.CopyFromScreen(0, 0, 0, 0, screen.Size);
-                        Color runProtocol = screen.GetPixel(150, 200), title = screen.GetPixel(512, 156), panel = screen.GetPixel(512, 300);
-                        shown = runProtocol.B > runProtocol.R + 60 && title.B > title.R + 40 && title.G < 100
+                        Color cover = screen.GetPixel(150, 200), title = screen.GetPixel(512, 156), panel = screen.GetPixel(512, 300);
+                        shown = cover.R > 200 && cover.R < 240 && cover.B == cover.R && title.B > title.R + 40 && title.G < 100
                             && panel.R > 240 && panel.G > 240 && panel.B > 240;
                     }
                 }
