@@ -42,6 +42,27 @@ namespace CommonCompactTestProject
             CEventBroker.getInstance().Unregister(screen);
         }
 
+        /// <summary>
+        /// A screen that also adds its attributed method with AddSubscription (as the run page
+        /// does for the waste bin) is called once: a second call would open a second warning.
+        /// </summary>
+        [TestMethod]
+        public void TestMethodSubscribedByAttributeAndAddSubscriptionCalledOnce()
+        {
+            Screen screen = new Screen();
+            CEventBroker.getInstance().Register(screen);
+            EventHandler handler = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), screen, "OK_Click");
+            CEventBroker.getInstance().AddSubscription("EventBrokerTest.OK.Click", screen, handler, new Publisher());
+            EventHandler click = null;
+            CEventBroker.getInstance().AddPublication("EventBrokerTest.OK.Click", this, ref click);
+
+            click(this, EventArgs.Empty);
+
+            Assert.AreEqual(1, screen.Clicks);
+            CEventBroker.getInstance().RemoveSubscription("EventBrokerTest.OK.Click", screen, handler);
+            CEventBroker.getInstance().Unregister(screen);
+        }
+
         [TestMethod]
         public void TestUserInterfaceHandlerRunsOnUIThreadWhenRaisedFromWorker()
         {

@@ -178,7 +178,8 @@ namespace Agilent.Instrumentation.Framework.EventBroker
 
         /// <summary>
         /// Calls the subscribers of the publication's topic that the matchers accept. A topic
-        /// with no subscriber is not an error.
+        /// with no subscriber is not an error. A method subscribed both by its attribute and by
+        /// AddSubscription (as screens do) is called once.
         /// </summary>
         internal void Fire(Publication publication, object sender, System.EventArgs e)
         {
@@ -190,8 +191,14 @@ namespace Agilent.Instrumentation.Framework.EventBroker
                     return;
                 subscriptions = list.ToArray();
             }
-            foreach (Subscription subscription in subscriptions)
+            for (int i = 0; i < subscriptions.Length; i++)
             {
+                Subscription subscription = subscriptions[i];
+                if (Array.FindIndex(subscriptions, s => ReferenceEquals(s.Subscriber, subscription.Subscriber) && ReferenceEquals(s.Method.Target, subscription.Method.Target)
+                    && s.Method.Method.MethodHandle == subscription.Method.Method.MethodHandle) < i)
+                {
+                    continue;
+                }
                 if (MatcherFilter.Match(publication.Topic, publication.Publisher, subscription.Subscriber,
                     publication.Matchers, subscription.Matchers))
                 {
