@@ -15,7 +15,8 @@
  * SET (0x04), 0x02 for a GET (0x05) carrying the last value SET for that board and command, else
  * eight zero bytes, 0x07 with zero data for a DEBUG request (0x07).
  * Error and warning codes (DataID 0x15) follow each board's error state (see error_codes_set).
- * The power/misc board's door inputs follow its lock output (see power_misc_io).
+ * The power/misc board's door inputs follow its lock output and the doors opened through the
+ * file CE_DOORS names (see power_misc_io).
  * The gantry's motor drives keep their position and travel (see gantry_motor).
  * The camera board reads the barcodes of the labware placed on the deck (see camera_answer).
  * The thermal boards' thermistors read room temperature (see thermistor_read); the thermal cycler,
@@ -635,10 +636,13 @@ static void error_codes_set(const Frame *req)
 }
 
 /* The power/misc board's I/O (board 0x08; 001 PowerMiscModule.IoOutput/IoInput/IoInput2): a SET of
- * IO_OUTPUT (0x42) carries a pin mask and a state (0xFF on, 0x00 off) for the output port. The
- * instrument door and the waste bin door are closed (no one opens them here), so IO_INPUT (0x40)
- * reads both door sensors and the door-closed input set, plus the lock sense while the lock output
- * (OUT_LOCK_DOOR) is on; IO_INPUT_2Pin (0x41) reads both waste bin switches closed and no door open.
+ * IO_OUTPUT (0x42) carries a pin mask and a state (0xFF on, 0x00 off) for the output port.
+ * IO_INPUT (0x40) reads the lock sense while the lock output (OUT_LOCK_DOOR) is on, and both door
+ * sensors and the door-closed input set while the instrument door is closed; IO_INPUT_2Pin (0x41)
+ * reads a door open while it is open, and both waste bin switches closed while the waste bin is.
+ * The doors open and close while the program runs: CE_DOORS names a file that lists the open
+ * ones, "door" (the instrument door) and "wastebin"; no file, or an empty one, leaves both closed.
+ * It is read at each input request.
  * The board counts the seconds the UV ballast output (OUT_BALLAST_ON) is on: each switch-off adds
  * them to its UV usage (tuning 0xF2, 4 bytes big-endian; 003 reads it, a SET resets it).
  * Called with s_lock held. */
@@ -667,6 +671,21 @@ static void uv_usage_count(uint8_t outputs)
 	v->size = 4;
 }
 
+#define DOOR_OPEN 1
+#define WASTEBIN_OPEN 2
+static int doors_open(void)
+{
+	const char *path = getenv("CE_DOORS");
+	FILE *f = path ? fopen(path, "r") : NULL;
+	char word[16];
+	int open = 0;
+	while (f && fscanf(f, "%15s", word) == 1)
+		open |= !strcmp(word, "door") ? DOOR_OPEN : !strcmp(word, "wastebin") ? WASTEBIN_OPEN : 0;
+	if (f)
+		fclose(f);
+	return open;
+}
+
 static int power_misc_io(const Frame *req, Frame *rsp)
 {
 	if (req->destination != POWER_MISC_BOARD)
@@ -680,11 +699,12 @@ static int power_misc_io(const Frame *req, Frame *rsp)
 	}
 	if (req->command != 0x05 || (req->dataID != IO_INPUT_ID && req->dataID != IO_INPUT_2PIN_ID))
 		return 0;
+	int open = doors_open();
 	rsp->size = 1;
 	if (req->dataID == IO_INPUT_ID)
-		rsp->data[0] = (uint8_t)(0x01 | 0x02 | 0x04 | ((s_pmOutputs & 0x02) ? 0x10 : 0x00));
+		rsp->data[0] = (uint8_t)(((open & DOOR_OPEN) ? 0x00 : 0x01 | 0x02 | 0x04) | ((s_pmOutputs & 0x02) ? 0x10 : 0x00));
 	else
-		rsp->data[0] = (uint8_t)(0x08 | 0x10);
+		rsp->data[0] = (uint8_t)(((open & DOOR_OPEN) ? 0x01 : 0x00) | ((open & WASTEBIN_OPEN) ? 0x00 : 0x08 | 0x10));
 	return 1;
 }
 

@@ -198,6 +198,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 SetHardwareInitFlag = null;
             }
 
+            foreach (string topic in DOOR_STATUS_THREAD_TOPICS)
+            {
+                CEventBroker.getInstance().RemoveSubscription(topic, this, StartStopGetDoorStatus_Changed);
+            }
+            StopGetDoorStatusThread();
+
             m_controlSettings = null;
 
             // The protocol file manager is released before the worker threads are stopped, so a

@@ -13,6 +13,7 @@ using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.Infrastructure.Modules;
 using Agilent.Exquisitor.Compact.Infrastructure.RetryManager;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.Event;
 using Agilent.Instrumentation.Framework.Core.Exceptions;
 using Agilent.Instrumentation.Framework.Core.Logger;
 using Agilent.Instrumentation.Framework.Core.Settings;
@@ -29,10 +30,19 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
     internal partial class CoreIntergration
     {
         private const string CURRENT_CHILLER_TEMP_THREAD = "GetCurrentChillerTempThread";
+        private const string DOOR_STATUS_THREAD = "GetDoorStatusThread";
+        /// <summary>
+        /// The screens that query the modules themselves stop the door status polling and start it
+        /// again (StartStopGetDoorStatusEvent).
+        /// </summary>
+        private static readonly string[] DOOR_STATUS_THREAD_TOPICS = { "RunDiagnostic.StartStopGetDoorStatusThread",
+            "CanStressTest.StartStopGetDoorStatusThread", "CompleteNotificationTest.StartStopGetDoorStatusThread" };
         private const int TRIGGER_ERROR_TIMEOUT_MSEC = 10000;
         private const string UNKNOWN_ERROR_ID = "1";
 
         private bool m_isSystemCANLog = false;
+        private bool m_isRunningGetDoorStatusThread;
+        private Thread m_getDoorStatusThread;
 
         #region Error Logging
 
@@ -615,6 +625,93 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 LogError(ex, "CoreIntergration.GetInstrumentDoorStatus");
                 return InstrumentDoorStatus.Unknown;
+            }
+        }
+
+        /// <summary>
+        /// Starts polling the instrument door and the waste bin door (none while hardware is
+        /// bypassed).
+        /// </summary>
+        public void StartGetDoorStatusThread()
+        {
+            m_isRunningGetDoorStatusThread = true;
+            if (m_getDoorStatusThread == null && !AppSetting.IsByPassHardware)
+            {
+                m_getDoorStatusThread = new Thread(GetDoorStatus);
+                m_getDoorStatusThread.Name = DOOR_STATUS_THREAD;
+                m_getDoorStatusThread.IsBackground = true;
+                m_getDoorStatusThread.Priority = ThreadPriority.BelowNormal;
+                UpdateRetryManagerFilterList(m_getDoorStatusThread.Name, true);
+                m_getDoorStatusThread.Start();
+            }
+        }
+
+        public void StopGetDoorStatusThread()
+        {
+            m_isRunningGetDoorStatusThread = false;
+        }
+
+        private void StartStopGetDoorStatus_Changed(object sender, EventArgs e)
+        {
+            if (((StartStopGetDoorStatusEvent)e).isStart)
+            {
+                StartGetDoorStatusThread();
+            }
+            else
+            {
+                StopGetDoorStatusThread();
+            }
+        }
+
+        /// <summary>
+        /// Reads the doors once a second and raises Instrument.InstrumentDoorStatusChanged or
+        /// Instrument.WasteBinDoorStatusChanged when the instrument door or the waste bin door is
+        /// opened or closed; a status that cannot be read changes nothing.
+        /// </summary>
+        private void GetDoorStatus()
+        {
+            bool? isDoorOpened = null;
+            bool? isWasteBinOpen = null;
+            try
+            {
+                while (m_isRunningGetDoorStatusThread)
+                {
+                    InstrumentDoorStatus door = m_controller.PowerMiscModule.GetDoorStatus();
+                    bool opened = door == InstrumentDoorStatus.OpenedLocked || door == InstrumentDoorStatus.OpenedUnlocked;
+                    if (door != InstrumentDoorStatus.Unknown && isDoorOpened != opened)
+                    {
+                        isDoorOpened = opened;
+                        if (InstrumentDoorStatusChanged != null)
+                        {
+                            InstrumentDoorStatusChanged(this, new InstrumentDoorStatusChangedEvent() { DoorIsOpened = opened });
+                        }
+                    }
+
+                    WasteDoorStatus wasteDoor = m_controller.PowerMiscModule.GetWasteDoorStatus();
+                    bool open = wasteDoor == WasteDoorStatus.Opened;
+                    if (wasteDoor != WasteDoorStatus.Unknown && isWasteBinOpen != open)
+                    {
+                        isWasteBinOpen = open;
+                        if (WasteBinDoorStatusChanged != null)
+                        {
+                            WasteBinDoorStatusChanged(this, new WasteBinDoorStatusChangedEvent() { IsOpen = open });
+                        }
+                    }
+
+                    Thread.Sleep(1000);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (m_isRunningGetDoorStatusThread)
+                {
+                    LogError(ex, "CoreIntergration.GetDoorStatus");
+                }
+            }
+            finally
+            {
+                UpdateRetryManagerFilterList(DOOR_STATUS_THREAD, false);
+                m_getDoorStatusThread = null;
             }
         }
 

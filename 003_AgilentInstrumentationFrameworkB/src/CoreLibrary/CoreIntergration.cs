@@ -522,6 +522,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             if (SetHardwareInitFlag == null)
                 Framework.EventBroker.CEventBroker.getInstance().AddPublication("Instrument.SetPerformHardwareInitializationFlag", this, ref SetHardwareInitFlag, HandlerRestriction.Any);
 
+            foreach (string topic in DOOR_STATUS_THREAD_TOPICS)
+            {
+                Framework.EventBroker.CEventBroker.getInstance().AddSubscription(topic, this, StartStopGetDoorStatus_Changed, new Framework.EventBroker.Handlers.Publisher());
+            }
+
             #endregion
 
             StringBuilder strMessage = new StringBuilder();
@@ -642,6 +647,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 else
                     message = strMessage.ToString();
 
+                StartGetDoorStatusThread();
                 return true;
             }
 
