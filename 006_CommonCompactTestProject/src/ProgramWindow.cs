@@ -1,0 +1,183 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Agilent.Instrumentation.Framework.Core;
+using Agilent.Instrumentation.Framework.Core.Container;
+using Agilent.Instrumentation.Framework.Core.Menu;
+using Agilent.Instrumentation.Framework.Core.Remote;
+using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Instrumentation.Framework.Core.UIControlBase;
+using CoreForms = Agilent.Instrumentation.Framework.Core.CoreForm.CoreForm;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The program's window built as Main builds it (shipped settings, the dialog folder of this
+    /// screen size, the soft keyboard and message boxes, the main form and its containers), so screens
+    /// load in their containers, open message boxes and hand on to each other as in the program. Its
+    /// start screen (Main, which starts the instrument) is not loaded: a test loads the screen it
+    /// tests. Tests run on the 1024x600 screen the dialogs are made for.
+    /// </summary>
+    internal static class ProgramWindow
+    {
+        private static Timer m_answer;
+        private static int m_containersBefore;
+        private static System.Collections.Generic.Dictionary<ContainerBase, bool> m_startUpLoad = new System.Collections.Generic.Dictionary<ContainerBase, bool>();
+
+        /// <summary>
+        /// Builds and shows the window; a test closes it again with Close.
+        /// </summary>
+        internal static void Open()
+        {
+            SettingLoader settings = new SettingLoader();
+            string exeFolder = Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
+            m_containersBefore = ContainerLoader.Container.Count;
+            if (ContainerLoader.Container[CoreForms.DEFAULT_MSGBOX_CONTAINER] == null)
+            {
+                if (RemoteAccessLoader.remote == null)
+                {
+                    RemoteAccessLoader.getInstance().CreateRemoteAccessClass();
+                }
+                using (frmSplash splash = new frmSplash(settings.StartupInit.SplashScreen))
+                {
+                    Loader.Instance.LoadUI(exeFolder + AppSetting.AppFolder, splash);
+                    Loader.Instance.LoadSoftKeyboard(exeFolder + CoreSetting.SoftKeyboard.SoftKeyboardFolder, splash);
+                }
+                Loader.Instance.LoadMessageBox(exeFolder + CoreSetting.MessageBox.MessageBoxFolder);
+            }
+            // A window built by an earlier test before the containers were loaded has no panels
+            // for them: the window is built again.
+            Form window = CoreForms.getMainApp();
+            if (((frmMain)window).GetContainer(CoreForms.DEFAULT_MSGBOX_CONTAINER) == null)
+            {
+                typeof(CoreForms).GetField("_frmMain", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                window = CoreForms.getMainApp();
+            }
+            if (!window.Visible)
+            {
+                // The window's start loads no screen (Main would start the instrument); then no
+                // container loads its default screen when first shown.
+                foreach (ContainerBase container in ContainerLoader.Container)
+                {
+                    m_startUpLoad[container] = container.StartUpLoad;
+                    container.StartUpLoad = false;
+                }
+                window.Visible = true;
+                WaitFor(() => false, 1);
+                foreach (ContainerBase container in ContainerLoader.Container)
+                {
+                    container.StartUpLoad = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Closes the window and drops the containers and kept screens Open added, so a later test
+        /// finds the framework as it was.
+        /// </summary>
+        internal static void Close()
+        {
+            CoreForms.getMainApp().Dispose();
+            typeof(CoreForms).GetField("_frmMain", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            ((System.Collections.IList)typeof(CoreForms).GetField("_SingletonCols", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            foreach (ContainerBase container in m_startUpLoad.Keys)
+            {
+                container.StartUpLoad = m_startUpLoad[container];
+            }
+            m_startUpLoad.Clear();
+            while (ContainerLoader.Container.Count > m_containersBefore)
+            {
+                ContainerLoader.Container.RemoveAt(m_containersBefore);
+            }
+            CoreForms.CurrentActiveContainer = string.Empty;
+        }
+
+        /// <summary>
+        /// Loads a screen in its container the way a screen loads the next one, and returns it.
+        /// </summary>
+        internal static SmoothListbox Show(string container, string form, params object[] args)
+        {
+            CoreForms.LoadForm(container, form, false, false, args);
+            SmoothListbox page = Page(container);
+            return page;
+        }
+
+        /// <summary>
+        /// The screen shown in a container, or null.
+        /// </summary>
+        internal static SmoothListbox Page(string container)
+        {
+            foreach (Control c in ((frmMain)CoreForms.getMainApp()).GetContainer(container).Controls)
+            {
+                if (c is SmoothListbox)
+                {
+                    return (SmoothListbox)c;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A touch on a control of a screen.
+        /// </summary>
+        internal static void Click(SmoothListbox page, string control)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page.CurrentLoadedControls[control], new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Answers the next message box with the button of this caption once it shows; its text is
+        /// added to messages.
+        /// </summary>
+        internal static void Answer(string caption, System.Collections.Generic.List<string> messages)
+        {
+            m_answer = new Timer();
+            m_answer.Interval = 50;
+            m_answer.Tick += delegate
+            {
+                if (!CoreForms.MsgBoxShowed)
+                {
+                    return;
+                }
+                m_answer.Stop();
+                SmoothListbox box = Page(CoreForms.DEFAULT_MSGBOX_CONTAINER);
+                messages.Add(box.CurrentLoadedControls["Text"].MainText);
+                foreach (string button in new string[] { "LeftButton", "MiddleButton", "RightButton" })
+                {
+                    if (box.CurrentLoadedControls[button].MainText == caption)
+                    {
+                        Click(box, button);
+                        return;
+                    }
+                }
+                Assert(false, "no button " + caption);
+            };
+            m_answer.Start();
+        }
+
+        private static void Assert(bool condition, string message)
+        {
+            Microsoft.VisualStudio.TestTools.UnitTesting.Assert.IsTrue(condition, message);
+        }
+
+        /// <summary>
+        /// Lets the window work (workers hand their results to it) until the condition holds or
+        /// the seconds pass.
+        /// </summary>
+        internal static bool WaitFor(Func<bool> condition, double seconds)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); !condition(); )
+            {
+                if (DateTime.Now > end)
+                {
+                    return false;
+                }
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            return true;
+        }
+    }
+}
