@@ -106,7 +106,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             {
                 m_SuspendLayout = value;
                 if (!value)
+                {
                     RefreshList();
+                }
             }
         }
 
@@ -126,7 +128,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             {
                 List<string> texts = new List<string>();
                 foreach (UIScrollListBoxItem item in m_Items)
+                {
                     texts.Add(item.MainText);
+                }
                 return string.Join(",", texts.ToArray());
             }
         }
@@ -185,19 +189,27 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         public void EnsureSrollList(int index)
         {
             if (index < 0 || index >= m_Items.Count)
+            {
                 return;
+            }
             int top = index * ItemHeight;
             if (top < m_ScrollOffset)
+            {
                 m_ScrollOffset = top;
+            }
             else if (top + ItemHeight > m_ScrollOffset + Height)
+            {
                 m_ScrollOffset = Math.Min(MaxOffset, top + ItemHeight - Height);
+            }
             RefreshList();
         }
 
         public void RefreshList()
         {
             if (m_SuspendLayout)
+            {
                 return;
+            }
             m_ScrollOffset = Math.Max(0, Math.Min(m_ScrollOffset, MaxOffset));
             Repaint();
         }
@@ -209,19 +221,25 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             if (m_EnableMultiSelection && toggle && index >= 0)
             {
                 if (!m_SelectedIndexList.Remove(index))
+                {
                     m_SelectedIndexList.Add(index);
+                }
             }
             else
             {
                 m_SelectedIndexList.Clear();
                 if (index >= 0)
+                {
                     m_SelectedIndexList.Add(index);
+                }
             }
             bool changed = m_SelectedIndex != index || (m_EnableMultiSelection && toggle);
             m_SelectedIndex = index;
             RefreshList();
             if (changed && SelectedIndexChanged != null)
+            {
                 SelectedIndexChanged(this, EventArgs.Empty);
+            }
         }
 
         protected override void UIBaseMouseDown(object sender, MouseEventArgs e)
@@ -235,9 +253,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         protected override void UIBaseMouseMove(object sender, MouseEventArgs e)
         {
             if (!m_MouseDown || !m_VerticalScroll)
+            {
                 return;
+            }
             if (Math.Abs(e.Y - m_MouseDownY) > DragThreshold)
+            {
                 m_Dragged = true;
+            }
             if (m_Dragged)
             {
                 m_ScrollOffset = Math.Max(0, Math.Min(MaxOffset, m_MouseDownOffset - (e.Y - m_MouseDownY)));
@@ -256,10 +278,14 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         protected override void UIBaseClicked()
         {
             if (m_Dragged || !m_EnableSelectItem)
+            {
                 return;
+            }
             int index = GetItemIndexUnderDisplayY(m_MouseDownY);
             if (index >= 0)
+            {
                 Select(index, true);
+            }
         }
         #endregion
 
@@ -267,7 +293,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         protected override void UIBeginPaint(PaintEventArgs e)
         {
             if (Width <= 0 || Height <= 0)
+            {
                 return;
+            }
             try
             {
                 using (Bitmap bitmap = new Bitmap(Width, Height))
@@ -276,10 +304,14 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
                     g.Clear(BackColor);
                     int first = m_ScrollOffset / Math.Max(1, ItemHeight);
                     for (int i = first; i < m_Items.Count && i * ItemHeight - m_ScrollOffset < Height; i++)
+                    {
                         PaintItem(g, i, new Rectangle(0, i * ItemHeight - m_ScrollOffset, Width, ItemHeight));
+                    }
                     PaintScrollBar(g);
                     if (m_Properties.DrawBorder)
+                    {
                         g.DrawRectangle(Pens.Gray, 0, 0, Width - 1, Height - 1);
+                    }
                     DrawImage(bitmap, e.Graphics, GetOnContainerPoint(this));
                     BackgroundImage = new Bitmap(bitmap);
                 }
@@ -310,7 +342,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             }
 
             int x = row.X + 5;
-            UIImage image = GetImage(item.ItemImage == null ? null : item.ItemImage.Path);
+            UIImage image = UILayer.UILayer.GetImage(this, m_Images, item.ItemImage == null ? null : item.ItemImage.Path);
             if (image != null)
             {
                 Size size = item.ItemImage.Size;
@@ -320,9 +352,11 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             int right = row.Right - BarWidth - 5;
             foreach (string icon in new string[] { item.ItemIcon2Image, item.ItemIcon1Image })
             {
-                UIImage iconImage = GetImage(icon);
+                UIImage iconImage = UILayer.UILayer.GetImage(this, m_Images, icon);
                 if (iconImage == null)
+                {
                     continue;
+                }
                 int side = Math.Min(row.Height - 4, iconImage.Bitmap.Height);
                 right -= side;
                 g.DrawImage(iconImage.Bitmap, new Rectangle(right, row.Y + (row.Height - side) / 2, side, side));
@@ -345,13 +379,17 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             DrawText(g, item.SubText2, p.SubText2Font, p.SubText2Color, textRect, p.SubText2Format);
 
             if (p.DrawDivider)
+            {
                 g.DrawLine(Pens.LightGray, row.X, row.Bottom - 1, row.Right, row.Bottom - 1);
+            }
         }
 
         private static void DrawText(Graphics g, string text, Font font, Color color, Rectangle rect, StringFormat format)
         {
             if (string.IsNullOrEmpty(text))
+            {
                 return;
+            }
             using (SolidBrush brush = new SolidBrush(color))
                 g.DrawString(text, font, brush, rect, format);
         }
@@ -360,42 +398,27 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         {
             int total = m_Items.Count * ItemHeight;
             if (total <= Height)
+            {
                 return;
+            }
             int barHeight = Math.Max(20, Height * Height / total);
             int barY = (Height - barHeight) * m_ScrollOffset / Math.Max(1, MaxOffset);
             g.FillRectangle(Brushes.DarkGray, Width - BarWidth - 1, barY, BarWidth, barHeight);
-        }
-
-        private UIImage GetImage(string path)
-        {
-            if (string.IsNullOrEmpty(path))
-                return null;
-            UIImage image;
-            if (!m_Images.TryGetValue(path, out image))
-            {
-                try
-                {
-                    image = new UIImage(path);
-                }
-                catch (Exception ex)
-                {
-                    HandleException.Process("UIScrollListBox.cs - GetImage() - (" + Name + "): " + path + " : " + ex.Message);
-                    image = null;
-                }
-                m_Images[path] = image;
-            }
-            return image;
         }
         #endregion
 
         protected override void UIBaseDisposing()
         {
             if (m_EventName != null)
+            {
                 CEventBroker.getInstance().RemovePublication(m_EventName, this, ref SelectedIndexChanged);
+            }
             foreach (UIImage image in m_Images.Values)
             {
                 if (image != null)
+                {
                     image.Dispose();
+                }
             }
             m_Images.Clear();
         }
