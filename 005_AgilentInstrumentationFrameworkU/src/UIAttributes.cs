@@ -59,7 +59,9 @@ namespace Agilent.Instrumentation.Framework.UI
         {
             string value = CXML.GetAttributeData(node, name);
             if (value == "")
+            {
                 return defaultSize;
+            }
             string[] parts = value.Split(',');
             return new Size(int.Parse(parts[0]), int.Parse(parts[1]));
         }

@@ -71,10 +71,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             get
             {
                 if (Calibration == null)
+                {
                     throw ErrorResources.GetSystemException("No calibration file is loaded.");
+                }
 
                 if (Calibration.GantryCalibration == null)
+                {
                     throw ErrorResources.GetSystemException("Invalid configuration. Unable to find gantry calibration");
+                }
 
                 return Calibration.GantryCalibration;
             }
@@ -436,7 +440,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             catch (Exception ex)
             {
                 if (isThrowException)
+                {
                     throw;
+                }
 
                 ShowDebugMessage(String.Format("Read EEPROM {0} failed :-{1}", index, ex.Message));
                 return null;
@@ -470,7 +476,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             {
                 byte[] data = ReadEepromByte(index, isThrowException);
                 if (data == null)
+                {
                     return string.Empty;
+                }
 
                 text.Append(Encoding.ASCII.GetString(data, 0, data.Length));
             }
@@ -496,17 +504,23 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             int layoutVersion = ReadEepromInteger(Eeprom.LAYOUT_VERSION, true);
 
             if (Calibration != null)
+            {
                 Calibration.LayoutVersion = layoutVersion;
+            }
 
             if (Configuration != null)
+            {
                 Configuration.LayoutVersion = layoutVersion;
+            }
 
             AutoTeachingInfo = null;
             LayoutInfo layoutInfo = LayoutManager.GetLayoutInfo(layoutVersion);
             AutoTeachingInfo = layoutInfo.AutoTeachingInfo;
 
             if (Configuration != null)
+            {
                 Configuration.BarcodeInfo = layoutInfo.BarcodeInfo;
+            }
         }
 
         /// <summary>
@@ -551,11 +565,15 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             foreach (TeachArea area in Calibration.TeachArea.OfType<TeachArea>())
             {
                 if (!Enum.IsDefined(typeof(DeckStation), area.Module ?? string.Empty))
+                {
                     continue;
+                }
 
                 DeckStation station = (DeckStation)Enum.Parse(typeof(DeckStation), area.Module);
                 if (station < DeckStation.ThermalCycler || station > DeckStation.TubeHolder)
+                {
                     continue;
+                }
 
                 int index = Eeprom.TEACHAREA_THERMAL_CYCLER_HOMEX + (3 * (station - DeckStation.ThermalCycler));
                 area.HomeX = ReadEepromInteger(index, true);
@@ -613,28 +631,42 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         private void CheckSafeMove(int x, int y)
         {
             if (x < MinX)
+            {
                 throw ErrorResources.GetSystemException(ErrorResources.LESS_THAN_X_MIN);
+            }
 
             if (y < MinY)
+            {
                 throw ErrorResources.GetSystemException(ErrorResources.LESS_THAN_Y_MIN);
+            }
 
             if (Calibration.IgnoreSafetyLogic)
+            {
                 return;
+            }
 
             if (GetZone(new Point(x, y, 0)) != ZoneType.ZoneB && GotoLocation != DeckStation.ThermalCycler)
+            {
                 return;
+            }
 
             if (m_thermalCycler == null)
+            {
                 throw ErrorResources.GetSystemException(ErrorResources.THERMAL_NULL_OF_GANTRY);
+            }
 
             StepperMotorState lidX = m_thermalCycler.GetMotorStatus(SteppperMotorDimension.X);
             StepperMotorState lidZ = m_thermalCycler.GetMotorStatus(SteppperMotorDimension.Z);
 
             if (lidX == StepperMotorState.Initial || lidZ == StepperMotorState.Initial)
+            {
                 throw ErrorResources.GetSystemException(ErrorResources.THERMAL_CYCLER_NOT_INITIALIZE);
+            }
 
             if (lidX != StepperMotorState.Home)
+            {
                 throw ErrorResources.GetSystemException(ErrorResources.SAFEMOVE_FAIL_LID_BLOCKING);
+            }
         }
         #endregion
     }

@@ -109,7 +109,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 lock (m_lock)
                 {
                     if (m_instance == null)
+                    {
                         m_instance = new StaticControl();
+                    }
                     return m_instance;
                 }
             }
@@ -168,7 +170,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             get
             {
                 if (m_webBrowser == null)
+                {
                     m_webBrowser = new WebBrowser();
+                }
                 return m_webBrowser;
             }
         }
@@ -185,7 +189,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 InvokeOnUI(() =>
                 {
                     if (mInstrumentStatus != null)
+                    {
                         mInstrumentStatus.MainText = value.ToString();
+                    }
                 });
                 UpdateStatusLightColor();
             }
@@ -205,9 +211,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 InvokeOnUI(() =>
                 {
                     if (mExperimentTab != null)
+                    {
                         mExperimentTab.UIVisible = value != TabState.Invisible;
+                    }
                     if (mBtnCloseTab != null)
+                    {
                         mBtnCloseTab.UIVisible = value != TabState.Invisible;
+                    }
                 });
             }
         }
@@ -225,7 +235,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         public void ShowProgressDialog(string message)
         {
             if (string.IsNullOrEmpty(CoreSetting.loadingDialog.name))
+            {
                 return;
+            }
 
             isProgressDialogON = true;
             InvokeOnUI(() =>
@@ -234,16 +246,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 int width = ContainerLoader.Container[CoreSetting.loadingDialog.name].Width;
                 System.Drawing.Point location = new System.Drawing.Point(Screen.PrimaryScreen.Bounds.Width / 2 - width / 2, Screen.PrimaryScreen.Bounds.Height / 2 - height / 2);
                 if (message == null)
+                {
                     CoreFormBase.ShowContainer(CoreSetting.loadingDialog.name, true, location, new object[0]);
+                }
                 else
+                {
                     CoreFormBase.ShowContainer(CoreSetting.loadingDialog.name, true, location, message);
+                }
             });
         }
 
         public void CloseProgressDialog()
         {
             if (string.IsNullOrEmpty(CoreSetting.loadingDialog.name))
+            {
                 return;
+            }
 
             isProgressDialogON = false;
             InvokeOnUI(() => CoreFormBase.ShowContainer(CoreSetting.loadingDialog.name, false));
@@ -257,7 +275,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (UserArrow != null)
+                {
                     UserArrow.UIVisible = true;
+                }
             });
         }
 
@@ -281,7 +301,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mErrorIcon != null)
+                {
                     mErrorIcon.UIEnabled = true;
+                }
             });
         }
 
@@ -290,7 +312,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mErrorIcon != null)
+                {
                     mErrorIcon.UIEnabled = false;
+                }
             });
         }
 
@@ -303,9 +327,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mBtnLan != null)
+                {
                     mBtnLan.UIVisible = show;
+                }
                 if (mLanDivider != null)
+                {
                     mLanDivider.UIVisible = show;
+                }
             });
         }
 
@@ -318,9 +346,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mDoorIcon != null)
+                {
                     mDoorIcon.UIVisible = status == InstrumentDoorStatus.Locked;
+                }
                 if (mDoorDivider != null)
+                {
                     mDoorDivider.UIVisible = status == InstrumentDoorStatus.Locked;
+                }
             });
         }
 
@@ -330,12 +362,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         public void UpdateStatus()
         {
             if (m_instrumentStatus == InstrumentStatus.None || m_instrumentStatus == InstrumentStatus.Ready || m_instrumentStatus == InstrumentStatus.Error)
+            {
                 InstrumentStatus = ErrorLogger.Instance.ErrorCount > 0 ? InstrumentStatus.Error : InstrumentStatus.Ready;
+            }
 
             if (ErrorLogger.Instance.ErrorCount > 0)
+            {
                 ShowErrorIcon();
+            }
             else
+            {
                 HideErrorIcon();
+            }
         }
 
         /// <summary>
@@ -419,7 +457,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 foreach (NetworkInterface network in NetworkInterface.GetAllNetworkInterfaces())
                 {
                     if (network.OperationalStatus != OperationalStatus.Up || network.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                    {
                         continue;
+                    }
                     UnicastIPAddressInformation address = network.GetIPProperties().UnicastAddresses
                         .FirstOrDefault(a => a.Address.AddressFamily == AddressFamily.InterNetwork);
                     if (address != null)
@@ -437,7 +477,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mTitle != null)
+                {
                     mTitle.MainText = string.Format("IP: {0}", ip);
+                }
             });
         }
         #endregion
@@ -451,8 +493,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             this.isRunDataTab = isRunDataTab;
             ExperimentTabState = state;
             // A new run's tab is the run setup, the status ConfirmSetup and ConfirmSetup_2 start a run in.
-            if (isVisible && !isRunDataTab && m_instrumentStatus == InstrumentStatus.Ready) InstrumentStatus = InstrumentStatus.RunSetup;
-            else if (!isVisible && m_instrumentStatus == InstrumentStatus.RunSetup) InstrumentStatus = InstrumentStatus.Ready;
+            if (isVisible && !isRunDataTab && m_instrumentStatus == InstrumentStatus.Ready)
+            {
+                InstrumentStatus = InstrumentStatus.RunSetup;
+            }
+            else if (!isVisible && m_instrumentStatus == InstrumentStatus.RunSetup)
+            {
+                InstrumentStatus = InstrumentStatus.Ready;
+            }
             InvokeOnUI(() =>
             {
                 if (mExperimentTab != null)
@@ -461,7 +509,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                     mExperimentTab.UIVisible = isVisible;
                 }
                 if (mBtnCloseTab != null)
+                {
                     mBtnCloseTab.UIVisible = isVisible;
+                }
             });
         }
 
@@ -492,9 +542,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (isSlide)
+                {
                     CoreFormBase.SlideContainer(SETUP_PROGRESS_INDICATOR_PANEL, isVisible);
+                }
                 else
+                {
                     CoreFormBase.ShowContainer(SETUP_PROGRESS_INDICATOR_PANEL, isVisible);
+                }
             });
         }
 
@@ -506,7 +560,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             CurrentRunSetupStep = step;
             string formName = GetRunSetupFormName(step);
             if (string.IsNullOrEmpty(formName))
+            {
                 return;
+            }
 
             InvokeOnUI(() =>
             {
@@ -580,12 +636,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         {
             SetupNavigationCurrentStepChangedEvent args = e as SetupNavigationCurrentStepChangedEvent;
             if (args == null)
+            {
                 return;
+            }
 
             if (GetRunSetupFormName(args.CurrentActiveStep) != GetRunSetupFormName(CurrentRunSetupStep))
+            {
                 LoadRunSetupForm(args.CurrentActiveStep);
+            }
             else
+            {
                 CurrentRunSetupStep = args.CurrentActiveStep;
+            }
         }
 
         /// <summary>
@@ -595,14 +657,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         {
             ProgressIndicatorCurrentStepChangedEventArgs args = e as ProgressIndicatorCurrentStepChangedEventArgs;
             if (args != null)
+            {
                 LoadRunSetupForm(args.CurrentStep);
+            }
         }
 
         private void InstrumentStatus_Changed(object sender, EventArgs e)
         {
             InstrumentStatusChangedEvent args = e as InstrumentStatusChangedEvent;
             if (args != null)
+            {
                 InstrumentStatus = args.NewStatus;
+            }
         }
         #endregion
 
@@ -619,18 +685,26 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         public bool LockDoor(bool closeProgressDialog)
         {
             if (AppSetting.IsByPassHardware || AppSetting.IsByPassDoor)
+            {
                 return true;
+            }
 
             ShowProgressDialog(LOCKING_DOOR);
             bool result = CoreIntergration.Instance.LockInstrumentDoor();
             if (result)
+            {
                 UpdateDoorStatus(InstrumentDoorStatus.Locked);
+            }
 
             if (closeProgressDialog || !result)
+            {
                 CloseProgressDialog();
+            }
 
             if (!result)
+            {
                 ShowMessage(DOOR_LOCK_FAILED, MessageBoxCaption.Warning, MessageBoxIcon.Exclamation);
+            }
             return result;
         }
 
@@ -645,7 +719,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             ShowProgressDialog(UNLOCKING_DOOR);
             bool result = CoreIntergration.Instance.UnLockInstrumentDoor();
             if (result)
+            {
                 UpdateDoorStatus(InstrumentDoorStatus.Unlocked);
+            }
             CloseProgressDialog();
             return result;
         }
@@ -656,17 +732,23 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         public bool HardwareInitialization(bool showMessage)
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             ShowProgressDialog(INITIALIZING_HARDWARE);
             string message = CoreIntergration.Instance.SystemInitialize();
             CloseProgressDialog();
 
             if (string.IsNullOrEmpty(message))
+            {
                 return true;
+            }
 
             if (showMessage)
+            {
                 ShowMessage(message, MessageBoxCaption.Error, MessageBoxIcon.Hand);
+            }
             return false;
         }
 
@@ -680,9 +762,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             bool result = CoreIntergration.Instance.ConfigureMotorRotationCountOption(option, out overflowMessage);
 
             if (showMessage && !string.IsNullOrEmpty(overflowMessage))
+            {
                 ShowMessage(overflowMessage, MessageBoxCaption.Warning, MessageBoxIcon.Exclamation);
+            }
             if (showMessage && !result)
+            {
                 ShowMessage(MOTOR_TRACKING_FAILED, MessageBoxCaption.Error, MessageBoxIcon.Hand);
+            }
             return result;
         }
 
@@ -701,7 +787,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                 {
                     Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase uiControl = control as Agilent.Instrumentation.Framework.Core.UIControlBase.UIBase;
                     if (uiControl != null)
+                    {
                         uiControl.UIEnabled = enabled;
+                    }
                 }
             });
         }
@@ -711,16 +799,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             InvokeOnUI(() =>
             {
                 if (mErrorIcon != null)
+                {
                     mErrorIcon.UIVisible = visible;
+                }
                 if (mErrorDivider != null)
+                {
                     mErrorDivider.UIVisible = visible;
+                }
             });
         }
 
         private void ShowMessage(string message, string title, MessageBoxIcon icon)
         {
             if (mForm == null)
+            {
                 return;
+            }
             InvokeOnUI(() => mForm.ShowMessageBox(message, title, icon, ButtonType.OK, true, true));
         }
 
@@ -731,14 +825,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         {
             Control control = DashboardBar;
             if (control == null)
+            {
                 control = mHomeButton;
+            }
             if (control == null && Application.OpenForms.Count > 0)
+            {
                 control = Application.OpenForms[0];
+            }
 
             if (control != null && control.InvokeRequired)
+            {
                 control.Invoke(action);
+            }
             else
+            {
                 action();
+            }
         }
         #endregion
     }

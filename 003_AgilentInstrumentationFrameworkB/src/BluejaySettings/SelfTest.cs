@@ -158,13 +158,21 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 LogSelfTestResult(selfTestList);
 
                 if (isInitAutoTeachFail)
+                {
                     RaiseEvent(SelfTestState.InitAutoTeachFail, selfTestList);
+                }
                 else if (isIHC && !isPass)
+                {
                     RaiseEvent(SelfTestState.Error, selfTestList);
+                }
                 else if (isIHC && !isTeachPointPass)
+                {
                     RaiseEvent(SelfTestState.TeachPointFail, selfTestList);
+                }
                 else
+                {
                     RaiseEvent(SelfTestState.End, selfTestList);
+                }
             }
             catch (Exception ex)
             {
@@ -188,13 +196,19 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 foreach (Module module in selfTestList.ModuleList)
                 {
                     if (module == null || module.TestCaseList == null)
+                    {
                         continue;
+                    }
                     foreach (TestCase testCase in module.TestCaseList)
                     {
                         if (testCase.Result == DiagUserTestStatus.Passed.ToString())
+                        {
                             passCount++;
+                        }
                         else if (testCase.Result == DiagUserTestStatus.Error.ToString() || testCase.Result == DiagUserTestStatus.Aborted.ToString())
+                        {
                             isPass = false;
+                        }
                     }
                 }
 
@@ -240,7 +254,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             EventHandler<SelfTestEventArgs> handler = RaiseSelfTestEvent;
             if (handler != null)
+            {
                 handler(this, new SelfTestEventArgs(state, m_totalTest, m_currentTest, duration, selfTestList));
+            }
         }
 
         private void MarkAborted(SelfTestList selfTestList)
@@ -250,7 +266,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 foreach (KeyValuePair<int, List<int>> pair in dict)
                 {
                     foreach (int testIndex in pair.Value)
+                    {
                         selfTestList.ModuleList[pair.Key].TestCaseList[testIndex].Result = DiagUserTestStatus.Aborted.ToString();
+                    }
                 }
             }
         }
@@ -266,7 +284,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             int maxDuration = Math.Max(selfTestList.PCRModuleDuration, Math.Max(selfTestList.HSMModuleDuration, selfTestList.ChillerModuleDuration));
 
             if (selfTestList.MultiThreadDictionary.Count == 0)
+            {
                 return true;
+            }
 
             RaiseEvent(SelfTestState.UpdateMaxDuration, selfTestList, maxDuration);
             foreach (KeyValuePair<int, List<int>> pair in selfTestList.MultiThreadDictionary)
@@ -275,13 +295,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 Thread thread = new Thread(() =>
                 {
                     if (!RunModule(selfTestList, modulePair.Key, modulePair.Value))
+                    {
                         isPass = false;
+                    }
                 });
                 thread.Start();
                 threads.Add(thread);
             }
             foreach (Thread thread in threads)
+            {
                 thread.Join();
+            }
             return isPass;
         }
 
@@ -305,9 +329,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 try
                 {
                     if (module.Name == MODULE_CAN && testCase.Name == TEST_MODULE_VERSION)
+                    {
                         result = ReadModuleVersions(selfTestList);
+                    }
                     else
+                    {
                         result = RunTestCase(selfTestList, testModule, testCase, i == testIndexes.Count - 1);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -330,7 +358,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             MethodInfo method = testModule.GetType().GetMethod(testCase.Name);
             if (method == null)
+            {
                 throw new MissingMethodException(testModule.GetType().Name, testCase.Name);
+            }
 
             ParameterInfo[] parameters = method.GetParameters();
             object[] args = new object[parameters.Length];
@@ -366,11 +396,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 foreach (AdjustmentSpec spec in selfTestList.AdjustmentSpec)
                 {
                     if (spec == null || spec.ItemList == null)
+                    {
                         continue;
+                    }
                     foreach (Item item in spec.ItemList)
                     {
                         if (item.Name == name)
+                        {
                             return item.Value;
+                        }
                     }
                 }
             }
@@ -384,7 +418,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             CANSelfTest canSelfTest = new CANSelfTest();
             if (selfTestList.ModulesVer == null)
+            {
                 selfTestList.ModulesVer = new ModulesVersion();
+            }
             ModulesVersion versions = selfTestList.ModulesVer;
 
             versions.GantryX = ReadModuleVersion(canSelfTest, BlueJayModuleID.GANTRY_X);

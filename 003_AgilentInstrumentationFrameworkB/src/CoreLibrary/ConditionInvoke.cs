@@ -25,7 +25,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public string GetConditionValue(string key)
         {
             if (ConditionList == null)
+            {
                 return string.Empty;
+            }
             Condition condition = ConditionList.FirstOrDefault(c => c.Key == key);
             return condition == null ? string.Empty : condition.Value;
         }

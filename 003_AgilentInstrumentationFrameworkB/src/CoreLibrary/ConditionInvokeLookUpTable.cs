@@ -27,7 +27,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public ConditionInvoke GetConditionInvoke(string name)
         {
             if (ConditionInvokeList == null)
+            {
                 return null;
+            }
             return ConditionInvokeList.FirstOrDefault(c => c.Name == name);
         }
     }

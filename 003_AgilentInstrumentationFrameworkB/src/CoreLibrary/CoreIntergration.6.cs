@@ -97,7 +97,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 SystemErrorException systemException = (SystemErrorException)ex;
                 if (!string.IsNullOrEmpty(systemException.ModuleName))
+                {
                     moduleName = systemException.ModuleName;
+                }
                 dataList = ErrorLibrary.Instance.GetSystemHandling(moduleName, systemException.ErrorName);
             }
             else if (ErrorLibrary.Instance != null)
@@ -165,7 +167,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             Agilent.Common.Compact.Logging.Logger.Instance.LogData = LogModuleData;
 
             if (!bypassExceptionRaisedEvent)
+            {
                 SubscribeExceptionRaisedEvent();
+            }
 
             if (!bypassInitializeController && !AppSetting.IsByPassHardware)
             {
@@ -214,13 +218,19 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             try
             {
                 if (m_controller == null)
+                {
                     return;
+                }
 
                 if (unsubscribeExceptionRaisedEvent)
+                {
                     UnSubscribeExceptionRaisedEvent();
+                }
 
                 if (closeController)
+                {
                     m_controller.CloseController();
+                }
             }
             catch (Exception ex)
             {
@@ -236,20 +246,26 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 BlueJayModuleBase blueJayModule = module as BlueJayModuleBase;
                 if (blueJayModule != null)
+                {
                     blueJayModule.ExceptionRaised += Module_ExceptionRaised;
+                }
             }
         }
 
         public void UnSubscribeExceptionRaisedEvent()
         {
             if (m_controller == null)
+            {
                 return;
+            }
 
             foreach (ModuleBase module in m_controller.GetModules())
             {
                 BlueJayModuleBase blueJayModule = module as BlueJayModuleBase;
                 if (blueJayModule != null)
+                {
                     blueJayModule.ExceptionRaised -= Module_ExceptionRaised;
+                }
             }
         }
 
@@ -259,7 +275,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         private void Module_ExceptionRaised(object sender, CANDataReceivedEventArgs e)
         {
             if (OnModuleExceptionReceived != null)
+            {
                 OnModuleExceptionReceived(sender, e);
+            }
         }
 
         /// <summary>
@@ -271,7 +289,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 BlueJayModuleBase module = ModuleController.GetModule(moduleName) as BlueJayModuleBase;
                 if (module != null)
+                {
                     module.ResetCommunication();
+                }
             }
             catch (Exception ex)
             {
@@ -289,7 +309,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if (add)
                 {
                     if (!RetryManagerConfiguration.FilterThreadList.Contains(threadName))
+                    {
                         RetryManagerConfiguration.FilterThreadList.Add(threadName);
+                    }
                 }
                 else
                 {
@@ -306,17 +328,29 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             string folder = OTHERS_FOLDER_NAME;
             if (m_isSystemCANLog)
+            {
                 folder = SYSTEM_CAN_LOG_FOLDER_NAME;
+            }
             else if (data.Device == ModuleName.GANTRY_XYZ)
+            {
                 folder = GANTRY_FOLDER_NAME;
+            }
             else if (data.Device == ModuleName.THERMAL_CYCLER)
+            {
                 folder = PCR_FOLDER_NAME;
+            }
             else if (data.Device == ModuleName.HEATER_SHAKER_MAGHET)
+            {
                 folder = HSM_FOLDER_NAME;
+            }
             else if (data.Device == ModuleName.CHILLER)
+            {
                 folder = CHILLER_FOLDER_NAME;
+            }
             else if (data.Device == ModuleName.POWER_MISC)
+            {
                 folder = POWERMISC_FOLDER_NAME;
+            }
 
             DebugLogger.Instance.AddDebugLog(DebugLogger.LOG_DIRECTORY + CAN_LOG_FOLDER_NAME + folder, LOG_FILE_NAME,
                 string.Format("{0}|{1}|{2}|{3}", data.Class, data.Device, data.Operation, data.Description));
@@ -337,7 +371,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public string SystemInitialize()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return string.Empty;
+            }
 
             try
             {
@@ -349,7 +385,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 List<ErrorLogging> logList = LogError(ex, "CoreIntergration.SystemInitialize");
                 if (logList.Count > 0)
+                {
                     return string.Format("{0}\n{1}: {2}", HARDWARE_INITIALIZATION_FAILED, logList[0].ErrorID, logList[0].ErrorMessage);
+                }
                 return HARDWARE_INITIALIZATION_FAILED;
             }
         }
@@ -419,7 +457,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool TurnOnChiller()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -436,7 +476,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool TurnOffChiller()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -487,12 +529,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 while (m_isRunningGetChillerTempThread)
                 {
                     if (m_controlSettings.SimulatingChillerTemperature || AppSetting.IsByPassHardware)
+                    {
                         CurrentChillerTemperature = m_controlSettings.ChillerTemperature;
+                    }
                     else
+                    {
                         CurrentChillerTemperature = (float)GetCurrentChillerTemp();
+                    }
 
                     if (OnChillerTemperatureChanged != null)
+                    {
                         OnChillerTemperatureChanged(this, new ModuleTemperatureEvent(ModuleName.CHILLER, CurrentChillerTemperature));
+                    }
 
                     Thread.Sleep(1000);
                 }
@@ -500,7 +548,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             catch (Exception ex)
             {
                 if (m_isRunningGetChillerTempThread)
+                {
                     LogError(ex, "CoreIntergration.GetCurrentChillerTemperature");
+                }
             }
             finally
             {
@@ -526,7 +576,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool TurnOnUVLight()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -547,7 +599,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             message = string.Empty;
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -572,16 +626,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public void SetLightColor(StatusLightColor color)
         {
             if (AppSetting.IsByPassHardware || m_controller == null)
+            {
                 return;
+            }
 
             try
             {
                 lock (m_lockObject)
                 {
                     if (color == StatusLightColor.None)
+                    {
                         m_controller.PowerMiscModule.TurnOffLED();
+                    }
                     else
+                    {
                         m_controller.PowerMiscModule.SetColor(color.ToString());
+                    }
                     m_statusLightColor = color;
                 }
             }
@@ -599,7 +659,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool LockInstrumentDoor()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -615,7 +677,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool UnLockInstrumentDoor()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {
@@ -734,7 +798,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool MoveGantryToTipWastePosition()
         {
             if (AppSetting.IsByPassHardware)
+            {
                 return true;
+            }
 
             try
             {

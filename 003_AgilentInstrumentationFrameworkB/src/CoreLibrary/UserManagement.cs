@@ -46,7 +46,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 lock (m_lock)
                 {
                     if (m_instance == null)
+                    {
                         m_instance = new UserManagement();
+                    }
                     return m_instance;
                 }
             }
@@ -125,7 +127,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public string Login(string username, string password)
         {
             if (m_defaultUserList == null)
+            {
                 Initialize();
+            }
 
             UserInfo user = FindUser(username);
             if (user == null || user.Password != password)
@@ -150,7 +154,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public void Logout()
         {
             if (m_currentUser != null)
+            {
                 EventLogger.Instance.AddEvent(m_currentUser.Username, "2400", "Logout", string.Empty);
+            }
             m_currentUser = null;
             CoreIntergration.Instance.User = string.Empty;
         }
@@ -162,14 +168,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public bool GetPermission(UserPermission permission)
         {
             if (m_currentUser == null)
+            {
                 return false;
+            }
             return (int)m_currentUser.AccessLevel >= ((int)permission / 100) * 100;
         }
 
         public bool AddUser(string username, string password, AccessLevel accessLevel, List<string> emailList, bool emailAlertOnRun, bool emailAlertOnError)
         {
             if (!string.IsNullOrEmpty(IsValidUserName(username)))
+            {
                 return false;
+            }
 
             UserInfo user = new UserInfo();
             user.Username = username;
@@ -189,11 +199,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public string IsValidUserName(string username)
         {
             if (string.IsNullOrEmpty(username) || username.Trim().Length == 0)
+            {
                 return "Enter a user name into the User Name field.";
+            }
             if (username.IndexOfAny(new char[] { ',', '<', '>', '&', '"', '\\', '/' }) >= 0)
+            {
                 return "The user name contains an invalid character.";
+            }
             if (FindUser(username) != null)
+            {
                 return "The user name already exists. Enter another user name.";
+            }
             return string.Empty;
         }
 
@@ -214,7 +230,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             {
                 string folder = Path.GetDirectoryName(UserInfoFilePath);
                 if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+                {
                     Directory.CreateDirectory(folder);
+                }
 
                 XElement root = new XElement(USERS_ELEMENT);
                 foreach (UserInfo user in m_userList)
@@ -227,8 +245,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                         new XAttribute("EmailAlertOnRun", user.EmailAlertOnRun),
                         new XAttribute("EmailAlertOnError", user.EmailAlertOnError));
                     if (user.EmailList != null)
+                    {
                         foreach (string email in user.EmailList)
+                        {
                             element.Add(new XElement(EMAIL_ELEMENT, email));
+                        }
+                    }
                     root.Add(element);
                 }
                 new XDocument(root).Save(UserInfoFilePath);
@@ -247,13 +269,19 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         {
             int index = m_userList.FindIndex(u => string.Compare(u.Username, username, true) == 0);
             if (index < 0)
+            {
                 return -1;
+            }
 
             int defaultRows = 0;
             if (m_currentUser != null && m_currentUser.AccessLevel == AccessLevel.Service)
+            {
                 defaultRows = m_defaultUserList == null ? 0 : m_defaultUserList.Count;
+            }
             else if (m_currentUser != null && string.Compare(m_currentUser.Username, DEFAULT_ADMIN, true) == 0)
+            {
                 defaultRows = 1;
+            }
 
             return (index + defaultRows) / USERS_PER_PAGE + 1;
         }
@@ -276,7 +304,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         private UserInfo FindUser(string username)
         {
             if (string.IsNullOrEmpty(username))
+            {
                 return null;
+            }
 
             IEnumerable<UserInfo> users = m_defaultUserList == null ? m_userList : m_defaultUserList.Concat(m_userList);
             return users.FirstOrDefault(u => string.Compare(u.Username, username, true) == 0);

@@ -55,7 +55,9 @@ namespace Agilent.Instrumentation.Framework.Core.DateAndTime
                 SYSTEMTIME st = new SYSTEMTIME((UInt16)value.Year, (UInt16)value.Month, (UInt16)value.DayOfWeek, (UInt16)value.Day,
                     (UInt16)value.Hour, (UInt16)value.Minute, (UInt16)value.Second, (UInt16)value.Millisecond);
                 if (!SetLocalTime(ref st))
+                {
                     throw new InvalidOperationException("SetLocalTime failed: " + Marshal.GetLastWin32Error());
+                }
             }
         }
 
@@ -68,7 +70,9 @@ namespace Agilent.Instrumentation.Framework.Core.DateAndTime
             GetTimeZoneInformation(ref native);
 
             if (tzi == null)
+            {
                 tzi = new TimeZoneInformation();
+            }
             tzi.Bias = native.Bias;
             tzi.StandardName = native.StandardName;
             tzi.StandardDate = native.StandardDate;
@@ -93,7 +97,9 @@ namespace Agilent.Instrumentation.Framework.Core.DateAndTime
             native.DaylightBias = tzi.DaylightBias;
 
             if (!SetTimeZoneInformation(ref native))
+            {
                 throw new InvalidOperationException("SetTimeZoneInformation failed: " + Marshal.GetLastWin32Error());
+            }
         }
 
         /// <summary>

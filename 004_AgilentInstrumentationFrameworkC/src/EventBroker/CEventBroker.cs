@@ -59,7 +59,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             lock (m_lock)
             {
                 if (FindRegistration(item) >= 0)
+                {
                     return;
+                }
                 m_registrations.Add(registration);
             }
 
@@ -90,14 +92,20 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             {
                 int index = FindRegistration(item);
                 if (index < 0)
+                {
                     return;
+                }
                 registration = m_registrations[index];
                 m_registrations.RemoveAt(index);
                 foreach (Subscription subscription in registration.Subscriptions)
+                {
                     Remove(subscription);
+                }
             }
             foreach (KeyValuePair<EventInfo, Delegate> entry in registration.Publications)
+            {
                 entry.Key.GetRemoveMethod(true).Invoke(item, new object[] { entry.Value });
+            }
         }
 
         private int FindRegistration(object item)
@@ -105,7 +113,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             for (int i = 0; i < m_registrations.Count; i++)
             {
                 if (ReferenceEquals(m_registrations[i].Item, item))
+                {
                     return i;
+                }
             }
             return -1;
         }
@@ -166,12 +176,16 @@ namespace Agilent.Instrumentation.Framework.EventBroker
         private static Delegate RemovePublication(string topic, object publisher, Delegate publishedEvent)
         {
             if (publishedEvent == null)
+            {
                 return null;
+            }
             foreach (Delegate d in publishedEvent.GetInvocationList())
             {
                 Publication publication = d.Target as Publication;
                 if (publication != null && publication.Topic == topic && ReferenceEquals(publication.Publisher, publisher))
+                {
                     publishedEvent = Delegate.Remove(publishedEvent, d);
+                }
             }
             return publishedEvent;
         }
@@ -188,7 +202,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             {
                 List<Subscription> list;
                 if (!m_subscriptions.TryGetValue(publication.Topic, out list))
+                {
                     return;
+                }
                 subscriptions = list.ToArray();
             }
             for (int i = 0; i < subscriptions.Length; i++)
@@ -247,7 +263,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             {
                 List<Subscription> list;
                 if (!m_subscriptions.TryGetValue(topic, out list))
+                {
                     return;
+                }
                 for (int i = list.Count - 1; i >= 0; i--)
                 {
                     if (ReferenceEquals(list[i].Subscriber, subscriber) && Equals(list[i].Method, handler))
@@ -284,7 +302,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
             {
                 list.Remove(subscription);
                 if (list.Count == 0)
+                {
                     m_subscriptions.Remove(subscription.Topic);
+                }
             }
         }
         #endregion

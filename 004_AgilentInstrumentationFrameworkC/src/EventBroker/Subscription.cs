@@ -71,7 +71,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker
         private void Invoke(object sender, System.EventArgs e)
         {
             if (!m_removed)
+            {
                 m_invoke(sender, e);
+            }
         }
         #endregion
     }

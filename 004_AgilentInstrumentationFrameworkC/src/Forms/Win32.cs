@@ -21,13 +21,17 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
         {
             TextFormatFlags flags = TextFormatFlags.WordBreak;
             if (control is TextBox)
+            {
                 flags |= TextFormatFlags.TextBoxControl;
+            }
 
             Size span = TextRenderer.MeasureText(text, control.Font, new Size(rect.Width, int.MaxValue), flags);
 
             // Text boxes get 6 extra pixels of height, as on the device.
             if (control is TextBox)
+            {
                 span.Height += 6;
+            }
 
             return span;
         }

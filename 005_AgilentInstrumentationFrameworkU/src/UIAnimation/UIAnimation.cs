@@ -22,7 +22,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIAnimation
             m_Frames = m_Pictures.FindAll(delegate(LPicture picture) { return !picture.IsBackground; });
             m_Pictures.RemoveAll(delegate(LPicture picture) { return !picture.IsBackground; });
             if (m_Frames.Count > 0)
+            {
                 m_Pictures.Add(m_Frames[0]);
+            }
             m_Timer.Interval = Math.Max(1, p.Interval);
             m_Timer.Tick += new EventHandler(Timer_Tick);
         }
@@ -30,7 +32,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIAnimation
         private void Timer_Tick(object sender, EventArgs e)
         {
             if (m_Frames.Count < 2)
+            {
                 return;
+            }
             m_Pictures.Remove(m_Frames[m_Frame]);
             m_Frame = (m_Frame + 1) % m_Frames.Count;
             m_Pictures.Add(m_Frames[m_Frame]);

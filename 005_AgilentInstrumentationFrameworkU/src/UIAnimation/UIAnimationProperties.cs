@@ -22,7 +22,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIAnimation
             base.InitializerThis(node, Handle);
             string value = CXML.GetAttributeData(node, "animation.interval");
             if (value != "")
+            {
                 m_Interval = int.Parse(value);
+            }
         }
 
         protected override Agilent.Instrumentation.Framework.UI.UILayer.UILayer CreateLayer()

@@ -40,7 +40,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIButton
         {
             string command = args as string;
             if (command == null || UIButtonRemoteFireEvent == null)
+            {
                 return;
+            }
             int space = command.IndexOf(' ');
             string arg1 = space < 0 ? command : command.Substring(0, space);
             string arg2 = space < 0 ? string.Empty : command.Substring(space + 1);

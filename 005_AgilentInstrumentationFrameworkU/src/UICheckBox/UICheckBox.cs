@@ -67,11 +67,15 @@ namespace Agilent.Instrumentation.Framework.UI.UICheckBox
             set
             {
                 if (m_Checked == value)
+                {
                     return;
+                }
                 m_Checked = value;
                 UpdatePicture();
                 if (StateChanged != null)
+                {
                     StateChanged(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -92,7 +96,9 @@ namespace Agilent.Instrumentation.Framework.UI.UICheckBox
         private void UpdatePicture()
         {
             if (m_IsDynamic || m_CheckPic == null)
+            {
                 return;
+            }
             string image = (m_Checked ? "UIChecked" : "UIUnChecked") + (UIEnabled ? "" : "_Disabled") + ".png";
             m_CheckPic.ImagePath = UIAttributes.AppPath + "Images/" + image;
         }
@@ -105,7 +111,9 @@ namespace Agilent.Instrumentation.Framework.UI.UICheckBox
         protected override void UIBaseClicked()
         {
             if (!m_IsDynamic)
+            {
                 UIChecked = !UIChecked;
+            }
         }
 
         protected override void UIBeginPaint(PaintEventArgs e)
@@ -115,9 +123,13 @@ namespace Agilent.Instrumentation.Framework.UI.UICheckBox
             {
                 IControlBackground parent = Parent as IControlBackground;
                 if (parent != null && parent.BackgroundImage != null)
+                {
                     g.DrawImage(parent.BackgroundImage, 0, 0, Bounds, GraphicsUnit.Pixel);
+                }
                 else if (Parent != null)
+                {
                     g.Clear(Parent.BackColor);
+                }
                 Rectangle textRect = new Rectangle(Height + Gap, 0, Math.Max(0, Width - Height - Gap), Height);
                 using (StringFormat format = new StringFormat())
                 using (SolidBrush brush = new SolidBrush(Enabled ? ForeColor : Color.Gray))

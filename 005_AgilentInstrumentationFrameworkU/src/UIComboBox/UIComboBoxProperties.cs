@@ -82,13 +82,19 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
                 m_CtrlComboList.Size = SizeAttr(list, "size", m_CtrlComboList.Size);
                 ReadBorder(list.SelectSingleNode("border"), m_CtrlComboList.Border);
                 if (list.SelectSingleNode("label") != null)
+                {
                     m_CtrlComboList.Text = ReadLabel(list.SelectSingleNode("label"));
+                }
             }
 
             if (node.SelectSingleNode("label") != null)
+            {
                 m_CtrlLabel = ReadLabel(node.SelectSingleNode("label"));
+            }
             if (node.SelectSingleNode("picture") != null)
+            {
                 m_CtrlPicture = ReadPicture(node.SelectSingleNode("picture"));
+            }
 
             XmlNode behavior = node.SelectSingleNode("behavior");
             if (behavior != null)
@@ -103,7 +109,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
                 item.Text = Attr(itemNode, "text", string.Empty);
                 item.Subtext = Attr(itemNode, "subtext", string.Empty);
                 if (itemNode.SelectSingleNode("picture") != null)
+                {
                     item.Picture = ReadPicture(itemNode.SelectSingleNode("picture"));
+                }
                 m_CtrlComboListItem.Add(item);
             }
         }
@@ -132,7 +140,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         {
             string value = Attr(node, name, null);
             if (value == null)
+            {
                 return defaultSize;
+            }
             string[] parts = value.Split(',');
             return new Size(int.Parse(parts[0]), int.Parse(parts[1]));
         }
@@ -148,7 +158,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
         private static void ReadBorder(XmlNode node, Cborder border)
         {
             if (node == null)
+            {
                 return;
+            }
             border.Style = (EBorderStyle)Enum.Parse(typeof(EBorderStyle), Attr(node, "style", border.Style.ToString()), true);
             border.Width = int.Parse(Attr(node, "width", border.Width.ToString()));
             border.Color = ColorAttr(node, "color", border.Color);

@@ -42,7 +42,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
             m_List.SelectedIndexChanged += new EventHandler(List_SelectedIndexChanged);
             Controls.Add(m_List);
             if (p.Root != string.Empty)
+            {
                 AddRoot(new string[] { p.Root });
+            }
         }
 
         #region Properties
@@ -145,7 +147,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
             foreach (string root in rootPath)
             {
                 if (!string.IsNullOrEmpty(root) && !m_Roots.Contains(root))
+                {
                     m_Roots.Add(root);
+                }
             }
             Rebuild();
         }
@@ -182,14 +186,18 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
             foreach (FileEntry entry in m_Content)
             {
                 if (entry.isExpanded)
+                {
                     expanded.Add(entry.Path);
+                }
             }
             string selected = SelectedIndex >= 0 && SelectedIndex < m_Content.Count ? m_Content[SelectedIndex].Path : null;
 
             m_Content.Clear();
             m_Depth.Clear();
             foreach (string root in m_Roots)
+            {
                 AddEntry(root, 0, expanded);
+            }
 
             m_Rebuilding = true;
             m_List.UISuspendLayout = true;
@@ -208,7 +216,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
         {
             string indent = string.Empty;
             for (int i = 0; i < depth; i++)
+            {
                 indent += Indent;
+            }
             return indent;
         }
 
@@ -223,7 +233,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
             m_Content.Add(entry);
             m_Depth.Add(depth);
             if (!entry.isExpanded)
+            {
                 return;
+            }
             try
             {
                 if (!m_ShowFileOnly)
@@ -231,7 +243,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
                     foreach (string folder in Sorted(Directory.GetDirectories(path)))
                     {
                         if (!IsFilteredFolder(folder))
+                        {
                             AddEntry(folder, depth + 1, expanded);
+                        }
                     }
                 }
                 if (!m_ShowFolderOnly)
@@ -239,7 +253,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
                     foreach (string file in Sorted(Directory.GetFiles(path)))
                     {
                         if (m_Filter.Length == 0 || Array.IndexOf(m_Filter, System.IO.Path.GetExtension(file).TrimStart('.').ToLower()) >= 0)
+                        {
                             AddEntry(file, depth + 1, expanded);
+                        }
                     }
                 }
             }
@@ -252,7 +268,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
         private bool IsFilteredFolder(string folder)
         {
             if (!m_FilterFolder)
+            {
                 return false;
+            }
             string normalized = folder.Replace('\\', '/');
             return m_FilterFolderList.Exists(delegate(string f) { return normalized.EndsWith(f.Replace('\\', '/')); });
         }
@@ -260,16 +278,22 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
         private string[] Sorted(string[] paths)
         {
             if (m_SortType.ToLower().Contains("date"))
+            {
                 Array.Sort(paths, delegate(string a, string b) { return Directory.GetLastWriteTime(b).CompareTo(Directory.GetLastWriteTime(a)); });
+            }
             else
+            {
                 Array.Sort(paths, StringComparer.OrdinalIgnoreCase);
+            }
             return paths;
         }
 
         private void List_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (m_Rebuilding)
+            {
                 return;
+            }
             int index = m_List.SelectedIndex;
             if (index >= 0 && index < m_Content.Count && m_Content[index].isDirectory && m_Depth[index] > 0)
             {
@@ -277,7 +301,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIFileExplorer
                 Rebuild();
             }
             if (UIFileExplorer_SelectedIndexChanged != null)
+            {
                 UIFileExplorer_SelectedIndexChanged(this, EventArgs.Empty);
+            }
         }
         #endregion
 

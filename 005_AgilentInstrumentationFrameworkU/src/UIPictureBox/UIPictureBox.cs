@@ -54,7 +54,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIPictureBox
             {
                 m_ImagePath = value ?? string.Empty;
                 if (m_Image != null)
+                {
                     m_Image.Dispose();
+                }
                 m_Image = string.IsNullOrEmpty(m_ImagePath) ? null : LoadImage(null, m_ImagePath);
                 Repaint();
             }
@@ -81,17 +83,25 @@ namespace Agilent.Instrumentation.Framework.UI.UIPictureBox
         protected override void UIBeginPaint(PaintEventArgs e)
         {
             if (Width <= 0 || Height <= 0)
+            {
                 return;
+            }
             using (Bitmap bitmap = new Bitmap(Width, Height))
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 IControlBackground parent = Parent as IControlBackground;
                 if (parent != null && parent.BackgroundImage != null)
+                {
                     g.DrawImage(parent.BackgroundImage, 0, 0, Bounds, GraphicsUnit.Pixel);
+                }
                 else if (BackColor.A != 0)
+                {
                     g.Clear(BackColor);
+                }
                 else if (Parent != null)
+                {
                     g.Clear(Parent.BackColor);
+                }
 
                 if (m_Image != null)
                 {

@@ -20,7 +20,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIPictureBox
             m_Path = UIAttributes.GetImagePath(node, "image.path");
             string mode = CXML.GetAttributeData(node, "image.sizemode");
             if (mode != "")
+            {
                 m_SizeMode = (PictureBoxSizeMode)Enum.Parse(typeof(PictureBoxSizeMode), mode, true);
+            }
         }
 
         protected override UIPictureBox Create()

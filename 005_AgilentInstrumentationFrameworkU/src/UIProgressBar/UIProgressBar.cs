@@ -56,7 +56,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIProgressBar
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Center;
                 if (m_TotalCount > 0)
+                {
                     g.DrawString(m_ItemCount + " / " + m_TotalCount, Font, Brushes.Black, new Rectangle(0, 0, Width, Height), format);
+                }
                 DrawImage(bitmap, e.Graphics, GetOnContainerPoint(this));
                 BackgroundImage = new Bitmap(bitmap);
             }

@@ -21,9 +21,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIRadioButton
         {
             base.InitializerThis(node, Handle);
             if (node.SelectSingleNode("label") != null)
+            {
                 m_CtrlLabel = UIComboBoxProperties.ReadLabel(node.SelectSingleNode("label"));
+            }
             if (m_CtrlLabel.Text == string.Empty)
+            {
                 m_CtrlLabel.Text = Caption;
+            }
             Caption = m_CtrlLabel.Text;
         }
 

@@ -38,19 +38,25 @@ namespace Agilent.Instrumentation.Framework.UI.UIRectangleRadioButton
             set
             {
                 if (m_Checked == value)
+                {
                     return;
+                }
                 m_Checked = value;
                 if (value && Parent != null)
                 {
                     foreach (Control sibling in Parent.Controls)
                     {
                         if (sibling != this && sibling.GetType() == GetType())
+                        {
                             ((UIRectangleRadioButton)sibling).UIChecked = false;
+                        }
                     }
                 }
                 Repaint();
                 if (StateChanged != null)
+                {
                     StateChanged(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -71,9 +77,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIRectangleRadioButton
             {
                 IControlBackground parent = Parent as IControlBackground;
                 if (parent != null && parent.BackgroundImage != null)
+                {
                     g.DrawImage(parent.BackgroundImage, 0, 0, Bounds, GraphicsUnit.Pixel);
+                }
                 else if (Parent != null)
+                {
                     g.Clear(Parent.BackColor);
+                }
                 PaintButton(g);
                 DrawImage(bitmap, e.Graphics, GetOnContainerPoint(this));
                 BackgroundImage = new Bitmap(bitmap);

@@ -33,7 +33,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
             m_ItemImage.Path = imagePath;
             MainText = mainLabel;
             if (subLabel != null)
+            {
                 SubText1 = subLabel;
+            }
             m_Icon1Image = itemIcon1Image;
             m_Icon2Image = itemIcon2Image;
         }
@@ -91,7 +93,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         private void SetText(int index, string value)
         {
             while (m_Texts.Count <= index)
+            {
                 m_Texts.Add(new LBText());
+            }
             m_Texts[index].ActualText = value ?? string.Empty;
         }
     }

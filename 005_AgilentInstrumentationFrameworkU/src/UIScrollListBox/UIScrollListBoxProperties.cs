@@ -66,7 +66,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollListBox
         {
             base.InitializerThis(node, Handle);
             if (BackColor.IsEmpty)
+            {
                 BackColor = Color.White;
+            }
             m_ItemHeight = UIAttributes.GetInt(node, "list.itemheight", m_ItemHeight);
             m_DrawDivider = UIAttributes.GetBool(node, "list.drawdivider", m_DrawDivider);
             m_DrawBorder = UIAttributes.GetBool(node, "list.drawborder", m_DrawBorder);

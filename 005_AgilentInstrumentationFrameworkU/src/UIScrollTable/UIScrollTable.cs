@@ -53,11 +53,15 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
             {
                 int index = value < m_Items.Count ? value : -1;
                 if (index == m_SelectedIndex)
+                {
                     return;
+                }
                 m_SelectedIndex = index;
                 Repaint();
                 if (SelectedIndexChanged != null)
+                {
                     SelectedIndexChanged(this, EventArgs.Empty);
+                }
             }
         }
 
@@ -72,7 +76,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
             {
                 List<string> rows = new List<string>();
                 foreach (string[] row in m_Items)
+                {
                     rows.Add(string.Join(" ", row));
+                }
                 return string.Join(",", rows.ToArray());
             }
         }
@@ -129,7 +135,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
         public void RemoveSelectedItem()
         {
             if (m_SelectedIndex < 0)
+            {
                 return;
+            }
             m_Items.RemoveAt(m_SelectedIndex);
             m_IsChild.RemoveAt(m_SelectedIndex);
             SelectedIndex = -1;
@@ -159,9 +167,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
         protected override void UIBaseMouseMove(object sender, MouseEventArgs e)
         {
             if (!m_MouseDown)
+            {
                 return;
+            }
             if (Math.Abs(e.Y - m_MouseDownY) > 8)
+            {
                 m_Dragged = true;
+            }
             if (m_Dragged)
             {
                 m_ScrollOffset = Math.Max(0, Math.Min(MaxOffset, m_MouseDownOffset - (e.Y - m_MouseDownY)));
@@ -177,16 +189,22 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
         protected override void UIBaseClicked()
         {
             if (m_Dragged || m_MouseDownY < ItemHeight)
+            {
                 return;
+            }
             int index = (m_MouseDownY - ItemHeight + m_ScrollOffset) / Math.Max(1, ItemHeight);
             if (index < m_Items.Count)
+            {
                 SelectedIndex = index;
+            }
         }
 
         protected override void UIBeginPaint(PaintEventArgs e)
         {
             if (Width <= 0 || Height <= 0)
+            {
                 return;
+            }
             try
             {
                 using (Bitmap bitmap = new Bitmap(Width, Height))
@@ -203,9 +221,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
                     {
                         Rectangle row = new Rectangle(0, ItemHeight + i * ItemHeight - m_ScrollOffset, Width, ItemHeight);
                         if (row.Bottom < ItemHeight || row.Top > Height)
+                        {
                             continue;
+                        }
                         if (i == m_SelectedIndex)
+                        {
                             g.FillRectangle(SystemBrushes.Highlight, row);
+                        }
                         PaintCells(g, m_Items[i], row, m_IsChild[i] ? Indent : 0, Font, text, format);
                         g.DrawLine(Pens.LightGray, 0, row.Bottom - 1, Width, row.Bottom - 1);
                     }
@@ -234,9 +256,13 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
             {
                 int width = c < m_Properties.Widths.Count && c < cells.Length - 1 ? m_Properties.Widths[c] : Width - x;
                 if (c == 0)
+                {
                     width -= indent;
+                }
                 if (!string.IsNullOrEmpty(cells[c]) && width > 0)
+                {
                     g.DrawString(cells[c], font, brush, new Rectangle(x, row.Y, width, row.Height), format);
+                }
                 x += Math.Max(0, width);
             }
         }

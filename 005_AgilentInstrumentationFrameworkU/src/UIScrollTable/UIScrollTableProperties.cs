@@ -19,7 +19,9 @@ namespace Agilent.Instrumentation.Framework.UI.UIScrollTable
         {
             base.InitializerThis(node, Handle);
             if (BackColor.IsEmpty)
+            {
                 BackColor = Color.White;
+            }
             ItemHeight = UIAttributes.GetInt(node, "list.itemheight", ItemHeight);
             FontSize = UIAttributes.GetInt(node, "text.size", FontSize);
             foreach (XmlNode column in node.SelectNodes("column"))

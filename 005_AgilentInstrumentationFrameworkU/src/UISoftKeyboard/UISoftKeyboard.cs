@@ -50,7 +50,9 @@ namespace Agilent.Instrumentation.Framework.UI.UISoftKeyboard
         {
             UISoftKeyboardProperties.Key key = m_Properties.Keys.Find(delegate(UISoftKeyboardProperties.Key k) { return k.Bounds.Contains(m_MouseDownPoint); });
             if (key != null)
+            {
                 Press(m_ShiftLevel == 0 ? key.Caption : key.Shift);
+            }
         }
 
         private void Press(string value)
@@ -71,11 +73,15 @@ namespace Agilent.Instrumentation.Framework.UI.UISoftKeyboard
                 default:
                     SendKeys.Send(Escape(value));
                     if (m_ShiftLevel != 0)
+                    {
                         ShiftLevel = 0;
+                    }
                     break;
             }
             if (KeyPressed != null)
+            {
                 KeyPressed(this, new KeyBoardEventArgs(value));
+            }
         }
 
         /// <summary>
@@ -85,7 +91,9 @@ namespace Agilent.Instrumentation.Framework.UI.UISoftKeyboard
         {
             string escaped = string.Empty;
             foreach (char c in value)
+            {
                 escaped += "+^%~(){}[]".IndexOf(c) >= 0 ? "{" + c + "}" : c.ToString();
+            }
             return escaped;
         }
 

@@ -33,7 +33,9 @@ namespace Agilent.Instrumentation.Framework.UI.UITextBox
             m_TextBox.ForeColor = p.TextColor;
             m_TextBox.MaxLength = p.MaxLength;
             if (p.Password)
+            {
                 m_TextBox.PasswordChar = '*';
+            }
             m_TextBox.Text = p.Caption;
             m_TextBox.Dock = DockStyle.Fill;
             m_TextBox.TextChanged += new EventHandler(TextBox_TextChanged);
@@ -98,7 +100,9 @@ namespace Agilent.Instrumentation.Framework.UI.UITextBox
         private void HideWatermark()
         {
             if (!m_ShowWatermark)
+            {
                 return;
+            }
             m_ShowWatermark = false;
             m_TextBox.Text = string.Empty;
             m_TextBox.ForeColor = m_TextColor;
@@ -117,13 +121,17 @@ namespace Agilent.Instrumentation.Framework.UI.UITextBox
         private void TextBox_TextChanged(object sender, EventArgs e)
         {
             if (!m_ShowWatermark && UITextChanged != null)
+            {
                 UITextChanged(this, e);
+            }
         }
 
         private void TextBox_LostFocus(object sender, EventArgs e)
         {
             if (UITextLostFocus != null)
+            {
                 UITextLostFocus(this, e);
+            }
         }
 
         protected override void UIBeginPaint(PaintEventArgs e)

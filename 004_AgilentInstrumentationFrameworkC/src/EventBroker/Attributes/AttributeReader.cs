@@ -20,7 +20,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Attributes
                 foreach (EventInfo ei in t.GetEvents(Members))
                 {
                     foreach (EventPublicationAttribute attr in ei.GetCustomAttributes(typeof(EventPublicationAttribute), false))
+                    {
                         result.Add(new KeyValuePair<EventInfo, EventPublicationAttribute>(ei, attr));
+                    }
                 }
             }
             return result;
@@ -42,11 +44,15 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Attributes
                     {
                         MethodInfo baseDefinition = mi.GetBaseDefinition();
                         if (seen.ContainsKey(baseDefinition))
+                        {
                             continue;
+                        }
                         seen.Add(baseDefinition, true);
                     }
                     foreach (EventSubscriptionAttribute attr in mi.GetCustomAttributes(typeof(EventSubscriptionAttribute), true))
+                    {
                         result.Add(new KeyValuePair<MethodInfo, EventSubscriptionAttribute>(mi, attr));
+                    }
                 }
             }
             return result;

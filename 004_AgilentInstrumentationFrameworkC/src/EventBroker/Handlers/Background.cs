@@ -25,7 +25,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Handlers
             {
                 m_queue.Enqueue(new BackgroundMessage(handler, sender, e));
                 if (m_running)
+                {
                     return;
+                }
                 m_running = true;
             }
             ThreadPool.QueueUserWorkItem(Run);

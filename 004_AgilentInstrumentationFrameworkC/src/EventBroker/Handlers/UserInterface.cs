@@ -13,9 +13,13 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Handlers
         {
             Control control = GetUIControl(subscriber);
             if (control != null && control.InvokeRequired)
+            {
                 control.Invoke(handler, new object[] { sender, e });
+            }
             else
+            {
                 handler(sender, e);
+            }
         }
 
         /// <summary>
@@ -26,13 +30,17 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Handlers
         {
             Control control = subscriber as Control;
             if (control != null && control.IsHandleCreated && !control.IsDisposed)
+            {
                 return control;
+            }
             try
             {
                 foreach (Form form in Application.OpenForms)
                 {
                     if (form.IsHandleCreated && !form.IsDisposed)
+                    {
                         return form;
+                    }
                 }
             }
             catch (System.InvalidOperationException)

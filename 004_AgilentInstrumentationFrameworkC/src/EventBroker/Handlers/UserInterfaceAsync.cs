@@ -13,9 +13,13 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Handlers
         {
             Control control = UserInterface.GetUIControl(subscriber);
             if (control != null)
+            {
                 control.BeginInvoke(handler, new object[] { sender, e });
+            }
             else
+            {
                 handler(sender, e);
+            }
         }
     }
 }

@@ -49,7 +49,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.CoreTimer
             foreach (TimerSetting setting in timerList)
             {
                 if (!setting.Enabled)
+                {
                     continue;
+                }
 
                 try
                 {
@@ -65,7 +67,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.CoreTimer
         private void Timer_Tick(object sender, EventArgs e)
         {
             if (OnTimerTick != null)
+            {
                 OnTimerTick(this, EventArgs.Empty);
+            }
         }
     }
 }

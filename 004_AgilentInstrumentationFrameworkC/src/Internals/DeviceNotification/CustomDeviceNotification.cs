@@ -18,7 +18,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
             get
             {
                 if (instance == null)
+                {
                     instance = new CustomDeviceNotification();
+                }
                 return instance;
             }
         }

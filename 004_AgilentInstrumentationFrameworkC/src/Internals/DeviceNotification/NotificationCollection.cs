@@ -28,7 +28,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
                 foreach (NotificationBase notification in this.List)
                 {
                     if (notification.DeviceLegacyName == DeviceLegacyName)
+                    {
                         return notification;
+                    }
                 }
                 return null;
             }

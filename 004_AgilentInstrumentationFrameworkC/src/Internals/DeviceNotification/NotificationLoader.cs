@@ -60,7 +60,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
             NotificationBase notification = m_List[deviceLegacyName];
 
             if (notification != null && OnDeviceChanged != null)
+            {
                 OnDeviceChanged(this, new DeviceDetails(notification));
+            }
         }
     }
 }

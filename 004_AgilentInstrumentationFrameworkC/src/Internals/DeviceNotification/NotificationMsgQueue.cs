@@ -83,7 +83,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
         public void Start()
         {
             if (m_Running)
+            {
                 return;
+            }
 
             MSGQUEUEOPTIONS options = new MSGQUEUEOPTIONS();
             options.dwSize = (UInt32)Marshal.SizeOf(typeof(MSGQUEUEOPTIONS));
@@ -107,7 +109,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
         public void Stop()
         {
             if (!m_Running)
+            {
                 return;
+            }
 
             m_Running = false;
             StopDeviceNotifications(m_Notification);
@@ -125,7 +129,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
             while (m_Running)
             {
                 if (!ReadMsgQueue(m_Queue, buffer, QUEUE_SIZE, out bytesRead, READ_TIMEOUT, out flags))
+                {
                     continue;
+                }
 
                 DEVDETAIL detail = new DEVDETAIL();
                 byte[] guid = new byte[16];
@@ -141,7 +147,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
                 m_Detail = detail;
 
                 if (PropertyChanged != null)
+                {
                     PropertyChanged(this, new PropertyChangedEventArgs("Detail"));
+                }
             }
         }
     }

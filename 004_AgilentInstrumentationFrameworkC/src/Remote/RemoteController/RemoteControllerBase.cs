@@ -48,10 +48,14 @@ namespace Agilent.Instrumentation.Framework.Core.Remote.RemoteController
             try
             {
                 if (RemoteControllerLoader.IsRemotingName == strConnectionName)
+                {
                     SetAsRemotingForm = false;
+                }
 
                 if (tcpClient != null)
+                {
                     tcpClient.Close();
+                }
                 tcpClient = null;
                 return true;
             }

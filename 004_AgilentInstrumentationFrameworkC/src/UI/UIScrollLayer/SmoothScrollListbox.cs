@@ -72,9 +72,13 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
             set
             {
                 if (_scrollType == ScrollType.Horizontal)
+                {
                     itemsPanel.Left = Clamp(value, Width - itemsPanel.Width);
+                }
                 else
+                {
                     itemsPanel.Top = Clamp(value, Height - itemsPanel.Height);
+                }
             }
         }
 
@@ -84,7 +88,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
         public void RefreshItem()
         {
             if (itemsPanel.Controls.Count > 0)
+            {
                 itemsPanel.Size = itemsPanel.Controls[0].Size;
+            }
             Scroll_Layer_Offset = Scroll_Bar_Offset;
             Refresh();
         }
@@ -121,7 +127,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
         private void MouseMoveHandler(object sender, MouseEventArgs e)
         {
             if (!mouseIsDown || !m_EnableScrolling)
+            {
                 return;
+            }
             Point current = Control.MousePosition;
             switch (_scrollType)
             {
@@ -134,7 +142,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
             }
             previousPoint = current;
             if (OffsetChanged != null)
+            {
                 OffsetChanged(this, EventArgs.Empty);
+            }
         }
 
         private void MouseUpHandler(object sender, MouseEventArgs e)
@@ -148,7 +158,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
         private static int Clamp(int offset, int limit)
         {
             if (offset > 0)
+            {
                 return 0;
+            }
             return offset < Math.Min(0, limit) ? Math.Min(0, limit) : offset;
         }
 
@@ -157,7 +169,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
             if (disposing)
             {
                 foreach (Control c in itemsPanel.Controls)
+                {
                     Utils.RemoveHandlers(c, mouseDownEventHandler, mouseUpEventHandler, mouseMoveEventHandler);
+                }
             }
             base.Dispose(disposing);
         }

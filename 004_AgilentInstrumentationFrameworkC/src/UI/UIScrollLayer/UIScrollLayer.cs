@@ -34,9 +34,13 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
             if (imageName != "")
             {
                 if (imageName.Contains("\\") || imageName.Contains("/"))
+                {
                     image = new UIImage(imageName);
+                }
                 else
+                {
                     image = new UIImage(Assembly.GetCallingAssembly(), imageName);
+                }
             }
         }
 
@@ -81,7 +85,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIScrollLayer
                 using (UIImage buffer = new UIImage(Width, Height, BackColor))
                 {
                     if (this.image != null)
+                    {
                         buffer.DrawImage(this.image, new Rectangle(0, 0, Width, Height));
+                    }
 
                     DrawImage(buffer.Bitmap, e.Graphics, GetOnContainerPoint(this));
                     BackgroundImage = new Bitmap(buffer.Bitmap);

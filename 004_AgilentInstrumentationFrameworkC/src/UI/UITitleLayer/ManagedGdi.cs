@@ -50,10 +50,14 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
         public static IntPtr CreatePen(int fnPenStyle, int nWidth, int crColor)
         {
             if (fnPenStyle == NativeMethods.PS_NULL)
+            {
                 return Add(new object());
+            }
             Pen pen = new Pen(FromColorRef(crColor), Math.Max(1, nWidth));
             if (fnPenStyle == NativeMethods.PS_DASH)
+            {
                 pen.DashStyle = DashStyle.Dash;
+            }
             return Add(pen);
         }
 
@@ -67,7 +71,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             {
                 object gdiObject;
                 if (!m_Objects.TryGetValue(hgdiobj, out gdiObject))
+                {
                     return IntPtr.Zero;
+                }
                 if (gdiObject is Brush)
                 {
                     IntPtr old = FindHandle(m_SelectedBrushes, hdc);
@@ -87,11 +93,15 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
         {
             T current;
             if (!selected.TryGetValue(hdc, out current) || current == null)
+            {
                 return IntPtr.Zero;
+            }
             foreach (KeyValuePair<IntPtr, object> entry in m_Objects)
             {
                 if (entry.Value == (object)current)
+                {
                     return entry.Key;
+                }
             }
             return IntPtr.Zero;
         }
@@ -102,12 +112,16 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             {
                 object gdiObject;
                 if (!m_Objects.TryGetValue(hObject, out gdiObject))
+                {
                     return false;
+                }
                 m_Objects.Remove(hObject);
                 RemoveSelection(m_SelectedBrushes, gdiObject);
                 RemoveSelection(m_SelectedPens, gdiObject);
                 if (gdiObject is IDisposable)
+                {
                     ((IDisposable)gdiObject).Dispose();
+                }
                 return true;
             }
         }
@@ -118,10 +132,14 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             foreach (KeyValuePair<IntPtr, T> entry in selected)
             {
                 if (entry.Value == gdiObject)
+                {
                     keys.Add(entry.Key);
+                }
             }
             foreach (IntPtr key in keys)
+            {
                 selected.Remove(key);
+            }
         }
 
         public static bool RoundRect(IntPtr hdc, int left, int top, int right, int bottom, int width, int height)
@@ -163,9 +181,13 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             using (Graphics g = Graphics.FromHdc(hdc))
             {
                 if (brush != null)
+                {
                     g.FillPath(brush, path);
+                }
                 if (pen != null)
+                {
                     g.DrawPath(pen, path);
+                }
             }
             return true;
         }
@@ -183,7 +205,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     NativeMethods.TRIVERTEX v2 = pVertex[mesh.LowerRight];
                     Rectangle rect = new Rectangle(v1.x, v1.y, v2.x - v1.x, v2.y - v1.y);
                     if (rect.Width <= 0 || rect.Height <= 0)
+                    {
                         continue;
+                    }
                     Color c1 = Color.FromArgb(v1.Red >> 8, v1.Green >> 8, v1.Blue >> 8);
                     Color c2 = Color.FromArgb(v2.Red >> 8, v2.Green >> 8, v2.Blue >> 8);
                     LinearGradientMode mode = dwMode == NativeMethods.GRADIENT_FILL_RECT_V ? LinearGradientMode.Vertical : LinearGradientMode.Horizontal;
@@ -217,7 +241,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             int w = Math.Min(wDest, Math.Min(dest.Width - xDest, src.Width - xSrc));
             int h = Math.Min(hDest, Math.Min(dest.Height - yDest, src.Height - ySrc));
             if (w <= 0 || h <= 0)
+            {
                 return false;
+            }
             BitmapData d = dest.LockBits(new Rectangle(xDest, yDest, w, h), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
             BitmapData s = src.LockBits(new Rectangle(xSrc, ySrc, w, h), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             try
@@ -229,7 +255,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     for (int x = 0; x < w; x++)
                     {
                         if ((ps[x] & 0x00FFFFFF) != (key.ToArgb() & 0x00FFFFFF))
+                        {
                             pd[x] = ps[x];
+                        }
                     }
                 }
             }

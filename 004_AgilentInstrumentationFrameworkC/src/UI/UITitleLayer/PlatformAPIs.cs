@@ -26,7 +26,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             }
             Rectangle destRect = Rectangle.Intersect(new Rectangle(xDest, yDest, wDest, hDest), new Rectangle(0, 0, dest.Width, dest.Height));
             if (destRect.Width <= 0 || destRect.Height <= 0)
+            {
                 return false;
+            }
             BitmapData d = dest.LockBits(destRect, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
             BitmapData s = source.LockBits(new Rectangle(destRect.X - xDest, destRect.Y - yDest, destRect.Width, destRect.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             try
@@ -54,7 +56,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 source.UnlockBits(s);
                 dest.UnlockBits(d);
                 if (source != src)
+                {
                     source.Dispose();
+                }
             }
             return true;
         }

@@ -17,7 +17,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Matchers.Filters
                 foreach (IPublicationMatcher matcher in publicationMatchers)
                 {
                     if (!matcher.Match(topic, publisher, subscriber))
+                    {
                         return false;
+                    }
                 }
             }
             if (subscriptionMatchers != null)
@@ -25,7 +27,9 @@ namespace Agilent.Instrumentation.Framework.EventBroker.Matchers.Filters
                 foreach (ISubscriptionMatcher matcher in subscriptionMatchers)
                 {
                     if (!matcher.Match(topic, publisher, subscriber))
+                    {
                         return false;
+                    }
                 }
             }
             return true;
