@@ -59,6 +59,47 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
+        /// A burst of GETs answered back to back, up to 50 in flight (half the receive queue): the
+        /// receiving thread queues each reply while the broker's worker takes replies out, and every
+        /// reply arrives.
+        /// </summary>
+        [TestMethod]
+        public void CANBusBurstLosesNoReply()
+        {
+            const int BURST = 20000;
+            const byte BURST_COMMAND = 0x22;
+            CANBase can = OpenCANBus();
+            int received = 0;
+            EventHandler<CANDataReceivedEventArgs> count = (sender, e) => { if (e.Data.DataID == BURST_COMMAND) Interlocked.Increment(ref received); };
+            can.CANResponseReceived += count;
+            try
+            {
+                DateTime end = DateTime.Now.AddSeconds(10);
+                for (int sent = 0; sent < BURST && DateTime.Now < end; )
+                {
+                    if (sent - received < 50)
+                    {
+                        Assert.AreEqual(1, can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, BURST_COMMAND, null)));
+                        sent++;
+                    }
+                    else
+                    {
+                        Thread.Sleep(0);
+                    }
+                }
+                while (received < BURST && DateTime.Now < end)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.AreEqual(BURST, received);
+            }
+            finally
+            {
+                can.CANResponseReceived -= count;
+            }
+        }
+
+        /// <summary>
         /// Opens the shipped CANBus connection once per test run, as the program does at start; a
         /// second receiver on the same queue would take replies meant for the first.
         /// </summary>

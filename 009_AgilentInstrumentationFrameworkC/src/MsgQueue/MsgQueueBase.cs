@@ -237,9 +237,12 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
                                 ProtocolBuffer Buffer = new ProtocolBuffer(RxBuffer);
                                 if (ProtocolBufferQueue != null)
                                 {
-                                    // Enqueued under s_lockObject, while Dequeue locks the queue
-                                    // object itself, so the two paths do not exclude each other.
-                                    ProtocolBufferQueue.Enqueue(Buffer);
+                                    // Enqueued under the queue object's lock, as Dequeue takes
+                                    // packets out under it on the subscriber's thread.
+                                    lock (ProtocolBufferQueue)
+                                    {
+                                        ProtocolBufferQueue.Enqueue(Buffer);
+                                    }
                                 }
                                 
                                 EnumID = _Packet.GetEnumID(Buffer.Bytes);
