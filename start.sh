@@ -49,6 +49,14 @@ for name in "$(setting ${BOARD}AppRootFolder)" "$(setting ${BOARD}USBRootFolder)
 	fi
 done
 
+# The core program as the device keeps it on its storage card, where RemoteCAN's Exit starts it:
+# a folder of links to build/bin's files (build/bin/device left out, so no link loops).
+CORE="$DEVICE/Storage Card/Agilent.Instrumentation.Framework.Core"
+mkdir -p "$CORE"
+for file in "$BIN"/*; do
+	[ "$file" = "$DEVICE" ] || ln -sfn "$file" "$CORE/"
+done
+
 # The network adapter's TCP/IP key (HKLM\Comm\<adapter>\Parms\TcpIp) that the LAN settings page
 # reads and writes, for this machine's first IPv4 adapter, in Mono's file registry (key folders in
 # lower case).
@@ -93,7 +101,12 @@ fi
 # The device starts programs from the drive root; relative storage paths resolve from there.
 cd /
 if [ "$1" = "remotecan" ]; then
-	mono "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe"
+	# Exit kills the bridge after starting the core program from the storage card; the screen
+	# stays while that program runs.
+	mono "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe" || true
+	while pgrep -f "/Storage Card/Agilent.Instrumentation.Framework.Core/" >/dev/null; do
+		sleep 1
+	done
 else
 	mono "$BIN/Agilent.Instrumentation.Framework.Core.exe"
 fi
