@@ -78,14 +78,15 @@ namespace CommonCompactTestProject
             try
             {
                 // The program's window as Main builds it: screens, message box, remote interface.
+                string exeFolder = System.IO.Path.GetDirectoryName(typeof(SettingLoader).Assembly.Location);
                 if (ContainerLoader.Container["MainPanel"] == null)
                 {
                     using (frmSplash splash = new frmSplash(settings.StartupInit.SplashScreen))
                     {
-                        Loader.Instance.LoadUI(StartUnitTest.CopyDialogFolder(), splash);
+                        Loader.Instance.LoadUI(exeFolder + AppSetting.AppFolder, splash);
                     }
                 }
-                Loader.Instance.LoadMessageBox(StartUnitTest.CopyDialogFolder());
+                Loader.Instance.LoadMessageBox(exeFolder + CoreSetting.MessageBox.MessageBoxFolder);
                 if (RemoteAccessLoader.remote == null)
                     RemoteAccessLoader.getInstance().CreateRemoteAccessClass();
                 CoreSetting.loadingDialog.name = string.Empty;
