@@ -21,6 +21,7 @@ namespace CommonCompactTestProject
         private const string ReleaseFolder = "Release_1.0.0/";
 
         private string m_root;
+        private string m_savedRoot;
         private object m_page;
 
         [TestInitialize]
@@ -29,6 +30,7 @@ namespace CommonCompactTestProject
             m_root = Path.Combine(Path.GetTempPath(), "FirmwareUpgradeUnitTest");
             if (Directory.Exists(m_root))
                 Directory.Delete(m_root, true);
+            m_savedRoot = AppSetting.AppRootFolder;
             AppSetting.AppRootFolder = m_root;
             Directory.CreateDirectory(m_root + "/Files/Temp");
             Type pageType = typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade.FirmwareUpgradePage");
@@ -38,6 +40,7 @@ namespace CommonCompactTestProject
         [TestCleanup]
         public void Cleanup()
         {
+            AppSetting.AppRootFolder = m_savedRoot;
             Directory.Delete(m_root, true);
         }
 

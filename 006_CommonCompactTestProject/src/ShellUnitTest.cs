@@ -33,8 +33,25 @@ namespace CommonCompactTestProject
         /// The bars a test loaded; their screen classes answer the bars' clicks until detached.
         /// </summary>
         private static SmoothListbox[] m_bars = null;
+        private static string s_savedRoot;
         private static AppBase m_savedForm = null;
         private static UIButton m_savedHomeButton = null;
+
+        /// <summary>
+        /// The tests load the shipped settings (new SettingLoader), which set the device root:
+        /// the root the class found is given back at its end.
+        /// </summary>
+        [ClassInitialize]
+        public static void SaveRoot(TestContext context)
+        {
+            s_savedRoot = AppSetting.AppRootFolder;
+        }
+
+        [ClassCleanup]
+        public static void RestoreRoot()
+        {
+            AppSetting.AppRootFolder = s_savedRoot;
+        }
 
         /// <summary>
         /// Detaches the bars a test loaded and gives StaticControl back the form and Home button it
