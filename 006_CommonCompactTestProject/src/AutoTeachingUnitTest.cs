@@ -30,6 +30,10 @@ namespace CommonCompactTestProject
             Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "15=PCRPLATE");
             AppSetting.AppRootFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CommonCompactTestProject");
             System.IO.Directory.CreateDirectory(AppSetting.AppRootFolder);
+            // The error log keeps the folder of the root it is first used under, and an error it
+            // cannot write there it logs again, without end: it is made under this run's root,
+            // which no test deletes, before any test changes the root.
+            Assert.IsNotNull(Agilent.Instrumentation.Framework.Core.Logger.ErrorLogger.Instance);
         }
 
         [TestMethod]

@@ -42,10 +42,6 @@ namespace CommonCompactTestProject
                 Directory.Delete(m_root, true);
             }
             m_savedRoot = AppSetting.AppRootFolder;
-            // The error log keeps the folder of the root it is first used under, and an error it
-            // cannot write there it logs again, without end: it is made under the program's root
-            // before the root is changed, so deleting the test's root leaves it its folder.
-            Assert.IsNotNull(ErrorLogger.Instance);
             AppSetting.AppRootFolder = m_root;
             Directory.CreateDirectory(m_root + "/Files/Temp");
             Directory.CreateDirectory(m_root + "/USB");
