@@ -155,7 +155,7 @@ namespace CommonCompactTestProject
                 "Verify all tip boxes have lids removed and are fully loaded with tips.",
                 "The Post-Capture PCR Cycle should be a number from 1 to 99.",
                 "Are you sure you want to start the protocol run?"
-            }, messages);
+            }, messages, string.Join(" | ", messages));
             Assert.AreEqual(12, CoreIntergration.Instance.RunDataModel.PCRCycleNumber);
             Assert.IsTrue(ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Running, 20), "the run did not start");
             return ProgramWindow.Page("MainPanel");

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// Decontamination as the Admin runs it from Main, in the program's window, on an instrument
+    /// started as Main starts it (RunSetupWizardUnitTest.Start) against the device stand-in, whose
+    /// power board counts the seconds its UV lamp is on. The instrument's quick cycle is 2 s (its
+    /// ControlSettings.xml).
+    /// </summary>
+    [TestClass]
+    public class DecontaminationUnitTest
+    {
+        [TestInitialize]
+        public void Setup()
+        {
+            RunSetupWizardUnitTest.Start("DecontaminationUnitTest", "DecontaminationQuickCycle=2");
+        }
+
+        [TestCleanup]
+        public void Cleanup()
+        {
+            RunSetupWizardUnitTest.Stop();
+        }
+
+        /// <summary>
+        /// The UV lamp's seconds the power board has counted.
+        /// </summary>
+        private static uint UVSeconds()
+        {
+            return System.BitConverter.ToUInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.ReadTuning(8, 242), 0);
+        }
+
+        /// <summary>
+        /// Start on the page Main's Decontamination button opens, once the UV lamp is on (the Abort
+        /// button shows).
+        /// </summary>
+        private static SmoothListbox StartCycle()
+        {
+            SmoothListbox page = ProgramWindow.Show("MainPanel", "Decontamination");
+            Assert.AreEqual("00:00:02", page.CurrentLoadedControls["TimeLabel"].MainText);
+            ProgramWindow.Click(page, "StartButton");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => page.CurrentLoadedControls["AbortButton"].UIVisible, 30), "the UV did not turn on");
+            return page;
+        }
+
+        /// <summary>
+        /// A quick cycle counts down with the lamp on and then turns it off: the page is back to
+        /// Start and the board counted the cycle's seconds. A second cycle aborted at once turns the
+        /// lamp off after its first second.
+        /// </summary>
+        [TestMethod]
+        public void TestCycleAndAbort()
+        {
+            uint before = UVSeconds();
+            SmoothListbox page = StartCycle();
+            Assert.IsTrue(ProgramWindow.WaitFor(() => page.CurrentLoadedControls["StartButton"].UIVisible && page.CurrentLoadedControls["CloseButton"].UIVisible, 20), "the cycle did not end");
+            Assert.AreEqual("00:00:02", page.CurrentLoadedControls["TimeLabel"].MainText);
+            uint cycle = UVSeconds() - before;
+            Assert.IsTrue(cycle >= 2 && cycle <= 4, "UV on for " + cycle + " s");
+
+            before = UVSeconds();
+            page = StartCycle();
+            ProgramWindow.WaitFor(() => false, 1.2);
+            ProgramWindow.Click(page, "AbortButton");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => page.CurrentLoadedControls["StartButton"].UIVisible && page.CurrentLoadedControls["CloseButton"].UIVisible, 20), "the abort did not end the cycle");
+            Assert.IsFalse(page.CurrentLoadedControls["AbortButton"].UIVisible);
+            Assert.AreEqual("Duration", page.CurrentLoadedControls["DurationLabel"].MainText);
+            Assert.AreEqual(1u, UVSeconds() - before, "the UV was not turned off at the abort");
+        }
+    }
+}
