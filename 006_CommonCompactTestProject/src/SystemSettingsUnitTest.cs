@@ -28,7 +28,7 @@ namespace CommonCompactTestProject
 {
     /// <summary>
     /// The system settings jobs: the instrument name saved to System_Info.txt, the LAN page's
-    /// address check and the export of log folders to the USB drive; the pages built from their
+    /// Apply and the export of log folders to the USB drive; the pages built from their
     /// dialog files: the date and time set, the LAN page while the status bar checks the link, a
     /// new folder on the USB drive, and the layout version behind the gantry range check.
     /// </summary>
@@ -128,16 +128,78 @@ namespace CommonCompactTestProject
             Assert.AreEqual(1, File.ReadAllLines(page.SystemInfoTextPath).Count(l => l.StartsWith("InstrumentName=")));
         }
 
-        [TestMethod]
-        public void TestLANSettingRefusesBadAddress()
+        /// <summary>
+        /// The four boxes of an address on the LAN page, as the user types them.
+        /// </summary>
+        private static void Type(SmoothListbox page, string boxes, string address)
         {
-            // Apply joins the four boxes with dots and refuses what IsValidIP refuses.
-            LANSetting page = new LANSetting();
-            MethodInfo isValidIP = typeof(LANSetting).GetMethod("IsValidIP", Private);
+            string[] parts = address.Split('.');
+            for (int i = 0; i < 4; i++)
+            {
+                page.CurrentLoadedControls[boxes + (i + 1)].MainText = parts[i];
+            }
+        }
 
-            Assert.IsFalse((bool)isValidIP.Invoke(page, new object[] { "192.0.2.300" }));
-            Assert.IsFalse((bool)isValidIP.Invoke(page, new object[] { "..." }));
-            Assert.IsTrue((bool)isValidIP.Invoke(page, new object[] { "192.0.2.50" }));
+        /// <summary>
+        /// Apply on the LAN page, in the program's window, over the adapter's TcpIp key: an address
+        /// of 300 is refused with the page's message and nothing is written; a valid static address
+        /// is written to the key (DHCP off) and the adapter rebound.
+        /// </summary>
+        [TestMethod]
+        public void TestLANSettingApply()
+        {
+            Assert.IsTrue((bool)typeof(LANSetting).GetMethod("GetAdapterName", Private).Invoke(new LANSetting(), null));
+            string adapterKey = (string)typeof(LANSetting).GetField("m_adapterKey", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Dictionary<string, object> saved = new Dictionary<string, object>();
+            using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(adapterKey))
+            {
+                foreach (string name in existing == null ? new string[0] : existing.GetValueNames())
+                {
+                    saved[name] = existing.GetValue(name);
+                }
+            }
+            CreateDeviceKey(adapterKey, "EnableDHCP", 0, "IpAddress", "192.0.2.50", "Subnetmask", "255.255.255.0", "DefaultGateway", "192.0.2.1", "DhcpServer", "192.0.2.1");
+            ProgramWindow.Open();
+            try
+            {
+                SmoothListbox page = ProgramWindow.Show("MainPanel", "LANSetting");
+                Assert.AreEqual("LANSetting", page.FormName);
+                List<string> messages = new List<string>();
+                Type(page, "txtIPAddr", "192.0.2.300");
+                Type(page, "txtSubnet", "255.255.255.0");
+                Type(page, "txtGateway", "192.0.2.1");
+                ProgramWindow.Answer("OK", messages);
+                ProgramWindow.Click(page, "Apply");
+                CollectionAssert.AreEqual(new string[] { "Invalid IP address." }, messages);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(adapterKey))
+                {
+                    Assert.AreEqual("192.0.2.50", key.GetValue("IpAddress"));
+                }
+
+                Type(page, "txtIPAddr", "192.0.2.60");
+                Type(page, "txtSubnet", "255.255.0.0");
+                Type(page, "txtGateway", "192.0.2.254");
+                ProgramWindow.Click(page, "Apply");
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(adapterKey))
+                {
+                    Assert.AreEqual(0, key.GetValue("EnableDHCP"));
+                    Assert.AreEqual("192.0.2.60", key.GetValue("IpAddress"));
+                    Assert.AreEqual("255.255.0.0", key.GetValue("Subnetmask"));
+                    Assert.AreEqual("192.0.2.254", key.GetValue("DefaultGateway"));
+                }
+                Assert.AreEqual(1, messages.Count, string.Join(" ", messages));
+            }
+            finally
+            {
+                ProgramWindow.Close();
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(adapterKey))
+                {
+                    foreach (KeyValuePair<string, object> value in saved)
+                    {
+                        key.SetValue(value.Key, value.Value);
+                    }
+                }
+            }
         }
 
         /// <summary>
