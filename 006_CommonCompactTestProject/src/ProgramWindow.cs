@@ -74,11 +74,15 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// Closes the window and drops the containers and kept screens Open added, so a later test
-        /// finds the framework as it was.
+        /// Closes the window and drops the containers and kept screens Open added (and an answer
+        /// still waiting for a message box), so a later test finds the framework as it was.
         /// </summary>
         internal static void Close()
         {
+            if (m_answer != null)
+            {
+                m_answer.Dispose();
+            }
             CoreForms.getMainApp().Dispose();
             typeof(CoreForms).GetField("_frmMain", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             ((System.Collections.IList)typeof(CoreForms).GetField("_SingletonCols", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();

@@ -1,64 +1,117 @@
+using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
+using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
 using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Xml.Serialization;
 
 namespace CommonCompactTestProject
 {
     /// <summary>
     /// The run page's record of a run (the protocol run itself is ProtocolRunUnitTest's). When a run
-    /// ends the run page saves the run data model; the run data viewer lists the files under the
-    /// user's folder and reads the one opened back as a RunDataModel.
+    /// ends the run page saves the run data model; the run data viewer (Run Data Explorer) lists the
+    /// files under the user's folder and opens the one chosen in its run data pages. The instrument
+    /// is started as Main starts it (the shipped settings copied to a fresh device under a temporary
+    /// storage root, then CoreIntergration's Initialize, which reads the control settings a new
+    /// model takes its run mode from) against the device stand-in.
     /// </summary>
     [TestClass]
     public class RunPageUnitTest
     {
-        /// <summary>
-        /// The record lands at &lt;root&gt;/RunData/&lt;user&gt;/&lt;yyyy&gt;/&lt;M&gt;/&lt;Experiment&gt;.xml and reads
-        /// back as the viewer reads it, with the run's fields and its audit trail ("date time|text").
-        /// </summary>
-        [TestMethod]
-        public void RunRecordWrittenAndReadBackTest()
+        private string m_previousRoot;
+        private string m_previousInfoPath;
+
+        [TestInitialize]
+        public void Setup()
         {
+            ProgramWindow.Open();
+            m_previousRoot = AppSetting.AppRootFolder;
+            m_previousInfoPath = InstrumentSettingsHelper.SystemInfoTextPath;
             AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "RunPageUnitTest");
             if (Directory.Exists(AppSetting.AppRootFolder))
             {
                 Directory.Delete(AppSetting.AppRootFolder, true);
             }
-            Directory.CreateDirectory(AppSetting.AppRootFolder);
-            // A new model takes its run mode from the control settings CoreIntergration.Initialize loads.
-            FieldInfo controlSettings = typeof(CoreIntergration).GetField("m_controlSettings", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (controlSettings.GetValue(CoreIntergration.Instance) == null)
-            {
-                controlSettings.SetValue(CoreIntergration.Instance, new ControlSettings());
-            }
+            InstrumentSettingsHelper.SystemInfoTextPath = PathCollection.SystemInfoFileFullPath;
+            object main = Activator.CreateInstance(typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.Main"), true);
+            Assert.IsTrue((bool)main.GetType().GetMethod("VerifySettingsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null));
+            DeviceUnitTest.OpenCANBus();
+            CoreIntergration.Instance.m_conn = Agilent.Instrumentation.Framework.Comm.Connection.ConnectionLoader.Connection["CANBus"];
+            string message;
+            Assert.IsTrue(CoreIntergration.Instance.Initialize(out message), message);
+            UserManagement.Instance.Initialize();
+            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
+        }
 
+        /// <summary>
+        /// Closes the run's tab, stops the instrument's threads and takes its module controller off
+        /// the bus, so later classes that open their own modules get every reply.
+        /// </summary>
+        [TestCleanup]
+        public void Cleanup()
+        {
+            StaticControl.Instance.ResetRun();
+            UserManagement.Instance.Logout();
+            UserManagement.Instance.Initialize();
+            CoreIntergration.Instance.UnSubscribeExceptionRaisedEvent();
+            CoreIntergration.Instance.CleanUp();
+            CoreIntergration.Instance.OnUserChanged = delegate { };
+            CoreIntergration.Instance.ModuleController.CANCommunication = null;
+            InstrumentSettingsHelper.SystemInfoTextPath = m_previousInfoPath;
+            AppSetting.AppRootFolder = m_previousRoot;
+            ProgramWindow.Close();
+        }
+
+        /// <summary>
+        /// A run record saved as the run page saves it lands at
+        /// &lt;root&gt;/RunData/&lt;user&gt;/&lt;yyyy&gt;/&lt;M&gt;/&lt;Experiment&gt;.xml; in the explorer the month
+        /// folder opened and the record chosen, Open shows it in the run data pages: the protocol
+        /// on Run Setup, the run's status, user and instrument on Run Info.
+        /// </summary>
+        [TestMethod]
+        public void RunRecordWrittenAndReadBackTest()
+        {
             RunDataModel model = new RunDataModel();
             model.ExperimentName = "Run_1";
             model.User = "Admin";
             model.ProtocolName = "Basic Incubation";
+            model.ProtocolVersion = "1.0";
+            model.StartRunTime = "14 Dec 2026 07:00:00";
+            model.ElapsedTime = "00:42:00";
+            model.PCRCycleNumber = 12;
+            model.Samples.Add("S1");
             model.RunStatus = "Completed";
             model.WriteLogToAuditTrail("Run is complete!");
             DateTime today = DateTime.Now;
             model.SavePostRunInfo();
-
-            string record = Path.Combine(AppSetting.AppRootFolder, "RunData", "Admin", today.ToString("yyyy"), today.Month.ToString(), "Run_1.xml");
+            string record = Path.Combine(PathCollection.RunDataFullPath, "Admin", today.ToString("yyyy"), today.Month.ToString(), "Run_1.xml");
             Assert.IsTrue(File.Exists(record), "no run record at " + record);
-            RunDataModel read;
-            using (StreamReader reader = new StreamReader(record))
-            {
-                read = (RunDataModel)new XmlSerializer(typeof(RunDataModel)).Deserialize(reader);
-            }
-            Assert.AreEqual("Basic Incubation", read.ProtocolName);
-            Assert.AreEqual("Admin", read.User);
-            Assert.AreEqual("Completed", read.RunStatus);
-            Assert.AreEqual(1, read.AuditTrails.Count);
-            StringAssert.EndsWith(read.AuditTrails[0], "|Run is complete!");
+
+            List<string> messages = new List<string>();
+            SmoothListbox explorer = ProgramWindow.Show("MainPanel", "RunDataExplorer");
+            UIFileExplorer files = (UIFileExplorer)explorer.CurrentLoadedControls["RunDataFileExplorer"];
+            files.SelectedIndex = 1;
+            files.SelectedIndex = files.CurrentDirectoryContent.FindIndex(entry => entry.Name == "Run_1.xml");
+            Assert.IsTrue(explorer.CurrentLoadedControls["OpenButton"].UIEnabled, "Open is off with " + record + " chosen");
+            ProgramWindow.Answer("OK", messages);
+            ProgramWindow.Click(explorer, "OpenButton");
+            SmoothListbox runSetup = ProgramWindow.Page("MainPanel");
+            Assert.AreEqual("RunDataRunSetup", runSetup.FormName, string.Join(" ", messages));
+            Assert.AreEqual("Basic Incubation,", runSetup.CurrentLoadedControls["ProtocolInfo"].MainText);
+
+            ProgramWindow.Click(ProgramWindow.Page("RunDataCategoriesPanel"), "RunInfo");
+            SmoothListbox runInfo = ProgramWindow.Page("MainPanel");
+            Assert.AreEqual("RunDataRunInfo", runInfo.FormName);
+            Assert.AreEqual("Completed", runInfo.CurrentLoadedControls["RunStatusInfo"].MainText);
+            Assert.AreEqual("Admin", runInfo.CurrentLoadedControls["UserInfo"].MainText);
+            Assert.AreEqual("Instrument", runInfo.CurrentLoadedControls["InstrumentNameInfo"].MainText);
         }
     }
 }

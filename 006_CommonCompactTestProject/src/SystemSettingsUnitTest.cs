@@ -158,7 +158,12 @@ namespace CommonCompactTestProject
                     saved[name] = existing.GetValue(name);
                 }
             }
-            CreateDeviceKey(adapterKey, "EnableDHCP", 0, "IpAddress", "192.0.2.50", "Subnetmask", "255.255.255.0", "DefaultGateway", "192.0.2.1", "DhcpServer", "192.0.2.1");
+            CreateDeviceKey(adapterKey);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(adapterKey))
+            {
+                key.SetValue("EnableDHCP", 0);
+                key.SetValue("IpAddress", "192.0.2.50");
+            }
             ProgramWindow.Open();
             try
             {
