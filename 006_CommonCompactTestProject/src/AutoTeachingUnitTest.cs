@@ -27,7 +27,7 @@ namespace CommonCompactTestProject
         [AssemblyInitialize]
         public static void PlaceDeckLabware(TestContext context)
         {
-            Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "15=PCRPLATE");
+            Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "8=THA,9=THB,15=PCRPLATE,20=R123456");
             AppSetting.AppRootFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CommonCompactTestProject");
             System.IO.Directory.CreateDirectory(AppSetting.AppRootFolder);
             // The error log keeps the folder of the root it is first used under, and an error it

@@ -1,0 +1,203 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Agilent.Exquisitor.Compact.ProtocolServices;
+using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Instrumentation.Framework.Bluejay.Bar;
+using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using Agilent.Instrumentation.Framework.Bluejay.Model;
+using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
+using Agilent.Instrumentation.Framework.UI.UIComboBox;
+using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
+
+namespace CommonCompactTestProject
+{
+    /// <summary>
+    /// The run set-up wizard as the Admin goes through it from Run Protocol, in the program's
+    /// window, on an instrument started as Main starts it (error library, CoreIntergration's
+    /// Initialize on a fresh device under a temporary storage root, which installs the shipped
+    /// protocol package) against the device stand-in, whose deck holds the tube holder lids and the
+    /// reagent plate (AutoTeachingUnitTest's assembly set-up).
+    /// </summary>
+    [TestClass]
+    public class RunSetupWizardUnitTest
+    {
+        private static readonly FieldInfo s_controlSettings = typeof(CoreIntergration).GetField("m_controlSettings", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static string s_previousRoot;
+        private static object s_previousSettings;
+        private static InstrumentStatus s_previousStatus;
+
+        /// <summary>
+        /// The instrument as Main's start leaves it, with the Admin logged in, on a storage root of
+        /// its own whose ControlSettings.xml (the shipped one, as the start copies it) has the
+        /// given "Element=value" settings; a test ends it with Stop.
+        /// </summary>
+        internal static void Start(string root, params string[] settings)
+        {
+            ProgramWindow.Open();
+            s_previousRoot = AppSetting.AppRootFolder;
+            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), root);
+            if (Directory.Exists(AppSetting.AppRootFolder))
+            {
+                Directory.Delete(AppSetting.AppRootFolder, true);
+            }
+            object main = System.Activator.CreateInstance(typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.Main"), true);
+            Assert.IsTrue((bool)main.GetType().GetMethod("VerifySettingsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null));
+            foreach (string setting in settings)
+            {
+                string[] pair = setting.Split('=');
+                string xml = File.ReadAllText(PathCollection.ControlSettingsFileFullPath);
+                xml = System.Text.RegularExpressions.Regex.Replace(xml, "<" + pair[0] + ">[^<]*<", "<" + pair[0] + ">" + pair[1] + "<");
+                File.WriteAllText(PathCollection.ControlSettingsFileFullPath, xml);
+            }
+            s_previousSettings = s_controlSettings.GetValue(CoreIntergration.Instance);
+            // The program loads its CAN connection before CoreIntergration is built; an earlier
+            // test may have built it first.
+            DeviceUnitTest.OpenCANBus();
+            CoreIntergration.Instance.m_conn = Agilent.Instrumentation.Framework.Comm.Connection.ConnectionLoader.Connection["CANBus"];
+            Assert.IsTrue(CoreIntergration.Instance.InitErrorLibrary());
+            string message;
+            Assert.IsTrue(CoreIntergration.Instance.Initialize(out message), message);
+            s_previousStatus = StaticControl.Instance.InstrumentStatus;
+            StaticControl.Instance.InstrumentStatus = InstrumentStatus.Ready;
+            UserManagement.Instance.Initialize();
+            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
+        }
+
+        /// <summary>
+        /// Drops the run and the instrument's threads and puts back what Start changed.
+        /// </summary>
+        internal static void Stop()
+        {
+            // A run still going would keep logging into the root the next start deletes.
+            if (CoreIntergration.Instance.ProtocolHandler.IsRunning != RunningState.Idle)
+            {
+                CoreIntergration.Instance.ProtocolHandler.AbortProtocol(string.Empty, true);
+                ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Idle, 20);
+            }
+            // The run page's own end of the run (its completion handlers) is let finish.
+            ProgramWindow.WaitFor(() => false, 3);
+            StaticControl.Instance.ResetRun();
+            UserManagement.Instance.Logout();
+            UserManagement.Instance.Initialize();
+            CoreIntergration.Instance.UnSubscribeExceptionRaisedEvent();
+            CoreIntergration.Instance.CleanUp();
+            // Initialize set up the module controller for this instrument: later tests get a new one.
+            CoreIntergration.Instance.CleanModulesController();
+            CoreIntergration.Instance.OnUserChanged = delegate { };
+            s_controlSettings.SetValue(CoreIntergration.Instance, s_previousSettings);
+            StaticControl.Instance.InstrumentStatus = s_previousStatus;
+            AppSetting.AppRootFolder = s_previousRoot;
+            ProgramWindow.Close();
+        }
+
+        private static SmoothListbox Next(SmoothListbox page, string nextForm, double seconds)
+        {
+            ProgramWindow.Click(page, "btnNext");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => ProgramWindow.Page("MainPanel").FormName == nextForm, seconds), "not on " + nextForm + " after " + page.FormName);
+            return ProgramWindow.Page("MainPanel");
+        }
+
+        private static void Choose(SmoothListbox page, string comboBox, string item)
+        {
+            UIComboBox box = (UIComboBox)page.CurrentLoadedControls[comboBox];
+            Assert.IsTrue(ProgramWindow.WaitFor(() => box.Items.Exists(i => i.MainText == item), 20), item + " is not offered");
+            box.SelectedIndex = box.Items.FindIndex(i => i.MainText == item);
+        }
+
+        /// <summary>
+        /// Run Protocol's new run (Main.createNewProtocol), then each page of the wizard: the shipped
+        /// protocol chosen (Next without one is refused), sample type and input amount, the deck
+        /// set-up steps, the labware verified on the deck (every labware passes), the sample IDs
+        /// and the two summaries; Run with no post-capture PCR cycles is refused, with 12 it asks
+        /// to start and, answered Yes, loads the run page, whose run starts. Returns the run page.
+        /// </summary>
+        internal static SmoothListbox SetUpRun()
+        {
+            CoreIntergration.Instance.CreateNewRunDataModel();
+            StaticControl.Instance.ManageExperimentTab(CoreIntergration.Instance.RunDataModel.ExperimentName, true, TabState.Active, false);
+            ProgramWindow.Show("SetupProgressIndicatorPanel", "SetupProgressIndicator");
+            StaticControl.Instance.SetSetupProgressIndicatorVisibility(true);
+            StaticControl.Instance.LoadRunSetupForm(RunSetupStep.EnterRunInfo);
+            SmoothListbox page = ProgramWindow.Page("MainPanel");
+            Assert.AreEqual("RunSampleInfo", page.FormName);
+
+            List<string> messages = new List<string>();
+            ProgramWindow.Answer("OK", messages);
+            ProgramWindow.Click(page, "btnNext");
+            Choose(page, "dropDownListApplication", "Sample Preparation");
+            Choose(page, "dropDownListProtocol", "Basic Incubation");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => page.CurrentLoadedControls["VersionValueLabel"].MainText == "Version 1.0" && !StaticControl.Instance.isProgressDialogON, 20), "the protocol did not load");
+
+            page = Next(page, "PreCapturePCRCycleConfiguration", 5);
+            Choose(page, "SampleTypeDropDownList", "DNA");
+            Choose(page, "InputAmountDropDownList", "10");
+            page = Next(page, "DeckSetup", 10);
+            ProgramWindow.Answer("OK", messages);
+            while (page.FormName == "DeckSetup")
+            {
+                ProgramWindow.Click(page, "btnNext");
+                ProgramWindow.WaitFor(() => ProgramWindow.Page("MainPanel").FormName != "DeckSetup", 1);
+                page = ProgramWindow.Page("MainPanel");
+            }
+            Assert.AreEqual("VerifyLabware", page.FormName);
+            SmoothListbox verify = page;
+            Assert.IsTrue(ProgramWindow.WaitFor(() => verify.CurrentLoadedControls["lblCompleted"].UIVisible || verify.CurrentLoadedControls["btnViewError"].UIVisible, 60), "the labware scan did not end");
+            Assert.IsTrue(CoreIntergration.Instance.RunDataModel.LabwareInfos.Count > 0);
+            Assert.IsTrue(CoreIntergration.Instance.RunDataModel.LabwareInfos.TrueForAll(l => l.IsPassed), "a labware failed");
+
+            page = Next(page, "EnterSampleInfo", 10);
+            page = Next(page, "ConfirmSetup", 10);
+            page = Next(page, "ConfirmSetup_2", 10);
+            ProgramWindow.Answer("OK", messages);
+            ProgramWindow.Click(page, "btnRun");
+            ProgramWindow.Click(page, "btnEditPostPCR");
+            page.CurrentLoadedControls["txtBoxPostPCR"].MainText = "12";
+            ProgramWindow.Answer("Yes", messages);
+            ProgramWindow.Click(page, "btnRun");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => ProgramWindow.Page("MainPanel").FormName == "RunPage", 20), "the run page did not load");
+            CollectionAssert.AreEqual(new string[]
+            {
+                "No protocol is selected.\nSelect a protocol to proceed.",
+                "Verify all tip boxes have lids removed and are fully loaded with tips.",
+                "The Post-Capture PCR Cycle should be a number from 1 to 99.",
+                "Are you sure you want to start the protocol run?"
+            }, messages, string.Join(" | ", messages));
+            Assert.AreEqual(12, CoreIntergration.Instance.RunDataModel.PCRCycleNumber);
+            Assert.IsTrue(ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Running, 20), "the run did not start");
+            return ProgramWindow.Page("MainPanel");
+        }
+
+        [TestInitialize]
+        public void Setup()
+        {
+            Start("RunSetupWizardUnitTest");
+        }
+
+        [TestCleanup]
+        public void Cleanup()
+        {
+            Stop();
+        }
+
+        /// <summary>
+        /// The wizard leads to a started run of the chosen protocol; the run is then stopped by the
+        /// user on the run page.
+        /// </summary>
+        [TestMethod]
+        public void TestWizardChecksAndConfirm()
+        {
+            SmoothListbox run = SetUpRun();
+            Assert.AreEqual("Basic Incubation", CoreIntergration.Instance.RunDataModel.ProtocolName);
+
+            List<string> messages = new List<string>();
+            ProgramWindow.Answer("Yes", messages);
+            ProgramWindow.Click(run, "StopButton");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Idle, 20), "the run did not stop");
+            CollectionAssert.AreEqual(new string[] { "Are you sure you want to abort the protocol run?" }, messages);
+        }
+    }
+}
