@@ -9,7 +9,12 @@ using Agilent.Instrumentation.Framework.Core.Remote;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
+using Agilent.Instrumentation.Framework.Bluejay.Bar;
+using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
+using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
+using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
 using CoreForms = Agilent.Instrumentation.Framework.Core.CoreForm.CoreForm;
+using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
 
 namespace CommonCompactTestProject
 {
@@ -25,6 +30,9 @@ namespace CommonCompactTestProject
         private static Timer m_answer;
         private static int m_containersBefore;
         private static System.Collections.Generic.Dictionary<ContainerBase, bool> m_startUpLoad = new System.Collections.Generic.Dictionary<ContainerBase, bool>();
+        private static string m_previousRoot;
+        private static string m_previousInfoPath;
+        private static InstrumentStatus m_previousStatus;
 
         /// <summary>
         /// Builds and shows the window; a test closes it again with Close.
@@ -96,6 +104,67 @@ namespace CommonCompactTestProject
                 ContainerLoader.Container.RemoveAt(m_containersBefore);
             }
             CoreForms.CurrentActiveContainer = string.Empty;
+        }
+
+        /// <summary>
+        /// Opens the window and starts the instrument as Main's start leaves it, with the Admin
+        /// logged in: the shipped settings put on a fresh device under a temporary storage root of
+        /// this name (its ControlSettings.xml given the "Element=value" settings), the CAN
+        /// connection, the error library and CoreIntergration's Initialize, against the device
+        /// stand-in. A test ends it with StopInstrument.
+        /// </summary>
+        internal static void StartInstrument(string root, params string[] settings)
+        {
+            Open();
+            m_previousRoot = AppSetting.AppRootFolder;
+            m_previousInfoPath = InstrumentSettingsHelper.SystemInfoTextPath;
+            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), root);
+            if (Directory.Exists(AppSetting.AppRootFolder))
+            {
+                Directory.Delete(AppSetting.AppRootFolder, true);
+            }
+            // Read once from the root the program starts on.
+            InstrumentSettingsHelper.SystemInfoTextPath = PathCollection.SystemInfoFileFullPath;
+            object main = Activator.CreateInstance(typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.Main"), true);
+            Assert((bool)main.GetType().GetMethod("VerifySettingsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null), "settings files not verified");
+            foreach (string setting in settings)
+            {
+                string[] pair = setting.Split('=');
+                string xml = File.ReadAllText(PathCollection.ControlSettingsFileFullPath);
+                xml = System.Text.RegularExpressions.Regex.Replace(xml, "<" + pair[0] + ">[^<]*<", "<" + pair[0] + ">" + pair[1] + "<");
+                File.WriteAllText(PathCollection.ControlSettingsFileFullPath, xml);
+            }
+            // The program loads its CAN connection before CoreIntergration is built; an earlier
+            // test may have built it first.
+            DeviceUnitTest.OpenCANBus();
+            CoreIntergration.Instance.m_conn = Agilent.Instrumentation.Framework.Comm.Connection.ConnectionLoader.Connection["CANBus"];
+            Assert(CoreIntergration.Instance.InitErrorLibrary(), "no error library");
+            string message;
+            Assert(CoreIntergration.Instance.Initialize(out message), message);
+            m_previousStatus = StaticControl.Instance.InstrumentStatus;
+            StaticControl.Instance.InstrumentStatus = InstrumentStatus.Ready;
+            UserManagement.Instance.Initialize();
+            message = UserManagement.Instance.Login("Admin", "admin");
+            Assert(message == string.Empty, message);
+        }
+
+        /// <summary>
+        /// Drops the run, the user and the instrument's threads and module controller (a later
+        /// start gets a new one), puts back what StartInstrument changed and closes the window.
+        /// </summary>
+        internal static void StopInstrument()
+        {
+            StaticControl.Instance.ResetRun();
+            UserManagement.Instance.Logout();
+            UserManagement.Instance.Initialize();
+            CoreIntergration.Instance.UnSubscribeExceptionRaisedEvent();
+            CoreIntergration.Instance.CleanUp();
+            CoreIntergration.Instance.CleanModulesController();
+            CoreIntergration.Instance.OnUserChanged = delegate { };
+            StaticControl.Instance.InstrumentStatus = m_previousStatus;
+            InstrumentSettingsHelper.SystemInfoTextPath = m_previousInfoPath;
+            AppSetting.AppRootFolder = m_previousRoot;
+            Close();
         }
 
         /// <summary>

@@ -1,16 +1,11 @@
-using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
-using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
-using Agilent.Instrumentation.Framework.Bluejay.SystemSettings;
-using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 namespace CommonCompactTestProject
 {
@@ -25,48 +20,16 @@ namespace CommonCompactTestProject
     [TestClass]
     public class RunPageUnitTest
     {
-        private string m_previousRoot;
-        private string m_previousInfoPath;
-
         [TestInitialize]
         public void Setup()
         {
-            ProgramWindow.Open();
-            m_previousRoot = AppSetting.AppRootFolder;
-            m_previousInfoPath = InstrumentSettingsHelper.SystemInfoTextPath;
-            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), "RunPageUnitTest");
-            if (Directory.Exists(AppSetting.AppRootFolder))
-            {
-                Directory.Delete(AppSetting.AppRootFolder, true);
-            }
-            InstrumentSettingsHelper.SystemInfoTextPath = PathCollection.SystemInfoFileFullPath;
-            object main = Activator.CreateInstance(typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.Main"), true);
-            Assert.IsTrue((bool)main.GetType().GetMethod("VerifySettingsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null));
-            DeviceUnitTest.OpenCANBus();
-            CoreIntergration.Instance.m_conn = Agilent.Instrumentation.Framework.Comm.Connection.ConnectionLoader.Connection["CANBus"];
-            string message;
-            Assert.IsTrue(CoreIntergration.Instance.Initialize(out message), message);
-            UserManagement.Instance.Initialize();
-            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
+            ProgramWindow.StartInstrument("RunPageUnitTest");
         }
 
-        /// <summary>
-        /// Closes the run's tab, stops the instrument's threads and takes its module controller off
-        /// the bus, so later classes that open their own modules get every reply.
-        /// </summary>
         [TestCleanup]
         public void Cleanup()
         {
-            StaticControl.Instance.ResetRun();
-            UserManagement.Instance.Logout();
-            UserManagement.Instance.Initialize();
-            CoreIntergration.Instance.UnSubscribeExceptionRaisedEvent();
-            CoreIntergration.Instance.CleanUp();
-            CoreIntergration.Instance.OnUserChanged = delegate { };
-            CoreIntergration.Instance.ModuleController.CANCommunication = null;
-            InstrumentSettingsHelper.SystemInfoTextPath = m_previousInfoPath;
-            AppSetting.AppRootFolder = m_previousRoot;
-            ProgramWindow.Close();
+            ProgramWindow.StopInstrument();
         }
 
         /// <summary>

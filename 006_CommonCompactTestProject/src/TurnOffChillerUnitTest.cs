@@ -1,29 +1,23 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
-using Agilent.Common.Compact.Logging;
-using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
-using Agilent.Instrumentation.Framework.Core.App;
-using Agilent.Instrumentation.Framework.Core.Settings;
-using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
-using Agilent.Instrumentation.Framework.EventBroker;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using CoreForms = Agilent.Instrumentation.Framework.Core.CoreForm.CoreForm;
 
 namespace CommonCompactTestProject
 {
     /// <summary>
-    /// The doors as the program watches them: the core reads the power board's door inputs on the
-    /// device stand-in (whose open doors are listed in the file CE_DOORS names) and raises the door
-    /// events the screens wait on.
+    /// The doors as the program watches them: the instrument, started as Main starts it, reads the
+    /// power board's door inputs on the device stand-in (whose open doors are listed in the file
+    /// CE_DOORS names) and raises the door events the screens wait on.
     /// </summary>
     [TestClass]
     public class TurnOffChillerUnitTest
     {
         /// <summary>
-        /// The chiller countdown shown at the end of a run, built from its shipped dialog file,
-        /// stops once the instrument door is opened.
+        /// The chiller countdown the run page opens at the end of a run (a minute here) closes
+        /// once the instrument door is opened, well before its time.
         /// </summary>
         [TestMethod]
         public void ChillerCountdownEndsWhenDoorOpened()
@@ -31,49 +25,27 @@ namespace CommonCompactTestProject
             string doors = Path.Combine(Path.GetTempPath(), "TurnOffChillerUnitTest.doors");
             File.WriteAllText(doors, string.Empty);
             Environment.SetEnvironmentVariable("CE_DOORS", doors);
-            new SettingLoader();
-            string savedLoadingDialog = CoreSetting.loadingDialog.name;
-            CoreSetting.loadingDialog.name = string.Empty;
-            Logger.Instance.LogData = data => { };
-            CoreIntergration core = CoreIntergration.Instance;
-            core.ModuleController.CANCommunication = DeviceUnitTest.OpenCANBus();
-            FieldInfo controlSettings = typeof(CoreIntergration).GetField("m_controlSettings", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (controlSettings.GetValue(core) == null)
-            {
-                controlSettings.SetValue(core, new ControlSettings());
-            }
-            // The publication CoreIntergration.Initialize adds at start.
-            CEventBroker.getInstance().AddPublication("Instrument.InstrumentDoorStatusChanged", core, ref core.InstrumentDoorStatusChanged);
-            AppBase dialog = (AppBase)StartUnitTest.LoadPage("TurnOffChillerDialog").PluginClass;
+            ProgramWindow.StartInstrument("TurnOffChillerUnitTest", "ChillerOnTimeout=60");
+            Timer open = new Timer();
             try
             {
-                dialog.OnLoad();
-                dialog.OnDataFromPreviousForm();
-                Timer countdown = (Timer)dialog.GetType().GetField("m_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                core.StartGetDoorStatusThread();
-
-                File.WriteAllText(doors, "door");
-                for (DateTime end = DateTime.Now.AddSeconds(10); countdown.Enabled && DateTime.Now < end; )
+                open.Interval = 1500;
+                open.Tick += delegate
                 {
-                    Application.DoEvents();
-                }
-
-                Assert.IsFalse(countdown.Enabled, "the countdown still runs with the door open");
+                    open.Stop();
+                    File.WriteAllText(doors, "door");
+                };
+                open.Start();
+                DateTime start = DateTime.Now;
+                Assert.AreEqual(DialogResult.Ignore, CoreForms.LoadDialog("TurnOffChillerDialog"));
+                Assert.IsTrue(DateTime.Now - start < TimeSpan.FromSeconds(15), "the countdown ran to its end with the door open");
             }
             finally
             {
-                core.StopGetDoorStatusThread();
-                FieldInfo thread = typeof(CoreIntergration).GetField("m_getDoorStatusThread", BindingFlags.NonPublic | BindingFlags.Instance);
-                for (DateTime end = DateTime.Now.AddSeconds(5); thread.GetValue(core) != null && DateTime.Now < end; )
-                {
-                    Application.DoEvents();
-                }
-                CEventBroker.getInstance().RemovePublication("Instrument.InstrumentDoorStatusChanged", core, ref core.InstrumentDoorStatusChanged);
-                dialog.OnDispose();
-                CEventBroker.getInstance().Unregister(dialog);
+                open.Dispose();
+                ProgramWindow.StopInstrument();
                 Environment.SetEnvironmentVariable("CE_DOORS", null);
                 File.Delete(doors);
-                CoreSetting.loadingDialog.name = savedLoadingDialog;
             }
         }
     }
