@@ -91,6 +91,7 @@ namespace CommonCompactTestProject
             {
                 m_answer.Dispose();
             }
+            UnloadPages();
             CoreForms.getMainApp().Dispose();
             typeof(CoreForms).GetField("_frmMain", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             ((System.Collections.IList)typeof(CoreForms).GetField("_SingletonCols", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
@@ -154,6 +155,7 @@ namespace CommonCompactTestProject
         /// </summary>
         internal static void StopInstrument()
         {
+            UnloadPages();
             StaticControl.Instance.ResetRun();
             UserManagement.Instance.Logout();
             UserManagement.Instance.Initialize();
@@ -165,6 +167,23 @@ namespace CommonCompactTestProject
             InstrumentSettingsHelper.SystemInfoTextPath = m_previousInfoPath;
             AppSetting.AppRootFolder = m_previousRoot;
             Close();
+        }
+
+        /// <summary>
+        /// Unloads the screens shown in the window's containers and those kept on the history as
+        /// the program unloads them (each leaves the event broker and gets its OnDispose), so none
+        /// stays subscribed to the instrument's events in a later test.
+        /// </summary>
+        private static void UnloadPages()
+        {
+            foreach (ContainerBase container in ContainerLoader.Container)
+            {
+                if (((frmMain)CoreForms.getMainApp()).GetContainer(container.ContainerName) != null)
+                {
+                    CoreForms.ClearForm(container.ContainerName);
+                }
+            }
+            CoreForms.ClearHistoryStack();
         }
 
         /// <summary>

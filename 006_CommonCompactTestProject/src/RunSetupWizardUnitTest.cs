@@ -1,17 +1,14 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Agilent.Exquisitor.Compact.ProtocolServices;
-using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.Bluejay.Bar;
 using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
+using Agilent.Instrumentation.Framework.Bluejay.RunPage;
 using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
 using Agilent.Instrumentation.Framework.UI.UIComboBox;
-using InstrumentStatus = Agilent.Instrumentation.Framework.Bluejay.Bar.InstrumentStatus;
 
 namespace CommonCompactTestProject
 {
@@ -25,75 +22,6 @@ namespace CommonCompactTestProject
     [TestClass]
     public class RunSetupWizardUnitTest
     {
-        private static readonly FieldInfo s_controlSettings = typeof(CoreIntergration).GetField("m_controlSettings", BindingFlags.NonPublic | BindingFlags.Instance);
-        private static string s_previousRoot;
-        private static object s_previousSettings;
-        private static InstrumentStatus s_previousStatus;
-
-        /// <summary>
-        /// The instrument as Main's start leaves it, with the Admin logged in, on a storage root of
-        /// its own whose ControlSettings.xml (the shipped one, as the start copies it) has the
-        /// given "Element=value" settings; a test ends it with Stop.
-        /// </summary>
-        internal static void Start(string root, params string[] settings)
-        {
-            ProgramWindow.Open();
-            s_previousRoot = AppSetting.AppRootFolder;
-            AppSetting.AppRootFolder = Path.Combine(Path.GetTempPath(), root);
-            if (Directory.Exists(AppSetting.AppRootFolder))
-            {
-                Directory.Delete(AppSetting.AppRootFolder, true);
-            }
-            object main = System.Activator.CreateInstance(typeof(CoreIntergration).Assembly.GetType("Agilent.Instrumentation.Framework.Bluejay.Main"), true);
-            Assert.IsTrue((bool)main.GetType().GetMethod("VerifySettingsFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, null));
-            foreach (string setting in settings)
-            {
-                string[] pair = setting.Split('=');
-                string xml = File.ReadAllText(PathCollection.ControlSettingsFileFullPath);
-                xml = System.Text.RegularExpressions.Regex.Replace(xml, "<" + pair[0] + ">[^<]*<", "<" + pair[0] + ">" + pair[1] + "<");
-                File.WriteAllText(PathCollection.ControlSettingsFileFullPath, xml);
-            }
-            s_previousSettings = s_controlSettings.GetValue(CoreIntergration.Instance);
-            // The program loads its CAN connection before CoreIntergration is built; an earlier
-            // test may have built it first.
-            DeviceUnitTest.OpenCANBus();
-            CoreIntergration.Instance.m_conn = Agilent.Instrumentation.Framework.Comm.Connection.ConnectionLoader.Connection["CANBus"];
-            Assert.IsTrue(CoreIntergration.Instance.InitErrorLibrary());
-            string message;
-            Assert.IsTrue(CoreIntergration.Instance.Initialize(out message), message);
-            s_previousStatus = StaticControl.Instance.InstrumentStatus;
-            StaticControl.Instance.InstrumentStatus = InstrumentStatus.Ready;
-            UserManagement.Instance.Initialize();
-            Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
-        }
-
-        /// <summary>
-        /// Drops the run and the instrument's threads and puts back what Start changed.
-        /// </summary>
-        internal static void Stop()
-        {
-            // A run still going would keep logging into the root the next start deletes.
-            if (CoreIntergration.Instance.ProtocolHandler.IsRunning != RunningState.Idle)
-            {
-                CoreIntergration.Instance.ProtocolHandler.AbortProtocol(string.Empty, true);
-                ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Idle, 20);
-            }
-            // The run page's own end of the run (its completion handlers) is let finish.
-            ProgramWindow.WaitFor(() => false, 3);
-            StaticControl.Instance.ResetRun();
-            UserManagement.Instance.Logout();
-            UserManagement.Instance.Initialize();
-            CoreIntergration.Instance.UnSubscribeExceptionRaisedEvent();
-            CoreIntergration.Instance.CleanUp();
-            // Initialize set up the module controller for this instrument: later tests get a new one.
-            CoreIntergration.Instance.CleanModulesController();
-            CoreIntergration.Instance.OnUserChanged = delegate { };
-            s_controlSettings.SetValue(CoreIntergration.Instance, s_previousSettings);
-            StaticControl.Instance.InstrumentStatus = s_previousStatus;
-            AppSetting.AppRootFolder = s_previousRoot;
-            ProgramWindow.Close();
-        }
-
         private static SmoothListbox Next(SmoothListbox page, string nextForm, double seconds)
         {
             ProgramWindow.Click(page, "btnNext");
@@ -115,7 +43,7 @@ namespace CommonCompactTestProject
         /// and the two summaries; Run with no post-capture PCR cycles is refused, with 12 it asks
         /// to start and, answered Yes, loads the run page, whose run starts. Returns the run page.
         /// </summary>
-        internal static SmoothListbox SetUpRun()
+        public static SmoothListbox SetUpRun()
         {
             CoreIntergration.Instance.CreateNewRunDataModel();
             StaticControl.Instance.ManageExperimentTab(CoreIntergration.Instance.RunDataModel.ExperimentName, true, TabState.Active, false);
@@ -174,13 +102,31 @@ namespace CommonCompactTestProject
         [TestInitialize]
         public void Setup()
         {
-            Start("RunSetupWizardUnitTest");
+            ProgramWindow.StartInstrument("RunSetupWizardUnitTest");
         }
 
         [TestCleanup]
         public void Cleanup()
         {
-            Stop();
+            EndRun();
+            ProgramWindow.StopInstrument();
+        }
+
+        /// <summary>
+        /// Lets the run page's own end of the run (chiller off, door unlocked, protocol handler
+        /// released) finish, a run still going aborted first: it still uses the instrument, which
+        /// a test stops after this.
+        /// </summary>
+        public static void EndRun()
+        {
+            SmoothListbox page = ProgramWindow.Page("MainPanel");
+            RunPage run = page == null ? null : page.PluginClass as RunPage;
+            ProtocolHandler handler = run == null ? null : run.ProtocolHandler;
+            if (handler != null && handler.IsRunning != RunningState.Idle)
+            {
+                handler.AbortProtocol(string.Empty, true);
+            }
+            ProgramWindow.WaitFor(() => run == null || run.ProtocolHandler == null, 20);
         }
 
         /// <summary>
