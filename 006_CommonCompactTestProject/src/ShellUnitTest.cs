@@ -116,6 +116,7 @@ namespace CommonCompactTestProject
             new SettingLoader();
             string savedInfoPath = InstrumentSettingsHelper.SystemInfoTextPath;
             string savedLoadingDialog = CoreSetting.loadingDialog.name;
+            bool savedByPassHardware = AppSetting.IsByPassHardware;
             InstrumentSettingsHelper.SystemInfoTextPath = Path.GetTempFileName();
             // The program ends on an exception its worker leaves; the test host only reports it.
             Exception unhandled = null;
@@ -124,6 +125,9 @@ namespace CommonCompactTestProject
             try
             {
                 CoreSetting.loadingDialog.name = string.Empty;
+                // Main, loaded after the login, starts no hardware (door lock, homing, health
+                // check) that would outlast the test.
+                AppSetting.IsByPassHardware = true;
                 UserManagement.Instance.Initialize();
                 CoreIntergration.Instance.OnUserChanged = delegate { };
                 Assert.AreEqual(string.Empty, UserManagement.Instance.Login("Admin", "admin"));
@@ -155,6 +159,7 @@ namespace CommonCompactTestProject
             finally
             {
                 AppDomain.CurrentDomain.UnhandledException -= onUnhandled;
+                AppSetting.IsByPassHardware = savedByPassHardware;
                 CoreIntergration.Instance.OnUserChanged = delegate { };
                 UserManagement.Instance.Logout();
                 File.Delete(InstrumentSettingsHelper.SystemInfoTextPath);
