@@ -2033,11 +2033,11 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                         {
                             this.OnExceptionRaised(e.Data, true);
                         }
-
-                        if (e.Data.DataID == (byte)ModuleCommand.ERROR_CODES)
+                        else if (e.Data.DataID == (byte)ModuleCommand.ERROR_CODES)
                         {
-                            // The error is stored for the handshake to find. A running completion
-                            // wait is woken so the error is reported at once.
+                            // The error is stored for the handshake to find (an idle one is stored
+                            // by OnExceptionRaised and cleared once handed on). A running
+                            // completion wait is woken so the error is reported at once.
                             this.m_handshakeUtility.SetSystemError(e.Data.SourceAddress, e.Data);
 
                             if (this.m_handshakeUtility.GetWaitComplete(e.Data.SourceAddress) == true)
