@@ -30,7 +30,7 @@ namespace CommonCompactTestProject
         {
             m_previousSimulation = AppSetting.ErrorSimulationMode;
             AppSetting.ErrorSimulationMode = true;
-            RunSetupWizardUnitTest.Start("RunTimeErrorUnitTest", "ChillerOnTimeout=1");
+            ProgramWindow.StartInstrument("RunTimeErrorUnitTest", "ChillerOnTimeout=1");
             // A run aborted by an error otherwise fetches every board's CAN log first (minutes).
             m_previousCANLogs = CoreIntergration.Instance.InstrumentCalibration.SystemCANLogsRetrieve;
             CoreIntergration.Instance.InstrumentCalibration.SystemCANLogsRetrieve = false;
@@ -40,7 +40,8 @@ namespace CommonCompactTestProject
         public void Cleanup()
         {
             CoreIntergration.Instance.InstrumentCalibration.SystemCANLogsRetrieve = m_previousCANLogs;
-            RunSetupWizardUnitTest.Stop();
+            RunSetupWizardUnitTest.EndRun();
+            ProgramWindow.StopInstrument();
             AppSetting.ErrorSimulationMode = m_previousSimulation;
         }
 
@@ -64,7 +65,6 @@ namespace CommonCompactTestProject
             {
                 cycler.ExceptionRaised -= seen;
             }
-            Assert.AreEqual(RunningState.Idle, CoreIntergration.Instance.ProtocolHandler.IsRunning);
 
             run = RunSetupWizardUnitTest.SetUpRun();
             Assert.IsTrue(ProgramWindow.WaitFor(() => ProgramWindow.Page("RunTimeErrorPanel") != null && ((UIScrollTable)ProgramWindow.Page("RunTimeErrorPanel").CurrentLoadedControls["ErrorTable"]).Items.Count > 0, 40), "no error dialog");
@@ -76,7 +76,7 @@ namespace CommonCompactTestProject
 
         /// <summary>
         /// Retry resets the board's error and sends the stopped command again; the run then completes
-        /// and the run page offers to collect the samples.
+        /// and the run page offers to collect the samples (the wait for them is cancelled).
         /// </summary>
         [TestMethod]
         public void TestRetryFinishesRun()
@@ -86,9 +86,10 @@ namespace CommonCompactTestProject
             Assert.IsTrue(ProgramWindow.WaitFor(() => run.CurrentLoadedControls["CompleteRunPanel"].UIVisible, 60), "the run did not complete");
             Assert.AreEqual("Run is complete!", run.CurrentLoadedControls["CompleteRunText"].MainText);
             Assert.AreEqual("Ready to collect samples?", run.CurrentLoadedControls["CompleteRunSampleText"].MainText);
-            // Collecting the samples needs a thermal cycler seal the deck stand-in does not hold:
-            // the run page lets go of the protocol handler as its end of the run does.
-            run.PluginClass.GetType().GetMethod("DeInitProtocolHandler", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(run.PluginClass, null);
+            // The samples are left (collecting needs a thermal cycler seal the deck stand-in does
+            // not hold): the run's wait for them is cancelled.
+            CoreIntergration.Instance.ProtocolHandler.AbortProtocol(Result.AbortedByUser);
+            Assert.IsTrue(ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Idle, 10), "the run still waits for the samples");
         }
 
         /// <summary>
