@@ -49,13 +49,17 @@ for name in "$(setting ${BOARD}AppRootFolder)" "$(setting ${BOARD}USBRootFolder)
 	fi
 done
 
-# The core program as the device keeps it on its storage card, where RemoteCAN's Exit starts it:
-# a folder of links to build/bin's files (build/bin/device left out, so no link loops).
-CORE="$DEVICE/Storage Card/Agilent.Instrumentation.Framework.Core"
-mkdir -p "$CORE"
-for file in "$BIN"/*; do
-	[ "$file" = "$DEVICE" ] || ln -sfn "$file" "$CORE/"
+# The programs as the device keeps them on its storage card: the core, where RemoteCAN's Exit starts
+# it, and the bridge, where the core's remote command remotecan starts it (as RemoteCAN.EXE). Each is a
+# folder of links to build/bin's files (build/bin/device left out, so no link loops).
+for folder in Agilent.Instrumentation.Framework.Core RemoteCAN; do
+	mkdir -p "$DEVICE/Storage Card/$folder"
+	for file in "$BIN"/*; do
+		[ "$file" = "$DEVICE" ] || ln -sfn "$file" "$DEVICE/Storage Card/$folder/"
+	done
 done
+ln -sfn "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe" \
+	"$DEVICE/Storage Card/RemoteCAN/Agilent.Exquisitor.Compact.RemoteCAN.EXE"
 
 # The network adapter's TCP/IP key (HKLM\Comm\<adapter>\Parms\TcpIp) that the LAN settings page
 # reads and writes, for this machine's first IPv4 adapter, in Mono's file registry (key folders in
@@ -119,13 +123,16 @@ fi
 
 # The device starts programs from the drive root; relative storage paths resolve from there.
 cd /
+STATUS=0
 if [ "$1" = "remotecan" ]; then
-	# Exit kills the bridge after starting the core program from the storage card; the screen
-	# stays while that program runs.
-	mono "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe" || true
-	while pgrep -f "/Storage Card/Agilent.Instrumentation.Framework.Core/" >/dev/null; do
-		sleep 1
-	done
+	mono "$BIN/Agilent.Exquisitor.Compact.RemoteCAN.exe" || STATUS=$?
 else
-	mono "$BIN/Agilent.Instrumentation.Framework.Core.exe"
+	mono "$BIN/Agilent.Instrumentation.Framework.Core.exe" || STATUS=$?
 fi
+# The bridge's Exit and the core's remotecan command each start the other program from the storage
+# card and kill their own process; the screen stays while a program started that way runs.
+while pgrep -f "/Storage Card/(Agilent.Instrumentation.Framework.Core|RemoteCAN)/" >/dev/null; do
+	STATUS=0
+	sleep 1
+done
+exit $STATUS
