@@ -7,7 +7,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         /// </summary>
         Close = 0,
         Open = 1,
-        // Members the application (003) uses.
-        Ajar
+        // The application's (003) name for the open reading.
+        Ajar = Open
     }
 }

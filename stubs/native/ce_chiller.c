@@ -9,8 +9,8 @@
  * profile's end leaves it Disabled, and the block drifts back to room temperature at the same rate.
  * GETs: 6/7/8 read the profile back, 12 the running info (segment, plateau, cycle, temperature,
  * status, ramp status), 13 the three peltier thermistors (the block temperature), 17 the fan level.
- * The heat sink (14) stays at room temperature (thermistor_read), the door (16) closed (plain
- * answer). Time is the host's monotonic clock. Called with s_lock held.
+ * The heat sink (14) stays at room temperature (thermistor_read); the door (16) reads 1 (open)
+ * while the file CE_DOORS names lists "chiller", else 0 (closed). Time is the host's monotonic clock. Called with s_lock held.
  */
 #define CHILLER_BOARD 0x0A
 #define CHILLER_SEGMENTS 8
@@ -156,9 +156,9 @@ static int chiller_model(const Frame *req, Frame *rsp)
 		}
 		return 0;
 	}
-	/* Other GETs keep the plain answer already formed (heat sink, door, ...). */
+	/* Other GETs keep the plain answer already formed (heat sink, ...). */
 	if (req->command != 0x05 || !(req->dataID == 6 || req->dataID == 7 || req->dataID == 8 || req->dataID == 12
-		|| req->dataID == 13 || req->dataID == 17))
+		|| req->dataID == 13 || req->dataID == 16 || req->dataID == 17))
 		return 0;
 	memset(rsp->data, 0, sizeof rsp->data);
 	switch (req->dataID)
@@ -193,6 +193,10 @@ static int chiller_model(const Frame *req, Frame *rsp)
 		rsp->size = 6;
 		for (int i = 0; i < 6; i += 2)
 			chiller_put16(rsp->data + i, (unsigned)temperature);
+		break;
+	case 16:
+		rsp->size = 1;
+		rsp->data[0] = (doors_open() & CHILLER_DOOR_OPEN) ? 1 : 0;
 		break;
 	case 17:
 		rsp->size = 1;

@@ -329,6 +329,9 @@ EXPORT BOOL CloseMsgQueue(intptr_t hMsgQ)
 	return close_handle(hMsgQ, 1);
 }
 
+/* Storage notifications: a USB drive plugged or unplugged since the last read (defined at the end). */
+static void usb_hotplug(intptr_t hMsgQ, Queue *q);
+
 EXPORT BOOL ReadMsgQueue(intptr_t hMsgQ, uint8_t *lpBuffer, int32_t cbBufferSize, int32_t *lpNumberOfBytesRead,
 	int32_t dwTimeout, int32_t *pdwFlags)
 {
@@ -341,6 +344,7 @@ EXPORT BOOL ReadMsgQueue(intptr_t hMsgQ, uint8_t *lpBuffer, int32_t cbBufferSize
 		return FALSE;
 	}
 	Queue *q = hd->queue;
+	usb_hotplug(hMsgQ, q);
 	if (!wait_until(q, has_message, dwTimeout))
 	{
 		pthread_mutex_unlock(&s_lock);
@@ -641,7 +645,8 @@ static void error_codes_set(const Frame *req)
  * sensors and the door-closed input set while the instrument door is closed; IO_INPUT_2Pin (0x41)
  * reads a door open while it is open, and both waste bin switches closed while the waste bin is.
  * The doors open and close while the program runs: CE_DOORS names a file that lists the open
- * ones, "door" (the instrument door) and "wastebin"; no file, or an empty one, leaves both closed.
+ * ones, "door" (the instrument door), "wastebin" and "chiller" (the chiller door, read by the chiller
+ * board); no file, or an empty one, leaves all closed.
  * It is read at each input request.
  * The board counts the seconds the UV ballast output (OUT_BALLAST_ON) is on: each switch-off adds
  * them to its UV usage (tuning 0xF2, 4 bytes big-endian; 003 reads it, a SET resets it).
@@ -673,6 +678,7 @@ static void uv_usage_count(uint8_t outputs)
 
 #define DOOR_OPEN 1
 #define WASTEBIN_OPEN 2
+#define CHILLER_DOOR_OPEN 4
 static int doors_open(void)
 {
 	const char *path = getenv("CE_DOORS");
@@ -680,7 +686,8 @@ static int doors_open(void)
 	char word[16];
 	int open = 0;
 	while (f && fscanf(f, "%15s", word) == 1)
-		open |= !strcmp(word, "door") ? DOOR_OPEN : !strcmp(word, "wastebin") ? WASTEBIN_OPEN : 0;
+		open |= !strcmp(word, "door") ? DOOR_OPEN : !strcmp(word, "wastebin") ? WASTEBIN_OPEN
+			: !strcmp(word, "chiller") ? CHILLER_DOOR_OPEN : 0;
 	if (f)
 		fclose(f);
 	return open;
@@ -1606,19 +1613,21 @@ static BOOL ndis_ioctl(int32_t code, const uint8_t *in, int32_t inSize, uint8_t 
 /* Device notifications: with fAll the devices present are announced at once, as DEVDETAIL
  * messages (class GUID, reserved, attached, name byte count, UTF-16 name) into the caller's queue.
  * The USB drive is the stand-in folder "/USB Disk" (linked by the start command): while it exists
- * it is the block device "DSK3:" and the file system mount "USB Disk". */
+ * it is the block device "DSK3:" and the file system mount "USB Disk". Removing the link unplugs
+ * the drive and making it again plugs it in: each read of a queue that asked for these classes
+ * first announces a change since the last announcement (attached 0 or 1). */
 static const uint8_t BLOCK_DRIVER_GUID[16] = { 0xDA, 0xED, 0xE7, 0xA4, 0x75, 0xE5, 0x52, 0x42, 0x9D, 0x6B, 0x41, 0x95, 0xD4, 0x8B, 0xB8, 0x65 };
 static const uint8_t FSD_MOUNT_GUID[16] = { 0xE8, 0xED, 0x77, 0x8C, 0xB9, 0x47, 0xAE, 0x45, 0x8B, 0xC9, 0x86, 0xE7, 0xB8, 0xD0, 0x0E, 0xDD };
 #define USB_FOLDER "/USB Disk"
 
-static void notify_device(Queue *q, const uint8_t *guid, const char *name)
+static void notify_device(Queue *q, const uint8_t *guid, const char *name, int attached)
 {
 	uint8_t message[28 + 64 * 2];
 	size_t length = strlen(name);
 	int32_t cbName = (int32_t)(length + 1) * 2;
 	memset(message, 0, sizeof message);
 	memcpy(message, guid, 16);
-	put32(message + 20, 1);
+	put32(message + 20, (uint32_t)attached);
 	put32(message + 24, (uint32_t)cbName);
 	for (size_t i = 0; i < length && i < 63; i++)
 		message[28 + i * 2] = (uint8_t)name[i];
@@ -1626,9 +1635,36 @@ static void notify_device(Queue *q, const uint8_t *guid, const char *name)
 		queue_put(q, message, 28 + cbName, 0);
 }
 
-EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMsgQ, BOOL fAll)
+#define USB_WATCHES 8
+static struct
+{
+	intptr_t queue;
+	const uint8_t *devclass;
+	const char *name;
+	int present;
+} s_usbWatches[USB_WATCHES];
+
+static int usb_present(void)
 {
 	struct stat st;
+	return stat(USB_FOLDER, &st) == 0 && S_ISDIR(st.st_mode);
+}
+
+/* Called by ReadMsgQueue with s_lock held. */
+static void usb_hotplug(intptr_t hMsgQ, Queue *q)
+{
+	for (int i = 0; i < USB_WATCHES; i++)
+	{
+		if (s_usbWatches[i].queue == hMsgQ && s_usbWatches[i].present != usb_present())
+		{
+			s_usbWatches[i].present = !s_usbWatches[i].present;
+			notify_device(q, s_usbWatches[i].devclass, s_usbWatches[i].name, s_usbWatches[i].present);
+		}
+	}
+}
+
+EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMsgQ, BOOL fAll)
+{
 	pthread_mutex_lock(&s_lock);
 	Handle *hd = handle_get(hMsgQ);
 	if (!hd || !hd->queue || !devclass)
@@ -1637,12 +1673,20 @@ EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMs
 		set_error(ERROR_INVALID_PARAMETER);
 		return 0;
 	}
-	if (fAll && stat(USB_FOLDER, &st) == 0 && S_ISDIR(st.st_mode))
+	const uint8_t *usbClass = memcmp(devclass, BLOCK_DRIVER_GUID, 16) == 0 ? BLOCK_DRIVER_GUID
+		: memcmp(devclass, FSD_MOUNT_GUID, 16) == 0 ? FSD_MOUNT_GUID : NULL;
+	for (int i = 0; usbClass && i < USB_WATCHES; i++)
 	{
-		if (memcmp(devclass, BLOCK_DRIVER_GUID, 16) == 0)
-			notify_device(hd->queue, devclass, "DSK3:");
-		else if (memcmp(devclass, FSD_MOUNT_GUID, 16) == 0)
-			notify_device(hd->queue, devclass, USB_FOLDER + 1);
+		if (!s_usbWatches[i].queue)
+		{
+			s_usbWatches[i].queue = hMsgQ;
+			s_usbWatches[i].devclass = usbClass;
+			s_usbWatches[i].name = usbClass == BLOCK_DRIVER_GUID ? "DSK3:" : USB_FOLDER + 1;
+			s_usbWatches[i].present = usb_present();
+			if (fAll && s_usbWatches[i].present)
+				notify_device(hd->queue, usbClass, s_usbWatches[i].name, 1);
+			break;
+		}
 	}
 	pthread_mutex_unlock(&s_lock);
 	set_error(ERROR_SUCCESS);
@@ -1651,7 +1695,13 @@ EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMs
 
 EXPORT BOOL StopDeviceNotifications(intptr_t h)
 {
-	(void)h;
+	pthread_mutex_lock(&s_lock);
+	for (int i = 0; i < USB_WATCHES; i++)
+	{
+		if (s_usbWatches[i].queue == h)
+			s_usbWatches[i].queue = 0;
+	}
+	pthread_mutex_unlock(&s_lock);
 	return TRUE;
 }
 
