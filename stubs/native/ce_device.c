@@ -142,6 +142,8 @@ typedef struct
 {
 	enum HandleKind kind;
 	Queue *queue;
+	const uint8_t *usbClass; /* a queue that asked for USB drive notifications: their class */
+	int usbPresent; /* the drive as last announced to it */
 } Handle;
 
 #define MAX_HANDLES 256
@@ -156,6 +158,7 @@ static intptr_t handle_new(enum HandleKind kind, Queue *q)
 		{
 			s_handles[i].kind = kind;
 			s_handles[i].queue = q;
+			s_handles[i].usbClass = NULL;
 			return HANDLE_BASE + i * 4;
 		}
 	}
@@ -330,7 +333,7 @@ EXPORT BOOL CloseMsgQueue(intptr_t hMsgQ)
 }
 
 /* Storage notifications: a USB drive plugged or unplugged since the last read (defined at the end). */
-static void usb_hotplug(intptr_t hMsgQ, Queue *q);
+static void usb_hotplug(Handle *hd);
 
 EXPORT BOOL ReadMsgQueue(intptr_t hMsgQ, uint8_t *lpBuffer, int32_t cbBufferSize, int32_t *lpNumberOfBytesRead,
 	int32_t dwTimeout, int32_t *pdwFlags)
@@ -344,7 +347,7 @@ EXPORT BOOL ReadMsgQueue(intptr_t hMsgQ, uint8_t *lpBuffer, int32_t cbBufferSize
 		return FALSE;
 	}
 	Queue *q = hd->queue;
-	usb_hotplug(hMsgQ, q);
+	usb_hotplug(hd);
 	if (!wait_until(q, has_message, dwTimeout))
 	{
 		pthread_mutex_unlock(&s_lock);
@@ -1635,15 +1638,6 @@ static void notify_device(Queue *q, const uint8_t *guid, const char *name, int a
 		queue_put(q, message, 28 + cbName, 0);
 }
 
-#define USB_WATCHES 8
-static struct
-{
-	intptr_t queue;
-	const uint8_t *devclass;
-	const char *name;
-	int present;
-} s_usbWatches[USB_WATCHES];
-
 static int usb_present(void)
 {
 	struct stat st;
@@ -1651,15 +1645,17 @@ static int usb_present(void)
 }
 
 /* Called by ReadMsgQueue with s_lock held. */
-static void usb_hotplug(intptr_t hMsgQ, Queue *q)
+static void usb_notify(Handle *hd)
 {
-	for (int i = 0; i < USB_WATCHES; i++)
+	notify_device(hd->queue, hd->usbClass, hd->usbClass == BLOCK_DRIVER_GUID ? "DSK3:" : USB_FOLDER + 1, hd->usbPresent);
+}
+
+static void usb_hotplug(Handle *hd)
+{
+	if (hd->usbClass && hd->usbPresent != usb_present())
 	{
-		if (s_usbWatches[i].queue == hMsgQ && s_usbWatches[i].present != usb_present())
-		{
-			s_usbWatches[i].present = !s_usbWatches[i].present;
-			notify_device(q, s_usbWatches[i].devclass, s_usbWatches[i].name, s_usbWatches[i].present);
-		}
+		hd->usbPresent = !hd->usbPresent;
+		usb_notify(hd);
 	}
 }
 
@@ -1673,21 +1669,11 @@ EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMs
 		set_error(ERROR_INVALID_PARAMETER);
 		return 0;
 	}
-	const uint8_t *usbClass = memcmp(devclass, BLOCK_DRIVER_GUID, 16) == 0 ? BLOCK_DRIVER_GUID
+	hd->usbClass = memcmp(devclass, BLOCK_DRIVER_GUID, 16) == 0 ? BLOCK_DRIVER_GUID
 		: memcmp(devclass, FSD_MOUNT_GUID, 16) == 0 ? FSD_MOUNT_GUID : NULL;
-	for (int i = 0; usbClass && i < USB_WATCHES; i++)
-	{
-		if (!s_usbWatches[i].queue)
-		{
-			s_usbWatches[i].queue = hMsgQ;
-			s_usbWatches[i].devclass = usbClass;
-			s_usbWatches[i].name = usbClass == BLOCK_DRIVER_GUID ? "DSK3:" : USB_FOLDER + 1;
-			s_usbWatches[i].present = usb_present();
-			if (fAll && s_usbWatches[i].present)
-				notify_device(hd->queue, usbClass, s_usbWatches[i].name, 1);
-			break;
-		}
-	}
+	hd->usbPresent = usb_present();
+	if (fAll && hd->usbClass && hd->usbPresent)
+		usb_notify(hd);
 	pthread_mutex_unlock(&s_lock);
 	set_error(ERROR_SUCCESS);
 	return hMsgQ;
@@ -1696,11 +1682,9 @@ EXPORT intptr_t RequestDeviceNotifications(const uint8_t *devclass, intptr_t hMs
 EXPORT BOOL StopDeviceNotifications(intptr_t h)
 {
 	pthread_mutex_lock(&s_lock);
-	for (int i = 0; i < USB_WATCHES; i++)
-	{
-		if (s_usbWatches[i].queue == h)
-			s_usbWatches[i].queue = 0;
-	}
+	Handle *hd = handle_get(h);
+	if (hd)
+		hd->usbClass = NULL;
 	pthread_mutex_unlock(&s_lock);
 	return TRUE;
 }
