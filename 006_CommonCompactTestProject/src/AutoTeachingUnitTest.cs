@@ -28,6 +28,15 @@ namespace CommonCompactTestProject
         public static void PlaceDeckLabware(TestContext context)
         {
             Environment.SetEnvironmentVariable("CE_DECK_BARCODES", "8=THA,9=THB,15=PCRPLATE,20=R123456");
+            // The device's storage at the drive root (the shipped settings' root, the USB drive, the
+            // storage card RemoteCAN logs to), linked as start.sh links it; a link another checkout
+            // left is pointed here.
+            foreach (string name in new[] { "Hard Disk", "USB Disk", "Storage Card" })
+            {
+                string storage = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device", name);
+                System.IO.Directory.CreateDirectory(storage);
+                System.Diagnostics.Process.Start("ln", string.Format("-sfnT \"{0}\" \"/{1}\"", storage, name)).WaitForExit();
+            }
             AppSetting.AppRootFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CommonCompactTestProject");
             System.IO.Directory.CreateDirectory(AppSetting.AppRootFolder);
             // The error log keeps the folder of the root it is first used under, and an error it

@@ -31,13 +31,6 @@ namespace CommonCompactTestProject
         [TestInitialize]
         public void StartRemoteCAN()
         {
-            // "/Storage Card" is the device's storage; RemoteCAN keeps its logs there.
-            if (!Directory.Exists("/Storage Card"))
-            {
-                string storage = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device", "Storage Card");
-                Directory.CreateDirectory(storage);
-                Process.Start("ln", string.Format("-s \"{0}\" \"/Storage Card\"", storage)).WaitForExit();
-            }
             // Another run's RemoteCAN may still hold the port (bounded wait).
             DateTime deadline = DateTime.Now.AddSeconds(60);
             while (!IsPortFree())
