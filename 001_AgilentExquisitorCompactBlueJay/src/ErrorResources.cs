@@ -74,8 +74,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         public const string INVALID_DISPENSE_PARAMETERS = "Invalid dispense parameters";
         public const string INVALID_CYCLE_PARAMETERS = "Invalid cycle parameters";
         /// <summary>
-        /// Same text as INVALID_CYCLE_PARAMETERS. A lookup by this text ends on whichever of the
-        /// two keys comes later in ErrorTable.
+        /// Same text as INVALID_CYCLE_PARAMETERS. A lookup by this text stops at whichever of the
+        /// two keys comes first in ErrorTable.
         /// </summary>
         public const string INVALID_VOLUME_PARAMETERS = "Invalid cycle parameters";
         public const string INVALID_MIX_OVER_VOLUME = "Unable to perform mix because volume {0} over tips capacity {1}";
@@ -296,14 +296,15 @@ namespace Agilent.Exquisitor.Compact.BlueJay
             // Starts at -1 so the first increment gives 0.
             int errorCode = -1;
             string errorInfo = "Undefined errors";
-            // The loop never breaks. errorCode is incremented for every entry, and when several
-            // entries share the same text, errorInfo ends as the key of the last one.
+            // The loop stops at the first match. errorCode is the index of that entry, and when
+            // several entries share the same text, errorInfo is the key of the first one.
             foreach (KeyValuePair<string, string> pair in ErrorTable)
             {
                 ++errorCode;
                 if (pair.Value == errorText)
                 {
                     errorInfo = pair.Key;
+                    break;
                 }
             }
             // Only an explicit null array skips formatting. Calling with no extra arguments still
