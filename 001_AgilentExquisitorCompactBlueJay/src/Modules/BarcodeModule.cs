@@ -1649,10 +1649,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                         OnUpdateCalibrationData(new CalibrationUpdateData() { CurrentState = tipstate.ToString(), Description = String.Format("Tip Job attempt = {0}", attemptCount) });
                         tpr = ProcessTipPatternMatchJob();
 
-                        // tipHighestScore stays 0 until the store step, so every reading with a
-                        // non-negative score replaces the saved one. The values from the last run
-                        // are the ones kept for the tip.
-                        if (tpr.PatternMatchTipMidScore >= tipHighestScore)
+                        // A reading replaces the saved one only when its score is at least as high
+                        // as the best score saved so far for this tip, so the best run is kept.
+                        if (tpr.PatternMatchTipMidScore >= currentTipScore[currentTipNumber])
                         {
                             Logger.Instance.LogData(new LogData { Description = "new tip mid high score", Class = LogDataType.Debug });
                             currentTipScore[currentTipNumber] = tpr.PatternMatchTipMidScore;
@@ -3107,7 +3106,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 }
                 else
                 {
-                    double _XintersectY = Yc + _Outer_Small_c__m_X_c_X * Xc / _Outer_Small_m__m_X_c_X / (Xc / _Outer_Small_m__m_X_c_X + 1);
+                    double _XintersectY = (Yc + _Outer_Small_c__m_X_c_X * Xc / _Outer_Small_m__m_X_c_X) / (Xc / _Outer_Small_m__m_X_c_X + 1);
                     double _My_Cy_in_Cam = (Yc - _XintersectY) / Xc;
                     double _MachineTargetX_interceptY = (_Outer_Small_c_Y_0 - _XintersectY) / (_My_Cy_in_Cam - _Outer_Small_m_Y_0);
                     _CenterXOffset = (_MachineTargetX_interceptY - _Outer_Small_c__Xphy_Xpix) / _Outer_Small_m__Xphy_Xpix;
@@ -3135,7 +3134,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 }
                 else
                 {
-                    double _XintersectY = Yc + _Small_c__m_X_c_X * Xc / _Small_m__m_X_c_X / (Xc / _Small_m__m_X_c_X + 1);
+                    double _XintersectY = (Yc + _Small_c__m_X_c_X * Xc / _Small_m__m_X_c_X) / (Xc / _Small_m__m_X_c_X + 1);
                     double _My_Cy_in_Cam = (Yc - _XintersectY) / Xc;
                     double _MachineTargetX_interceptY = (_Small_c_Y_0 - _XintersectY) / (_My_Cy_in_Cam - _Small_m_Y_0);
                     _CenterXOffset = (_MachineTargetX_interceptY - _Small_c__Xphy_Xpix) / _Small_m__Xphy_Xpix;
@@ -3182,7 +3181,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 }
                 else
                 {
-                    double _XintersectY = Yc + _Outer_Small_c__m_X_c_X * Xc / _Outer_Small_m__m_X_c_X / (Xc / _Outer_Small_m__m_X_c_X + 1);
+                    double _XintersectY = (Yc + _Outer_Small_c__m_X_c_X * Xc / _Outer_Small_m__m_X_c_X) / (Xc / _Outer_Small_m__m_X_c_X + 1);
                     double _My_Cy_in_Cam = (Yc - _XintersectY) / Xc;
                     double _MachineTargetX_interceptY = (_Outer_Small_c_Y_0 - _XintersectY) / (_My_Cy_in_Cam - _Outer_Small_m_Y_0);
                     _TargetX = (_MachineTargetX_interceptY - _Outer_Small_c__Xphy_Xpix) / _Outer_Small_m__Xphy_Xpix;
@@ -3210,7 +3209,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 }
                 else
                 {
-                    double _XintersectY = Yc + _Small_c__m_X_c_X * Xc / _Small_m__m_X_c_X / (Xc / _Small_m__m_X_c_X + 1);
+                    double _XintersectY = (Yc + _Small_c__m_X_c_X * Xc / _Small_m__m_X_c_X) / (Xc / _Small_m__m_X_c_X + 1);
                     double _My_Cy_in_Cam = (Yc - _XintersectY) / Xc;
                     double _MachineTargetX_interceptY = (_Small_c_Y_0 - _XintersectY) / (_My_Cy_in_Cam - _Small_m_Y_0);
                     _TargetX = (_MachineTargetX_interceptY - _Small_c__Xphy_Xpix) / _Small_m__Xphy_Xpix;
