@@ -412,9 +412,9 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             List<ErrorHandlingData> errorHandling =
                 ErrorLibrary.Instance.GetErrorHandling(currentModule, bitarray);
 
-            // All on an empty list is true, so a frame that maps to no known error is also dropped
-            // silently.
-            bool shouldIgnored = errorHandling.All(n => n.ActionType == ErrorAction.Retry);
+            // Only a non-empty list of retryable errors is dropped silently; a frame that maps to
+            // no known error is delegated.
+            bool shouldIgnored = errorHandling.Count > 0 && errorHandling.All(n => n.ActionType == ErrorAction.Retry);
 
             // Every matched error is logged, even when the whole set is then ignored.
             foreach (var error in errorHandling) {
