@@ -494,7 +494,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         #region MoveUpMagnet
         public void MoveUpMagnet(ushort column)
         {
-            if (column < 1 && column > 12)
+            if (column < 1 || column > 12)
             {
                 Logger.Instance.Log(new LogData()
                 {
