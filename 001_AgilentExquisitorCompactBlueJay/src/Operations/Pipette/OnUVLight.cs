@@ -10,8 +10,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.Pipette
     public class OnUVLight : Operation
     {
         /// <summary>
-        /// This field is only written through Density, which clamps the value against the
-        /// duty-cycle bounds that are current at that moment.
+        /// This field holds the value last written through Density; Density clamps it against
+        /// the duty-cycle bounds that are current when it is read.
         /// </summary>
         private float m_density;
 
@@ -41,11 +41,10 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.Pipette
         [XmlAttribute]
         public float Density
         {
-            get { return m_density; }
-            // The bounds are read when Density is set. Changing MinDutyCycle or MaxDutyCycle
-            // afterwards does not re-clamp the stored value, and the order in which XML attributes
-            // are deserialized decides which bounds apply.
-            set { m_density = Util.GetValidValueInRange(value, MinDutyCycle, MaxDutyCycle); }
+            get { return Util.GetValidValueInRange(m_density, MinDutyCycle, MaxDutyCycle); }
+            // The bounds are read when Density is read, so the stored value is clamped against
+            // the current MinDutyCycle and MaxDutyCycle regardless of deserialization order.
+            set { m_density = value; }
         }
    }
 }
