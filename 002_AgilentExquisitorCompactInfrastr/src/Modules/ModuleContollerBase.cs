@@ -353,9 +353,9 @@ namespace Agilent.Exquisitor.Compact.Infrastructure.Modules
                             ErrorHandlingData erh = errorHandlingData[0];
 
                             string exMessage = string.Empty;
-                            // This branch reads e.Exception without a null check, so it relies on
-                            // a catalogue match having come from an exception or from error bits.
-                            if (e.Exception.InnerException != null)
+                            // A catalogue match may come from error bits alone, so e.Exception
+                            // can be null here.
+                            if (e.Exception != null && e.Exception.InnerException != null)
                             {
                                 exMessage = string.Format("{0}  {1}", Environment.NewLine, e.Exception.InnerException.Message);
                             }
