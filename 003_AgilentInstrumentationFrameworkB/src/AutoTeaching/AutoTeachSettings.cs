@@ -48,7 +48,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
             FileInfo myFile = new FileInfo(AUTO_TEACH_SETTINGS_XML_PATH);
             // The read-only flag is cleared first, because StreamWriter cannot open a read-only
             // file for writing.
-            if ((myFile.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+            if (myFile.Exists && (myFile.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
             {
                 myFile.Attributes = myFile.Attributes & ~FileAttributes.ReadOnly;
             }
