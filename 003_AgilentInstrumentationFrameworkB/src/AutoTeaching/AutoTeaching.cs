@@ -407,8 +407,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         ErrorLogger.Instance.ClearAllErrors();
 
         m_status = StaticControl.Instance.LockDoor();
-        // A failed door lock, initialisation or rotation tracking returns without resetting the
-        // form or showing a message.
+        // A failed door lock returns without resetting the form or showing a message.
         if (!m_status)
         {
           LoggerManager.Instance.AddDebugLog("AutoTeaching", "InitAutoTeaching", "LockDoor is fail.");
@@ -421,7 +420,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         if (!m_status)
         {
           LoggerManager.Instance.AddDebugLog("AutoTeaching", "InitAutoTeaching", "Hardware Initialization is fail.");
-          return;
+          throw new Exception("Hardware Initialization is fail.");
         }
 
         StaticControl.Instance.ShowProgressDialog();
@@ -429,7 +428,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         if (!m_status)
         {
           LoggerManager.Instance.AddDebugLog("AutoTeaching", "InitAutoTeaching", "Set Motor Rotation Count Tracking is fail.");
-          return;
+          throw new Exception("Set Motor Rotation Count Tracking is fail.");
         }
 
         m_isTeachStart = false;
