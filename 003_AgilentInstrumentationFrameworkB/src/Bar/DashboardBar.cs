@@ -294,6 +294,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
                             catch (Exception ex)
                             {
                                 System.Diagnostics.Debug.WriteLine(ex.ToString());
+                                str = "\nACK|ERROR\r";
+                                break;
                             }
                             Agilent.Instrumentation.Framework.Core.Logger.EventLogger.Instance.AddEvent(CoreIntergration.Instance.User,      
                                         "RemoteCAN", "Application shutdown by RemoteCAN", string.Empty);
