@@ -298,6 +298,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 // Reset before the worker starts so the result check does not see a stop from the
                 // previous run.
                 m_isStop = false;
+                m_waitUntilFail.Reset();
 
                 // The test runs off the UI thread because it blocks for the whole duration.
                 Thread m_newthread = new Thread(new ThreadStart(this.StartStressTest));
@@ -357,8 +358,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             // Each module thread repeats the same command for as long as m_isRunning is true. On
             // an exception it stores the exception, wakes the waiting worker and sleeps 1 s before
-            // retrying. That retry keeps firing the event once a second until the flag clears, so
-            // the event may still be set when the next run starts.
+            // retrying. That retry keeps firing the event once a second until the flag clears.
             while (m_isRunning)
             {
                 try
@@ -761,13 +761,21 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             catch (Exception exc)
             {
                 // Signals the event even though no thread is waiting on it any more. The event
-                // stays set, so the next run's WaitOne can return immediately.
+                // stays set until Start clears it for the next run.
                 m_isRunning = false;
                 m_globalException = exc;
                 m_waitUntilFail.Set();
+
+                m_lblTimeLeft.Invoke(new Action(() =>
+                                                {
+                                                    ErrorLogger.Instance.AddError("8000", "CanStressTest.cs:StartStressTest", exc.Message);
+                                                    ShowMessageBox(String.Format("Fail to complete. \n{0}", exc.Message), MessageBoxCaption.Error, System.Windows.Forms.MessageBoxIcon.Error, ButtonType.Okay);
+                                                }));
             }
             finally
             {
+                JoinModuleThreads();
+
                 // The controls are touched through the label's Invoke because this code runs on
                 // the worker thread.
                 m_lblTimeLeft.Invoke(new Action(() => { EnableComponents(true); m_lblTimeLeft.Visible = false; }));
@@ -940,6 +948,21 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 return "00";
             else
                 return inputString;
+        }
+
+        /// <summary>
+        /// Waits for every module thread and the memory thread to finish
+        /// </summary>
+        private void JoinModuleThreads()
+        {
+            m_isRunning = false;
+            foreach (Thread t in new Thread[] { m_thermalThread, m_gantryXThread, m_gantryYThread, m_gantryZThread,
+                                                m_pcrXThread, m_pcrZThread, m_doorThread, m_hsmXThread, m_hsmZThread,
+                                                m_pipetteThread, m_chillerThread, m_barcodeThread, m_memThread })
+            {
+                if (t != null && t != Thread.CurrentThread)
+                    t.Join();
+            }
         }
 
         #endregion Private Methods
