@@ -180,13 +180,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 else
                 {
                     // The thread starts only when the setup guide returns OK. On any other result
-                    // nothing here releases ComponentLock.
+                    // ComponentLock is released here.
                     if (base.LoadDialog("DemoSetupGuide", DEMO_SETUP_INSTRUCTION) == DialogResult.OK)
                     {
                         // Door locking and initialisation run off the UI thread, so the screen is
                         // not frozen while the hardware works.
                         this.m_hardwareInitializationThread = new Thread(PerformHardwareInitialization);
                         this.m_hardwareInitializationThread.Start();
+                    }
+                    else
+                    {
+                        base.ComponentLock = false;
                     }
                 }
             }
