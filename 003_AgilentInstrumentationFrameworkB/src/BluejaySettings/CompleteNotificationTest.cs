@@ -230,6 +230,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                     InstrumentStatusChanged(this, new InstrumentStatusChangedEvent(InstrumentStatus.Ready));
 
 
+                m_isStop = false;
                 EnableComponents(false);
                 Thread thread = new Thread(StartStressTest);
                 thread.Name = "StartStressTest";
@@ -450,7 +451,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             // the wait early.
             m_waitUntilFail.Reset();
 
-            if (m_waitUntilFail.WaitOne(waitTime, false))
+            if (m_isStop || m_waitUntilFail.WaitOne(waitTime, false))
             {
                 //stopped by user or an exception has been thrown
                 m_isRunning = false;
@@ -538,11 +539,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                     m_memThread.Start();
                 }
 
-                // Clears state from any previous run so an old exception or stop request cannot
-                // end the first test.
+                // Clears state from any previous run so an old exception cannot end the first
+                // test. The stop request is cleared in Start_OnClick.
                 m_globalException = null;
                 m_waitUntilFail.Reset();
-                m_isStop = false;
 
                 TestGantryXGoto();
                 TestGantryYGoto();
@@ -556,6 +556,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 m_isRunning = false;
                 m_globalException = ex;
                 m_waitUntilFail.Set();
+
+                m_lblTimeLeft.Invoke((Action)delegate()
+                {
+                    ErrorLogger.Instance.AddError("8000", "CompleteNotificationTest.cs:StartStressTest", ex.Message);
+
+                    ShowMessageBox(string.Format("Fail to complete. \n{0}", ex.Message), MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.Ok);
+                });
             }
             finally
             {
@@ -582,7 +589,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         /// </summary>
         private void TestGantryXGoto()
         {
-            if (m_chkBoxGantryXGoto.UIChecked == true)
+            if (m_chkBoxGantryXGoto.UIChecked == true && !m_isStop)
             {
                 // Setting the flag again is needed because the previous test's WaitToPass cleared
                 // it. Without it, this worker loop would exit at once.
@@ -606,7 +613,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
         private void TestGantryYGoto()
         {
-            if (m_chkBoxGantryYGoto.UIChecked == true)
+            if (m_chkBoxGantryYGoto.UIChecked == true && !m_isStop)
             {
                 m_isRunning = true;
                 m_waitUntilFail.Reset();
@@ -625,7 +632,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
         private void TestPCRXGoto()
         {
-            if (m_chkBoxPCRXGoto.UIChecked == true)
+            if (m_chkBoxPCRXGoto.UIChecked == true && !m_isStop)
             {
                 m_isRunning = true;
                 m_waitUntilFail.Reset();
@@ -644,7 +651,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
         private void TestStopAfterComplete()
         {
-            if (m_chkBoxStopAfterComplete.UIChecked == true)
+            if (m_chkBoxStopAfterComplete.UIChecked == true && !m_isStop)
             {
                 m_isRunning = true;
                 m_waitUntilFail.Reset();
@@ -665,7 +672,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
         private void TestPerfectStopPipette()
         {
-            if (m_chkBoxPerfectStopPipette.UIChecked == true)
+            if (m_chkBoxPerfectStopPipette.UIChecked == true && !m_isStop)
             {
                 m_isRunning = true;
                 m_waitUntilFail.Reset();
@@ -684,7 +691,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
         private void TestPerfectStopHSM()
         {
-            if (m_chkBoxPerfectStopHSM.UIChecked == true)
+            if (m_chkBoxPerfectStopHSM.UIChecked == true && !m_isStop)
             {
                 m_isRunning = true;
                 m_waitUntilFail.Reset();
