@@ -137,7 +137,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             // follows the other dialogs.
             ComponentLock = false;
 
-            if (result == DialogResult.Yes)
+            if (result == DialogResult.OK)
                 return true;
 
             return false;
