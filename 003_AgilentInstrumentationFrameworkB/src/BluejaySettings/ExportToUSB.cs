@@ -607,6 +607,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                     // and keeps the new folder panel open.
                     m_panelNewFolder.UIVisible = false;
                     m_panelExplorer.UIVisible = true;
+                    ComponentLock = false;
                 }
                 else
                 {
