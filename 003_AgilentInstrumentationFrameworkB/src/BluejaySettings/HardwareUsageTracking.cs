@@ -568,7 +568,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 {
                     // The old value is captured before the reset, because ResetMotorValue
                     // overwrites the cached entry.
-                    oldValueInString = m_motorDictionary[item].ToString();
+                    oldValueInString = m_motorDictionary.ContainsKey(item) ? m_motorDictionary[item].ToString() : string.Empty;
                     if (ResetMotorValue(item))
                     {
                         // Only real changes are audited, so a motor that was already 0 adds no
