@@ -32,7 +32,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         /// digits, '-' and '_' allowed in between. For example "Ab-1" and "a_b2" pass, while "1ab"
         /// and "ab-" fail. The pattern sets no length limit.
         /// </summary>
-        private const string CYCLER_REGEX = @"^(([a-zA-Z]|[a-zA-Z][a-zA-Z0-9\-_]*[a-zA-Z0-9]))*([A-Za-z]|[A-Za-z][A-Za-z0-9\-_]*[A-Za-z0-9])$";
+        private const string CYCLER_REGEX = @"^[A-Za-z]([A-Za-z0-9\-_]*[A-Za-z0-9])?$";
         /// <summary>
         /// Used only to choose which error message is shown after the regex has already rejected
         /// the name. It is also printed in that message as the list of forbidden characters.
