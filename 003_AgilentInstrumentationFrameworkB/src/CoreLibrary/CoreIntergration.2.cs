@@ -652,10 +652,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 // as it stands.
                 if (!Directory.Exists(m_selectedProtocolFolderPath))
                 {
-                    // The folder is created before decryption, so a decryption failure leaves an
-                    // empty folder that later calls skip.
+                    // The folder is created before decryption; if decryption throws, the folder is
+                    // removed again so that a later call decrypts afresh.
                     Directory.CreateDirectory(m_selectedProtocolFolderPath);
-                    m_protocolFileManager.DecryptProtocolFile(m_runDataModel.ProtocolFilePath, m_selectedProtocolFolderPath);
+                    try
+                    {
+                        m_protocolFileManager.DecryptProtocolFile(m_runDataModel.ProtocolFilePath, m_selectedProtocolFolderPath);
+                    }
+                    catch
+                    {
+                        Directory.Delete(m_selectedProtocolFolderPath, true);
+                        throw;
+                    }
                 }
 
                 // Update the thermal profile path
