@@ -30,6 +30,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         private ProtocolDetails m_protocolDetails;
         private bool m_isChecking = false;
         private ProtocolApplications m_protocolApplications;
+        private Thread m_checkThread;
         #endregion
 
         #region Properties
@@ -84,10 +85,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 }
 
                 // The list check runs on a separate thread, so the constructor returns before the
-                // list is repaired. IsChecking reports progress, and readers may see the list
-                // while it is being modified.
-                Thread t = new Thread(CheckProtocolList);
-                t.Start();
+                // list is repaired. IsChecking reports progress, and the list getters wait for
+                // the check to finish.
+                m_checkThread = new Thread(CheckProtocolList);
+                m_checkThread.Start();
             }
             catch (Exception ex)
             {
@@ -110,6 +111,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         #region Public Method
         public List<string> GetApplicationList()
         {
+            m_checkThread?.Join();
             if (m_protocolDetails == null || m_protocolDetails.Protocols == null) return null;
 
             //add application name
@@ -150,6 +152,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 
         public List<string> GetProtocolList(string application)
         {
+            m_checkThread?.Join();
             if (m_protocolDetails == null || m_protocolDetails.Protocols == null) return null;
 
             List<string> protocolNamelist = new List<string>();
