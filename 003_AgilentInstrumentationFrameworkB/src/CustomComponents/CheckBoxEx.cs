@@ -211,13 +211,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
             }
             set 
             {
-                // The control's UIChecked is given the old m_check value, before m_check is
-                // updated. A disabled box does not touch UIChecked at all.
+                // The control's UIChecked is given the new value, alongside the update of
+                // m_check. A disabled box does not touch UIChecked at all.
                 if(m_check != value)
                 {
                     if (EnabledChkBox)
                     {
-                        m_checkBox.UIChecked = m_check;
+                        m_checkBox.UIChecked = value;
                     }
                     m_check = value;
                 }
