@@ -472,6 +472,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 
                     chk.DisposeCheckBox();
                 }
+                m_rdCheckBoxCollection.Clear();
             }
             catch (Exception ex)
             {
