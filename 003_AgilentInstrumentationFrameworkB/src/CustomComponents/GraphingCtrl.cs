@@ -132,12 +132,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                 bRefreshVisualy = true;
 
                 GraphPoint[] tGraphPoints = new GraphPoint[MAX_POINT_STORAGE];
-                // Old entries from index 59 (GRAPH_POINT_SHIFT - 1) onward, 300 in all, move to
-                // 0..299. Writing then resumes at 299, and everything after that slot starts
+                // Old entries from index 60 (GRAPH_POINT_SHIFT) onward, 300 in all, move to
+                // 0..299. Writing then resumes at 300, and everything from that slot on starts
                 // empty.
-                Array.Copy(m_Values, GRAPH_POINT_SHIFT-1, tGraphPoints, 0, MAX_POINT_STORAGE-GRAPH_POINT_SHIFT);
+                Array.Copy(m_Values, GRAPH_POINT_SHIFT, tGraphPoints, 0, MAX_POINT_STORAGE-GRAPH_POINT_SHIFT);
                 m_Values = tGraphPoints;
-                m_CurrentFillIndex = MAX_POINT_STORAGE-GRAPH_POINT_SHIFT-1;
+                m_CurrentFillIndex = MAX_POINT_STORAGE-GRAPH_POINT_SHIFT;
                 // Because storage index is changing, move the Min Max
                 // location memory as well.
                 m_LocationYMin -= GRAPH_POINT_SHIFT;
