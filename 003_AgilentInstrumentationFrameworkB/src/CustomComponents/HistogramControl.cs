@@ -266,7 +266,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 						
             }
 
-            g.Dispose();
+            // e.Graphics belongs to the caller and is not disposed here.
 
             base.OnPaint(e);
         }
@@ -301,7 +301,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 
             m_TempValue = new float[m_ColumnNum];
 
-            if (m_LeftValue == m_RightValue)
+            if (m_LeftValue == m_RightValue || m_ColumnNum == 1)
             {
                 m_TempDiff = 0;
             }
@@ -319,7 +319,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
             m_BarWidth = this.Width / m_ColumnNum;
             // Integer division, so the linear ramp can fall a few pixels short of
             // m_HistogramHeight.
-            m_Diff = m_HistogramHeight / (m_ColumnNum - 1);
+            m_Diff = m_ColumnNum > 1 ? m_HistogramHeight / (m_ColumnNum - 1) : 0;
 
             return true;
         }
