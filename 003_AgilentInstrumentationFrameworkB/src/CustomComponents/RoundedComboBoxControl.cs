@@ -12,6 +12,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
         #region DllImport
 
         private const uint CB_SETITEMHEIGHT = 339u;
+        private const uint WM_KEYDOWN = 0x0100u;
+        private const uint WM_KEYUP = 0x0101u;
 
         /// <summary>SendMessage(Native)</summary>
         /// <param name="hWnd">ウィンドウ</param>
@@ -308,13 +310,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
             this.roundedPanel1.BackColor = Color.White;
             this.roundedPanel1.Controls.Add(this.comboBox1);
 
-            // Two Enter down/up pairs are injected into the system input queue. They reach
-            // whichever window has focus when they are processed.
+            // Two Enter down/up pairs are sent directly to the combo box window only.
             this.comboBox1.Focus();
-            keybd_event((byte)Keys.Enter, 0, KEYEVENTF_KEYDOWN, 0);
-            keybd_event((byte)Keys.Enter, 0, KEYEVENTF_KEYUP, 0);
-            keybd_event((byte)Keys.Enter, 0, KEYEVENTF_KEYDOWN, 0);
-            keybd_event((byte)Keys.Enter, 0, KEYEVENTF_KEYUP, 0);
+            SendMessage(this.comboBox1.Handle, WM_KEYDOWN, (int)Keys.Enter, 0);
+            SendMessage(this.comboBox1.Handle, WM_KEYUP, (int)Keys.Enter, 0);
+            SendMessage(this.comboBox1.Handle, WM_KEYDOWN, (int)Keys.Enter, 0);
+            SendMessage(this.comboBox1.Handle, WM_KEYUP, (int)Keys.Enter, 0);
         }
         #endregion
 
@@ -349,10 +350,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                         // item's own casing is kept.
                         int selectct = comboBox1.SelectionStart;
 
-                        // Every item must be a string, because any other item type throws at this
-                        // cast. The first match in list order wins.
-                        foreach (string item in comboBox1.Items)
+                        // Each item is compared by its displayed text. The first match in list
+                        // order wins.
+                        foreach (object itemObj in comboBox1.Items)
                         {
+                            string item = comboBox1.GetItemText(itemObj);
                             if (item.StartsWith(this.comboBox1.Text, StringComparison.CurrentCultureIgnoreCase))
                             {
                                 this.comboBox1.Text = item;
