@@ -34,10 +34,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                     // Corners are drawn with a fixed 20x20 ellipse, whatever the control size.
                     NativeMethods.RoundRect(hDC, 0, 0, this.Width, this.Height, 20, 20);
                     NativeMethods.SelectObject(hDC, hOld);
+                    NativeMethods.SelectObject(hDC, hOldPen);
                     g.ReleaseHdc(hDC);
-                    NativeMethods.DeleteObject(hOld);
                     NativeMethods.DeleteObject(hbrush);
-                    NativeMethods.DeleteObject(hOldPen);
                     NativeMethods.DeleteObject(hPen);
                     hDC = System.IntPtr.Zero;
                     hbrush = System.IntPtr.Zero;
