@@ -939,6 +939,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
                 // after this method.
                 Win32.SelectObject(hDC, hFontPrev);
             }
+            Win32.ReleaseDC(control.Handle, hDC);
+            Win32.DeleteObject(hFont);
 
             return span;
         }
@@ -986,6 +988,18 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
         /// of more than one rectangle, NULLREGION = region is empty</returns>
         [DllImport("coredll.dll")]
         private static extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
+
+        /// <summary>
+        /// Releases a device context obtained with GetDC
+        /// </summary>
+        [DllImport("coredll.dll")]
+        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+        /// <summary>
+        /// Deletes a GDI object such as a font, freeing its system resources
+        /// </summary>
+        [DllImport("coredll.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 		/// <summary>
 		/// pOutBufLen is in and out: it passes the buffer size and returns the size actually
 		/// required, so callers can ask once with a small buffer and again with the returned
