@@ -228,14 +228,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                     StaticControl.Instance.EnableErrorIcon();
                 }));
 
-                // Release the lock and door before navigating. If logging throws, the catch skips
-                // these lines, but the finally still leaves the page.
+                // Release the lock and door before navigating. If logging throws, the catch
+                // releases them before the finally leaves the page.
                 base.ComponentLock = false;
                 StaticControl.Instance.UnLockDoor();
 
             }
             catch (Exception ex)
             {
+                base.ComponentLock = false;
+                StaticControl.Instance.UnLockDoor();
+
                 string msg = "DiagnosticProgress.cs - StartLogResultThread : " + ex.Message;
                 HandleException.Process(msg);
             }
