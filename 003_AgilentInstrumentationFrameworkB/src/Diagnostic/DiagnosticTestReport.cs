@@ -211,7 +211,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                             ItemEntry parentEntry = new ItemEntry()
                                             {
                                                 ItemName = m_selftestList.ModuleList[index].Name,
-                                                ItemChild = childList,
+                                                ItemChild = new List<ItemEntry>(childList),
                                                 ItemID = null,
                                                 ItemData = l_parentResult
                                             };
