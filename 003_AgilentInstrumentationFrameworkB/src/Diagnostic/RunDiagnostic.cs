@@ -253,18 +253,23 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
 
         /// <summary>
         /// Marks each test case IsSelected by matching its name against the checked slave boxes.
-        /// This assumes checkbox group i corresponds to ModuleList[i]. LoadTab1 skips modules that
-        /// have no diagnostic-enabled tests, which shifts that index mapping. m_isRunBarcode
+        /// Checkbox groups are matched to modules in order, skipping modules that LoadTab1 left
+        /// without a group because they have no diagnostic-enabled tests. m_isRunBarcode
         /// becomes true when a checked test named "Scanning" is found.
         /// </summary>
         private void GetUserSelection()
         {
             m_isRunBarcode = false;
+            int groupIndex = -1;
             for (int i = 0; i < m_selftestList.ModuleList.Count; i++)
+            {
+                bool hasGroup = m_selftestList.ModuleList[i].TestCaseList.Any(n => n.EnableOnDiagnostic);
+                if (hasGroup) groupIndex++;
                 for (int j = 0; j < m_selftestList.ModuleList[i].TestCaseList.Count; j++)
                 {
                     m_selftestList.ModuleList[i].TestCaseList[j].IsSelected = false;
-                    foreach (RunDiagnosticCheckBox chkBox in RDTab[0].RDTabCheckBoxCollection[i].RDCheckBoxCollection)
+                    if (!hasGroup) continue;
+                    foreach (RunDiagnosticCheckBox chkBox in RDTab[0].RDTabCheckBoxCollection[groupIndex].RDCheckBoxCollection)
                         if (chkBox.Check && (chkBox.MainText == m_selftestList.ModuleList[i].TestCaseList[j].Name))
                         {
                             if (chkBox.MainText == "Scanning") m_isRunBarcode = true;
@@ -272,6 +277,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                             break;
                         }
                 }
+            }
         }
 
         /// <summary>
@@ -330,8 +336,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                         this.SelfTestLogEnableChanged(this, new SelfTestEnableLogChangedEvent(true));
 
                     // A failed reboot aborts the run. The finally block still restarts door
-                    // polling and removes the publications. The unplanned-reboot file is not
-                    // deleted on this path.
+                    // polling and removes the publications. The unplanned-reboot file is
+                    // deleted and the screen unlocked on this path.
                     if (!CoreLibrary.CoreIntergration.Instance.RebootModules())
                     {
                         //Reboot could not complete - abort diagnostic test
@@ -351,6 +357,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                         if (this.SelfTestLogEnableChanged != null)
                             this.SelfTestLogEnableChanged(this, new SelfTestEnableLogChangedEvent(false));
 
+                        CoreLibrary.CoreIntergration.Instance.DeleteUnplannedRebootFile();
+                        base.ComponentLock = false;
                         return;
                     }
 
@@ -436,7 +444,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
 
                 // Publications are removed after each start attempt, so the events raised above go
                 // out only once per run. They are added again only by AddEventPublications, which
-                // is called from OnLoad.
+                // is called from OnLoad and btnRun_Click.
                 RemoveEventPublications();
             }
         }
@@ -675,6 +683,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                 StaticControl.Instance.DisableStatusBar();
                 StaticControl.Instance.ShowProgressDialog("Rebooting all modules...");
 
+                AddEventPublications();
                 // The reboot blocks, so it runs off the UI thread to keep the progress dialog
                 // responsive.
                 threadDiagnostic = new Thread(StartDiagnosticTest);
