@@ -189,7 +189,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                 else if (!HasSlave)
                 {
                     if (!EnabledChkBox) return;
-                    Check = !Check;
+                    Check = MustRun || !Check;
 
                     // CheckChanged is raised directly, so it throws if nothing is subscribed; the
                     // Check setter above has already raised it once.
