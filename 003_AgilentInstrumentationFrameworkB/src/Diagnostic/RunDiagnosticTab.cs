@@ -137,8 +137,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
         }
 
         /// <summary>
-        /// Tears down the check boxes, the event hookups and the tab layer. TextIsMandatory is not
-        /// cleared here, so the next AddText calls append to its old entries.
+        /// Tears down the check boxes, the event hookups and the tab layer, and empties the text
+        /// lists so the next AddText calls start from index 0.
         /// </summary>
         public void DisposeRunDignosticTab()
         {
@@ -168,6 +168,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
            TextLevelList.Clear();
            TextMasterList.Clear();
            TextID.Clear();
+           TextIsMandatory.Clear();
            chkBoxParent = null;
         }
 
@@ -259,6 +260,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Diagnostic
                 {
                     DisposeCheckBox(RDCheckBoxMaster);
                 }
+                rdTabCheckBoxCollection.Clear();
                 if (chkBoxParent != null)
                 {
                     // Sweeps stray UICheckBox controls from both the scroll layer and its parent.
