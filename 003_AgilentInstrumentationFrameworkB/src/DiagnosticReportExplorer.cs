@@ -312,6 +312,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                             (colControls["btnLoadMoreFile"] as UIButton).Visible = true;
                             (colControls[LAYER_PANEL_FILE_EXPLORER] as UIScrollListBox).Height = 200;
                         }
+                        else
+                            listFileContainer = sourceContainer.ToList();
 
                     }
                 }
