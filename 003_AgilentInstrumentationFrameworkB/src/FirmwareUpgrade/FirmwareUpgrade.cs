@@ -625,8 +625,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                 #endregion
 
 
-                m_tempFilePath = Path.Combine(m_tempFilePath, m_selectedFileName);
-                File.Copy(m_selectedFilePath, m_tempFilePath, true);
+                File.Copy(m_selectedFilePath, Path.Combine(m_tempFilePath, m_selectedFileName), true);
                 return true;
             }
             catch (Exception ex)
@@ -653,7 +652,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                 Directory.CreateDirectory(m_tempUnzipFilePath);
 
                 //##Unzip Files 
-                using (ZipFile zip = ZipFile.Read(m_tempFilePath))
+                using (ZipFile zip = ZipFile.Read(Path.Combine(m_tempFilePath, m_selectedFileName)))
                 {
                     zip.ExtractAll(m_tempUnzipFilePath, ExtractExistingFileAction.OverwriteSilently);
 
@@ -1437,7 +1436,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                 }
                 else
                 {
-                    Directory.CreateDirectory(REMOTE_CAN_DESTINATION_FOLDER);
+                    Directory.CreateDirectory(Path.GetDirectoryName(REMOTE_CAN_DESTINATION_FOLDER));
                 }
 
                 RemoveReadOnlyAttributes(m_newRemoteCANFolder);
@@ -1840,11 +1839,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                         LogErrorMessage(StaticControl.Instance.FWState, false, "canDataResponse is NULL");
                     }
                     throw new Exception("Firmware upgrade is stopped due to errors.");
-                //If Instrument get stuck during firmware update rest the system and try to upgrade the firmware Again
+                //If Instrument get stuck during firmware update stop the upgrade as failed, so the firmware upgrade can be tried again
                 case FirmwareUpgradeState.SystemReset:
                     Container.ContainerLoader.Container["FWUpgradeStatusPanel"].AssociatedPanel.Invoke(new UpdateFirmwarePanel(EnableFirmwareUpdatePanel), new object[] {true});
                     m_isFwUpgradeComplete = true;
-                    break;
+                    throw new Exception("Firmware upgrade is stopped: reboot acknowledgement timed out.");
 
                 default:
                     throw new Exception("UpgradeState(): Undefined State " + state);
