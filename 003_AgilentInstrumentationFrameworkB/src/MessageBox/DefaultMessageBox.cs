@@ -95,9 +95,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.MessageBox
             StaticControl.Instance.CloseProgressDialog();
 
             // The expected order is text, title, title colour, icon path, ButtonType and lock
-            // flag. A call with fewer than six items passes this check but throws
-            // IndexOutOfRangeException, and a wrong type throws InvalidCastException.
-            if ((objParams != null) && (objParams.Length <= 6))
+            // flag. A call with fewer than six items is skipped by this check, and a wrong
+            // type throws InvalidCastException.
+            if ((objParams != null) && (objParams.Length >= 6))
             {
                 // Text
                 m_text.MainText = (string)objParams[0];
