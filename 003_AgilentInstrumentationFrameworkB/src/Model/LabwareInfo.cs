@@ -163,9 +163,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
                     return;
                 }
               
-                // Index is taken from the raw scan, so on the prefilled-Index path it is
-                // overwritten by the first characters of the scan.
-                Index = GetIndex(barcode, matrix.Index.Length);
+                // Index is taken from BarCode, which already begins with a prefilled Index.
+                Index = GetIndex(BarCode, matrix.Index.Length);
 
                 Int32 serialLength = matrix.SerialNumber;
 
