@@ -403,8 +403,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Programs
                             }
                             else
                             {
-                                m_applicationComboBox.SelectedIndex = m_applicationComboBox.Items.FindIndex(p => p.MainText.Equals(CoreIntergration.Instance.RunDataModel.Application));
-                                PopulateProtocolList();
+                                int applicationIndex = m_applicationComboBox.Items.FindIndex(p => p.MainText.Equals(CoreIntergration.Instance.RunDataModel.Application));
+                                m_applicationComboBox.SelectedIndex = applicationIndex;
+                                if (applicationIndex >= 0)
+                                    PopulateProtocolList();
                             }
                         }
                         m_applicationComboBox.UISuspendLayout = false;
