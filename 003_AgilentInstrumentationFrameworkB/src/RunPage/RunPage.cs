@@ -347,7 +347,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 		{
 			try
 			{
-				ModulesController.Pipette.OperationInterrupted -= new EventHandler<Agilent.Exquisitor.Compact.Infrastructure.OperationInterruptedEventArgs>(Pipette_OperationInterrupted);
+				if (ModulesController != null)
+				{
+					ModulesController.Pipette.OperationInterrupted -= new EventHandler<Agilent.Exquisitor.Compact.Infrastructure.OperationInterruptedEventArgs>(Pipette_OperationInterrupted);
+				}
 				DeInitProtocolHandler();
 
 				if (m_tmrTimeRemaining != null)
@@ -658,10 +661,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 					#endregion
 				}));
                
-                // If motor tracking cannot be reset, the run never starts, although the run state
-                // has already been set to Running above.
+                // If motor tracking cannot be reset, the run never starts, and the run state set
+                // to Running above is reset.
                 if (!StaticControl.Instance.SetMotorRotationCountTracking(MotorRotationCountOption.ResetCounters, true))
 				{
+					RunSetting(false);
+
+					m_protocolStepsPanel.Invoke(new Action(() =>
+					{
+						ComponentLock = false;
+
+						LoadForm("MainPanel", "Main");
+						ShowContainer("MainPanel", true);
+						StaticControl.Instance.EnableStatusBar();
+						StaticControl.Instance.ResetRun();
+					}));
+
 					return;
 				}
 
