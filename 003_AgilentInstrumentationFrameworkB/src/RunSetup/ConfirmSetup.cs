@@ -116,10 +116,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         public override void OnLeavePage()
         {
             // Stores the typed cycle count when leaving the page unless pre-PCR operation is set,
-            // the box is empty or it reads "0". Convert.ToInt32 throws on non-numeric text.
+            // the box is empty or it reads "0". Text that is not a valid number is not stored.
             if(!CoreIntergration.Instance.RunDataModel.GetPrePCROperation && (m_cycleNumberTextBox.MainText.Length > 0) && (m_cycleNumberTextBox.MainText != "0"))
             {
-                CoreIntergration.Instance.RunDataModel.PCRCycleNumber = Convert.ToInt32(m_cycleNumberTextBox.MainText);
+                int cycleNumber;
+                if (int.TryParse(m_cycleNumberTextBox.MainText, out cycleNumber))
+                    CoreIntergration.Instance.RunDataModel.PCRCycleNumber = cycleNumber;
             }
             else if (AppSetting.IsByPassLabwareVerification && m_cycleNumberTextBox.MainText.Length == 0)
             {

@@ -116,16 +116,19 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
         public override void OnLeavePage()
         {
-            // An empty or "0" textbox leaves the model's pre-capture count unchanged. Non-numeric
-            // text makes Convert.ToInt32 throw here.
+            // An empty or "0" textbox leaves the model's pre-capture count unchanged. Text that
+            // is not a valid number is not stored.
+            int cycleNumber;
             if (this.colControls[PRE_PCR_CYCLE_TEXTBOX].MainText.Length > 0 && this.colControls[PRE_PCR_CYCLE_TEXTBOX].MainText != "0")
             {
-                CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber = System.Convert.ToInt32(this.colControls[PRE_PCR_CYCLE_TEXTBOX].MainText);
+                if (int.TryParse(this.colControls[PRE_PCR_CYCLE_TEXTBOX].MainText, out cycleNumber))
+                    CoreIntergration.Instance.RunDataModel.PrePCRCycleNumber = cycleNumber;
             }
 
             if (this.colControls[POST_PCR_CYCLE_TEXTBOX].MainText.Length > 0 && this.colControls[POST_PCR_CYCLE_TEXTBOX].MainText != "0")
             {
-                CoreIntergration.Instance.RunDataModel.PCRCycleNumber = System.Convert.ToInt32(this.colControls[POST_PCR_CYCLE_TEXTBOX].MainText);
+                if (int.TryParse(this.colControls[POST_PCR_CYCLE_TEXTBOX].MainText, out cycleNumber))
+                    CoreIntergration.Instance.RunDataModel.PCRCycleNumber = cycleNumber;
             }
             else if (AppSetting.IsByPassLabwareVerification && this.colControls[POST_PCR_CYCLE_TEXTBOX].MainText.Length == 0)
             {
