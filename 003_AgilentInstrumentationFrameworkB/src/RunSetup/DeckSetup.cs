@@ -171,7 +171,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 #region Starting LoadingProtocol thread
 
-                if (m_loadingProtocolThread == null)
+                if (m_loadingProtocolThread == null || !m_loadingProtocolThread.IsAlive)
                 {
                     m_loadingProtocolThread = new Thread(LoadProtocol);
                 }
@@ -374,6 +374,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 // get deck setup steps from the default settings file
                 deckSetupSteps = XMLSerialization.Deserialize<DeckSetupSteps>(m_DeckSetupStepsXmlPath);
+                m_isCustomDeckSetupSteps = false;
             }
 
             // The tip box highlight flags are reset before each population so boxes flagged by a
@@ -915,7 +916,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
                         if (m_visibleDeckSetupSteps[m_currentStepIndex].HardwareDependencyType == "CHILLER_TEMP")
                         {
-                            CoreIntergration.Instance.CurrentChillerTemperature = 15f;
                             if (CoreIntergration.Instance.IsChillerReachPredefinedTemperature())
                             {
                                 // A chiller step whose temperature is already reached is skipped,
