@@ -43,6 +43,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         private string m_errorMessage;
         private bool m_isCustomBait;
         private bool m_isShowCaptureSize;
+        private static LabwareInfo m_barCodeLabware;
+        private static string m_baseBarCode;
         #endregion
 
         #region Public UI Event Handlers
@@ -171,7 +173,13 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             else
             {
                 // validate pcr cycle number
-                int pcrCyclenumber = Convert.ToInt32(m_pcrCycleNumberTextBox.Text);
+                int pcrCyclenumber;
+                if (!int.TryParse(m_pcrCycleNumberTextBox.Text, out pcrCyclenumber))
+                {
+                    ShowMessageBox("Enter a valid PCR cycle number and try again.",
+                        MessageBoxCaption.Warning, MessageBoxIcon.Warning, Agilent.Instrumentation.Framework.Core.Forms.ButtonType.OK);
+                    return;
+                }
                 // A non-empty string means the count is out of range for the post-capture stage,
                 // and it is the message shown to the user. An empty string means the value is
                 // accepted.
@@ -281,11 +289,16 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 labwareInfo.LotNumber = m_lotNumberTextBox.Text;
                 labwareInfo.DesignID = m_designIDTextBox.Text;
                 labwareInfo.PCRCycle = Convert.ToInt32(m_pcrCycleNumberTextBox.Text);
-                // The typed fields are appended to the existing barcode, not replacing it. Every
-                // successful or failed Next press adds them again, so repeated attempts lengthen
-                // the barcode. For example, "AB" with part "1", lot "2", design "3", cycle "10"
-                // becomes "AB12310".
-                labwareInfo.BarCode = string.Format("{0}{1}{2}{3}{4}", labwareInfo.BarCode, 
+                // The typed fields are appended to the original barcode, not replacing it. The
+                // original is kept, also when the page is opened again, so repeated Next presses
+                // rebuild the same barcode. For example, "AB" with part "1", lot "2", design "3",
+                // cycle "10" becomes "AB12310".
+                if (!ReferenceEquals(m_barCodeLabware, labwareInfo))
+                {
+                    m_barCodeLabware = labwareInfo;
+                    m_baseBarCode = labwareInfo.BarCode;
+                }
+                labwareInfo.BarCode = string.Format("{0}{1}{2}{3}{4}", m_baseBarCode, 
                     m_partNumberTextBox.Text, m_lotNumberTextBox.Text, m_designIDTextBox.Text, m_pcrCycleNumberTextBox.Text);
  
                 labwareInfo.Verification();
