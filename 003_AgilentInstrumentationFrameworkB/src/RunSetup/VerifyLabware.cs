@@ -1548,6 +1548,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                         isPassedAll = false;
                     labwareItemsInSameDisplayIndex[i].IsPassed = false;
                     labwareItemsInSameDisplayIndex[i].Error = "Detected duplicate barcodes. Check if labware was loaded twice.";
+                    continue;
                 }
 
                 if (Verification(labwareItemsInSameDisplayIndex[i], result))
