@@ -133,6 +133,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 // not pass.
                 if (tempDiff < therm1TargetSpec)
                     m_isSelfTestPass = true;
+                else
+                    m_isSelfTestPass = false;
 
                 msg = string.Format("result = {0}, tempDiff = {1}, therm1TargetSpec = {2}", m_isSelfTestPass, tempDiff, therm1TargetSpec);
                 LoggerManager.Instance.AddDebugLog("HSMSelfTest", "HeaterRamping", msg);
