@@ -370,9 +370,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 peltierHotTopInfo = CoreIntergration.Instance.ModuleController.ThermalCycler.GetPeltierHotTopHeatSinkInfo();
                 hottopTemperature = (int)peltierHotTopInfo.HotTopThermistor;
 
-                // The check is >= even when isRampingUp is false. A cool-down target below the
-                // current temperature therefore passes on the first reading.
-                if (hottopTemperature >= hotTopTempToTest)
+                // The check is >= when ramping up and <= when ramping down, so the target must be
+                // reached in the ramp direction.
+                if (isRampingUp ? hottopTemperature >= hotTopTempToTest : hottopTemperature <= hotTopTempToTest)
                 {
                     m_isSelfTestPass = true;
                     break;
@@ -572,7 +572,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                     int nhomeZ = (int)ReadTuningConversion(value, ConvertionType.Integer);
 
                     // calculate the tolerance +0.5mm
-                    int stepTolerance = Calculate_Tolerance(MessageSource.PcrXRemote, 5);
+                    int stepTolerance = Calculate_Tolerance(MessageSource.PcrZRemote, 5);
                     int UpperLimit = 0 + stepTolerance;
                     int LowerLimit = 0 - stepTolerance;
 
