@@ -244,8 +244,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             // starts.
             Thread.Sleep(1000);
 
-            AssignFolderData();
-            TriggerCheratingUpdate();
+            try
+            {
+                AssignFolderData();
+                TriggerCheratingUpdate();
+            }
+            catch (Exception ex)
+            {
+                Logger.LogFWDebug("fwUpdate_Log", "Catch Err SoftwareUpdateDialogPage.delUpdateFirmware() - exMessage: " + ex.Message);
+            }
         }
 
         /// <summary>
