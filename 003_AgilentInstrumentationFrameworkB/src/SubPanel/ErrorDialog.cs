@@ -253,9 +253,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
         }
 
         /// <summary>
-        /// Table rows are appended in ErrorList order and empty results are skipped, so row index
-        /// matches list index only when no entry was skipped; the handlers below index ErrorList by
-        /// row.
+        /// Table rows are appended in ErrorList order, with a row of empty fields for an empty
+        /// result, so row index matches list index; the handlers below index ErrorList by row.
         /// </summary>
         private void PopulateErrorTable()
         {
@@ -275,6 +274,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                         if (item != string.Empty)
                         {
                             m_errorTable.AddItem(item);
+                        }
+                        else
+                        {
+                            m_errorTable.AddItem(",,,,,");
                         }
                     }
 
@@ -404,6 +407,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                             }
                             else if (item != null && item.IsUndefinedError)
                             {
+                                string exceptionMessage = errInfo.ErrorDelegatedEventArgs.Exception != null ? errInfo.ErrorDelegatedEventArgs.Exception.Message : string.Empty;
                                 //1. Check if user has selected to add the error into error library.
                                 if (m_errorLibraryCheckBox.UIChecked)
                                 {
@@ -412,7 +416,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                                     errorToStore.ErrorCode = item.ErrorCode;
                                     errorToStore.Name = UNKNOWN_ERROR;
                                     errorToStore.ModuleName = errInfo.ErrorDelegatedEventArgs.ModuleName;
-                                    errorToStore.EndUserErrorText = errInfo.ErrorDelegatedEventArgs.Exception.Message;
+                                    errorToStore.EndUserErrorText = exceptionMessage;
                                     errorToStore.ActionType = retry ? Exquisitor.Compact.Infrastructure.ErrorAction.Retry : Exquisitor.Compact.Infrastructure.ErrorAction.StopProtocol;
                                     errorToStore.ActionLevel = retry ? Exquisitor.Compact.Infrastructure.ErrorActionLevel.ABOVE : Exquisitor.Compact.Infrastructure.ErrorActionLevel.CURRENT;
                                     errorToStore.ActionValue = string.Empty;
@@ -429,12 +433,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
                                 }
 
                                 //6. Add to audit trail and event log
-                                CoreIntergration.Instance.AddErrorToAuditTrailLog(errInfo.ErrorDelegatedEventArgs.ProcessName, errInfo.ErrorDelegatedEventArgs.OperationName, item.UniqueErrorCode, UNKNOWN_ERROR, errInfo.ErrorDelegatedEventArgs.ModuleName, errInfo.ErrorDelegatedEventArgs.Exception.Message, retry ? ACTION_RETRY : ACTION_ABORT);
+                                CoreIntergration.Instance.AddErrorToAuditTrailLog(errInfo.ErrorDelegatedEventArgs.ProcessName, errInfo.ErrorDelegatedEventArgs.OperationName, item.UniqueErrorCode, UNKNOWN_ERROR, errInfo.ErrorDelegatedEventArgs.ModuleName, exceptionMessage, retry ? ACTION_RETRY : ACTION_ABORT);
 
                                 //7. Add error into error panel.
                                 if (!retry)
                                 {
-                                    ErrorLogger.Instance.AddError(item.UniqueErrorCode, errInfo.ErrorDelegatedEventArgs.ModuleName, string.Format("{0}:{1}:{2}", errInfo.ErrorDelegatedEventArgs.ProcessName, errInfo.ErrorDelegatedEventArgs.OperationName, errInfo.ErrorDelegatedEventArgs.Exception.Message), LogType.Error);
+                                    ErrorLogger.Instance.AddError(item.UniqueErrorCode, errInfo.ErrorDelegatedEventArgs.ModuleName, string.Format("{0}:{1}:{2}", errInfo.ErrorDelegatedEventArgs.ProcessName, errInfo.ErrorDelegatedEventArgs.OperationName, exceptionMessage), LogType.Error);
                                 }
                             }
                         }
