@@ -34,9 +34,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SubPanel
             string message = string.Empty;
             bool retryButtonVisible = false;
 
-            // Expects exactly two parameters, the message string and the retry visibility flag; a
-            // single parameter passes this check but makes the index 1 read throw.
-            if (objParams != null && objParams.Length <= 2)
+            // Expects exactly two parameters, the message string and the retry visibility flag; any
+            // other count leaves the defaults in place.
+            if (objParams != null && objParams.Length == 2)
             {
                 // The casts throw if the parameters are not a string and a bool in that order.
                 message = (string)objParams[0];
