@@ -143,10 +143,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay
             try
             {
                 DeviceDetails navDetails = (DeviceDetails)e;
-                // Attach is not checked against the list, so the same name can be added twice;
-                // Remove then drops only one of the copies.
+                // On attach only a USB drive that is not yet listed is added, so each name is held once.
                 if (navDetails.Attached)
-                    m_usbDisk.Add(navDetails.DeviceName);
+                {
+                    if (navDetails.DeviceName != null && navDetails.DeviceName.Contains(StaticControl.USBDeviceName) && !m_usbDisk.Contains(navDetails.DeviceName))
+                        m_usbDisk.Add(navDetails.DeviceName);
+                }
                 else
                     m_usbDisk.Remove(navDetails.DeviceName);
 
