@@ -186,10 +186,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay
 
                 if (navDetails.Attached == true)
                 {
+                    // Only a USB drive that is not yet listed is added, so each drive shows as one
+                    // root.
+                    if (navDetails.DeviceName == null || !navDetails.DeviceName.Contains(StaticControl.USBDeviceName) || usbDisk.Contains(navDetails.DeviceName))
+                        return;
                     // update back the press of the OK button
                     colControls["OK"].Invoke(refreshButton, new object[] { true });
-                    // A name that is already listed is added again, so the same drive can show as
-                    // two roots.
                     usbDisk.Add(navDetails.DeviceName);
                     ((UIFileExplorer)colControls["PanelFileExplorer"]).Invoke(new updatePanelFileExplorerHandle(InitFileFolderExplorer));
 
@@ -239,9 +241,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                     {
                         string[] filesInfo;
 
-                        // With no filter, picking a folder does nothing here: the dialog stays
-                        // open and OK has no effect.
-                        if (mFilterList != "")
+                        // With no filter, the picked folder is returned as it is.
+                        if (!String.IsNullOrEmpty(mFilterList))
                         {
                             try
                             {
@@ -257,11 +258,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                                     foreach (string fileInfoItem in filesInfo)
                                     {
                                         loopCnt++;
-                                        // The extension is matched against the whole filter
-                                        // string, dot included, ignoring case. A ".csv" filter
-                                        // matches "a.CSV", but "csv" or a list like ".csv,.txt"
-                                        // never matches.
-                                        if (System.IO.Path.GetExtension(fileInfoItem).ToLower() == mFilterList.ToLower())
+                                        // The extension is matched against each comma-separated
+                                        // filter entry, ignoring leading dots and case, so
+                                        // ".csv", "csv" and ".csv,.txt" all match "a.CSV".
+                                        if (mFilterList.Split(',').Any(f => System.IO.Path.GetExtension(fileInfoItem).TrimStart('.').ToLower() == f.TrimStart('.').ToLower()))
                                         {
                                             break;
                                         }
@@ -281,6 +281,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                             {
                                 HandleException.Process("USBFileFolderBrowserDialog.OK_OnClick", ioEx);
                             }
+                        }
+                        else
+                        {
+                            CloseDialog(DialogResult.OK, false);
                         }
                     }
                     else
@@ -302,9 +306,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 }
                 else if (mBrowserSelectionType == BrowseSelectionType.File)
                 {
-                    // Index 0 is rejected here as well, so File mode can never return the first
-                    // entry.
-                    if (index <= 0)
+                    // A negative index means nothing is selected.
+                    if (index < 0)
                     {
                         ShowMessageBox("Please select a file!", MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                         return;
