@@ -122,7 +122,7 @@ namespace Agilent.Instrumentation.Framework.Core
         {
             if (!NoTitleBar)
             {
-                e.Graphics.DrawRectangle(new Pen(Brushes.Black, 4), new Rectangle(e.ClipRectangle.X, e.ClipRectangle.Y, e.ClipRectangle.Width - 1, e.ClipRectangle.Height - 1));
+                e.Graphics.DrawRectangle(new Pen(Brushes.Black, 4), new Rectangle(this.ClientRectangle.X, this.ClientRectangle.Y, this.ClientRectangle.Width - 1, this.ClientRectangle.Height - 1));
                 base.OnPaint(e);
             }
         }
