@@ -71,9 +71,14 @@ namespace Agilent.Instrumentation.Framework.Core
             Graphics gg = Graphics.FromImage(bmp);
             // 0xCC0020 is the SRCCOPY raster operation, a plain copy of the screen pixels. The
             // control must be visible on screen for the capture to show it.
-            BitBlt(gg.GetHdc(), 0, 0, rect.Width, rect.Height, grfx.GetHdc(), rect.Left, rect.Top, 0xCC0020);
-            // The screen Graphics and both HDCs are not released here.
+            IntPtr hdcDest = gg.GetHdc();
+            IntPtr hdcSrc = grfx.GetHdc();
+            BitBlt(hdcDest, 0, 0, rect.Width, rect.Height, hdcSrc, rect.Left, rect.Top, 0xCC0020);
+            // The screen Graphics and both HDCs are released here.
+            gg.ReleaseHdc(hdcDest);
+            grfx.ReleaseHdc(hdcSrc);
             gg.Dispose();
+            grfx.Dispose();
             return bmp;
         }
 
