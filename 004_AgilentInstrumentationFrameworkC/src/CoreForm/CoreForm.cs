@@ -98,6 +98,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
         /// </summary>
         private static AutoResetEvent m_msgBoxWaitEvent = new AutoResetEvent(false);
         private static AutoResetEvent m_dialogBoxWaitEvent = new AutoResetEvent(false);
+        private static int m_msgBoxCancelCount = 0;
         /// <summary>
         /// Panel.Top of the container moved up to make room for the keyboard. HideKeyboard restores
         /// it.
@@ -1016,14 +1017,14 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
                 ContainerBeforeKeyboardPop = strCurrentActiveContainer;
                 KeyboardSliding = true;
 
-                // The keypad must leave first. The code waits up to 1 s for a hide already in
-                // progress. Otherwise it hides the keypad here. That hide returns at once, because
-                // KeyboardSliding is already true.
+                // The keypad must leave first. KeyboardSliding is cleared for the call, so that
+                // HideKeypad does not return at once.
                 if (KeypadShowed)
                 {
                     Application.DoEvents();
-                    if (KeypadHideEvent.WaitOne(1000, false) == false)
-                        HideKeypad();
+                    KeyboardSliding = false;
+                    HideKeypad();
+                    KeyboardSliding = true;
                 }
 
                 // Kept set for the whole slide, so a HideKeyboard that starts meanwhile gives up
@@ -1131,8 +1132,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
                     Application.DoEvents();
                 }
 
-                // Cleared only on success. After an exception, KeyboardSliding stays true, and
-                // both ShowKeyboard and HideKeyboard return early from then on.
+                // Cleared here on success, and in the catch block after an exception.
                 KeyboardShowEvent.Reset();
                 KeyboardShowed = true;
                 KeyboardSliding = false;
@@ -1143,6 +1143,9 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             }
             catch (Exception ex)
             {
+                KeyboardShowEvent.Reset();
+                KeyboardSliding = false;
+                LockBaseComponent = false;
                 HandleException.Process("CoreForm.cs - ShowKeyboard(Rectangle, string) : " + ex.Message);
             }
         }
@@ -1230,8 +1233,9 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
                 if (KeyboardShowed)
                 {
                     Application.DoEvents();
-                    if (KeyboardHideEvent.WaitOne(1000, false) == false)
-                        HideKeyboard();
+                    KeypadSliding = false;
+                    HideKeyboard();
+                    KeypadSliding = true;
                 }
 
                 KeypadShowEvent.Set(); // stop HideKeypad()
@@ -1331,6 +1335,9 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             }
             catch (Exception ex)
             {
+                KeypadShowEvent.Reset();
+                KeypadSliding = false;
+                LockBaseComponent = false;
                 HandleException.Process("CoreForm.cs - ShowKeypad(Rectangle, string) : " + ex.Message);
             }
         }
@@ -1539,7 +1546,9 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             if (strCurrentActiveContainer == DEFAULT_MSGBOX_CONTAINER)
             {
                 CloseDialog(DialogResult.Cancel);
+                m_msgBoxCancelCount++;
             }
+            int cancelCount = m_msgBoxCancelCount;
 
             ContainerBeforeMsgBoxPop = strCurrentActiveContainer;
 
@@ -1563,7 +1572,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             // could return at once.
             m_msgBoxWaitEvent.Reset();
 
-            while (!m_msgBoxWaitEvent.WaitOne(100, false))
+            while (cancelCount == m_msgBoxCancelCount && !m_msgBoxWaitEvent.WaitOne(100, false))
             {
                 Application.DoEvents();
             }
