@@ -130,7 +130,7 @@ namespace Agilent.Instrumentation.Framework.Core.Email
                 var serverIp = Dns.GetHostEntry(server.Trim());
                 if (serverIp.AddressList != null && serverIp.AddressList.Length > 0)
                 {
-                    server = serverIp.AddressList[0].ToString();
+                    server = server.Trim();
                 }
                 else
                 {
