@@ -243,7 +243,7 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
             // the delete and the existence check.
             if (String.Compare(this.FullName, DesDirPath.FullName, StringComparison.OrdinalIgnoreCase) != 0)
             {
-                if (Overwrite)
+                if (Overwrite && DesDirPath.Exists)
                 {
                     DesDirPath.Delete(true, true);
                 }
@@ -258,8 +258,12 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
             }
             catch (IOException e)
             {
-                if (AcrossVolume)
+                if (AcrossVolume && String.Compare(this.FullName, DesDirPath.FullName, StringComparison.OrdinalIgnoreCase) != 0)
                 {
+                    if (this.ContainsSkippedEntries())
+                    {
+                        throw new FileIOException("Directory \"" + this.FullName + "\" contains hidden, offline or system entries and cannot be moved to \"" + DesDirPath.FullName + "\".", e);
+                    }
                     this.CopyTo(DesDirPath, Overwrite);
                     // Falls back to copy-then-delete when the direct move fails with an
                     // IOException. Deleting the source with DeleteReadOnly removes read-only
@@ -428,6 +432,25 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
                 }
             }
             
+        }
+
+        private bool ContainsSkippedEntries()
+        {
+            foreach (string item in System.IO.Directory.GetFileSystemEntries(this.FullName))
+            {
+                DirectoryBase Item = new DirectoryBase(item);
+                if (((Item.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) ||
+                    ((Item.Attributes & FileAttributes.Offline) == FileAttributes.Offline) ||
+                    ((Item.Attributes & FileAttributes.System) == FileAttributes.System))
+                {
+                    return true;
+                }
+                if (Item.Exists && Item.ContainsSkippedEntries())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private void DeleteReadOnly()
