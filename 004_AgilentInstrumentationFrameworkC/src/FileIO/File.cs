@@ -396,8 +396,15 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
             {
                 if (!DeleteReadOnly) throw new FileIOException("File \"" + FullName + "\" is read-only file.", e);
                 // Setting Normal replaces every attribute, not only ReadOnly.
-                Attributes = FileAttributes.Normal;
-                _FileInfo.Delete();
+                try
+                {
+                    Attributes = FileAttributes.Normal;
+                    _FileInfo.Delete();
+                }
+                catch (Exception ex)
+                {
+                    throw new FileIOException("File \"" + FullName + "\" cannot be deleted.", ex);
+                }
             } 
             catch (Exception e)
             {
@@ -425,7 +432,7 @@ namespace Agilent.Instrumentation.Framework.Core.FileIO
             if (string.Compare(this.FullName,DesFilePath.FullName, StringComparison.CurrentCultureIgnoreCase) != 0)
             {
                 //Source and destination paths differ.
-                if (Overwrite) DesFilePath.Delete(true);
+                if (Overwrite) { if (DesFilePath.Exists) DesFilePath.Delete(true); }
                 else Assert_AlreadyExist(DesFilePath);
             }
             
