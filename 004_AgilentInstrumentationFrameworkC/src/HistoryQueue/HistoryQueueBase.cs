@@ -269,13 +269,13 @@ namespace Agilent.Instrumentation.Framework.Core.HistoryQueue
                     while (!objStreamReader.EndOfStream)
                     {
                         string[] tmpStr = objStreamReader.ReadLine().Split(new char[] { ',' });
-                        // Lines are value,recent,hitcount; a value containing a comma fails this
-                        // check and empties the whole file.
-                        if (tmpStr.Length == 3)
+                        // Lines are value,recent,hitcount; the last two fields are the numbers and
+                        // any commas before them belong to the value.
+                        if (tmpStr.Length >= 3)
                         {
-                            //if length of the array == 3 then write as history
+                            //if length of the array >= 3 then write as history
                             //if not then purge the file data and keep it blank
-                            HistoryQueueItem tmp = new HistoryQueueItem(tmpStr[0], Convert.ToInt32(tmpStr[1]), Convert.ToInt32(tmpStr[2]));
+                            HistoryQueueItem tmp = new HistoryQueueItem(string.Join(",", tmpStr, 0, tmpStr.Length - 2), Convert.ToInt32(tmpStr[tmpStr.Length - 2]), Convert.ToInt32(tmpStr[tmpStr.Length - 1]));
                             m_HistoryQueue[ListType.IndexOf(item)].Enqueue(tmp);
                         }
                         else
