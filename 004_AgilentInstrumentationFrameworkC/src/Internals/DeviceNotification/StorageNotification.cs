@@ -51,7 +51,7 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
 
         static string DeviceName = "Storage";
         /// <summary>
-        /// Order matters: ValidateAttached uses a name's position here as an index into FsdDict.
+        /// ValidateAttached checks these names in this order.
         /// </summary>
         static readonly string[] LegacyNameList = { "DSK3", "DSK4", "DSK5", "DSK6", "DSK7", "DSK8", "DSK9", "CDROM Drive" };
 
@@ -183,13 +183,12 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
 
         /// <summary>
         /// Runs once on the timer thread after the quiet period. It handles three cases. A legacy
-        /// name with two attach events takes the FSD entry at the same position. Exactly two events
+        /// name with two attach events takes the first FSD entry that still holds a folder name. Exactly two events
         /// pair a block device with a mount folder. A single event takes the FSD entry that still
         /// holds a folder name.
         /// </summary>
         static void ValidateAttached(object state)
         {
-            int i = 0;
             foreach (string legacyName in LegacyNameList)
             {
                 // Two entries such as "DSK3:" mean both a block attach and a store attach arrived
@@ -198,9 +197,9 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
                 {
                     try
                     {
-                        // ElementAt throws when FsdDict has fewer than i+1 entries, and the empty
+                        // First throws when no FSD entry still holds a folder name, and the empty
                         // catch then skips this name.
-                        KeyValuePair<DEVDETAIL, string> kvp = FsdDict.ElementAt(i);
+                        KeyValuePair<DEVDETAIL, string> kvp = FsdDict.First(kvpair => (kvpair.Value.StartsWith(Ag.AppSetting.USBRootFolder) || kvpair.Value.StartsWith("CDROM Drive")));
 
                         // update FSD mount storage notification queue
                         FsdDict[kvp.Key] = legacyName + ":";
@@ -213,8 +212,6 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
                     }
                     catch { }
                 }
-
-                i++;
             }
 
             // Two events: one block device "DSKn:" and one folder mount.
@@ -234,7 +231,7 @@ namespace Agilent.Instrumentation.Framework.Core.Internals.DeviceNotification
             }
             else if (DevDetailList.Count == 1)
             {
-                foreach (string path in FsdDict.Values)
+                foreach (string path in FsdDict.Values.ToList())
                 {
                     if (path.StartsWith(Ag.AppSetting.USBRootFolder) || path.StartsWith("CDROM Drive"))
                     {
