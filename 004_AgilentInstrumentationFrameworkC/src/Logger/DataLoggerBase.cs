@@ -207,7 +207,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
 
                     // When All Messages Are Written to Log File, Close the File
                     if (m_logMessageQueue.Count == 0) CloseFile();
-                    Thread.Sleep(50);
+                    if (logInfo == null) Thread.Sleep(50);
                 }
                 catch (Exception ex)
                 {
