@@ -71,9 +71,9 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
             {
                 if (writer == null)
                 {
-                    // The first open uses FileMode.Create, which empties an existing file. The
-                    // reopen below uses OpenOrCreate and keeps the content.
-                    writer = new StreamWriter(new FileStream(StoragePath, FileMode.Create, FileAccess.Write));
+                    // The first open uses OpenOrCreate, like the reopen below, so existing
+                    // content is kept.
+                    writer = new StreamWriter(new FileStream(StoragePath, FileMode.OpenOrCreate, FileAccess.Write));
                 }
                 else if (writer.BaseStream == null)
                 {
