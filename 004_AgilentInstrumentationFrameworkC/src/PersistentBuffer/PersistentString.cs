@@ -11,6 +11,7 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
     public class PersistentString : PersistentBase
     {
         private StringBuilder stringBuffer = new StringBuilder();
+        private readonly Queue<Action> ioActions = new Queue<Action>();
 
         public event EventHandler OnStringRecovered;
         /// <summary>
@@ -174,6 +175,7 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
 
             if (!DebugMode.Instance.isOffWriteFile)
             {
+                string tail = stringBuffer.ToString(startIndex, stringBuffer.Length - startIndex);
                 IOQueue(delegate()
                 {
                     using (StreamWriter w = Writer)
@@ -181,10 +183,11 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
                         // Only the part from startIndex onward is rewritten; everything before it
                         // is unchanged by the removal.
                         w.BaseStream.Seek(startIndex, SeekOrigin.Begin);
-                        // The buffer is read when the queued work runs, so later edits that are
-                        // already in memory are written too.
-                        w.Write(stringBuffer.ToString(startIndex,
-                            stringBuffer.Length - startIndex));
+                        // The buffer is read when Remove is called, so later edits are written
+                        // by their own queued work.
+                        w.Write(tail);
+                        w.Flush();
+                        w.BaseStream.SetLength(w.BaseStream.Position);
                     }
                 });
             }
@@ -221,11 +224,26 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
         /// </summary>
         private void IOQueue(Action writerMethod)
         {
+            lock (ioActions)
+                ioActions.Enqueue(writerMethod);
             WaitCallback IOWork = delegate(object stateInfo)
             {
                 AutoEvent.WaitOne();
-                writerMethod();
-                AutoEvent.Set();
+                try
+                {
+                    Action next;
+                    lock (ioActions)
+                        next = ioActions.Dequeue();
+                    next();
+                }
+                catch (Exception e)
+                {
+                    HandleException.Process("PersistentString.cs - IOQueue: " + e.Message);
+                }
+                finally
+                {
+                    AutoEvent.Set();
+                }
             };
             ThreadPool.QueueUserWorkItem(IOWork);
         }
