@@ -86,7 +86,8 @@ namespace Agilent.Instrumentation.Framework.Core.RedCargoServices
                 DebugLogger.Instance.AddDebug("WebRequestHelper", "GetWebRequest()", ex.ToString());
                 using (HttpResponse response = (HttpResponse)ex.Response)
                 {
-                    redCargoWebResponse = this.GetRedCargoWebResponse(response);
+                    if (response != null)
+                        redCargoWebResponse = this.GetRedCargoWebResponse(response);
                 }
             }
             
@@ -125,7 +126,8 @@ namespace Agilent.Instrumentation.Framework.Core.RedCargoServices
             {
                 using (HttpResponse response = (HttpResponse)ex.Response)
                 {
-                    redCargoWebResponse = this.GetRedCargoWebResponse(response);
+                    if (response != null)
+                        redCargoWebResponse = this.GetRedCargoWebResponse(response);
                 }
             }
 
@@ -204,7 +206,8 @@ namespace Agilent.Instrumentation.Framework.Core.RedCargoServices
                 DebugLogger.Instance.AddDebug("WebRequestHelper", "GetStreamWebRequest()", ex.ToString());
                 using (HttpResponse response = (HttpResponse)ex.Response)
                 {
-                    redCargoWebResponse = this.GetRedCargoWebResponse(response);
+                    if (response != null)
+                        redCargoWebResponse = this.GetRedCargoWebResponse(response);
                 }
             }
 
