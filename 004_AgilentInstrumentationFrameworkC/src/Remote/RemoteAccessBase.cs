@@ -940,21 +940,21 @@ namespace Agilent.Instrumentation.Framework.Core.Remote
                         else if (Method == AccessMethod.PrecisionScrollLeft ||
                                  Method == AccessMethod.PrecisionScrollRight)
                         {
-                            x += objControl.Width / 2;
-                            if (x < Screen.PrimaryScreen.Bounds.Left) x = Screen.PrimaryScreen.Bounds.Left;
+                            y += objControl.Height / 2;
+                            if (y < Screen.PrimaryScreen.Bounds.Top) y = Screen.PrimaryScreen.Bounds.Top;
 
-                            if (strResult == "Top")
+                            if (strResult == "Left")
                             {
-                                y += objControl.Height - 1;
-                                if (y > Screen.PrimaryScreen.Bounds.Bottom) y = Screen.PrimaryScreen.Bounds.Bottom;
+                                x += objControl.Width - 1;
+                                if (x > Screen.PrimaryScreen.Bounds.Right) x = Screen.PrimaryScreen.Bounds.Right;
                             }
-                            else if (strResult == "Bottom")
+                            else if (strResult == "Right")
                             {
-                                if (y < Screen.PrimaryScreen.Bounds.Top) y = Screen.PrimaryScreen.Bounds.Top;
+                                if (x < Screen.PrimaryScreen.Bounds.Left) x = Screen.PrimaryScreen.Bounds.Left;
                             }
                             else
                             {
-                                y += objControl.Height / 2;
+                                x += objControl.Width / 2;
                             }
                         }
                         isSet = SetCursorPos(x, y);
