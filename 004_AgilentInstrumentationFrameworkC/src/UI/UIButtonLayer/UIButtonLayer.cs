@@ -51,7 +51,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
             if (Title != null)
             {
                 LText textNew = new LText();                
-                textNew.Text = "";
+                textNew.Text = Title;
                 textNew.Color = Color.White;
                 textNew.Font = new Font("Tahoma", 16f, FontStyle.Bold);
                 this.thisProperties.LayerTexts.Add(textNew);
@@ -818,8 +818,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 
         /// <summary>
         /// The fill comes from the grandparent when it implements IControlBackground. The part of
-        /// its image under this control is copied using this.Bounds, which is measured in the
-        /// parent's coordinates. Otherwise the parent's BackColor is used. If there is no parent,
+        /// its image under this control is copied using this.Bounds offset by the parent's
+        /// location, in the grandparent's coordinates. Otherwise the parent's BackColor is used. If there is no parent,
         /// the exception is logged and the bitmap is left as it was.
         /// </summary>
         private void PaintBackground(ref Bitmap backBuffer)
@@ -839,7 +839,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
                 {
                     if (background.BackgroundImage != null)
                     {
-                        backBufferGraphics.DrawImage(background.BackgroundImage, 0, 0, this.Bounds, GraphicsUnit.Pixel);
+                        Rectangle srcRect = new Rectangle(this.Left + base.Parent.Left, this.Top + base.Parent.Top, this.Width, this.Height);
+                        backBufferGraphics.DrawImage(background.BackgroundImage, 0, 0, srcRect, GraphicsUnit.Pixel);
                     }
                     else
                     {
@@ -1054,7 +1055,11 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIButtonLayer
 
                                     if (position < 0)
                                     {
-                                        strMeasureString = strMeasureString.Remove(strMeasureString.Length - 1, 1);
+                                        if (strMeasureString.Length > 1)
+                                        {
+                                            strMeasureString = strMeasureString.Remove(strMeasureString.Length - 1, 1);
+                                            i--;
+                                        }
                                     }
                                     else
                                     {

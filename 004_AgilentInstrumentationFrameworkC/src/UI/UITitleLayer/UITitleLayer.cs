@@ -863,9 +863,10 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                                                     i -= newStr.Length - index - 1;
                                                     newStr = newStr.Remove(index + 1, newStr.Length - index - 1);
                                                 }
-                                                else
+                                                else if (newStr.Length > 1)
                                                 {
                                                     newStr = newStr.Remove(newStr.Length - 1, 1);
+                                                    i--;
                                                 }
                                                 newStr = newStr + '\n';
                                                 strMultiLine += newStr;
