@@ -435,6 +435,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
                         }
                     }
 
+                    draggedDist = (_scrollType == ScrollType.Horizontal) ? mouseDownPoint2.X - previousPoint.X : mouseDownPoint2.Y - previousPoint.Y;
                     draggedDistance = draggedDist;
                     ScrollItems(draggedDist);
                     previousPoint = mouseDownPoint2;
@@ -504,6 +505,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
                     if (TotalDraggedDistance >10)
                     {
                         TotalDraggedDistance = 0;
+                        mouseIsDown = false;
                         return;
                     }
                     
@@ -552,7 +554,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
             int accumulatedBounds = 0;
             foreach (Control c in itemsPanel.Controls)
             {
-                c.Location = new Point(0, accumulatedBounds);
+                c.Location = (_scrollType == ScrollType.Horizontal) ? new Point(accumulatedBounds, 0) : new Point(0, accumulatedBounds);
                 switch (_scrollType)
                 {
                     case ScrollType.None:
@@ -1069,6 +1071,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
                 {
                     components.Dispose();
                 }
+                animationTimer.Dispose();
+                RightClickTimer.Dispose();
             }
             base.Dispose( disposing );
         }
