@@ -86,7 +86,8 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
         #region Win P/Invoke Declarations
 
         /// <summary>
-        /// Desktop counterparts bound to gdi32, used whenever the platform is not WinCE.
+        /// Desktop counterparts bound to gdi32 (msimg32 for gradient and transparent drawing), used
+        /// whenever the platform is not WinCE.
         /// </summary>
         [DllImport("gdi32", EntryPoint = "RoundRect")]
         private static extern bool RoundRectWin(IntPtr hdc, int nLeftRect, int nTopRect,
@@ -109,15 +110,15 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
         [DllImport("gdi32", EntryPoint = "DeleteObject")]
         private static extern bool DeleteObjectWin(IntPtr hObject);
 
-        [DllImport("gdi32", EntryPoint = "GradientFill", SetLastError = true)]
+        [DllImport("msimg32", EntryPoint = "GradientFill", SetLastError = true)]
         public static extern bool GradientFillWin(IntPtr hdc, TRIVERTEX[] pVertex,
                                uint dwNumVertex, GRADIENT_RECT[] pMesh, uint dwNumMesh, uint dwMode);
 
         /// <summary>
-        /// On desktop Windows, gdi32 has no export named TransparentImage. This call reaches the
-        /// catch below, which reports the failure and returns false.
+        /// On desktop Windows, the counterpart of TransparentImage is TransparentBlt in msimg32,
+        /// which takes the same arguments.
         /// </summary>
-        [DllImport("gdi32", EntryPoint = "TransparentImage")]
+        [DllImport("msimg32", EntryPoint = "TransparentBlt")]
         public static extern bool TransparentImageWin(IntPtr hdcDest, int nXOriginDest, int nYOriginDest,
                                                                int nWidthDest, int nHeightDest, IntPtr hdcSrc, int nXOriginSrc,
                                                                int nYOriginSrc, int nWidthSrc, int nHeightSrc, uint crTransparent);
