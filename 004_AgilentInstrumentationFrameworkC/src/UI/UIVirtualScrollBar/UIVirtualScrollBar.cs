@@ -59,7 +59,9 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UIVirtualScrollBar
             get { return scroll_layer_offset; }
             set { 
                 scroll_layer_offset = value;
-                scrollLayerOffsetChanged(this, null);
+                EventHandler handler = scrollLayerOffsetChanged;
+                if (handler != null)
+                    handler(this, null);
             }
         }
 
