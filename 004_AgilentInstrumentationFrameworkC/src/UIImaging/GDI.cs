@@ -226,8 +226,14 @@ namespace Agilent.Instrumentation.Framework.Core.UIImaging
         /// <summary>
         /// Fill a given rectangle with a brush - the contents of the Rect are ignored
         /// </summary>
-        [DllImport("coredll.dll")]
-        public static extern int FillRect(IntPtr hdc, ref Rectangle lprc, IntPtr hbr);
+        public static int FillRect(IntPtr hdc, ref Rectangle lprc, IntPtr hbr)
+        {
+            Rectangle rc = new Rectangle(lprc.Left, lprc.Top, lprc.Right, lprc.Bottom);
+            return FillRectNative(hdc, ref rc, hbr);
+        }
+
+        [DllImport("coredll.dll", EntryPoint = "FillRect")]
+        private static extern int FillRectNative(IntPtr hdc, ref Rectangle lprc, IntPtr hbr);
 	
         /// <summary>
         /// Private; callers use the Rectangle overload below, which builds the vertex and mesh
