@@ -305,7 +305,8 @@ namespace Agilent.Instrumentation.Framework.Core
         private void thr_LoadMain()
         {
             System.Threading.Thread.Sleep(50);
-            this.Invoke(myLoadMain);
+            delLoadMain load = myLoadMain;
+            if (load != null) this.Invoke(load);
             thrLoadMain = null;
         }
 
