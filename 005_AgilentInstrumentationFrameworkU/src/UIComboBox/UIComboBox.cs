@@ -592,8 +592,8 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
 
                 if (((string)args).ToLower().IndexOf("up_") != -1 || ((string)args).ToLower().IndexOf("down_") != -1)
                 {
-                    _x = comboList.Location.X + 50/*offset*/;
-                    _y = comboList.Location.Y;
+                    _x = comboList.GetScreenLocation().X + 50/*offset*/;
+                    _y = comboList.GetScreenLocation().Y;
                 }
                 else
                 {
@@ -1062,8 +1062,11 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
 
                     DrawImage(bitmap, e.Graphics, GetOnContainerPoint(this));
                     // A copy is kept as BackgroundImage; Refresh and repaint dispose it before
-                    // drawing again.
+                    // drawing again, and any previous copy is freed when replaced here.
+                    Image oldBackground = BackgroundImage;
                     BackgroundImage = new Bitmap(bitmap);
+                    if (oldBackground != null)
+                        oldBackground.Dispose();
                 }
                 catch (OutOfMemoryException ee)
                 {
