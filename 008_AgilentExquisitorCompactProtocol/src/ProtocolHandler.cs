@@ -832,7 +832,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                             // straight to Idle instead of waiting for the user to start
                             // completion.
                             bool isCompleteProtocolEmpty = (m_completionProtocol == null || m_completionProtocol.MainProgram == null);
-                            bool isCompleteProtocolContainsOnlyEmptyProcess = (m_completionProtocol != null && m_completionProtocol.MainProgram.Count == 1 && m_completionProtocol.MainProgram[0].Operations.Count == 0);
+                            bool isCompleteProtocolContainsOnlyEmptyProcess = (!isCompleteProtocolEmpty && m_completionProtocol.MainProgram.Count == 1 && m_completionProtocol.MainProgram[0].Operations.Count == 0);
                             if (isCompleteProtocolEmpty || isCompleteProtocolContainsOnlyEmptyProcess)
                             {
                                 IsRunning = RunningState.Idle;
@@ -1289,20 +1289,20 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                 // The completed list is checked first so a Wait whose target already finished
                 // returns at once. Otherwise the Wait is queued and blocks until CheckWaitingList
                 // sets its handle when the target completes.
-                lock (m_completedOperation)
-				{
-					if (m_completedOperation != null &&
-						m_completedOperation.Any(n => n.ID == currentOperation.TargetID))
-					{
-						OnOperationCompleted(operation,
-						                     new OperationCompletedEventArgs(operation, OperationResult.Success, null,
-						                                                     Name));
-						return;
-					}
-				}
-
 				lock (m_waitingList)
 				{
+					lock (m_completedOperation)
+					{
+						if (m_completedOperation != null &&
+							m_completedOperation.Any(n => n.ID == currentOperation.TargetID))
+						{
+							OnOperationCompleted(operation,
+							                     new OperationCompletedEventArgs(operation, OperationResult.Success, null,
+							                                                     Name));
+							return;
+						}
+					}
+
 					m_waitingList.Add(currentOperation);
 				}
 				// Blocks this runner thread until the target operation completes. On abort, the
@@ -1327,13 +1327,14 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 					for (int i = 0; i < startLoopCount.Count; i++)
 					{
 						// On a repeat of an outer loop, every counter whose loop ID is greater
-						// than this one is reset to its full Loop value. An inner loop that
+						// than this one is reset to one above its full Loop value, so the
+						// decrement on its next visit leaves the full value. An inner loop that
 						// already ran down to 1 would otherwise stay at 1 and never repeat on the
 						// next outer pass. This relies on inner loops having higher IDs.
 						var innerLoop = startLoopCount.ElementAt(i).Key;
 						if (innerLoop.ID > loop.ID)
 						{
-							startLoopCount[innerLoop] = innerLoop.Loop;
+							startLoopCount[innerLoop] = innerLoop.Loop + 1;
 						}
 					}
 
@@ -1616,8 +1617,6 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 			// Completions are recorded, and Waits are released, only in Protocol mode.
 			if (ProtocolMode == ProtocolMode.Protocol)
 			{
-				CheckWaitingList(operation);
-
 				if (m_completedOperation == null)
 					m_completedOperation = new List<Operation>();
 
@@ -1629,6 +1628,8 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 					if (!m_completedOperation.Any(x => x.Equals(operation)))
 						m_completedOperation.Add(operation);
 				}
+
+				CheckWaitingList(operation);
 			}
 		}
 
