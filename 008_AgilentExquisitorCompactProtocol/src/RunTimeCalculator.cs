@@ -21,6 +21,8 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
 		{
 			get
 			{
+				lock (m_remainingTimes)
+				{
 				if (m_remainingTimes.Count > 0)
 				{
 					// The calling thread sees its own estimate; any other thread gets the largest
@@ -30,6 +32,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                     return m_remainingTimes.Max(x => x.Value);
 				}
 				return 0;
+				}
 			}
 		}
 
@@ -59,6 +62,8 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
             if (ip == null)
             {
                 Thread thread = Thread.CurrentThread;
+                lock (m_remainingTimes)
+                {
                 if (m_remainingTimes.Count > 0 && m_remainingTimes.ContainsKey(thread))
                 {
                     // Clamped at zero, so a remaining time of 5 minus a RunTime of 8 gives 0,
@@ -67,6 +72,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                         m_remainingTimes[thread] -= operation.RunTime;
                     else
                         m_remainingTimes[thread] = 0;
+                }
                 }
             }
 		}
