@@ -105,8 +105,15 @@ namespace Agilent.Instrumentation.Framework.Comm.CANBus
                 // Enum.Parse. A null string passes this check and makes Parse throw.
                 if (CANBaudRate != string.Empty)
                 {
-                    CANBase.CANBaudRate cbr = (CANBase.CANBaudRate)Enum.Parse(typeof(CANBase.CANBaudRate), CANBaudRate, true);
-                    this.Baudrate = (uint)cbr;
+                    try
+                    {
+                        CANBase.CANBaudRate cbr = (CANBase.CANBaudRate)Enum.Parse(typeof(CANBase.CANBaudRate), CANBaudRate, true);
+                        this.Baudrate = (uint)cbr;
+                    }
+                    catch (Exception ex)
+                    {
+                        HandleException.Process("CANBase.cs - CANBase: " + ex.Message);
+                    }
                 }
                 this.IsFilteringDestinationAddress = isFilterAddressOn;
                 if (IsFilteringDestinationAddress)
