@@ -43,6 +43,7 @@ namespace Agilent.Instrumentation.Framework.Comm
             bool rt = true;
 
             bool Changed = false;
+            bool Stopped = false;
             RegistryKey rootReg = Registry.LocalMachine;
             RegistryKey FTPReg = rootReg.OpenSubKey(machineKey, true);
             RegistryValueKind vKind = new RegistryValueKind();
@@ -90,6 +91,7 @@ namespace Agilent.Instrumentation.Framework.Comm
                     if ((int)(FTPReg.GetValue("IsEnabled")) == 1)
                     {
                         // FTP service is enabled, push disable.
+                        Stopped = true;
                         using (System.Diagnostics.Process myProcess = Process.Start(new ProcessStartInfo
                         {
                             UseShellExecute = false,
@@ -105,7 +107,7 @@ namespace Agilent.Instrumentation.Framework.Comm
 
                 // Reads IsEnabled as it is now. This starts the service both when it was off
                 // before and right after the stop above.
-                if ((int)(FTPReg.GetValue("IsEnabled")) == 0)
+                if (Stopped || (int)(FTPReg.GetValue("IsEnabled")) == 0)
                 {
                     // FTP service is now disabled
                     using (System.Diagnostics.Process myProcess = Process.Start(new ProcessStartInfo
