@@ -79,7 +79,7 @@ namespace Agilent.Instrumentation.Framework.Comm.PacketField
                         ((PacketFieldType.MessageID)PacketFieldBase).AssignEnumList(ChildNode, EncodingMethod);
                         break;
                     case "CUSTOMFIELD":
-                        PacketFieldBase = new PacketFieldType.CustomField();
+                        PacketFieldBase = new PacketFieldType.CustomField(Name, szSize);
                         break;
                     case "FRAGMENTCOUNT":
                         PacketFieldBase = new PacketFieldType.FragmentCount(Name, szSize);

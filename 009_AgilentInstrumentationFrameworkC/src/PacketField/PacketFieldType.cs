@@ -188,9 +188,9 @@ namespace Agilent.Instrumentation.Framework.Comm.PacketField
 
         public class CustomField : PacketFieldBase
         {
-            public CustomField()
+            public CustomField(string Name, int Size)
             {
-
+                Assign(Name, FieldType.CustomField, Size);
             }
         }
     }
