@@ -62,7 +62,7 @@ namespace Agilent.Instrumentation.Framework.Comm.PacketField
             /// </summary>
             public void AssignEnumList(XmlNode Node, Encoding EncodingMethod)
             {
-                this.EncodingMethod = EncodingMethod;
+                this.EncodingMethod = EncodingMethod ?? Encoding.ASCII;
                 string EnumFileName = Node.Attributes["xml"].Value;
                 EnumFileName = EnumFileName.Insert(0, CommLayer.Path + CommSetting.CommFolder);
                 XmlDocument Doc = null;
