@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 
 namespace Agilent.Instrumentation.Framework.Comm.Ping
@@ -39,7 +40,7 @@ namespace Agilent.Instrumentation.Framework.Comm.Ping
         [DllImport("iphlpapi.dll")]
         private static extern IntPtr IcmpCreateFile();
 
-        [DllImport("iphlpapi.dll")]
+        [DllImport("iphlpapi.dll", SetLastError=true)]
         private static extern uint IcmpSendEcho2(IntPtr icmpHandle, IntPtr Event, IntPtr apcRoutine, IntPtr apcContext, uint ipAddress,
             IntPtr data, ushort dataSize, ref IPOptions options, IntPtr replyBuffer, uint replySize, uint timeout);
 
@@ -269,13 +270,23 @@ namespace Agilent.Instrumentation.Framework.Comm.Ping
             IPOptions ipOptions = new IPOptions(options);
 			SetUnmanagedStructures(buffer);
             // The address bytes are read in their network order into a uint, which is the form
-            // IcmpSendEcho2 takes. The return count is not checked, so success is judged only from
-            // the status in the reply.
-            IcmpSendEcho2(m_handlePingV4, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, BitConverter.ToUInt32(address.GetAddressBytes(), 0),
+            // IcmpSendEcho2 takes. A zero return count means no reply was written, so the native
+            // error is reported: an IP status (e.g. a timeout) as the reply's status, else thrown.
+            uint replyCount = IcmpSendEcho2(m_handlePingV4, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, BitConverter.ToUInt32(address.GetAddressBytes(), 0),
                 m_requestBuffer, (ushort)buffer.Length, ref ipOptions, m_replyBuffer, 65535, (uint)timeout);
+			int lastError = Marshal.GetLastWin32Error();
 			// The request copy is freed right after the call, before the reply is read; the reply
 			// lives in m_replyBuffer and is not affected.
 			FreeUnmanagedStructures();
+
+			if (replyCount == 0)
+			{
+				if (lastError >= (int)IPStatus.DestinationNetworkUnreachable && lastError <= (int)IPStatus.DestinationScopeMismatch)
+				{
+					return new PingReply((IPStatus)lastError);
+				}
+				throw new Win32Exception(lastError);
+			}
 
             // The reply's data pointer points into m_replyBuffer, so PingReply must copy the
             // payload before the next send overwrites that area.
