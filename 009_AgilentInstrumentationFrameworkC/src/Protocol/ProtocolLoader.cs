@@ -52,8 +52,8 @@ namespace Agilent.Instrumentation.Framework.Comm.Protocol
 
 			}
 			// Needs a receiver handler; a loader that found no server node leaves it null and this
-			// cast then throws.
-			if (PacketXml == "" && Protocol != null)
+			// step is then skipped.
+			if (PacketXml == "" && Protocol != null && Protocol.Receiver.Handler != null)
 			{
 				//No packet, which means no uniqu message header
 				((IProtocolBase)Protocol.Receiver.Handler).HasPacket = false;
