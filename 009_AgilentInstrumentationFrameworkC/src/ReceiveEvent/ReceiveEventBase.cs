@@ -58,8 +58,10 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 
 		public void FireEvent(EventArgs Arguments)
 		{
-			// Throws NullReferenceException if nothing has subscribed.
-			this.Event(this.Publisher, Arguments);
+			// Does nothing if nothing has subscribed.
+			EventHandler handler = this.Event;
+			if (handler != null)
+				handler(this.Publisher, Arguments);
 		}
 	}
 }
