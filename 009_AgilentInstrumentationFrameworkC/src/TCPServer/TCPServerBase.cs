@@ -32,8 +32,8 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
         /// isExit is a handshake: ResetTCPServerEngine sets it true and waits, and ListenForClients
         /// sets it false when its loops end.
         /// </summary>
-        private bool isExit = true;
-        private bool isLoop = false;
+        private volatile bool isExit = true;
+        private volatile bool isLoop = false;
         private string strPacketXML;
         private bool _hasPacket = true;
         private int intCurrentlyConnectedClient = 0;
@@ -184,10 +184,11 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
             // Stopping the listener makes a blocked AcceptTcpClient throw, which breaks the inner
             // loop so the outer loop can see isExit.
             tcpListener.Stop();
-            // Blocks until ListenForClients sets isExit back to false. If the listen thread
-            // already ended, this never returns.
-            while (isExit)
+            // Blocks until ListenForClients sets isExit back to false or the listen thread has
+            // ended. The listener is stopped again each pass in case it was restarted.
+            while (isExit && listenThread.IsAlive)
             {
+                tcpListener.Stop();
                 Thread.Sleep(100);
             }
             CloseAllConnection();
@@ -395,9 +396,10 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
                         try
                         {
                             client = tcpListener.AcceptTcpClient();
-                            // The listener is stopped after each accept and started again on the
-                            // next pass, so the limit is checked before each new connection.
-                            tcpListener.Stop();
+                            // The listener is stopped only when this accept reaches the limit and
+                            // is started again on a later pass once a slot is free.
+                            if (intCurrentlyConnectedClient + 1 >= intMaxClient)
+                                tcpListener.Stop();
                         }
                         catch (Exception ex)
                         {
