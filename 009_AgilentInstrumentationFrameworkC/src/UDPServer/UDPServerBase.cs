@@ -36,6 +36,7 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
         private IPEndPoint sender = null;
         private EndPoint Remote = null;
         bool isExit = true;
+        private Thread thrListen = null;
 
 
 		public UDPServerBase(string Name, int ListentingPort, string XMLPath)
@@ -94,8 +95,11 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
             this.isStart = false;
             // Closing the socket makes the blocked ReceiveFrom throw, which ends thrStartListening
             // and clears isExit.
-            newsock.Close();
-            while (isExit)
+            if (newsock != null)
+            {
+                newsock.Close();
+            }
+            while (isExit && thrListen != null && thrListen.IsAlive)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -239,6 +243,7 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
             isStart = true;
             ReceiveEventList = ReceiveEventLoader.CreateReceiveEventList(ConnectionID, ConnectionID, this);
             System.Threading.Thread newUDP = new Thread(thrStartListening);
+            thrListen = newUDP;
             newUDP.Start();
 		}
 
@@ -257,11 +262,12 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
         private void thrStartListening()
         {
             int recv; 
-            // Datagrams longer than 1024 bytes make ReceiveFrom throw, which ends the loop.
+            // Datagrams longer than 1024 bytes make ReceiveFrom throw; such datagrams are skipped.
             byte[] data = new byte[1024];
             IPEndPoint ipep = new IPEndPoint(IPAddress.Any,_intListeningPort);
             newsock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             newsock.Bind(ipep);
+            newsock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
             sender = new IPEndPoint(IPAddress.Any, 0);
             Remote = (EndPoint)(sender);
 
@@ -270,6 +276,14 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
                 try
                 {
                     recv = newsock.ReceiveFrom(data, ref Remote);
+                }
+                catch (SocketException ex)
+                {
+                    if (isStart && (ex.SocketErrorCode == SocketError.MessageSize || ex.SocketErrorCode == SocketError.ConnectionReset))
+                    {
+                        continue;
+                    }
+                    break;
                 }
                 catch (Exception ex)
                 {
