@@ -26,8 +26,9 @@ namespace Agilent.Exquisitor.Compact.PropertiesExtensibility
 
         public void Load(string filename)
         {
-            // The loaded result is not assigned to this instance.
-            m_fileManager.Load(RegisteredPropertiesType.ToArray(), filename);         
+            // The loaded properties replace those of this instance.
+            var loaded = m_fileManager.Load(RegisteredPropertiesType.ToArray(), filename);
+            TestPointProperties = loaded.TestPointProperties;
         }
 
         public void Save(string filename)
