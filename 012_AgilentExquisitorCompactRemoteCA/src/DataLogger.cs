@@ -59,6 +59,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
             {
                 Thread threadCheckLog = new Thread(CheckLogMessage);
                 threadCheckLog.Name = "CheckLogMessage";
+                threadCheckLog.IsBackground = true;
                 threadCheckLog.Start();
             }
         }
@@ -187,6 +188,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                 {
                     LogInfo messageObject = null;
                     StringBuilder message = new StringBuilder();
+                    List<LogInfo> entries = new List<LogInfo>();
 
                     lock (m_lockObject)
                     {
@@ -199,7 +201,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 
                             if (messageObject != null)
                             {
-                                message.Append(string.Format("{0}{1}", messageObject.message, Environment.NewLine));
+                                entries.Add(messageObject);
                             }
                         }
                     }
@@ -208,11 +210,20 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                     {
                         lock (lockWriteLog)
                         {
-                            // messageObject holds the last entry dequeued in this pass and is
-                            // non-null only if the queue had at least one non-null entry. The
-                            // whole batch goes to the directory and file named by that last entry.
-                            if (messageObject != null)
+                            // Consecutive entries naming the same directory and file are joined
+                            // and written to the file named by those entries.
+                            for (int i = 0; i < entries.Count; i++)
                             {
+                                messageObject = entries[i];
+                                message.Append(string.Format("{0}{1}", messageObject.message, Environment.NewLine));
+
+                                if (i + 1 < entries.Count
+                                    && entries[i + 1].logDirectory == messageObject.logDirectory
+                                    && entries[i + 1].logFileName == messageObject.logFileName)
+                                {
+                                    continue;
+                                }
+
                                 // Empty or null directory or file names leave the stored paths
                                 // unchanged. EventLogger, RuntimeInfoLogger and ErrorLogger pass
                                 // empty strings, so their entries keep the path set in the
@@ -231,6 +242,8 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
 
                                     messageObject = null;
                                 }
+
+                                message.Length = 0;
                             }
                         }
                     }
