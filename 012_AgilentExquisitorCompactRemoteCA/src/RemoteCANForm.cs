@@ -44,8 +44,8 @@ public partial class RemoteCANForm : Form
         delegate void delegateAddItem(string message);
         private delegateAddItem m_AddItemEvent;
         /// <summary>
-        /// The logging thread checks this flag at the top of every loop, and clearing it is the
-        /// only way that loop ends.
+        /// The logging thread checks this flag at the top of every loop; clearing it, or starting
+        /// a newer logging thread, ends that loop.
         /// </summary>
         private bool m_isDownloadLog = false;
 
@@ -169,7 +169,7 @@ public partial class RemoteCANForm : Form
 
             // The second constructor argument is passed as null.
             var thermla = new ThermalCyclerModule(m_remoteCANServer.CANCommunicator, null);
-            while (m_isDownloadLog)
+            while (m_isDownloadLog && m_getPCRLogThread == Thread.CurrentThread)
             {
 
                 var requestTime = Agilent.Exquisitor.Compact.Infrastructure.SystemDateTime.Now;
