@@ -1693,7 +1693,7 @@ namespace SBCryptoProvWin32
 					SetLength(ref NewBlob, keyLen);
 					if (!SBMSKeyBlob.__Global.WriteMSKeyBlob(CloneBuffer(Buffer, StartIndex, Size), ref NewBlob, ref keyLen, 1))
 						throw new EElWin32CryptoProviderError("Invalid key format");
-					SetLength(ref NewBlob, Size);
+					SetLength(ref NewBlob, keyLen);
 					dwFlags = 0;
 					if (Exportable)
 						dwFlags = dwFlags | CRYPT_EXPORTABLE;
@@ -1814,7 +1814,7 @@ namespace SBCryptoProvWin32
 				{
 					throw new EElWin32CryptoProviderError("Invalid key format");
 				}
-				SetLength(ref NewBlob, Size);
+				SetLength(ref NewBlob, keyLen);
 
 				GCHandle pinHandle;
 				uint importResult;
@@ -2242,7 +2242,7 @@ namespace SBCryptoProvWin32
 				throw new EElWin32CryptoProviderError("Failed to export secret key");
 			if (x.Algorithm == 29697)
 			{
-				result = result && GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM, null) == Source.GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM, null) && GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT, null) == Source.GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT, null);
+				result = result && CompareContent(GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM, null), Source.GetKeyProp((byte[])SB_KEYPROP_MGF_ALGORITHM, null)) && CompareContent(GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT, null), Source.GetKeyProp((byte[])SB_KEYPROP_KEYFORMAT, null));
 				a = Source.GetKeyProp((byte[])SB_KEYPROP_RSA_M, null);
 				result = result && ((a != null ? ((Array)a).Length : 0) == (FRSAM != null ? ((Array)FRSAM).Length : 0)) && CompareMem(FRSAM, 0, a, 0, FRSAM != null ? ((Array)FRSAM).Length : 0);
 				a = Source.GetKeyProp((byte[])SB_KEYPROP_RSA_E, null);
