@@ -1484,7 +1484,8 @@ namespace SBCryptoProvWin32
         {
           KeySpecSize = 4;
           KeySpec = 0;
-          Hndl = GCHandle.Alloc(KeySpec, GCHandleType.Pinned);
+          uint[] KeySpecBuf = new uint[1];
+          Hndl = GCHandle.Alloc(KeySpecBuf, GCHandleType.Pinned);
           PropResult = SBWinCrypt.__Global.CertGetCertificateContextProperty(
                   Cert, 
                   SBWinCrypt.__Global.CERT_KEY_SPEC_PROP_ID, 
@@ -1492,7 +1493,7 @@ namespace SBCryptoProvWin32
                   ref KeySpecSize
               );
           if (PropResult != 0)
-            KeySpec = 3;
+            KeySpec = KeySpecBuf[0];
           Hndl.Free();
           /* Acquire the key pair of the certificate. */
           if (SBWinCrypt.__Global.CryptGetUserKey(ProviderHandle, KeySpec, ref ExchangeKey) != 0)
@@ -1966,6 +1967,7 @@ namespace SBCryptoProvWin32
       uint TotalSize, DataSize, PackedSize, OtherSpLen;
       int Err;
       int Offset = 0;
+      byte[] Joined = null;
       if (((TElWin32CryptoContext) Context).FContextType == TSBWin32CryptoContextType.cctPKICrypto)
       {
         if (OutBuffer != null)
@@ -2024,8 +2026,10 @@ namespace SBCryptoProvWin32
                 * chunk is held back, since it may contain padding bytes. */
                 Offset = (Object) (WinCtx.FSpool) == null ? 0 : ((System.Array)(Object)WinCtx.FSpool).Length;
                 SBUtils.__Global.Move(WinCtx.FSpool, 0, OutBuffer, OutStartIndex, Offset);
-                SBUtils.__Global.Move(WinCtx.FOtherSpool, 0, OutBuffer, OutStartIndex + Offset, (int)(OtherSpLen));
-                SBUtils.__Global.Move(InBuffer, InStartIndex, OutBuffer, OutStartIndex + Offset + (int)(OtherSpLen), (int)(TotalSize - OtherSpLen) - WinCtx.BlockSize);
+                SBUtils.__Global.SetLength(ref Joined, (int)(TotalSize));
+                SBUtils.__Global.Move(WinCtx.FOtherSpool, 0, Joined, 0, (int)(OtherSpLen));
+                SBUtils.__Global.Move(InBuffer, InStartIndex, Joined, (int)(OtherSpLen), (int)(TotalSize - OtherSpLen));
+                SBUtils.__Global.Move(Joined, 0, OutBuffer, OutStartIndex + Offset, (int)(TotalSize) - WinCtx.BlockSize);
                 DataSize = (uint)((int)(TotalSize) - WinCtx.BlockSize);
               }
               else
@@ -2053,7 +2057,7 @@ namespace SBCryptoProvWin32
                     // The held-back block is decrypted after the main run with the same key
                     // handle, so it continues the same chain. This order must be kept, because the
                     // key handle carries the chaining state.
-                    SBUtils.__Global.Move(InBuffer, InStartIndex + (int)(TotalSize) - (int)(OtherSpLen) - WinCtx.BlockSize, WinCtx.FSpool, 0, WinCtx.BlockSize);
+                    SBUtils.__Global.Move(Joined, (int)(TotalSize) - WinCtx.BlockSize, WinCtx.FSpool, 0, WinCtx.BlockSize);
                     PackedSize = (uint)(WinCtx.BlockSize);
                     Hndl1 = GCHandle.Alloc(WinCtx.FSpool, GCHandleType.Pinned);
                     try
