@@ -141,7 +141,7 @@ namespace SBDNSSEC
 		/// <summary>
 		/// Returns the index of the first SHA-1 (algorithm 1) NSEC3 record whose owner sorts before
 		/// the hashed name and whose next owner sorts after it. The range also counts as covering
-		/// when the next owner equals the zone's own hashed domain. Returns a negative index if no
+		/// when the next owner wraps around to the start of the hash chain. Returns a negative index if no
 		/// record covers the name.
 		/// </summary>
 		internal static int /* Integer */ FindCoveringNSEC3(SBDNSSECTypes.TElDNSResourceRecordSet RRset, TElNSEC3Hash Name, TElNSEC3Hash Zone) 
@@ -159,12 +159,14 @@ namespace SBDNSSEC
 					// Rehashes the name with this record's salt and iteration count, so records
 					// with differing parameters are each compared correctly.
 					Name.Validate(Record.Salt, Record.Iterations);
+                    NextNSEC3 = NSEC3HashToDomainName(Record.NextOwnerName, Zone.Name);
 					if (SBDNSSECUtils.__Global.CompareDomainNames(Record.Name, Name.Domain) < 0)  //We do not care about case becase all hashes are in lower case 
 					{
-                        NextNSEC3 = NSEC3HashToDomainName(Record.NextOwnerName, Zone.Name);
-						if (SBUtils.__Global.SameText(NextNSEC3, Zone.Domain) || SBDNSSECUtils.__Global.CompareDomainNames(Name.Domain, NextNSEC3) < 0)
+						if (SBDNSSECUtils.__Global.CompareDomainNames(NextNSEC3, Record.Name) <= 0 || SBDNSSECUtils.__Global.CompareDomainNames(Name.Domain, NextNSEC3) < 0)
 							return RecIndex;
 					}
+					else if (SBDNSSECUtils.__Global.CompareDomainNames(NextNSEC3, Record.Name) <= 0 && SBDNSSECUtils.__Global.CompareDomainNames(Name.Domain, NextNSEC3) < 0)
+						return RecIndex;
 				}
 				RecIndex = RRset.FindAny(SBDNSSECTypes.TSBDNSResourceType.dnsNextSecure3, RecIndex + 1);
 			}
