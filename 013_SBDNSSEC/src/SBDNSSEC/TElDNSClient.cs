@@ -198,6 +198,7 @@ namespace SBDNSSEC
 						{
 							Object R = Response; SBUtils.__Global.FreeAndNil(ref R); Response = (R as TElDNSMessage);
 						}
+						throw;
 					}
 					SBUtils.__Global.SetLength(ref pBuf, 0);
 				}
