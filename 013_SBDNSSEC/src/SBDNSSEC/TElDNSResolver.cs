@@ -320,11 +320,16 @@ namespace SBDNSSEC {
       // cDNSESUnchecked is returned when no CNAME matches the criteria, so DoLookup can tell that
       // no alias was followed.
       int result = cDNSESUnchecked;
-      // The loop only ends when no CNAME record for the current name exists in the response. A
-      // chain of aliases that loops back on itself within the one response would never end.
+      // The loop ends when no CNAME record for the current name exists in the response. A chain
+      // of more steps than the response has records must loop back on itself, so it stops there.
+      int Steps = 0;
       while (true) {
         i = RRset.Find(Criteria, SBDNSSECTypes.TSBDNSResourceType.dnsCanonicalName, 0);
         if (i < 0) {
+          break;
+        }
+        Steps++;
+        if (Steps > RRset.Count) {
           break;
         }
         if (FUseSecurity) {
@@ -737,9 +742,9 @@ namespace SBDNSSEC {
         }
         i = Msg.Authorities.FindAny(SBDNSSECTypes.TSBDNSResourceType.dnsNextSecure, i + 1);
       }
-      // Falling out of the loop always gives Bogus, even when covering and wildcard NSEC records
-      // were verified.
-      VResult = cDNSESBogus;
+      // Falling out of the loop gives Success only when both covering and wildcard NSEC records
+      // were verified; otherwise it gives Bogus.
+      VResult = (ExactMatch & WildCardSigned) ? cDNSESSuccess : cDNSESBogus;
       return FoundNSEC;
     }
 
