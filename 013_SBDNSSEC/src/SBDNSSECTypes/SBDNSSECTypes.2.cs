@@ -342,7 +342,7 @@ namespace SBDNSSECTypes {
       this.FService = "";
       this.FTarget = "";
       this.FWeight = 0;
-      this.ResourceType = TSBDNSResourceType.dnsIPv6Address;
+      this.ResourceType = TSBDNSResourceType.dnsServiceLocation;
     }
     public override void Assign(TElDNSResourceRecord Source) {
       base.Assign(Source);
