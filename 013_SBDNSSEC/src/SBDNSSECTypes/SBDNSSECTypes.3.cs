@@ -122,12 +122,12 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
 
     private void WriteBlock(ref int BN, int I, byte[] Buffer, ref int Index, int BlockSize)
     {
-        BN = (I - 1) / 8;
+        BN = (I - 1) / 32;
         Buffer[Index] = (byte)BN;
         Index = Index + 1;
         Buffer[Index] = (byte)BlockSize;
         Index = Index + 1;
-        Array.Copy(FResources, BN * 8, Buffer, Index, BlockSize);
+        Array.Copy(FResources, BN * 32, Buffer, Index, BlockSize);
         Index += BlockSize;
     }
 
@@ -145,15 +145,15 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
         i = 5 + ((FSalt == null) ? 0 : (FSalt.Length)) + 1 + ((FNextOwnerName == null) ? 0 : (FNextOwnerName.Length));
         j = 0;
         k = ((FResources == null) ? 0 : (FResources.Length)) - 1;
-        // Each group of 8 bitmap bytes forms one window. j tracks the trimmed length of the
+        // Each group of 32 bitmap bytes forms one window. j tracks the trimmed length of the
         // current window, up to and including its last non-zero byte, so trailing zero bytes are
         // never counted.
         for (int __index = 0; __index <= k; ++__index)
         {
-            // At the start of every 8-byte group the previous window, if it held any set bit, is
+            // At the start of every 32-byte group the previous window, if it held any set bit, is
             // charged 2 header bytes plus its trimmed length. Windows that are all zero are
             // skipped entirely.
-            if ((j > 0) && ((__index & 7) == 0))
+            if ((j > 0) && ((__index & 31) == 0))
             {
                 i = i + 2;
                 i = i + j;
@@ -161,7 +161,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
             }
 
             if (FResources[__index] != 0)
-                j = (__index & 7) + 1;
+                j = (__index & 31) + 1;
         }
 
         // Closes the final window, which the loop never reaches a group boundary for. Example:
@@ -215,14 +215,14 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
         i = 0;
         for (__index = 0; __index < ((FResources == null) ? 0 : (FResources.Length)); ++__index)
         {
-            if ((i > 0) && ((__index & 7) == 0))
+            if ((i > 0) && ((__index & 31) == 0))
             {
                 p.WriteBlock(ref blockNumber, __index, Buffer, ref Index, i);
                 i = 0;
             }
 
             if (FResources[__index] != 0)
-                i = (__index & 7) + 1;
+                i = (__index & 31) + 1;
         }
 
         // __index now equals the array length, so WriteBlock takes the window number from the last
@@ -332,10 +332,10 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
                 if (i + k > dataLen)
                     return;
                 // Resizes the bitmap to end at this window's last byte, e.g. window 1 with 3 bytes
-                // gives length 11. Windows are expected in ascending order, because a later lower
+                // gives length 35. Windows are expected in ascending order, because a later lower
                 // window would shrink the array.
-                SBUtils.__Global.SetLength(ref FResources, (j * 8) + k);
-                Array.Copy(FData, i, FResources, j * 8, k);
+                SBUtils.__Global.SetLength(ref FResources, (j * 32) + k);
+                Array.Copy(FData, i, FResources, j * 32, k);
                 i = (ushort) (i + (k));
             }
         }
