@@ -796,8 +796,8 @@ namespace SBDNSSECTypes {
 		}
 		
 		/// <summary>
-		/// D indexes FData, not the message. The string fields are parsed only when the first
-		/// 16-bit value in FData is non-zero. A zero-length string leaves that field at its
+		/// D indexes FData, not the message. The string fields are parsed only when FData is not
+		/// empty. A zero-length string leaves that field at its
 		/// previous value.
 		/// </summary>
 		public override void Read(byte[] Buffer, ref ushort Offset)
@@ -806,9 +806,8 @@ namespace SBDNSSECTypes {
 			
 			base.Read(Buffer, ref Offset);
 			D = 0;
-			if (SBUtils.__Global.SwapUInt16(FData, D) > 0)
+			if ((FData != null ? FData.Length : 0) > 0)
 			{
-				D += 2;
 				SBDNSSECUtils.__Global.CheckBufferBounds(FData, D);
 				if (FData[D] > 0)
 				{
