@@ -397,11 +397,11 @@ namespace SBDNSSECTypes
 			int I, J;
 			result = (FNextDomainName == null ? 0 : FNextDomainName.Length) + 2;
 			J = 0;
-			// Bytes are grouped in runs of 8; a 2-byte header is added for every run that holds a
+			// Bytes are grouped in runs of 32; a 2-byte header is added for every run that holds a
 			// nonzero byte.
 			for (I = 0; I <= (FResources == null ? 0 : FResources.Length) - 1; I++)
 			{
-				if ((J > 0) && ((I & 7) == 0))
+				if ((J > 0) && ((I & 31) == 0))
 				{
 					result += 2;
 					result += J;
@@ -426,11 +426,11 @@ namespace SBDNSSECTypes
 			int I, BlockNum = default(int), Count = 0;
 
 			SBDNSSECUtils.__Global.WriteDomainName(FNextDomainName, ref Buffer, ref Index);
-			// Walks the same 8-byte groups as CalcRData and writes only groups holding a nonzero
+			// Walks the same 32-byte groups as CalcRData and writes only groups holding a nonzero
 			// byte.
 			for (I = 0; I <= (FResources == null ? 0 : FResources.Length) - 1; I++)
 			{
-				if ((Count > 0) && ((I & 7) == 0))
+				if ((Count > 0) && ((I & 31) == 0))
 				{
 					StoreNonZeroBlock(ref BlockNum, I, Buffer, ref Index, Count);
 					Count = 0;
@@ -440,19 +440,19 @@ namespace SBDNSSECTypes
 					Count++;
 			}
 
-			// Flushes the last group, which the loop never reaches at an 8-byte boundary.
+			// Flushes the last group, which the loop never reaches at a 32-byte boundary.
 			if (Count > 0)
 				StoreNonZeroBlock(ref BlockNum, I, Buffer, ref Index, Count);
 		}
 
 		private void StoreNonZeroBlock(ref int BlockNum, int I, byte[] Buffer, ref int Index, int Count)
 		{
-			BlockNum = (I >> 3) - 1;
+			BlockNum = (I - 1) >> 5;
 			Buffer[Index] = (byte)BlockNum;
 			Index = Index + 1;
 			Buffer[Index] = (byte)Count;
 			Index = Index + 1;
-			System.Buffer.BlockCopy(FResources, BlockNum, Buffer, Index, Count);
+			System.Buffer.BlockCopy(FResources, BlockNum << 5, Buffer, Index, Count);
 			Index = Index + Count;
 		}
 
@@ -521,9 +521,9 @@ namespace SBDNSSECTypes
 				{
 					// Bits already read are kept while the array grows, so several blocks add up
 					// into one bitmap.
-					if ((FResources == null ? 0 : FResources.Length) < (A << 3) + B)
-						SBUtils.__Global.SetLength(ref FResources, (A << 3) + B);
-					System.Buffer.BlockCopy(FData, FDataOffset, FResources, (A << 3), B);
+					if ((FResources == null ? 0 : FResources.Length) < (A << 5) + B)
+						SBUtils.__Global.SetLength(ref FResources, (A << 5) + B);
+					System.Buffer.BlockCopy(FData, FDataOffset, FResources, (A << 5), B);
 					FDataOffset = (System.UInt16)(FDataOffset + B);
 				}
 
