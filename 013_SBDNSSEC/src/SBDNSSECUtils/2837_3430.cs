@@ -267,7 +267,8 @@ namespace SBDNSSECUtils
 					}
 					else
 					{
-						WriteLabel(Stream, l, t, s);
+						if (l > 0)
+							WriteLabel(Stream, l, t, s);
 						l = 0;
 						s = x + 1;
 					}
@@ -322,7 +323,8 @@ namespace SBDNSSECUtils
 					}
 					else
 					{
-						WriteLabelToBuffer(Buffer, ref Index, l, t, s);
+						if (l > 0)
+							WriteLabelToBuffer(Buffer, ref Index, l, t, s);
 						l = 0;
 						s = x + 1;
 					}
@@ -664,7 +666,7 @@ namespace SBDNSSECUtils
 			if (!retval)
 				return retval;
 
-			if (ofs > 0)
+			if (ofs > 0 && (Domain != null ? Domain.Length : 0) > 0)
 				retval = Subdomain[ofs - 1] == '.';
 
 			return retval;
