@@ -709,7 +709,10 @@ namespace SBStringList
 		{
 			// The object list is cloned as well, so the copy does not share fObjects with this
 			// list. Both clones are shallow.
-			TElStringList Result = base.Clone() as TElStringList;
+			TElStringList Result = new TElStringList();
+			Result.fCaseSensitive = fCaseSensitive;
+			Result.fSorted = fSorted;
+			Result.AddRange(this);
 			Result.fObjects = fObjects.Clone() as ArrayList;
 			return Result;
 		}
@@ -1144,9 +1147,9 @@ namespace SBStringList
 	if (Count > 0)
 		{
 	        if (Index + Count < this.Count)
-				self.QuickSort(Index, Index + Count, Comparer);
+				self.QuickSort(Index, Index + Count - 1, Comparer);
 	        else
-				self.QuickSort(Index, this.Count - Index - 1, Comparer);
+				self.QuickSort(Index, this.Count - 1, Comparer);
 			TriggerChange();
 		}
 }
