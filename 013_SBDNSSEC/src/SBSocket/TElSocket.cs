@@ -171,9 +171,9 @@ namespace SBSocket
 			FRemoteAddress = FWebTunnelAddress;
 			FRemotePort = FWebTunnelPort;
 			bool doAuth = false;
-			// Every mode except Basic starts an HTTP auth sequence. Its RequestURI is the CONNECT
-			// target in host:port form, e.g. "host.test:443".
-			if (FWebTunnelAuthentication != tunnelAuthBasic)
+			// Every mode except none and Basic starts an HTTP auth sequence. Its RequestURI is the
+			// CONNECT target in host:port form, e.g. "host.test:443".
+			if (FWebTunnelAuthentication != 0 && FWebTunnelAuthentication != tunnelAuthBasic)
 			{
 				SBHTTPAuth.__Global.AuthInit(ref ASeq);
 				ASeq.RequestURI = string.Format("{0}:{1}", ThisAddress, ThisPort);
@@ -887,7 +887,7 @@ namespace SBSocket
 				{
 					// One Send call is made. Its byte count is returned in wasSent, and the caller
 					// checks it.
-					if (Send(sendBuf, 0, sendBufSize, ref wasSent) == -1)
+					if (Send(sendBuf, 0, sendBufSize, ref wasSent) != 0)
 						return false;
 					break;
 				}
@@ -930,7 +930,7 @@ namespace SBSocket
 				if (pollResult != 0 && pollResult != -1)
 				{
 					SBUtils.__Global.SetLength(ref tempBuf, readBufSize);
-					if (Receive(ref tempBuf, readBufSize, ref received) == -1)
+					if (Receive(ref tempBuf, readBufSize, ref received) != 0 || received == 0)
 						return false;
 
 					SBUtils.__Global.Move(tempBuf, 0, readBuf, offset, received);
