@@ -1104,7 +1104,8 @@ namespace SBWinCertStorage
 		
 		/// <summary>
 		/// Adds the encoded certificate to the named store, opened separately from the cached
-		/// handles. It optionally copies or binds a private key, then reopens the whole view. A
+		/// handles. It optionally copies or binds a private key, then reopens the whole view; a
+		/// memory storage instead keeps the certificate in its cached store and lists. A
 		/// failure from CertAddEncodedCertificateToStore throws, and error -2146885627 is reported
 		/// as EElDuplicateCertError.
 		/// </summary>
@@ -1125,6 +1126,7 @@ namespace SBWinCertStorage
 			uint ProvType = default;
 			uint KeySpec = default;
 			uint AddDisposition;
+			bool InMemory = false;
 			SBUtils.__Global.CheckLicenseKey();
 			// The matching key is found before the store is touched, so a failed bind never leaves
 			// a certificate without a key.
@@ -1158,7 +1160,16 @@ namespace SBWinCertStorage
 			HStore = _self.OpenLDAPStore(StoreName, Rights);
 			else
 			if (_self.StorageType == TSBStorageType.stMemory)
-			HStore = SBWinCrypt.__Global.CertOpenStore("Memory", 0, 0, 0, IntPtr.Zero);
+			{
+				// The memory store lives in the cached handles; it is opened here when Open has not.
+				if (FSystemStoresCtx == null || FSystemStoresCtx.Length == 0 || FSystemStoresCtx[0] == IntPtr.Zero)
+				{
+					SBUtils.__Global.SetLength(ref FSystemStoresCtx, 1);
+					FSystemStoresCtx[0] = SBWinCrypt.__Global.CertOpenStore("Memory", 0, 0, 0, IntPtr.Zero);
+				}
+				InMemory = true;
+				HStore = FSystemStoresCtx[0];
+			}
 			else
 			HStore = IntPtr.Zero;
 			// With duplicates allowed, disposition 4 is used. Otherwise 1 is used, which makes an
@@ -1199,18 +1210,28 @@ namespace SBWinCertStorage
 						if (BindToExistingPrivateKey)
 						_self.SetPrivateKeyForCertificate(Context, ProvName, ContName, ProvType, KeySpec);
 						Certificate.StorageName = StoreName;
+						if (InMemory)
+						{
+							FSharedResource.WaitToWrite();
+							FCtxList.Add((object) SBWinCrypt.__Global.CertDuplicateCertificateContext(Context));
+							FStoreIndexes.Add((object) 0);
+							FList.Add(null);
+							FSharedResource.Done();
+						}
 					}
 					finally
 					{
 						// The added context and the store are released even if attaching the key
 						// throws. In that case the certificate stays in the store without a key.
 						SBWinCrypt.__Global.CertFreeCertificateContext(Context);
+						if (!InMemory)
 						SBWinCrypt.__Global.CertCloseStore(HStore, 0);
 					}
 				}
 				else
 				{
 					Err = Marshal.GetLastWin32Error();
+					if (!InMemory)
 					SBWinCrypt.__Global.CertCloseStore(HStore, 0);
 					if (Err == -2146885627)
 					throw new EElDuplicateCertError("Certificate already exists", -2146885627, 0);
@@ -1220,6 +1241,7 @@ namespace SBWinCertStorage
 			else
 			throw new ESecureBlackboxError("Failed to open storage");
 			// Reopened so the new certificate shows up in FCtxList and the indexes.
+			if (!InMemory)
 			_self.HandleStoresChange(FStores);
 		}
 		
@@ -1241,7 +1263,7 @@ namespace SBWinCertStorage
 			TElX509Certificate Cert;
 			SBUtils.__Global.CheckLicenseKey();
 			FSharedResource.WaitToRead();
-			if (Index >= FList.Count)
+			if (Index >= FList.Count || Index < 0)
 			{
 				Cert = null;
 				FSharedResource.Done();
