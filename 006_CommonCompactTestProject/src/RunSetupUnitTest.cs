@@ -111,10 +111,13 @@ namespace CommonCompactTestProject
             AppBase page = (AppBase)screen.PluginClass;
             // The page hands its result to this thread through the button's window.
             IntPtr handle = import.Handle;
+            page.GetType().GetField("m_message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, null);
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(import, new object[] { EventArgs.Empty });
-            // The page's thread releases the component lock when it has handed its result back
-            // (the result's message box needs the program's window, which this test has not).
-            for (DateTime end = DateTime.Now.AddSeconds(20); page.ComponentLock && DateTime.Now < end; )
+            // The page's thread sets its message and releases the component lock when it has
+            // handed its result back (the result's message box needs the program's window, which
+            // this test has not). The lock alone is not enough: an earlier import's thread may
+            // release it late.
+            for (DateTime end = DateTime.Now.AddSeconds(20); (page.ComponentLock || string.IsNullOrEmpty((string)Field(page, "m_message"))) && DateTime.Now < end; )
                 Application.DoEvents();
             Assert.IsFalse(page.ComponentLock, "the import did not end");
             // The message box releases the lock before it fails; the page's thread then ends.
