@@ -74,5 +74,21 @@ namespace CommonCompactTestProject
             uint aborted = UVSeconds() - before;
             Assert.IsTrue(aborted >= 1 && aborted <= 2, "UV on for " + aborted + " s");
         }
+
+        /// <summary>
+        /// With the UV tube past its lifespan (1 hour, and the board has counted 3601 s) Start warns
+        /// of it, and OK goes on with the cycle: the UV turns on.
+        /// </summary>
+        [TestMethod]
+        public void TestUVTubePastLifespan()
+        {
+            CoreIntergration.Instance.ControlSettings.UVTubeLifeSpan = 1;
+            CoreIntergration.Instance.ModuleController.PowerMiscModule.SetTuning(8, 242, 3601u);
+            System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+            ProgramWindow.Answer("OK", messages);
+            SmoothListbox page = StartCycle();
+            StringAssert.StartsWith(messages[0], "The UV tube has exceeded its recommended lifespan of 1 hours.");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => page.CurrentLoadedControls["StartButton"].UIVisible, 20), "the cycle did not end");
+        }
     }
 }

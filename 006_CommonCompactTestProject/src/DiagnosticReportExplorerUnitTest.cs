@@ -146,5 +146,25 @@ namespace CommonCompactTestProject
             Assert.IsTrue(File.Exists(latest));
             Assert.AreEqual(1, ((UIScrollListBox)explorer.CurrentLoadedControls["PanelFileExplorer"]).ItemCount);
         }
+
+        /// <summary>
+        /// More than five report folders are all listed as sources.
+        /// </summary>
+        [TestMethod]
+        public void TestManyReportFolders()
+        {
+            for (int i = 1; i <= 5; i++)
+            {
+                Directory.CreateDirectory(PathCollection.DiagnosticPath + "/Diagnostic" + i);
+            }
+            Directory.CreateDirectory(PathCollection.DiagResultsPath);
+
+            List<string> messages = new List<string>();
+            m_answers = Answer(messages);
+            ProgramWindow.Click(ProgramWindow.Show("MainPanel", "DiagnosticForm"), "btnBrowseReport");
+            SmoothListbox explorer = ProgramWindow.Page("MainPanel");
+            Assert.AreEqual("DiagnosticReportExplorer", explorer.FormName, string.Join(" ", messages));
+            Assert.AreEqual(6, ((UIScrollListBox)explorer.CurrentLoadedControls["PanelSourceExplorer"]).ItemCount, string.Join(" ", messages));
+        }
     }
 }

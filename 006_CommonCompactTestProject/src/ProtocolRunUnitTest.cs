@@ -171,6 +171,28 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
+        /// A loop of 3 inside a loop of 2 around the dwell runs the dwell 6 times: the inner loop
+        /// repeats in full on the outer loop's second pass.
+        /// </summary>
+        [TestMethod]
+        public void ProtocolNestedLoopTest()
+        {
+            List<Agilent.Exquisitor.Compact.Infrastructure.Operations.Operation> operations = m_handler.Protocol.MainProgram.First(process => process.Operations.Exists(operation => operation.ID == DWELL_ID)).Operations;
+            int dwell = operations.FindIndex(operation => operation.ID == DWELL_ID);
+            operations.Insert(dwell + 1, new Agilent.Exquisitor.Compact.Infrastructure.Operations.EndLoop { ID = 13, IsEnabled = true });
+            operations.Insert(dwell + 1, new Agilent.Exquisitor.Compact.Infrastructure.Operations.EndLoop { ID = 12, IsEnabled = true });
+            operations.Insert(dwell, new Agilent.Exquisitor.Compact.Infrastructure.Operations.StartLoop { ID = 11, Loop = 3, IsEnabled = true });
+            operations.Insert(dwell, new Agilent.Exquisitor.Compact.Infrastructure.Operations.StartLoop { ID = 10, Loop = 2, IsEnabled = true });
+            m_handler.SimulatorProtocolState(ConnectionType.Simulator);
+            m_handler.Run();
+
+            RunCompletedEventArgs completed;
+            Assert.IsTrue(m_runCompleted.TryTake(out completed, 30000), "the run did not complete");
+            Assert.AreEqual(Result.Passed, completed.Result);
+            Assert.AreEqual(6, m_startedOperations.Count(id => id == DWELL_ID));
+        }
+
+        /// <summary>
         /// A user abort during the 15 s dwell ends the run at once as aborted by the user: the steps
         /// after the dwell never start and every module is told to abort.
         /// </summary>

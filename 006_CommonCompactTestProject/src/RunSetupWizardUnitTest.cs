@@ -40,7 +40,8 @@ namespace CommonCompactTestProject
         /// Run Protocol's new run (Main.createNewProtocol), then each page of the wizard: the shipped
         /// protocol chosen (Next without one is refused), sample type and input amount, the deck
         /// set-up steps, the labware verified on the deck (every labware passes), the sample IDs
-        /// and the two summaries; Run with no post-capture PCR cycles is refused, with 12 it asks
+        /// and the two summaries (Previous from the second with a post-capture cycle count that is not
+        /// a number goes back to the first); Run with no post-capture PCR cycles is refused, with 12 it asks
         /// to start and, answered Yes, loads the run page, whose run starts. Returns the run page.
         /// </summary>
         public static SmoothListbox SetUpRun()
@@ -80,6 +81,11 @@ namespace CommonCompactTestProject
             page = Next(page, "EnterSampleInfo", 10);
             page = Next(page, "ConfirmSetup", 10);
             page = Next(page, "ConfirmSetup_2", 10);
+            ProgramWindow.Click(page, "btnEditPostPCR");
+            page.CurrentLoadedControls["txtBoxPostPCR"].MainText = "abc";
+            ProgramWindow.Click(page, "btnPrevious");
+            Assert.IsTrue(ProgramWindow.WaitFor(() => ProgramWindow.Page("MainPanel").FormName == "ConfirmSetup", 10), "Previous with a cycle count that is not a number did not leave the page");
+            page = Next(ProgramWindow.Page("MainPanel"), "ConfirmSetup_2", 10);
             ProgramWindow.Answer("OK", messages);
             ProgramWindow.Click(page, "btnRun");
             ProgramWindow.Click(page, "btnEditPostPCR");
