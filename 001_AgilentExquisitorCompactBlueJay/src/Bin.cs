@@ -35,7 +35,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         [XmlAttribute]
         public float PadHeight { get; set; }
         /// <summary>
-        /// From 1.0.2.3 DT#14366 R&D RFE Teaching Column Offset XYZ is added 
+        /// From 1.0.2.3 Teaching Column Offset XYZ is added 
         /// Move to Zero Position, Move X and Y back to offset, lower Z to bin depth -padheight-1, 
         /// then move X and Y so that the tips are aligned with bin, X will be -16un alligned with bin, Y will be 25un alligned with nin.
         /// we need to add 16unit in X and -25unit in Y to align with bin bottom.
@@ -43,7 +43,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         [XmlIgnore]
         public float TeachingColOffset { get; set; }
         /// <summary>
-        /// From 1.0.2.3 DT#14366 R&D RFE Teaching Column Offset XYZ is added 
+        /// From 1.0.2.3 Teaching Column Offset XYZ is added 
         /// Move to Zero Position, Move X and Y back to offset, lower Z to bin depth -padheight-1, 
         /// then move X and Y so that the tips are aligned with bin, X will be -16un alligned with bin, Y will be 25un alligned with nin.
         /// we need to add 16unit in X and -25unit in Y to align with bin bottom.
@@ -51,7 +51,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         [XmlIgnore]
         public float TeachingRowOffset { get; set; }
         /// <summary>
-        /// From 1.0.2.3 DT#14366 R&D RFE Teaching Column Offset XYZ is added 
+        /// From 1.0.2.3 Teaching Column Offset XYZ is added 
         /// Move to Zero Position, Move X and Y back to offset, lower Z to bin depth -padheight-1, 
         /// then move X and Y so that the tips are aligned with bin, X will be -16un alligned with bin, Y will be 25un alligned with nin.
         /// we need to add 16unit in X and -25unit in Y to align with bin bottom.

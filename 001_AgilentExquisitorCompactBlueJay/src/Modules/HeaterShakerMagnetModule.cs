@@ -325,7 +325,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             ShakerHoming();
 
-            //CR1798: Add goto in Home function
+            // Add goto in Home function
             ShakerGoto(Calibration.HSMCalibration.HomeShaker);
 
             ShowLogData(logData, "Homing completed");
@@ -1292,7 +1292,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             ShakerStop();
             ShakerCommutation();
             ShakerHoming();
-            //CR1798: Add goto in Offshake function
+            // Add goto in Offshake function
             ShakerGoto(Calibration.HSMCalibration.HomeShaker);
             base.OnOperationCompleted(m_operation, OperationResult.Success);
         }
