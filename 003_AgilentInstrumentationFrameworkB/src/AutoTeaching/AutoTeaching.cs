@@ -378,7 +378,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
     {
       try
       {
-        // Bug7429 : Reboot must be performed before teaching is carried out to prevent previous exception from being received.
+        // Reboot must be performed before teaching is carried out to prevent previous exception from being received.
         //           This needs to be done here as this is when user taps Start
         StaticControl.Instance.ShowRemoveLabwareMessage();
 
@@ -922,7 +922,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
       }
     }
 
-    // Bug 7412 - Update Teach point in eeprom here after teach
+    // Update Teach point in eeprom here after teach
     // 1) Update watch dog eeprom variables, increase pass teach = true, increase fail teach = false
     // 2) Read previous teach points
     // 3) Update teach point to new value
@@ -944,7 +944,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
           return success;
         }
 
-        // Bug 7412 - Update Teach point in eeprom here after teach
+        // Update Teach point in eeprom here after teach
         // Note we don't handle failed verification here
         foreach (KeyValuePair<DeckStation, TeachArea> kvp in newTeachPoints)
         {
@@ -1404,7 +1404,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
         m_lblMainText.MainText = DEFAULT_STRING;
         EnableComponents(true);
 
-        // Bug 11046 - Door not unlocked after auto teaching error.
+        // Door not unlocked after auto teaching error.
         // Unlock door if there is an error
         StaticControl.Instance.UnLockDoor();
       }

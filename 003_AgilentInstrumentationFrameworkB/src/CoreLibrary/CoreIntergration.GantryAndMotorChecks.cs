@@ -99,7 +99,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                                     : EEPROM_VALUE_RETRIEVAL_FAILURE));
                         }
 
-                        // C-37651 [ASLC] BlueJay - PM List
+                        // PM List
                         List<int> pmList = GetPMList();
                         List<string> components = new List<string>() { "Waste Bin Holder", "Pipette (Barrels, ORing)", "PCR Rubber Seal", "Barcode Scanner Cover", "Deck Barcode Image", "LED Covers" };
                         sw.WriteLine("\nPreventative Maintenance List");
@@ -127,7 +127,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     }
 				}
 
-                #region C-35492 Wait for logging to flush
+                #region Wait for logging to flush
                 // This waits up to MAX_SELF_DIAG_REPORTS seconds, one second per try, for all
                 // three logger queues to drain. It stops early once they are empty, so the files
                 // collected from this folder are complete.
@@ -206,7 +206,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             return result;
         }
 
-        // C-37651 [ASLC] BlueJay - PM List
+        // PM List
         public List<int> GetPMList()
         {
             List<int> hexAddressList = new List<int>();
@@ -525,7 +525,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 if (overflowMsg.Count > 0)
                 {
                     StringBuilder sb = new StringBuilder();
-                    //C-37632
                     sb.AppendLine("Motor rotation count overflow in module ");
                     for (int i = 0; i < overflowMsg.Count; i++)
                     {

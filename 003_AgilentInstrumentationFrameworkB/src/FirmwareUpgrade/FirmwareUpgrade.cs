@@ -391,7 +391,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                     m_newRemoteCANFolder = Path.Combine(firmwareFolderFullPath, REMOTE_CAN_FOLDER_NAME);
                     fwBinaryFile = Path.Combine(firmwareFolderFullPath, FW_BIN_FILE_NAME);
 
-                    // JIRA ALM #1067, pre-check file size
+                    // Pre-check file size
                     WriteToFwUpgradeStageTextFile("Check file size");
                     if (!CheckUpgradeFilesSize(fwBinaryFile, m_newNKFile, m_newAppGuiFileFolder, m_newRemoteCANFolder))
                     {
@@ -404,7 +404,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                         }));
                         return;
                     }
-                    // JIRA ALM #1958, pre-check dll version compare with native input.
+                    // Pre-check dll version compare with native input.
                     WriteToFwUpgradeStageTextFile("Check exquisitor DLL version.");
                     if (!CheckFileVersionWithNativeInfo())
                     {

@@ -1578,7 +1578,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				if (ProtocolHandler.IsRunning != RunningState.Running)
 					return;
 
-				//Bug 27203 - Operator must lock the door before starting the run, 
+				//Operator must lock the door before starting the run, 
 				//All other run time errors during the protocol run will not close radio carousel door, 
 				//so it is not needed to handle Door closing dialog
 				if (m_errorInfoList.Count > 0 && ProtocolHandler.RunningProtocolArea != Agilent.Exquisitor.Compact.Infrastructure.ProtocolArea.ErrorInterruprHandler)

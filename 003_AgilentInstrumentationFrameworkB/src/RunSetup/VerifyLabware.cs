@@ -306,7 +306,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             {
                 HandleException.Process(string.Format("GetBarcode Error when scanning {0}: {1}", station.Location, ex.Message));
 
-                CheckException(ex.InnerException); //55386 If main module error, get the module name from inner exception.
+                CheckException(ex.InnerException); // If main module error, get the module name from inner exception.
             }
 
             // The retry runs only for an empty first result. A thrown first read also leaves the
@@ -321,7 +321,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 {
                     HandleException.Process(string.Format("GetBarcode Retry Error when scanning {0}: {1}", station.RetryLocation, ex.Message));
 
-                    CheckException(ex.InnerException); //55386 If main module error, get the module name from inner exception.
+                    CheckException(ex.InnerException); // If main module error, get the module name from inner exception.
                 }
             }
 
@@ -337,7 +337,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
         {
             // A retry-manager abort wraps the real module error one level deeper, so that error is
             // unwrapped first.
-            if (ex is RetryManager.AbortOperationException) ex = ex.InnerException;  //66231
+            if (ex is RetryManager.AbortOperationException) ex = ex.InnerException;
 
             string moduleName = string.Empty;
 
@@ -471,7 +471,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
             if (m_aborted) return;
             
-            //70210 change the order so that the message box will not hang the main thread preventing any messages from getting processed. 
+            // change the order so that the message box will not hang the main thread preventing any messages from getting processed. 
             StaticControl.Instance.ShowProgressDialog();
             m_aborted = true;
             StartAbortScanning(name);
@@ -493,7 +493,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
 
             if (m_isWasteBinOpen)
             {
-                //70210 change the order so that the message box will not hang the main thread preventing any messages from getting processed. 
+                // change the order so that the message box will not hang the main thread preventing any messages from getting processed. 
                 StaticControl.Instance.ShowProgressDialog();
                 m_aborted = true;
                 m_errorMessage = WASTE_BIN_OPEN;
@@ -988,7 +988,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                                     else
                                         continue;
                                 }
-                                //70210 we need to make sure that the count and the tags parameters passed into the labwareinfo used to look up the barcode list are consistent.
+                                // we need to make sure that the count and the tags parameters passed into the labwareinfo used to look up the barcode list are consistent.
                                 else if (labware.Visible)
                                 {
                                     AddListBoxItem(deck, name);
@@ -1026,7 +1026,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                         {
                             //for plate, trough, reagent, if added one, then skip to avoid , adding the same deck info.
                             if (deck is TipBoxInfo) listItemName = "Tip Boxes";
-                            else listItemName = name; //8640 changing sample_plate to 96-well plate 
+                            else listItemName = name; // changing sample_plate to 96-well plate 
                             // Rows are deduplicated by display text across both list boxes. A
                             // repeated name reuses the last count, which is correct only if the
                             // duplicates are adjacent in LabwareList.xml.
@@ -1172,7 +1172,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                         CoreIntergration.Instance.RunDataModel.ConfirmationMessage = m_labwareTable.ConfirmationMessage.Message.Trim();
                     }
                     
-                    //55443 Messagebox pop up before home the instrument alway any way because there is a safty issue if the instrument hit something on the deck. 
+                    // Messagebox pop up before home the instrument alway any way because there is a safty issue if the instrument hit something on the deck. 
                     colControls[SCANNING_LABEL].Invoke((Action)(() =>
                     {
                         ShowMessageBox("Verify all tip boxes have lids removed and are fully loaded with tips.",
@@ -1243,7 +1243,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                         return;
                     }
                     
-                    //69901 Pop up window ask user close the waste container and start the scan again.
+                    // Pop up window ask user close the waste container and start the scan again.
                     if (m_isWasteBinOpen)
                     {
                         colControls[SCANNING_LABEL].Invoke((Action)(() =>
@@ -1683,7 +1683,6 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             return itemsInSameDisplayIndex;
         }
 
-        //70078
         private bool GetBaitLabware()
         {            
             foreach (LabwareInfo info in CoreIntergration.Instance.RunDataModel.LabwareInfos)
@@ -1719,10 +1718,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 // There is no need when clicked scan button
                 if (AppSetting.IsByPassHardware) return;
 
-                //67302 If door is still unlocked don't home.
+                // If door is still unlocked don't home.
                 if (StaticControl.Instance.InstrumentDoorStatus == InstrumentDoorStatus.Locked)
                 {
-                    //66185 need to show progress bar there since Z-home takes about several seconds (10s) and let user think Scan process still working after pressig Abort button.
+                    // need to show progress bar there since Z-home takes about several seconds (10s) and let user think Scan process still working after pressig Abort button.
                     StaticControl.Instance.ShowProgressDialog();
                     CoreIntergration.Instance.ModuleController.GantryXYZ.Goto(Dimension.Z, 0);
                 }
