@@ -193,7 +193,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
 
         /// <summary>
         /// called from the base when a button is pressed which behaves similar to Mouse Up.
-        /// Issue # : 299 - We don't want the play button to change position when clicked
+        /// We don't want the play button to change position when clicked
         /// </summary>
         protected override void UIBaseClicked()
         {
