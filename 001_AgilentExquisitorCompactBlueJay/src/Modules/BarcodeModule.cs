@@ -933,7 +933,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             Logger.Instance.LogData(new LogData() { Description = "***** Set motor Z variable *****", Class = LogDataType.Debug });
             m_gantry.SetTuning((byte)CanBusAddress.ZAxis, (byte)GeniusWaveTuning.WAVE_MotorMaxPosition, this.AutoTeachingInfo.FormulaVariable.MotorZRange);
-            int z_CurrentLimit = m_gantry.ReadEepromInteger(199, false);
+            int z_CurrentLimit = m_gantry.ReadEepromInteger(Eeprom.Z_CURRENT_LIMIT_THRESHOLD, false);
             m_gantry.SetTuning((byte)CanBusAddress.ZAxis, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit2, z_CurrentLimit);
             m_gantry.SetTuning((byte)CanBusAddress.ZAxis, (byte)GeniusWaveTuning.WAVE_ZMotorHomePositionOffset2, this.AutoTeachingInfo.FormulaVariable.MotorZHome2);
             m_gantry.SetTuning((byte)CanBusAddress.ZAxis, (byte)GeniusWaveTuning.WAVE_ZMotorSpeedFeedForwardGain, this.AutoTeachingInfo.FormulaVariable.MotorZSpeedFeedForwardGain);
@@ -1351,8 +1351,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             }
             else
             {
-                EEpromReferenceX = m_gantry.ReadEepromFloat(210);
-                EEpromReferenceY = m_gantry.ReadEepromFloat(211);
+                EEpromReferenceX = m_gantry.ReadEepromFloat(Eeprom.TIP_END_PIXEL_X);
+                EEpromReferenceY = m_gantry.ReadEepromFloat(Eeprom.TIP_END_PIXEL_Y);
             }
             Logger.Instance.LogData(new LogData { Description = string.Format("Read back Tip end pixel at X = {0}, Y = {1}", EEpromReferenceX, EEpromReferenceY), Class = LogDataType.Debug });
             while (IsUserAbortAutoTeach == false && IsWorking == true)
@@ -1946,7 +1946,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                         // 199. SetGantryZTuningVar loads that slot as the Z current limit.
                         if (location == DeckStation.TipBox3)
                         {
-                            m_gantry.WriteTeachPoint(199, (_Start_current_limit + current_increment));
+                            m_gantry.WriteTeachPoint(Eeprom.Z_CURRENT_LIMIT_THRESHOLD, (_Start_current_limit + current_increment));
                         }
                         Logger.Instance.LogData(new LogData { Description = string.Format("Location = {0} , Starting Height = {1}, Ending Height = {2}, Height Difference = {3}, threshold = {4}",
                             location, startZHeight, Zmax_threshold, offsetZHeight, _Start_current_limit), Class = LogDataType.Debug });

@@ -186,7 +186,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 // Only the first configured board type is written, as a string, at EEPROM address
                 // 38. If the list is empty, the enum's default value is written. A null list, or a
                 // missing gantry, throws inside the try, and the method then returns false.
-                Gantry.WriteEepromString(38, Calibration.ChillerBoardTypes.FirstOrDefault().ToString());
+                Gantry.WriteEepromString(Eeprom.CHILLER_BOARD_TYPES_1, Calibration.ChillerBoardTypes.FirstOrDefault().ToString());
             }
             catch (Exception e)
             {
