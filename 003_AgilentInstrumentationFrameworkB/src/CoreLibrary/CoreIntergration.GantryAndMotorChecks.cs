@@ -210,12 +210,12 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
         public List<int> GetPMList()
         {
             List<int> hexAddressList = new List<int>();
-            hexAddressList.Add(300); // Waste Bin Holder
-            hexAddressList.Add(301); // Pipette
-            hexAddressList.Add(302); // PCR Seal
-            hexAddressList.Add(303); // Barcode Cover
-            hexAddressList.Add(305); // Deck Barcode
-            hexAddressList.Add(306); // LED
+            hexAddressList.Add(Eeprom.WASTE_BIN_HOLDER); // Waste Bin Holder
+            hexAddressList.Add(Eeprom.PIPETTE_BARREL); // Pipette
+            hexAddressList.Add(Eeprom.RUBBER_SEAL); // PCR Seal
+            hexAddressList.Add(Eeprom.BARCODE_SCANNER_COVER); // Barcode Cover
+            hexAddressList.Add(Eeprom.DECK_BARCODE); // Deck Barcode
+            hexAddressList.Add(Eeprom.LED_COVER); // LED
             return hexAddressList;
         }
 
@@ -663,7 +663,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 {
                     // The enum's numeric value is stored as a float at EEPROM address 330.
                     float deviceVersionFloat = Convert.ToInt64(deviceVersion);
-                    m_controller.GantryXYZ.WriteEepromFloat(330, deviceVersionFloat);
+                    m_controller.GantryXYZ.WriteEepromFloat(Eeprom.INSTRUMENT_DEVICE_VERSION, deviceVersionFloat);
 
                     // The local version, the text file and the event are updated only after the
                     // EEPROM write succeeds. A failed write leaves them unchanged.

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 using Agilent.Common.Compact.IO;
+using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using static Agilent.Exquisitor.Compact.BlueJay.ModuleName;
 using Agilent.Exquisitor.Compact.Infrastructure;
@@ -100,7 +101,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 				{
 					if (m_controller != null && m_controller.GantryXYZ != null)
 					{
-						Single value = m_controller.GantryXYZ.ReadEepromFloat(330, true);
+						Single value = m_controller.GantryXYZ.ReadEepromFloat(Eeprom.INSTRUMENT_DEVICE_VERSION, true);
 						deviceVersion = (DeviceVersion)Enum.Parse(typeof(DeviceVersion), value.ToString(), true);
 					}
 
@@ -141,7 +142,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 				List<int> addresses = new List<int>();
 				for (int i = 0; i < 4; i++)
 				{
-					addresses.Add(331 + i);
+					addresses.Add(Eeprom.INSTRUMENT_SERIAL_NUMBER + i);
 				}
 
 				serialNumber = m_controller.GantryXYZ.ReadEepromString(addresses, true);
@@ -173,7 +174,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 					return success;
 				}
 
-				m_controller.GantryXYZ.WriteEepromString(331, serialNumber);
+				m_controller.GantryXYZ.WriteEepromString(Eeprom.INSTRUMENT_SERIAL_NUMBER, serialNumber);
 				InstrumentSettingsHelper.WriteToTxt(InstrumentInformation.InstrumentSerialNumber, serialNumber);
 
 				EventLogger.Instance.AddEvent(User, "10", "Set Serial Number", serialNumber);

@@ -207,8 +207,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
            CoreIntergration.Instance.ModuleController.Barcode.SetGantryZTuningVar();
 
            // The EEPROM value is passed unchanged to SetTuning.
-           int csaParameter = CoreIntergration.Instance.ModuleController.GantryXYZ.ReadEepromInteger(199, false);
-           CoreIntergration.Instance.ModuleController.GantryXYZ.SetTuning(7, 0x90, csaParameter);
+           int csaParameter = CoreIntergration.Instance.ModuleController.GantryXYZ.ReadEepromInteger(Eeprom.Z_CURRENT_LIMIT_THRESHOLD, false);
+           CoreIntergration.Instance.ModuleController.GantryXYZ.SetTuning(BlueJayModuleID.GANTRY_Z, 0x90, csaParameter);
            CoreIntergration.Instance.ModuleController.Barcode.IsUserAbortAutoTeach = false; 
            
            // Registered with the broker only while the event is unset. DeInitAutoTeachSettings
