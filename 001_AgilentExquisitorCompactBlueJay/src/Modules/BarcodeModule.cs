@@ -276,13 +276,11 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             if (m_isAlongYAxis)
             {
-                // The first argument is passed as a literal device number here, while the setters
-                // use the CanBusAddress enum for the same axis.
-                m_defaultMotorSpeed = BitConverter.ToUInt32(m_gantry.ReadTuning(5, (byte)GeniusWaveTuning.WAVE_YMotorFastPeriod), 0);
+                m_defaultMotorSpeed = BitConverter.ToUInt32(m_gantry.ReadTuning((byte)CanBusAddress.YAxis, (byte)GeniusWaveTuning.WAVE_YMotorFastPeriod), 0);
             }
             else
             {
-                m_defaultMotorSpeed = BitConverter.ToUInt32(m_gantry.ReadTuning(7, (byte)GeniusWaveTuning.WAVE_ZMotorFastPeriod), 0);
+                m_defaultMotorSpeed = BitConverter.ToUInt32(m_gantry.ReadTuning((byte)CanBusAddress.ZAxis, (byte)GeniusWaveTuning.WAVE_ZMotorFastPeriod), 0);
             }
             Logger.Instance.LogData(new LogData { Description = string.Format("Read default motor speed =  {0}", m_defaultMotorSpeed), Class = LogDataType.Debug });
         }

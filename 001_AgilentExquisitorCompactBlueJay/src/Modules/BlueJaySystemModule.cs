@@ -820,7 +820,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 StepperMotorState tMMotorStatus = m_thermal.GetMotorStatus(SteppperMotorDimension.Z);
                 // The first four bytes of the tuning reply are read as an Int32, so the reply must
                 // be at least 4 bytes long or BitConverter throws.
-                int isClamping = BitConverter.ToInt32(this.ThermalModule.ReadTuning(0x42, 78), 0);
+                int isClamping = BitConverter.ToInt32(this.ThermalModule.ReadTuning(Resources.PCR_HOTTOP_Z, StepperTuning.CURRENT_POSITION), 0);
                 if ((tMMotorStatus == StepperMotorState.Initial)
                     || (tMMotorStatus == StepperMotorState.Ready && isClamping != 0))
                 {
@@ -833,7 +833,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 else
                 {
                     StepperMotorState xMotorStatus = m_thermal.GetMotorStatus(SteppperMotorDimension.X);
-                    int isclampingX = BitConverter.ToInt32(this.ThermalModule.ReadTuning(0x22, 78), 0);
+                    int isclampingX = BitConverter.ToInt32(this.ThermalModule.ReadTuning(Resources.PCR_HOTTOP_X, StepperTuning.CURRENT_POSITION), 0);
                     if (xMotorStatus == StepperMotorState.Initial
                          || (xMotorStatus == StepperMotorState.Ready && isclampingX != 0))
                     {

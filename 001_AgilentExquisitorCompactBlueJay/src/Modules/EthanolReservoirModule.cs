@@ -92,7 +92,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
         /// Module instructed to move to home postion.
         /// </summary>
         public void Home() {
-            CommandHandshake((byte)41, null, (byte)16, Command.SETVAR);
+            CommandHandshake(Resources.BULK_RESERVOIR, null, CANFlags.INSTR_HOMING, Command.SETVAR);
             // The flag is set after the first home command and never cleared, so homing happens
             // once per instance.
             m_isEthanolHoming = true;
@@ -107,7 +107,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             // The step is sent most significant byte first; on a little-endian host 1000 becomes
             // 00 00 03 E8.
             Array.Reverse(bytes);
-            CommandHandshake((byte)41, bytes, (byte)9, Command.SETVAR);
+            CommandHandshake(Resources.BULK_RESERVOIR, bytes, CANFlags.INSTR_GOTO, Command.SETVAR);
         }
 
         /// <summary>
@@ -131,14 +131,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
             dataBytes[2] = bytes[2];
             dataBytes[3] = bytes[3];
 
-            CommandHandshake((byte)41, dataBytes, (byte)22, Command.SETVAR);
+            CommandHandshake(Resources.BULK_RESERVOIR, dataBytes, CANFlags.INSTR_PWM_CONFIG, Command.SETVAR);
         }
 
         /// <summary>
         /// Module instructed to stop moving.
         /// </summary>
         public void Stop() {
-            CommandHandshake((byte)41, null, (byte)19, Command.SETVAR);
+            CommandHandshake(Resources.BULK_RESERVOIR, null, CANFlags.INSTR_STOP, Command.SETVAR);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules {
         /// </summary>
         /// <returns>current position in step.</returns>
         public int GetCurrentPosition() {
-            byte[] result = ReadTuning(41, 49);
+            byte[] result = ReadTuning(Resources.BULK_RESERVOIR, 49);
             // The reply is read in host byte order, unlike the reversed bytes Goto sends.
             return BitConverter.ToInt32(result, 0);
         }

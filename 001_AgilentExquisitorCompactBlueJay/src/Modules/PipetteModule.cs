@@ -912,7 +912,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // Save down current w speed 
             uint defaultWVelocity = BitConverter.ToUInt32(ReadTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.ConstantVelocityW), 0);
             float defaultWAcceleration = BitConverter.ToSingle(ReadTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.AccelerationW), 0);
-            float defaultWDispenseAcceleration = BitConverter.ToSingle(ReadTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, (byte)59), 0);
+            float defaultWDispenseAcceleration = BitConverter.ToSingle(ReadTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, PipetteTuning.CCWPROFILE_MAXACCELERATION), 0);
             // Liquid-class speeds in mm/s and µl/s are converted to firmware units: Z with the
             // calibration coefficients, and W with the steps-per-µl resolution.
             uint zConstantVelocity = Convert.ToUInt32(liquidClassFound.Aspirate.ZParameter.VelocityIntoWell * Calibration.GantryCalibration.ZCoefficient);
@@ -1316,7 +1316,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationIntoWell, zAcceleration);
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationOutOfWell, zAccelerationOut);
             SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.ConstantVelocityW, wMotorMaxSpeed);
-            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, (byte)59, wAcceleration);                        
+            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, PipetteTuning.CCWPROFILE_MAXACCELERATION, wAcceleration);                        
 
             //Move into bottom of well, no tips come in contact with barrier
             if (dynamicTipExtension == 0)
@@ -1380,7 +1380,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationIntoWell, zAcceleration);
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationOutOfWell, zAccelerationOut);
             SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.ConstantVelocityW, wMotorMaxSpeed);
-            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, (byte)59, wAcceleration);
+            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, PipetteTuning.CCWPROFILE_MAXACCELERATION, wAcceleration);
 
             // Tip touch
             if (tipTouchSide != TipTouchSide.Off)
@@ -1760,7 +1760,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationIntoWell, zDispenseAcceleration);
                 Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationOutOfWell, zDispenseAccelerationOut);
                 SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.ConstantVelocityW, wMotorMaxSpeed);
-                SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, (byte)59, wAcceleration);
+                SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, PipetteTuning.CCWPROFILE_MAXACCELERATION, wAcceleration);
 
 
                 //Move into bottom of well, no tips come in contact with barrier
@@ -2201,7 +2201,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationIntoWell, zEmptyTipsAcceleration);
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.AccelerationOutOfWell, zEmptyTipsAccelerationOut);
             SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, BlueJayFirmwareConstants.ConstantVelocityW, wEmptyTipsConstantVelocity);
-            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, (byte)59, wEmptyTipsAcceleration);
+            SetTuning(BlueJayFirmwareConstants.PipettorBrushlessMotorLeft, PipetteTuning.CCWPROFILE_MAXACCELERATION, wEmptyTipsAcceleration);
 
             Gantry.Goto(Dimension.Z, pipetteZDispenseMovement);
             // Pipettor movement
