@@ -1046,7 +1046,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 module.OperationHoming(SteppperMotorDimension.X);
             }
 
-            if (BitConverter.ToInt32(module.ReadTuning(66, 78), 0) != 0)
+            if (BitConverter.ToInt32(module.ReadTuning(Resources.PCR_HOTTOP_Z, StepperTuning.CURRENT_POSITION), 0) != 0)
             {            
                 module.OperationHoming(SteppperMotorDimension.Z);
             }

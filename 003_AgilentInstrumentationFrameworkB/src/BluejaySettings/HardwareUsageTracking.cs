@@ -5,6 +5,7 @@ using Agilent.Instrumentation.Framework.UI.UILayer;
 using Agilent.Instrumentation.Framework.UI.UIRectangleRadioButton;
 using System.Collections.Generic;
 using System;
+using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using System.Threading;
@@ -263,7 +264,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 if (!AppSetting.IsByPassHardware)
                 {
                     // UV value will store in 242
-                    var data = CoreIntergration.Instance.ModuleController.PowerMiscModule.ReadTuning(8, 242);
+                    var data = CoreIntergration.Instance.ModuleController.PowerMiscModule.ReadTuning(Resources.POWER_MISC, PowerMiscTuning.UV_ELAPSED_TIME);
 
                     if (!CoreIntergration.Instance.ValidateTuningValue(data))
                     {
@@ -918,7 +919,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
             bool status = false;
             try
             {
-                CoreIntergration.Instance.ModuleController.PowerMiscModule.SetTuning(8, 242, 0x00000000);
+                CoreIntergration.Instance.ModuleController.PowerMiscModule.SetTuning(Resources.POWER_MISC, PowerMiscTuning.UV_ELAPSED_TIME, 0x00000000);
                 status = true;
             }
             catch (Exception ex)

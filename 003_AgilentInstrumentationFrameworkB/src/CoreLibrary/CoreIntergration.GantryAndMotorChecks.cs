@@ -69,7 +69,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                         sw.WriteLine("UV");
                         try
                         {
-                            value = this.ModuleController.PowerMiscModule.ReadTuning(8, 242);
+                            value = this.ModuleController.PowerMiscModule.ReadTuning(Resources.POWER_MISC, PowerMiscTuning.UV_ELAPSED_TIME);
                         }
                         catch (Exception ex)
                         {

@@ -482,11 +482,11 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 try
                 {
                     //Check and Home PCR Cover
-                    if (BitConverter.ToInt32(m_controller.ThermalCycler.ReadTuning(0x42, 0x4E), 0) != 0)
+                    if (BitConverter.ToInt32(m_controller.ThermalCycler.ReadTuning(Resources.PCR_HOTTOP_Z, StepperTuning.CURRENT_POSITION), 0) != 0)
                         m_controller.ThermalCycler.OperationHoming(SteppperMotorDimension.ColdTophat);
 
                     //Check and Home PCR Heat Sink
-                    if (BitConverter.ToInt32(m_controller.ThermalCycler.ReadTuning(0x22, 0x4E), 0) != 0)
+                    if (BitConverter.ToInt32(m_controller.ThermalCycler.ReadTuning(Resources.PCR_HOTTOP_X, StepperTuning.CURRENT_POSITION), 0) != 0)
                         m_controller.ThermalCycler.OperationHoming(SteppperMotorDimension.Heatsink);
 
                     isSuccess = true;
@@ -534,17 +534,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     // The register is read first so the write happens only when the stored value
                     // differs from the requested one. A value of 1 enables the sensor and 0
                     // disables it.
-                    byte[] data = Instance.ModuleController.ThermalCycler.ReadTuning((byte)0x42, 0xFD); //Cover //read the tuning can get motor default setting on whether the motor is stall guard enabled
+                    byte[] data = Instance.ModuleController.ThermalCycler.ReadTuning(Resources.PCR_HOTTOP_Z, 0xFD); //Cover //read the tuning can get motor default setting on whether the motor is stall guard enabled
                     Int32 intData = BitConverter.ToInt32(data, 0);
                     if (isEnable && intData != 1)
                     {
                         //set value enable
-                        Instance.ModuleController.ThermalCycler.SetTuning((byte)0x42, 0xFD, 1);
+                        Instance.ModuleController.ThermalCycler.SetTuning(Resources.PCR_HOTTOP_Z, 0xFD, 1);
                     }
                     else if (!isEnable && intData != 0)
                     {
                         //Set value disable
-                        Instance.ModuleController.ThermalCycler.SetTuning((byte)0x42, 0xFD, 0);
+                        Instance.ModuleController.ThermalCycler.SetTuning(Resources.PCR_HOTTOP_Z, 0xFD, 0);
                     }
                     isSuccess = true;
                 }

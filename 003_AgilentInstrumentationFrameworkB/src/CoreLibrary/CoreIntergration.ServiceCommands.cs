@@ -349,7 +349,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
 			{
 				ModuleController.PowerMiscModule.Reboot((byte)BlueJayModuleID.PowerMisc);
 				ModuleController.Barcode.QuickReboot((byte)BlueJayModuleID.BarcodeScanner);
-				ModuleController.Pipette.QuickReboot((byte)38);
+				ModuleController.Pipette.QuickReboot(BlueJayFirmwareConstants.PipettorMotor);
 				ModuleController.Chiller.QuickReboot((byte)BlueJayModuleID.Chiller);
 				ModuleController.GantryXYZ.QuickReboot((byte)BlueJayModuleID.GantryX);
 				ModuleController.GantryXYZ.QuickReboot((byte)BlueJayModuleID.GantryY);

@@ -1686,7 +1686,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 			ThermalCyclerModule tc = CoreIntergration.Instance.ModuleController.ThermalCycler;
 			tc.CurrentOperation = null;
 			// The steps-per-mm value is read as a float from four raw tuning bytes.
-			float stepsPerMM = BitConverter.ToSingle(tc.ReadTuning(66, 245), 0);
+			float stepsPerMM = BitConverter.ToSingle(tc.ReadTuning(Resources.PCR_HOTTOP_Z, StepperTuning.STEPS_PER_MM_FLOAT), 0);
 			int posClosed = tc.GetCompatibleCloseThermalLidPosition(SteppperMotorDimension.Z);
 			// Seal distance is picked in this order: the non-volcano default, then the volcano
 			// default when the labware serial number starts with "&", then a custom value from the

@@ -101,7 +101,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
 
                 // This is a workaround to get pre-offset temperature
                 // Ideally this value should be obtained via a property.
-                byte[] getBytes = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(13, 175);
+                byte[] getBytes = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.HEATER, 175);
                 // The first four bytes of the tuning read are taken as a float offset.
                 // BitConverter throws if fewer than four bytes come back.
                 tempOffset = BitConverter.ToSingle(getBytes, 0);
@@ -272,34 +272,34 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             int nValue2 = 0;
 
             // 15bits instead of 18bits adjust magnet position to 2
-            int magnetPositionX = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(47, 239), 0) * 2;
-            int magnetPositionZ = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(15, 239), 0);
+            int magnetPositionX = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_X, 239), 0) * 2;
+            int magnetPositionZ = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_Z, 239), 0);
 
             // Z is homed before X, and each later step runs only if the previous check passed. The
             // first failure skips the remaining moves.
             CoreIntergration.Instance.ModuleController.HSM.MagnetOperationHoming(SteppperMotorDimension.Z);
-            nValue = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(15, 78), 0);
+            nValue = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_Z, 78), 0);
             m_isSelfTestPass = CheckMotorPosition(nValue, 0, "HomePositionZ");
 
             // Home X axis
             if (m_isSelfTestPass)
             {
                 CoreIntergration.Instance.ModuleController.HSM.MagnetOperationHoming(SteppperMotorDimension.X);
-                nValue2 = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(47, 78), 0);
+                nValue2 = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_X, 78), 0);
                 m_isSelfTestPass = CheckMotorPosition(nValue2, 0, "HomePositionX");
             }
 
             if (m_isSelfTestPass)
             {
                 CoreIntergration.Instance.ModuleController.HSM.MagnetGoto(SteppperMotorDimension.X, magnetPositionX);
-                nValue2 = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(47, 78), 0);
+                nValue2 = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_X, 78), 0);
                 m_isSelfTestPass = CheckMotorPosition(nValue2, magnetPositionX, "GotoPositionX");
             }
 
             if (m_isSelfTestPass)
             {
                 CoreIntergration.Instance.ModuleController.HSM.MagnetGoto(SteppperMotorDimension.Z, magnetPositionZ);
-                nValue = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(15, 78), 0);
+                nValue = BitConverter.ToInt32(CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.MAGNET_Z, 78), 0);
                 m_isSelfTestPass = CheckMotorPosition(nValue, magnetPositionZ, "GotoPositionZ");
             }
 
@@ -335,10 +335,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // what bounds the conversion. BitConverter needs at least four bytes from each read.
             byte[] byteVal = new byte[TUNING_DATA_SIZE];// Tuning data is in 4 bytes
 
-            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(14, 217);
+            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.SHAKER, 217);
             uint shakerConverstionsIntercept = BitConverter.ToUInt32(byteVal, 0);
 
-            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(14, 49);
+            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.SHAKER, 49);
             int shakerConverstionsSlope = BitConverter.ToInt32(byteVal, 0);
 
             // HSG use same speed definition between shaker(device) and encloser(host)
@@ -350,7 +350,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // reading reflects the run that just finished.
             CoreIntergration.Instance.ModuleController.HSM.ShakerStop(StopType.CAN_BE_RESUME);
 
-            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(14, 49);
+            byteVal = CoreIntergration.Instance.ModuleController.HSM.ReadTuning(BlueJayModuleID.SHAKER, 49);
 
             int shakerEncoderStep = BitConverter.ToInt32(byteVal, 0);
             // Encoder reading is turned into speed as (step - slope) / intercept, with the names

@@ -1,3 +1,4 @@
+using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using System;
@@ -42,8 +43,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // sent.
             CoreIntergration.Instance.ModuleController.Pipette.Goto((int)ASPIRATE_VOLUME);
             byte[] buf = CoreIntergration.Instance.ModuleController.Pipette.ReadTuning(
-                (byte)38,
-                (byte)49);
+                BlueJayModuleID.PIPETTE,
+                PipetteTuning.MOTOR_POSITION);
             // ReadTuning must return at least four bytes, or BitConverter throws; the first four
             // are read as a little-endian Int32 position.
             int result = BitConverter.ToInt32(buf, 0);
@@ -69,8 +70,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
 
             byte[] buf
                 = CoreIntergration.Instance.ModuleController.Pipette.ReadTuning(
-                (byte)38,
-                (byte)49);
+                BlueJayModuleID.PIPETTE,
+                PipetteTuning.MOTOR_POSITION);
             int result = BitConverter.ToInt32(buf, 0);
             m_isSelfTestPass = IsWithinRange(result, lowSpec, highSpec);
             string sz = String.Format("result = {0}, lowSpec = {1}, highSpec = {2}", result, lowSpec, highSpec);
@@ -86,8 +87,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
         public bool TipsOff(int lowSpec, int highSpec)
         {
             byte[] readBuf = CoreIntergration.Instance.ModuleController.Pipette.ReadTuning(
-                (byte)38,
-                (byte)213);
+                BlueJayModuleID.PIPETTE,
+                PipetteTuning.MIN_POSITION);
             int minPosValue = BitConverter.ToInt32(readBuf, 0);
             // lowSpec and highSpec arrive as offsets around the minimum position read from the
             // device, e.g. minPos 1000, low 50, high 30 gives a window of 950 to 1030.
@@ -97,22 +98,22 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             // Tips-off runs at TIPSOFF_SPEED; the speed is restored before the range check so a
             // failed check does not leave the pipette at this speed.
             CoreIntergration.Instance.ModuleController.Pipette.SetTuning(
-             (byte)38,
-             (byte)53,
+             BlueJayModuleID.PIPETTE,
+             PipetteTuning.PROFILE_MAX_SPEED,
              TIPSOFF_SPEED);
 
             CoreIntergration.Instance.ModuleController.Pipette.Goto(minPosValue);
 
             byte[] buf = CoreIntergration.Instance.ModuleController.Pipette.ReadTuning(
-                (byte)38,
-                (byte)49);
+                BlueJayModuleID.PIPETTE,
+                PipetteTuning.MOTOR_POSITION);
             int result = BitConverter.ToInt32(buf, 0);
 
             // This restore must stay ahead of any early exit; an exception thrown above skips it
             // and leaves the faster speed set.
             CoreIntergration.Instance.ModuleController.Pipette.SetTuning(
-             (byte)38,
-             (byte)53,
+             BlueJayModuleID.PIPETTE,
+             PipetteTuning.PROFILE_MAX_SPEED,
              NORMAL_SPEED);
 
             m_isSelfTestPass = IsWithinRange(result, lowSpec, highSpec);
