@@ -372,7 +372,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 PowerMisc.UnlockDoor();
                 // Chiller tuning (10, 222) is switched to DisabledErrorChecking while the door is
                 // open. The lock path restores EnableErrorChecking.
-                this.ChillerModule.SetTuning(10, 222, Convert.ToInt32(ChillerDoorOption.DisabledErrorChecking));
+                this.ChillerModule.SetTuning((byte)DeviceID.Chiller, 222, Convert.ToInt32(ChillerDoorOption.DisabledErrorChecking));
                 // The unlock delay comes from power calibration, so Calibration and its
                 // PowerMiscCalibration must not be null.
                 Thread.Sleep(this.Calibration.PowerMiscCalibration.DoorUnlockDelay);
@@ -410,7 +410,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // The lock runs in reverse order compared with the unlock. The door is locked and
             // chiller checking is re-enabled before the modules are told PrepareClose.
             PowerMisc.LockDoor();
-            this.ChillerModule.SetTuning(10, 222, Convert.ToInt32(ChillerDoorOption.EnableErrorChecking));
+            this.ChillerModule.SetTuning((byte)DeviceID.Chiller, 222, Convert.ToInt32(ChillerDoorOption.EnableErrorChecking));
             ShowLogData(log, "Set all modules to locked door state...");
             foreach (ModuleBase module in m_allModule)
             {
@@ -450,7 +450,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // seven-argument constructor without barcode gets no such check, and a null module
             // throws NullReferenceException.
             m_powerMisc.UnlockDoor();
-            this.ChillerModule.SetTuning(10, 222, Convert.ToInt32(ChillerDoorOption.DisabledErrorChecking));
+            this.ChillerModule.SetTuning((byte)DeviceID.Chiller, 222, Convert.ToInt32(ChillerDoorOption.DisabledErrorChecking));
            
             ShowLogData(log, "Done. Teach mode enabled");
         }

@@ -532,7 +532,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             // Address 10 is the same address ChillerCommand uses for ChillerBoard1. Currents are
             // decoded with the same 16-bit, divide-by-100 rule used for temperatures.
-            CANData retData = CommandHandshake(10, null, 44,
+            CANData retData = CommandHandshake((byte)DeviceID.Chiller, null, 44,
                                          Command.GETVAR);
             byte[] data = retData.DataBytes;
             PCRPeltierThermistorReading thermistorList = new PCRPeltierThermistorReading
@@ -553,7 +553,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             // Voltages use the same address and the same divide-by-100 decoding as the currents
             // above.
-            CANData retData = CommandHandshake(10, null, 42,
+            CANData retData = CommandHandshake((byte)DeviceID.Chiller, null, 42,
                                          Command.GETVAR);
             byte[] data = retData.DataBytes;
             PCRPeltierThermistorReading thermistorList = new PCRPeltierThermistorReading
@@ -572,7 +572,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// <returns></returns>
         public int ReadFanPWM()
         {
-            CANData retData = CommandHandshake(10, null, 17, Command.GETVAR);
+            CANData retData = CommandHandshake((byte)DeviceID.Chiller, null, 17, Command.GETVAR);
             byte[] data = retData.DataBytes;
             // The level is a single byte, so it is always 0 to 255.
             byte fanPWM = data[0];
