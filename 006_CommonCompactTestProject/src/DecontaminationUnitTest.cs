@@ -1,5 +1,6 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
+using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 
 namespace CommonCompactTestProject
@@ -31,7 +32,7 @@ namespace CommonCompactTestProject
         /// </summary>
         private static uint UVSeconds()
         {
-            return System.BitConverter.ToUInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.ReadTuning(8, 242), 0);
+            return System.BitConverter.ToUInt32(CoreIntergration.Instance.ModuleController.PowerMiscModule.ReadTuning(Resources.POWER_MISC, PowerMiscTuning.UV_ELAPSED_TIME), 0);
         }
 
         /// <summary>
