@@ -281,7 +281,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
             get { return m_accelartion; }
             // A value of 0 is stored as 1. The ushort type already rules out negatives, so only
             // the bounds 1 to 1000 apply.
-            set { m_accelartion = Agilent.Exquisitor.Compact.Infrastructure.Util.GetValidValueInRange(value, (ushort)1, (ushort)1000); }
+            set { m_accelartion = Agilent.Exquisitor.Compact.Infrastructure.Util.GetValidValueInRange(value, 1, 1000); }
         }
        
         /// <summary>
@@ -291,7 +291,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay
         public ushort PostOperationDelay
         {
             get { return m_postOperationDelay; }
-            set { m_postOperationDelay = Agilent.Exquisitor.Compact.Infrastructure.Util.GetValidValueInRange(value, (ushort)0, (ushort)20000); }
+            set { m_postOperationDelay = Agilent.Exquisitor.Compact.Infrastructure.Util.GetValidValueInRange(value, 0, 20000); }
         }
     }
     /// <summary>

@@ -704,7 +704,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             byte[] args = new byte[1] { (byte)option };
             CANData barcodeData = this.CommandHandshake((byte)CanBusAddress.Barcode, args, (byte)CameraCommand.CAM_SCAN_EX, WaveDevice.Command.SETVAR);
-            return (int)barcodeData.DataBytes[0];
+            return barcodeData.DataBytes[0];
         }
 
         /// <summary>
@@ -718,7 +718,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             byte[] args = new byte[4];
             args[0] = (byte)station;
             CANData barcodeData = this.CommandHandshake(stationId, args, (byte)CameraCommand.CAM_SCAN_EX, WaveDevice.Command.SETVAR);
-            return (int)barcodeData.DataBytes[0];
+            return barcodeData.DataBytes[0];
         }
 
         //CAM_GET_EX - Transfer dynamic length/size of barcode
@@ -1630,8 +1630,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                         Logger.Instance.LogData(new LogData() { Description = "MOVE_DEFAULT_LOCATION", Class = LogDataType.Debug });
                         OnUpdateCalibrationData(new CalibrationUpdateData() { CurrentState = tipstate.ToString() });
                         //Move the gantry to the default location for the tip detection
-                        m_gantry.Goto(Dimension.X, (int)temp_x);
-                        m_gantry.Goto(Dimension.Y, (int)temp_y);
+                        m_gantry.Goto(Dimension.X, temp_x);
+                        m_gantry.Goto(Dimension.Y, temp_y);
                         m_gantry.Goto(Dimension.Z, temp_z);
                         attemptCount = 0;
                         tipstate = TipEndPixelDetect.TIP_LOAD_JOB;
@@ -2159,8 +2159,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             Logger.Instance.LogData(new LogData { Description = String.Format("CurLimit threshold = {0}", zThreshold), Class = LogDataType.Debug });
             this.OnUpdateAutoTeachData(new AutoTeachUpdateData() { Description = String.Format("Location:{0} - ZMaxHeight:{1}, zEstimate:{2}, eepromCurLimitThreshold{3}", location, zCurrentMax, zOffsetFromMax, zThreshold), AutoTeachState = AutoTeachState.FindHardStopZ });
-            m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zCurrentMax);
-            m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit2, zThreshold);
+            m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zCurrentMax);
+            m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit2, zThreshold);
 
             for (i = 0; i < numMeasurements; i++)
             {
@@ -2172,7 +2172,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 // The hard-stop search changes the Z maximum range, which is read back as the
                 // measured height. The old range is put back after each sample.
                 prevMax = GetMaxRange(deviceID);
-                m_gantry.CommandHandshake((byte)deviceID, emptyArgs, (byte)GeniusWaveAPI.C_WAV_CMD_FIND_MOTOR_HARD_STOP, WaveDevice.Command.SETVAR);
+                m_gantry.CommandHandshake(deviceID, emptyArgs, (byte)GeniusWaveAPI.C_WAV_CMD_FIND_MOTOR_HARD_STOP, WaveDevice.Command.SETVAR);
                 zSample[i] = GetMaxRange(deviceID);
                 // A sample that differs from the estimate by more than the tolerance is measured
                 // again only when it is below the estimate. One above the estimate is kept as it
@@ -2195,7 +2195,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                     {
                         // After the first good sample, the first current limit is set just short
                         // of that height for the later samples.
-                        m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zSample[i] - AutoTeachingInfo.FormulaVariable.ZmaxHeight_MinusValue);
+                        m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zSample[i] - AutoTeachingInfo.FormulaVariable.ZmaxHeight_MinusValue);
                     }
 
 
@@ -2351,8 +2351,8 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                     zCurrentMax = AutoTeachingInfo.FormulaVariable.Default_ZmaxHeight;
                     break;
             }
-            m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zCurrentMax);
-            m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit2, startCurrent);
+            m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zCurrentMax);
+            m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit2, startCurrent);
 
             for (i = 0; i < numMeasurements; i++)
             {
@@ -2362,12 +2362,12 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                     return zCurrentMax;
                 }
                 prevMax = GetMaxRange(deviceID);
-                m_gantry.CommandHandshake((byte)deviceID, emptyArgs, (byte)GeniusWaveAPI.C_WAV_CMD_FIND_MOTOR_HARD_STOP, WaveDevice.Command.SETVAR);
+                m_gantry.CommandHandshake(deviceID, emptyArgs, (byte)GeniusWaveAPI.C_WAV_CMD_FIND_MOTOR_HARD_STOP, WaveDevice.Command.SETVAR);
                 zSample[i] = GetMaxRange(deviceID);
                 
                 if (i == 0)
                 {
-                    m_gantry.SetTuning((byte)deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zSample[i] - AutoTeachingInfo.FormulaVariable.ZmaxHeight_MinusValue);
+                    m_gantry.SetTuning(deviceID, (byte)GeniusWaveTuning.WAVE_ZMotorCurLimit, zSample[i] - AutoTeachingInfo.FormulaVariable.ZmaxHeight_MinusValue);
                 }
 
 
@@ -2907,41 +2907,41 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             tempFormula.m__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_mYCY);
             tempFormula.c__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_cYCY);
-            tempFormula.A__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_AyYPy);
-            tempFormula.B__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_ByYPy);
-            tempFormula.C__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_CyYPy);
-            tempFormula.m__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_mXCX);
-            tempFormula.c__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_cXCX);
-            tempFormula.m__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_mXPx);
-            tempFormula.c__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_cXPx);
-            tempFormula.m_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_my0);
-            tempFormula.c_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_cy0);
+            tempFormula.A__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_AyYPy);
+            tempFormula.B__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_ByYPy);
+            tempFormula.C__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_CyYPy);
+            tempFormula.m__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_mXCX);
+            tempFormula.c__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_cXCX);
+            tempFormula.m__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_mXPx);
+            tempFormula.c__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_cXPx);
+            tempFormula.m_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_my0);
+            tempFormula.c_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_cy0);
             //Small dots
-            tempFormula.Small_m__m_Y_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mY_Short);
-            tempFormula.Small_c__m_Y_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cY_Short);
-            tempFormula.Small_m__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_myYPy_Short);
-            tempFormula.Small_c__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cyYPy_Short);
-            tempFormula.Small_m__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mXCX_Short);
-            tempFormula.Small_c__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cXCX_Short);
-            tempFormula.Small_m__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mXPx_Short);
-            tempFormula.Small_c__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cXPx_Short);
-            tempFormula.Small_m_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_my0_Short);
-            tempFormula.Small_c_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cy0_Short);         
-            tempFormula.Small_MinXpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_minXPx_Short);
-            tempFormula.Small_MinYpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_minYPy_Short);
-            tempFormula.Small_MaxXpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_maxXPx_Short);
-            tempFormula.Small_MaxYpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_maxYPy_Short);
+            tempFormula.Small_m__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mY_Short);
+            tempFormula.Small_c__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cY_Short);
+            tempFormula.Small_m__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_myYPy_Short);
+            tempFormula.Small_c__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cyYPy_Short);
+            tempFormula.Small_m__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mXCX_Short);
+            tempFormula.Small_c__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cXCX_Short);
+            tempFormula.Small_m__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_mXPx_Short);
+            tempFormula.Small_c__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cXPx_Short);
+            tempFormula.Small_m_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_my0_Short);
+            tempFormula.Small_c_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_cy0_Short);         
+            tempFormula.Small_MinXpix = m_gantry.ReadEepromFloat((int)prm.Manual_minXPx_Short);
+            tempFormula.Small_MinYpix = m_gantry.ReadEepromFloat((int)prm.Manual_minYPy_Short);
+            tempFormula.Small_MaxXpix = m_gantry.ReadEepromFloat((int)prm.Manual_maxXPx_Short);
+            tempFormula.Small_MaxYpix = m_gantry.ReadEepromFloat((int)prm.Manual_maxYPy_Short);
             //Outer small dots
-            tempFormula.Outer_Small_m__m_Y_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_C_Y_m);
-            tempFormula.Outer_Small_c__m_Y_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_C_Y_c);
-            tempFormula.Outer_Small_m__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_P_m);
-            tempFormula.Outer_Small_c__Yphy_c_Y = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_P_c);
-            tempFormula.Outer_Small_m__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_C_X_m);
-            tempFormula.Outer_Small_c__m_X_c_X = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_C_X_c);
-            tempFormula.Outer_Small_m__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_P_m);
-            tempFormula.Outer_Small_c__Xphy_Xpix = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_P_c);          
-            tempFormula.Outer_Small_m_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_0_m);
-            tempFormula.Outer_Small_c_Y_0 = (float)m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_0_c);
+            tempFormula.Outer_Small_m__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_C_Y_m);
+            tempFormula.Outer_Small_c__m_Y_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_C_Y_c);
+            tempFormula.Outer_Small_m__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_P_m);
+            tempFormula.Outer_Small_c__Yphy_c_Y = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_P_c);
+            tempFormula.Outer_Small_m__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_C_X_m);
+            tempFormula.Outer_Small_c__m_X_c_X = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_C_X_c);
+            tempFormula.Outer_Small_m__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_P_m);
+            tempFormula.Outer_Small_c__Xphy_Xpix = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_X_P_c);          
+            tempFormula.Outer_Small_m_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_0_m);
+            tempFormula.Outer_Small_c_Y_0 = m_gantry.ReadEepromFloat((int)prm.Manual_Centerline_Outer_Slope_P_Y_0_c);
 
             CalculatePhyDistanceFromImageLocationXcYctoXnYn(Xc, Yc, Xn, Yn, out XfromCenter, out YfromCenter, tempFormula);
         }

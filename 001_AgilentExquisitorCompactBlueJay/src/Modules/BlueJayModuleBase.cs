@@ -699,8 +699,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 throw exception;
             }
 
-            var responseData = m_handshakeUtility.DebugQueue.Dequeue();
-            return responseData;
+            return m_handshakeUtility.DebugQueue.Dequeue();
         }
 
         public List<CANData> RetrieveCANLog(byte deviceID, int count)
@@ -1044,14 +1043,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // are left alone.
             switch (deviceID)
             {
-                case (byte)ModuleName.Syringe:
-                case (byte)ModuleName.SyringeXIfav148:
-                case (byte)ModuleName.WashStation:
-                case (byte)ModuleName.WashStationXIfav148: //Stepper Motor
+                case ModuleName.Syringe:
+                case ModuleName.SyringeXIfav148:
+                case ModuleName.WashStation:
+                case ModuleName.WashStationXIfav148: //Stepper Motor
                     StepperResetIC(deviceID, actionMode, isResetIC);
                     break;
 
-                case (byte)ModuleName.SampleLoader: //BLDC Motor
+                case ModuleName.SampleLoader: //BLDC Motor
                     BLDCResetIC(deviceID, actionMode, isResetIC);
                     break;
 
@@ -1110,14 +1109,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         {
             switch (deviceID)
             {
-                case (byte)ModuleName.Syringe:
-                case (byte)ModuleName.SyringeXIfav148:
-                case (byte)ModuleName.WashStation:
-                case (byte)ModuleName.WashStationXIfav148: //Stepper Motor
+                case ModuleName.Syringe:
+                case ModuleName.SyringeXIfav148:
+                case ModuleName.WashStation:
+                case ModuleName.WashStationXIfav148: //Stepper Motor
                     StepperResetIC(deviceID, actionMode, isResetIC);
                     break;
 
-                case (byte)ModuleName.SampleLoader: //BLDC Motor
+                case ModuleName.SampleLoader: //BLDC Motor
                     BLDCResetIC(deviceID, actionMode, isResetIC);
                     break;
 
@@ -1714,7 +1713,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 this.m_errorModules.Add(device);
             }
 
-            args.IsRetry = this.OnOperationCompleted(this.m_operation, OperationResult.LookupErrorLibrary, args.InnerException, ((RetryEventArgsBase)args).ModuleName);
+            args.IsRetry = this.OnOperationCompleted(this.m_operation, OperationResult.LookupErrorLibrary, args.InnerException, args.ModuleName);
         }
 
         private void OverRetryLimit(OverRetryLimitEventArgs args)
@@ -1729,7 +1728,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             });
 
             // The last attempt's exception is kept as the inner exception.
-            throw new OverRetryLimitException(string.Format(@"Over retry limit {0}", args.MaxRetry), ((RetryEventArgsBase)args).InnerException, this.Name);
+            throw new OverRetryLimitException(string.Format(@"Over retry limit {0}", args.MaxRetry), args.InnerException, this.Name);
         }
 
         protected void OnDatalogResponsed(CANData data)

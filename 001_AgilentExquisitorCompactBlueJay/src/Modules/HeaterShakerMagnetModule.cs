@@ -476,7 +476,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             float offsetX = deckOffsetX + plateInfo.Plate.ColOffset * Calibration.HSMCalibration.X_Resolution;
             float offsetZ = Convert.ToSingle(Calibration.HSMCalibration.HomeZ);
 
-            int newX = PlateUtility.GetColumnCoordinate(offsetX, Convert.ToUInt16(column), plateInfo.Plate.ColOffset, (double)Calibration.HSMCalibration.X_Resolution, (int)Calibration.HSMCalibration.MinX);
+            int newX = PlateUtility.GetColumnCoordinate(offsetX, Convert.ToUInt16(column), plateInfo.Plate.ColOffset, (double)Calibration.HSMCalibration.X_Resolution, Calibration.HSMCalibration.MinX);
             // Register 78 of the X device is read as the current X position. The X move is skipped
             // when X already sits at the target.
             int samePositionX = BitConverter.ToInt32(ReadTuning(CommunicationConstants.MagnetSingleActionVirtualDeviceID, 78), 0);
@@ -512,7 +512,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             float deckOffsetX = Convert.ToSingle(Calibration.HSMCalibration.HomeX + Calibration.HSMCalibration.TeachingColOffset);
             float offsetZ = Convert.ToSingle(Calibration.HSMCalibration.HomeZ);
 
-            int newOffsetX = PlateUtility.GetColumnCoordinate(deckOffsetX, column, plateInfo.Plate.ColOffset, (double)Calibration.HSMCalibration.X_Resolution, (int)Calibration.HSMCalibration.MinX);
+            int newOffsetX = PlateUtility.GetColumnCoordinate(deckOffsetX, column, plateInfo.Plate.ColOffset, (double)Calibration.HSMCalibration.X_Resolution, Calibration.HSMCalibration.MinX);
             // Same same-position check as MoveUpHeater: X is moved only when register 78 differs
             // from the target.
             int samePositionX = BitConverter.ToInt32(ReadTuning(CommunicationConstants.MagnetSingleActionVirtualDeviceID, 78), 0);

@@ -831,7 +831,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 float homeY = Convert.ToSingle(teachArea.HomeY + tubeHolderInfo.TubeHolder.TeachingRowOffset * Gantry.Y_Resolution);
                 float z = Convert.ToSingle(teachArea.DistanceFromHomeZ + (tubeHolderInfo.TubeHolder.TeachingZOffset * Gantry.Z_Resolution));
 
-                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, (int)tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
+                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
                 y = PlateUtility.GetSingleChannelRowCoordinate(homeY, row, pipetteChannel, tubeHolderInfo.TubeHolder.RowOffset, tubeHolderInfo.TubeHolder.WellRowNo, location, Gantry.Y_Resolution, Gantry.MinY);
                 pipetteAboveZMove = Convert.ToInt32(z - ((tubeHolderInfo.TubeHolder.PadHeight + tubeHolderInfo.TubeHolder.WellDepth) * Gantry.Z_Resolution));
                 pipetteBottomZMovement = Convert.ToInt32(z - (tubeHolderInfo.TubeHolder.PadHeight * Gantry.Z_Resolution));
@@ -997,7 +997,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             ShowLogData(logData, string.Format("Post operations {0}ms delay", liquidClassFound.Aspirate.WParameter.PostOperationDelay));
             // This is the settling delay from the liquid class, in milliseconds, before the tip
             // leaves the liquid.
-            Thread.Sleep((int)liquidClassFound.Aspirate.WParameter.PostOperationDelay);
+            Thread.Sleep(liquidClassFound.Aspirate.WParameter.PostOperationDelay);
 
              // Tip touch
             if(tipTouchSide != TipTouchSide.Off)
@@ -1219,7 +1219,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 float homeY = Convert.ToSingle(teachArea.HomeY + tubeHolderInfo.TubeHolder.TeachingRowOffset * Gantry.Y_Resolution);
                 float z = Convert.ToSingle(teachArea.DistanceFromHomeZ + (tubeHolderInfo.TubeHolder.TeachingZOffset * Gantry.Z_Resolution));
 
-                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, (int)tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
+                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
                 y = PlateUtility.GetSingleChannelRowCoordinate(homeY, row, pipetteChannel, tubeHolderInfo.TubeHolder.RowOffset, tubeHolderInfo.TubeHolder.WellRowNo, location, Gantry.Y_Resolution, Gantry.MinY);
                 pipetteAboveZMove = Convert.ToInt32(z - ((tubeHolderInfo.TubeHolder.PadHeight + tubeHolderInfo.TubeHolder.WellDepth) * Gantry.Z_Resolution));
                 pipetteBottomZMovement = Convert.ToInt32(z - (tubeHolderInfo.TubeHolder.PadHeight * Gantry.Z_Resolution));
@@ -1373,7 +1373,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             }
 
             ShowLogData(logData, string.Format("Post operations {0}ms delay", liquidClassFound.Dispense.WParameter.PostOperationDelay));            
-            Thread.Sleep((int)liquidClassFound.Dispense.WParameter.PostOperationDelay);
+            Thread.Sleep(liquidClassFound.Dispense.WParameter.PostOperationDelay);
 
             // Set motor speed
             Gantry.SetTuning(BlueJayFirmwareConstants.GantryBrushlessMotorZ, BlueJayFirmwareConstants.ConstantVelocityExeTimeMs, zMotorMaxSpeed);
@@ -1585,7 +1585,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 float homeY = Convert.ToSingle(teachArea.HomeY + tubeHolderInfo.TubeHolder.TeachingRowOffset * Gantry.Y_Resolution);
                 float z = Convert.ToSingle(teachArea.DistanceFromHomeZ + (tubeHolderInfo.TubeHolder.TeachingZOffset * Gantry.Z_Resolution));
 
-                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, (int)tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
+                x = PlateUtility.GetColumnCoordinate(homeX, column, tubeHolderInfo.TubeHolder.ColOffset, tubeHolderInfo.TubeHolder.WellColNo, Gantry.X_Resolution, Gantry.MinX);
                 y = PlateUtility.GetSingleChannelRowCoordinate(homeY, row, pipetteChannel, tubeHolderInfo.TubeHolder.RowOffset, tubeHolderInfo.TubeHolder.WellRowNo, location, Gantry.Y_Resolution, Gantry.MinY);
                 pipetteAboveZMove = Convert.ToInt32(z - ((tubeHolderInfo.TubeHolder.PadHeight + tubeHolderInfo.TubeHolder.WellDepth) * Gantry.Z_Resolution));
                 pipetteBottomZMovement = Convert.ToInt32(z - (tubeHolderInfo.TubeHolder.PadHeight * Gantry.Z_Resolution));
@@ -1811,7 +1811,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             }
 
             ShowLogData(logData, string.Format("Post operations {0}ms delay", liquidClassFound.Dispense.WParameter.PostOperationDelay));
-            Thread.Sleep((int)liquidClassFound.Dispense.WParameter.PostOperationDelay);
+            Thread.Sleep(liquidClassFound.Dispense.WParameter.PostOperationDelay);
 
             // Tip touch
             if (tipTouchSide != TipTouchSide.Off)
@@ -2046,7 +2046,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// </summary>
         public void ResetDefaultParam()
         {
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.ResetDefaultParam, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.ResetDefaultParam, Command.SETVAR);
         }
 
         /// <summary>
@@ -2059,7 +2059,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // little-endian bytes are reversed.
             byte[] data = BitConverter.GetBytes(step);
             Array.Reverse(data);
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, data, (byte)PipetteCommandID.TurnTo, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, data, (byte)PipetteCommandID.TurnTo, Command.SETVAR);
         }
 
         /// <summary>
@@ -2067,7 +2067,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// </summary>
         public void Stop()
         {
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.Stop, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.Stop, Command.SETVAR);
         }
 
         /// <summary>
@@ -2075,7 +2075,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// </summary>
         public void Run(int speed, ClockDirection clockDirection)
         {
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, CANUtility.GetPayloadBytes(speed, clockDirection), (byte)PipetteCommandID.Run, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, CANUtility.GetPayloadBytes(speed, clockDirection), (byte)PipetteCommandID.Run, Command.SETVAR);
         }
 
         /// <summary>
@@ -2083,7 +2083,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// </summary>
         public void Homing()
         {
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.Homing, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, null, (byte)PipetteCommandID.Homing, Command.SETVAR);
         }
         #endregion
 
@@ -2331,13 +2331,13 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             // The byte order is the same as in Goto: a big-endian 32-bit step target.
             byte[] data = BitConverter.GetBytes(volumeStep);
             Array.Reverse(data);
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, data, (byte)PipetteCommandID.SynchronizeMove, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, data, (byte)PipetteCommandID.SynchronizeMove, Command.SETVAR);
         }
 
         public void MotorRotationCount(MotorRotationCountOption option)
         {
             byte[] payload = new byte[] { Convert.ToByte(option) };
-            CommandHandshake((byte)BlueJayFirmwareConstants.PipettorMotor, payload, (byte)PipetteCommandID.ResetRawPositionCounter, Command.SETVAR);
+            CommandHandshake(BlueJayFirmwareConstants.PipettorMotor, payload, (byte)PipetteCommandID.ResetRawPositionCounter, Command.SETVAR);
         }
 
         /// <summary>
@@ -2539,7 +2539,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             {
                 ShowLogData(logData, "Pipette and Gantry responsed for sync move.");
                 //Start the sync move
-                CANData data = m_communication.GetCANFormat(IsCAN2, m_communication.DeviceID, (byte)BlueJayFirmwareConstants.GantrySpiInterfaceMsp, CAN20Constant.MessagingPriority, (byte)CAN20Constant.BroadcastGroupID, (byte)BlueJayFirmwareConstants.GantryBroadcastStartDynamicTipsMovement, null);
+                CANData data = m_communication.GetCANFormat(IsCAN2, m_communication.DeviceID, BlueJayFirmwareConstants.GantrySpiInterfaceMsp, CAN20Constant.MessagingPriority, CAN20Constant.BroadcastGroupID, BlueJayFirmwareConstants.GantryBroadcastStartDynamicTipsMovement, null);
                 base.ShowDebugMessage(string.Format(">>{0}, SrcID:{1}, DstID:{2}, Priority:{3}, CMD:{4}, CAN:{5}, SendByte:{6}|{7}, Is CAN 2.0:{8}, {9}",
                     SystemDateTime.Now.ToString("hh:mm:ss.ffff tt"),
                     data.SourceAddress.ToString("X2"),
@@ -2556,14 +2556,14 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
                 if (status != (int)CANError.Success)
                 {
-                    SystemErrorException exception = ErrorResources.GetSystemException("Unable write into CAN bus. Error code:{0} Module :{1}", status, ModuleName.ModuleDictionary[(byte)BlueJayFirmwareConstants.GantrySpiInterfaceMsp]);
-                    exception.ModuleName = ModuleName.ModuleDictionary[(byte)BlueJayFirmwareConstants.GantrySpiInterfaceMsp];
+                    SystemErrorException exception = ErrorResources.GetSystemException("Unable write into CAN bus. Error code:{0} Module :{1}", status, ModuleName.ModuleDictionary[BlueJayFirmwareConstants.GantrySpiInterfaceMsp]);
+                    exception.ModuleName = ModuleName.ModuleDictionary[BlueJayFirmwareConstants.GantrySpiInterfaceMsp];
 
                     // A failed broadcast marks the pipettor as an errored module before the
                     // exception is raised.
-                    if (!m_errorModules.Contains((byte)BlueJayFirmwareConstants.PipettorMotor))
+                    if (!m_errorModules.Contains(BlueJayFirmwareConstants.PipettorMotor))
                     {
-                        m_errorModules.Add((byte)BlueJayFirmwareConstants.PipettorMotor);
+                        m_errorModules.Add(BlueJayFirmwareConstants.PipettorMotor);
                     }
 
                     throw exception;

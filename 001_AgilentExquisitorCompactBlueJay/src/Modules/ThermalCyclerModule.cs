@@ -830,7 +830,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
             if (firmwareVersion.DataSize == 6)
             {
-                Array.Reverse(firmwareVersion.DataBytes, 0, (int)firmwareVersion.DataSize);
+                Array.Reverse(firmwareVersion.DataBytes, 0, firmwareVersion.DataSize);
 
                 // Reversing the first DataSize bytes puts the version in most-significant-first
                 // order. The checks go from newest to oldest: at or above the float threshold
@@ -1361,7 +1361,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
             else if (m_operationType == typeof(SetThermalTempWithDuration))
             {
                 var operation = m_operation as SetThermalTempWithDuration;
-                SetTemperature(operation.Zone, operation.Temperature, (int)operation.Duration);
+                SetTemperature(operation.Zone, operation.Temperature, operation.Duration);
             }
             else
                 throw ErrorResources.GetSystemException("Cannot execute the undefined operation!");

@@ -33,7 +33,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.HSM
             get { return base.Column; }
             // The value is clamped into 1..11 instead of being rejected. For example, 12 is stored
             // as 11 and 0 is stored as 1, which allows one column fewer than MoveUpMagnet.
-            set { base.Column = Util.GetValidValueInRange(value, (ushort)1, (ushort)11); }
+            set { base.Column = Util.GetValidValueInRange(value, 1, 11); }
         }
 
         #endregion

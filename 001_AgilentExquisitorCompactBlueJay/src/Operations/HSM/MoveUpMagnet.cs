@@ -29,7 +29,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.HSM
             get { return base.Column; }
             // The value is clamped into 1..12, so 0 becomes 1 and 13 becomes 12; nothing is
             // thrown.
-            set { base.Column = Util.GetValidValueInRange(value, (ushort)1, (ushort)12); }
+            set { base.Column = Util.GetValidValueInRange(value, 1, 12); }
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.HSM
             get { return m_rotationSpeed; }
             // The value is cast to ushort before clamping to 50..1800. A negative int wraps to a
             // large ushort first, so -1 becomes 65535 and is then clamped to 1800.
-            set { m_rotationSpeed = Util.GetValidValueInRange((ushort)value, (ushort)50, (ushort)1800); }
+            set { m_rotationSpeed = Util.GetValidValueInRange((ushort)value, 50, 1800); }
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Operations.Pipette
         {
             get { return m_cycle; }
             // The cycle count is clamped to 1..100, so a mix always runs at least once.
-            set { m_cycle = Util.GetValidValueInRange(value, (ushort)1, (ushort)100); }
+            set { m_cycle = Util.GetValidValueInRange(value, 1, 100); }
         }
 
         [XmlAttribute]
