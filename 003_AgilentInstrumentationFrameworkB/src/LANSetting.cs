@@ -622,7 +622,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
 
                 // Then using host name, get the IP address list..
                 IPHostEntry ipEntry = Dns.GetHostEntry(strHostName);
-                return ((IPAddress)ipEntry.AddressList[0]).ToString() != IPAddress.Loopback.ToString();
+                return ipEntry.AddressList[0].ToString() != IPAddress.Loopback.ToString();
             }
             catch 
             {
@@ -749,7 +749,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
         {
             // The adapter name goes to the rebind call as a null-terminated UTF-16 string, so the
             // terminator is appended before its byte length is taken.
-            string na = (string)m_Adapter + "\0";
+            string na = m_Adapter + "\0";
             int handle = 0;
             // Byte length of the UTF-16 buffer: two bytes per char plus two more; for "ABC" + "\0"
             // that is 4 * 2 + 2 = 10.

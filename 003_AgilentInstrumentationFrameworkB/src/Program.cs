@@ -85,7 +85,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                 // on the explorer so it takes input.
                 Bar.StaticControl.Instance.CloseProgressDialog();
 
-                ((Control)this.colControls["PanelFileExplorer"]).Focus();
+                this.colControls["PanelFileExplorer"].Focus();
                    
             }
             catch (Exception ex)

@@ -456,7 +456,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay
                     {
                         if (item.NodeType == System.Xml.XmlNodeType.Element)
                         {
-                            objNodeItem = ((System.Xml.XmlNode)(item));
+                            objNodeItem = item;
 
                             indexFileInfoList[idx].idxType = objNodeItem.Attributes.GetNamedItem(idxFileInfo.lblType).Value;
                             indexFileInfoList[idx].idxName = objNodeItem.Attributes.GetNamedItem(idxFileInfo.lblName).Value;

@@ -80,8 +80,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.AutoTeaching
             {
                 obj = serializer.Deserialize(reader);
             }
-            AutoTeachSettings result = (AutoTeachSettings)obj;
-            return result;
+            return (AutoTeachSettings)obj;
         }
 
         public void ResetDefaultSettings()

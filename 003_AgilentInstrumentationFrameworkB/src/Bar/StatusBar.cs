@@ -206,15 +206,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
             switch (type)
             {
                 case "subtext":
-                    ((UIBase)colControls[ComponentName] as UILayer).SubText1 = Value;
+                    (colControls[ComponentName] as UILayer).SubText1 = Value;
                     colControls[ComponentName].Refresh();
                     break;
                 case "maintext":
-                    ((UIBase)colControls[ComponentName] as UILayer).MainText = Value;
+                    (colControls[ComponentName] as UILayer).MainText = Value;
                     colControls[ComponentName].Refresh();
                     break;
                 case "MainTextUIButton":
-                    ((UIBase)colControls[ComponentName] as UIButton).MainText = Value;
+                    (colControls[ComponentName] as UIButton).MainText = Value;
                     colControls[ComponentName].Refresh();
                     break;
                 case "color":
@@ -376,7 +376,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Bar
         [EventSubscription("ErrorLogger.Error.Occured", typeof(UserInterface))]
         public void ErrorOccured_Event(object sender, EventArgs e)
         {
-            ((UIBase)StaticControl.Instance.mErrorIcon).MainText = ErrorLogger.Instance.ErrorCount.ToString();
+            StaticControl.Instance.mErrorIcon.MainText = ErrorLogger.Instance.ErrorCount.ToString();
 
             if (ErrorLogger.Instance.ErrorCount == 0)
             {

@@ -16,7 +16,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
     {
         public override void OnDataFromPreviousForm(params object[] objParams)
         {
-            ((Core.UIControlBase.UIBase)((UI.UIButton.UIButton)base.colControls["ProtocolAlertSettings"])).UIVisible = CoreIntergration.Instance.InstrumentDeviceType == CoreIntergration.SupportedDeviceType.BR ? false : true;
+            ((UI.UIButton.UIButton)base.colControls["ProtocolAlertSettings"]).UIVisible = CoreIntergration.Instance.InstrumentDeviceType == CoreIntergration.SupportedDeviceType.BR ? false : true;
             base.OnDataFromPreviousForm(objParams);
 
             // The progress dialog is closed only after the base handling above has returned.

@@ -166,7 +166,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 }
 
                 //Alert user when the UV tube has hit the limit
-                if ((UInt32)BitConverter.ToUInt32(uvUsage, 0) > CoreIntergration.Instance.ControlSettings.GetUVLifeSpan())
+                if (BitConverter.ToUInt32(uvUsage, 0) > CoreIntergration.Instance.ControlSettings.GetUVLifeSpan())
                     result = PromptAlertMessage();
             }
             catch (Exception ex)
@@ -451,7 +451,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
                 return;
 
             // The cast assumes that every incoming SourceAddress is present in ModuleDictionary.
-            String strModuleName = (String)ModuleName.ModuleDictionary[e.Data.SourceAddress];
+            String strModuleName = ModuleName.ModuleDictionary[e.Data.SourceAddress];
             if (strModuleName != "POWER_MISC")
                 return;
 

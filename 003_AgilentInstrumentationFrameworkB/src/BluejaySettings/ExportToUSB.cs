@@ -292,7 +292,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
         {
             try
             {
-                ((Control)this.colControls["Error"]).Visible = isVisible;
+                this.colControls["Error"].Visible = isVisible;
             }
             catch (System.Exception e)
             {

@@ -73,7 +73,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.BluejaySettings
 
             InitFileExplorer();
 
-            (base.colControls["PanelFileExplorer"] as Control).Focus();
+            base.colControls["PanelFileExplorer"].Focus();
 
             // The progress dialog is closed only after the explorers are filled, so it covers the
             // drive scan.

@@ -600,7 +600,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                     m_currentProtocolLiquidClassManager = ProtocolConfigurationUtility.LoadLiquidClass(liquidClassPath);
                     // The liquid profile is assigned before the null check, so a failed load
                     // leaves ModuleController with a null profile.
-                    ModuleController.LiquidProfile = (ILiquidProfile)m_currentProtocolLiquidClassManager;
+                    ModuleController.LiquidProfile = m_currentProtocolLiquidClassManager;
 
                     if (m_currentProtocolLiquidClassManager == null)
                         return false;

@@ -535,7 +535,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
             //Load ControlSetting.xml
             try
             {
-                m_controlSettings = (ControlSettings)XMLSerialization.Deserialize<ControlSettings>(PathCollection.ControlSettingsFileFullPath);
+                m_controlSettings = XMLSerialization.Deserialize<ControlSettings>(PathCollection.ControlSettingsFileFullPath);
             }
             catch (Exception ex)
             {
@@ -551,7 +551,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.CoreLibrary
                 {
                     try
                     {
-                        m_controlSettings = (ControlSettings)XMLSerialization.Deserialize<ControlSettings>(PathCollection.ControlSettingsFileFullPath);
+                        m_controlSettings = XMLSerialization.Deserialize<ControlSettings>(PathCollection.ControlSettingsFileFullPath);
                         strMessage.AppendLine("Unable to load Control Setting. Default Control Setting file is loaded.");
                         EventLogger.Instance.AddEvent(string.Empty, STATUS_OK, "Initialize", "Replace Control Setting file with default file");
                     }

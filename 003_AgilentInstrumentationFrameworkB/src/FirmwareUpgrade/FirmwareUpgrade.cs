@@ -2042,7 +2042,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                                 {
                                     if (canDataResponse.DataBytes.SequenceEqual(m_crcVerified))
                                     {
-                                        m_moduleAddressReceived += (int)canDataResponse.SourceAddress;
+                                        m_moduleAddressReceived += canDataResponse.SourceAddress;
                                         m_responsedModules = m_responsedModules.Append(string.Format("{0}|", canDataResponse.SourceAddress));
                                         if (Equals(m_moduleAddressReceived, m_moduleAddressVerified))
                                         {
@@ -2062,7 +2062,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                             case FirmwareUpgradeState.Abort:
                                 if (canDataResponse.DataBytes.SequenceEqual(m_canDataAcknowledge))
                                 {
-                                    m_moduleAddressReceived += (int)canDataResponse.SourceAddress;
+                                    m_moduleAddressReceived += canDataResponse.SourceAddress;
                                     m_responsedModules = m_responsedModules.Append(string.Format("{0}|", canDataResponse.SourceAddress));
                                     if (Equals(m_moduleAddressReceived, m_moduleAddressVerified))
                                     {
@@ -2074,7 +2074,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
                             default:
                                 if (canDataResponse.DataBytes.SequenceEqual(m_canDataAcknowledge))
                                 {
-                                    m_moduleAddressReceived += (int)canDataResponse.SourceAddress;
+                                    m_moduleAddressReceived += canDataResponse.SourceAddress;
                                     m_responsedModules = m_responsedModules.Append(string.Format("{0}|", canDataResponse.SourceAddress));
                                     if (Equals(m_moduleAddressReceived, m_moduleAddressVerified))
                                     {

@@ -232,7 +232,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         {
             try
             {
-                ((System.Windows.Forms.Control)base.colControls["Error"]).Visible = isVisible;
+                base.colControls["Error"].Visible = isVisible;
 
             }
             catch (Exception ex)
@@ -245,7 +245,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.FirmwareUpgrade
         {
             try
             {
-                ((System.Windows.Forms.Control)base.colControls[FIRMWARE_FILE_SELECT_EXPLORER]).Visible = isVisible;
+                base.colControls[FIRMWARE_FILE_SELECT_EXPLORER].Visible = isVisible;
 
             }
             catch (Exception ex)

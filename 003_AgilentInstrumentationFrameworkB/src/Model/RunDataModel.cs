@@ -470,17 +470,17 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
             ProtocolName = string.Empty;
             ProtocolVersion = string.Empty;
             SampleSize = 8;
-            PCRCycleNumber = (int)DEFAULT_PCR_VALUE;
+            PCRCycleNumber = DEFAULT_PCR_VALUE;
             // Aliquoting defaults to on for every mode except Pre_PCROnly.
             AliquoteSample = (RunMode == RunMode.Pre_PCROnly ) ? false : true;
             IsSupportAliquoteSample = false;
             CaptureSize = CaptureSizeInfo.NotApplicable;
             IsByPassExpirationDate = false;
-            PrePCRCycleNumber = (int)DEFAULT_PCR_VALUE;
+            PrePCRCycleNumber = DEFAULT_PCR_VALUE;
             SampleType = string.Empty;
-            InputAmount = (int)DEFAULT_PCR_VALUE;
+            InputAmount = DEFAULT_PCR_VALUE;
             GetPrePCROperation = false;
-            m_oriPCRCycleNumber = (int)DEFAULT_PCR_VALUE;
+            m_oriPCRCycleNumber = DEFAULT_PCR_VALUE;
             // Fragmentation has its own reset so it can be cleared when the protocol changes
             // without resetting the whole run.
             ResetEnzymaticFragmentation();
@@ -737,8 +737,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.Model
             }
             // The baseline and the cycle number are both zeroed, so a rescan followed by
             // UpdatePCRCycle logs only the user's own edits.
-            m_oriPCRCycleNumber = (int)DEFAULT_PCR_VALUE;
-            PCRCycleNumber = (int)DEFAULT_PCR_VALUE;
+            m_oriPCRCycleNumber = DEFAULT_PCR_VALUE;
+            PCRCycleNumber = DEFAULT_PCR_VALUE;
             CaptureSize = CaptureSizeInfo.NotApplicable;
         }
 

@@ -75,7 +75,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
         {
             ((UIFileExplorer)colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).UIFileExplorer_SelectedIndexChanged += new EventHandler(FileExplorer_SelectedIndexChanged);
             InitFileExplorer();
-            ((Control)colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).Focus();
+            colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER].Focus();
             StaticControl.Instance.CloseProgressDialog();
             base.OnDataFromPreviousForm(objParams);
         }
@@ -382,7 +382,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 else if (Directory.Exists(newProtocolFilesPath) && File.Exists(protocolNameWithVersionBJP))
                 {
                     StaticControl.Instance.CloseProgressDialog();
-                    ((Control)this.colControls[IMPORT_BUTTON]).Invoke(SetDecideFlag = ()=>
+                    this.colControls[IMPORT_BUTTON].Invoke(SetDecideFlag = ()=>
                     {
                         m_message = "The protocol file already exists. Do you want to overwrite it?";
                         if (ShowMessageBox(m_message, MessageBoxCaption.Question, MessageBoxIcon.Question, ButtonType.YesNo) == DialogResult.Yes)
@@ -485,14 +485,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
                 StaticControl.Instance.CloseProgressDialog();
                 Action ShowImportResult = null;
 
-                ((Control)this.colControls[IMPORT_BUTTON]).Invoke(ShowImportResult = () =>
+                this.colControls[IMPORT_BUTTON].Invoke(ShowImportResult = () =>
                 {
                     if (isSuccess)
                         ShowMessageBox(this.m_message, MessageBoxCaption.Information, MessageBoxIcon.None, ButtonType.OK);
                     else
                         ShowMessageBox(m_message, MessageBoxCaption.Error, MessageBoxIcon.Error, ButtonType.OK);
                     this.colControls[IMPORT_BUTTON].UIEnabled = true;
-                    ((Control)this.colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).Enabled = true;
+                    this.colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER].Enabled = true;
                 });
                 ComponentLock = false;
             }
@@ -716,7 +716,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
             try
             {
                 this.colControls[IMPORT_BUTTON].UIEnabled = false;
-                ((Control)colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER]).Enabled = false;
+                colControls[PROTOCOL_UPDATE_PANEL_FILE_EXPLORER].Enabled = false;
                 StaticControl.Instance.ShowProgressDialog();
                 ComponentLock = true;
 

@@ -738,7 +738,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 								d.ConditionType == condition.ConditionType && d.ConditionValue == condition.ConditionValue))
 						{
 							DebugLogger.Instance.AddDebug("Skip Process ID " + condition.ProcessID);
-							skipProcess.Add((int)condition.ProcessID);
+							skipProcess.Add(condition.ProcessID);
 						}
 					}
 				}
@@ -773,7 +773,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunPage
 				//Add Step
 				foreach (Process d in ProtocolHandler.Protocol.MainProgram)
 				{
-					if (skipProcess != null && skipProcess.Count > 0 && skipProcess.Contains((int)d.ID))
+					if (skipProcess != null && skipProcess.Count > 0 && skipProcess.Contains(d.ID))
 					{
 						continue;
 					}

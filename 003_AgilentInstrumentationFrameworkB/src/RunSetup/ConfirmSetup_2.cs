@@ -449,7 +449,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             PostCaptureSelectionGuide guide = CoreIntergration.Instance.LoadPostCaptureSelectionGuide(false);
             if (guide != null)
             {
-                this.LoadDialog("PostCapturePCRCyclesInfoDialog", (object)guide);
+                this.LoadDialog("PostCapturePCRCyclesInfoDialog", guide);
             }
             else
             {

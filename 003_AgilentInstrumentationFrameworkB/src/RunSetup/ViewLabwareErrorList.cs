@@ -81,7 +81,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
             // twice.
             m_errorList = new List<LabwareInfo>();
             InitializeErrorList();
-            ((Control)colControls["ErrorListTable"]).Invoke(new Action(() =>
+            colControls["ErrorListTable"].Invoke(new Action(() =>
             {
                 m_errorTable.Refresh();
 

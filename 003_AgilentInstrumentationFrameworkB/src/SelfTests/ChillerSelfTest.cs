@@ -59,7 +59,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
       module.Chiller.SetChillerStatus(ChillerBoardType.ChillerBoard1, ThermalCyclerStatus.READY);
       module.Chiller.WriteChillerGeneralConfig(ChillerBoardType.ChillerBoard1, (byte)1);
       module.Chiller.WriteChillerPlateauCycleNumber(ChillerBoardType.ChillerBoard1, 0, (byte)1, 1);
-      module.Chiller.WriteChillerProfileTemperaturePlateauDuration(ChillerBoardType.ChillerBoard1, 0, 0, CHILLER_TEMPERATURE_DEGC, (short)CHILLER_DURATION_SEC);
+      module.Chiller.WriteChillerProfileTemperaturePlateauDuration(ChillerBoardType.ChillerBoard1, 0, 0, CHILLER_TEMPERATURE_DEGC, CHILLER_DURATION_SEC);
       module.Chiller.InstructionStartChiller(ChillerBoardType.ChillerBoard1, true);
 
       var result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);

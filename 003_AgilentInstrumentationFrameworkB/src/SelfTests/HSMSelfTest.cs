@@ -97,7 +97,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 CoreIntergration.Instance.ModuleController.HSM.HeaterWritePlateauCycleNumber(0, 1, 1);
 
                 // Heater should ramp up to 65C
-                CoreIntergration.Instance.ModuleController.HSM.HeaterWriteProfileTemperaturePlateauDuration(0, 0, HEATER_TEMPERATURE_DEGC, (uint)HEATER_DURATION_SEC);
+                CoreIntergration.Instance.ModuleController.HSM.HeaterWriteProfileTemperaturePlateauDuration(0, 0, HEATER_TEMPERATURE_DEGC, HEATER_DURATION_SEC);
 
                 // This is a workaround to get pre-offset temperature
                 // Ideally this value should be obtained via a property.

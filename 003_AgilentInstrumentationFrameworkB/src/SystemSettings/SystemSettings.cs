@@ -23,9 +23,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
         {
             // The CAN test button is shown only in stress CAN debug mode.
             if (!DebugMode.Instance.isStressCanMode)
-                ((Control)colControls["btnCanTest"]).Visible = false;
+                colControls["btnCanTest"].Visible = false;
             else
-                ((Control)colControls["btnCanTest"]).Visible = true;
+                colControls["btnCanTest"].Visible = true;
 
             base.OnLoad();            
         }

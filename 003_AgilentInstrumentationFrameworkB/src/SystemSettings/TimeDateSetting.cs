@@ -164,7 +164,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SystemSettings
             this.m_timeZoneComboBox.Items.Clear();
             for (i = 0; i < this.m_timeZoneCollection.Count; i++)
             {
-                timeZoneInfo = (TimeZoneInformation)this.m_timeZoneCollection[i];
+                timeZoneInfo = this.m_timeZoneCollection[i];
                 tag = string.Format("{0},{1}", timeZoneInfo.StandardName, timeZoneInfo.DaylightName);
                 this.m_timeZoneComboBox.Items.Add(GetLBItem(timeZoneInfo.DisplayName, tag));
             }
