@@ -453,7 +453,7 @@ namespace Agilent.Instrumentation.Framework.Core
                     // create control.
                     if (NodeName.ToLower().IndexOf("#comment") == -1)
                     {
-                        ReturnParent = (object)AppLoader.Apps[FormName].CreateControl(Parent, Type, NodeName1, xmlchild, HandlerName, FormName);
+                        ReturnParent = AppLoader.Apps[FormName].CreateControl(Parent, Type, NodeName1, xmlchild, HandlerName, FormName);
                     }
                 }
                 else if (NodeName.ToLower() == "layer")
@@ -464,7 +464,7 @@ namespace Agilent.Instrumentation.Framework.Core
                     // create control.
                     if (NodeName.ToLower().IndexOf("#comment") == -1)
                     {
-                        ReturnParent = (object)AppLoader.Apps[FormName].CreateControl(Parent, Type, NodeName1, xmlchild, HandlerName, FormName);
+                        ReturnParent = AppLoader.Apps[FormName].CreateControl(Parent, Type, NodeName1, xmlchild, HandlerName, FormName);
                     }
                 }
 

@@ -118,7 +118,7 @@ namespace Agilent.Instrumentation.Framework.Core
                 lab.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular);
                 lstBox.AddItem(lab);
                 lstBox.Location = new System.Drawing.Point(-100, -100);
-                lstBox.Parent = (System.Windows.Forms.Control)this.PanelDialog;
+                lstBox.Parent = this.PanelDialog;
             }
         }
         /// <summary>
@@ -145,7 +145,7 @@ namespace Agilent.Instrumentation.Framework.Core
                 lab.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular);
                 lstBox.AddItem(lab);
                 lstBox.Location = new System.Drawing.Point(-100, -100);
-                lstBox.Parent = (System.Windows.Forms.Control)this.PanelDialog;
+                lstBox.Parent = this.PanelDialog;
             }
         }
 
@@ -429,7 +429,7 @@ namespace Agilent.Instrumentation.Framework.Core
             // the untouched snapshot survives repeated runs.
             if (_blnDarkenBackground)
             {
-                bkOriginal = ControlBitMap.Darken(new Bitmap(bkOriginalToDraw), (decimal)40);
+                bkOriginal = ControlBitMap.Darken(new Bitmap(bkOriginalToDraw), 40);
             }
             else
                 bkOriginal = new Bitmap(bkOriginalToDraw);

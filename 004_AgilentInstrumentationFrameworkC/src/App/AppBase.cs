@@ -188,7 +188,7 @@ namespace Agilent.Instrumentation.Framework.Core.App
             {
                 // Assumes the plugin object hosts the form as the first child of its first child.
                 // It throws if PluginObject was never set or that nesting is absent.
-                return ((System.Windows.Forms.Control)_PluginObject).Controls[0].Controls[0];
+                return _PluginObject.Controls[0].Controls[0];
             }
         }
 

@@ -137,7 +137,7 @@ namespace Agilent.Instrumentation.Framework.Core.App
                 {
                     Control.ControlLoader _item = (Control.ControlLoader)item;
                     if (_item.FormName == ControlName)
-                        return (Control.ControlLoader)_item;
+                        return _item;
                 }
 
                     // Only names registered through CreateXMLForm can be loaded on demand. Unknown
@@ -167,7 +167,7 @@ namespace Agilent.Instrumentation.Framework.Core.App
                         {
                             Control.ControlLoader _item = (Control.ControlLoader)item;
                             if (_item.FormName == ControlName)
-                                return (Control.ControlLoader)_item;
+                                return _item;
                         }
                     }
                 #endregion
@@ -258,7 +258,7 @@ namespace Agilent.Instrumentation.Framework.Core.App
                 {
                     if (obj.AppName == ControlName)
                     {
-                        return (XMLFormApp)obj;
+                        return obj;
                     }
                 }
                 return null;

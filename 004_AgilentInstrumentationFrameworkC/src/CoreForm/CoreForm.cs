@@ -217,7 +217,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
             {
                 if (m_HistoryStack.Peek() != null)
                 {
-                    return ((Control)m_HistoryStack.Peek()).Name;
+                    return m_HistoryStack.Peek().Name;
                 }
                 else
                 {
@@ -810,7 +810,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
                     #region reset other events and positions
                     // The container panel takes its location and size from the form's first
                     // UIMainLayerProperties. First() throws if the form defines none.
-                    UIMainLayerProperties prop = ((IEnumerable)AppLoader.Apps[strFormName].Controls).OfType<UIMainLayerProperties>().First();
+                    UIMainLayerProperties prop = AppLoader.Apps[strFormName].Controls.OfType<UIMainLayerProperties>().First();
                     ContainerLoader.Container[CurrentActiveContainer].AssociatedPanel.Location = prop.Location;
                     ContainerLoader.Container[CurrentActiveContainer].AssociatedPanel.Size = prop.Size;
                     #endregion
@@ -860,7 +860,7 @@ namespace Agilent.Instrumentation.Framework.Core.CoreForm
 
                             // Cached here so later loads of this form take the reattach branch
                             // below instead of rebuilding it.
-                            _SingletonCols.Add((Control)c);
+                            _SingletonCols.Add(c);
 
                             ((frmMain)getMainApp()).ShowLoadingPic(ContainerName);
 

@@ -164,13 +164,13 @@ namespace Agilent.Instrumentation.Framework.EventBroker
         /// </summary>
         public void RemovePublication(string topic, object publisher, ref EventHandler publishedEvent)
         {
-            publishedEvent = (EventHandler)RemovePublication(topic, publisher, (Delegate)publishedEvent);
+            publishedEvent = (EventHandler)RemovePublication(topic, publisher, publishedEvent);
         }
 
         public void RemovePublication<TEventArgs>(string topic, object publisher, ref EventHandler<TEventArgs> publishedEvent)
             where TEventArgs : System.EventArgs
         {
-            publishedEvent = (EventHandler<TEventArgs>)RemovePublication(topic, publisher, (Delegate)publishedEvent);
+            publishedEvent = (EventHandler<TEventArgs>)RemovePublication(topic, publisher, publishedEvent);
         }
 
         private static Delegate RemovePublication(string topic, object publisher, Delegate publishedEvent)

@@ -681,7 +681,7 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
                                 // expected to be the host's first child.
                                 if (-1 != pan.GetType().FullName.IndexOf("UIListBox"))
                                 {
-                                    Control dockPanel = (Control)pan;
+                                    Control dockPanel = pan;
                                     UI.UISmoothLayer.SmoothListbox listBox = (UI.UISmoothLayer.SmoothListbox)pan.Controls[0];
 
                                     if (_ShowTitleBar)

@@ -150,7 +150,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                     m_lstAppError.Add(appErr);
                     
                     if (OnErrorOccured != null)
-                        OnErrorOccured((object)this, new ErrorInfo(ID, module, description, logType.ToString() ));
+                        OnErrorOccured(this, new ErrorInfo(ID, module, description, logType.ToString() ));
 
                     break;
 
@@ -188,7 +188,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                 m_lstAppError.Clear();
 
                 if (OnErrorOccured != null)
-                    OnErrorOccured((object)this, null);
+                    OnErrorOccured(this, null);
 
             }
             catch (Exception ex)
@@ -208,7 +208,7 @@ namespace Agilent.Instrumentation.Framework.Core.Logger
                 m_lstAppError.RemoveAll(x => x.ErrorID == id.ToString());
 
                 if (OnErrorOccured != null)
-                    OnErrorOccured((object)this, null);
+                    OnErrorOccured(this, null);
             }
             catch (Exception ex)
             {

@@ -100,10 +100,10 @@ namespace Agilent.Instrumentation.Framework.Core.UIImaging
                 this.y = y;
                 // GDI colour channels are 16 bits, so each 8-bit channel goes into the high byte,
                 // for example 0xFF becomes 0xFF00.
-                this.Red = (ushort)(((ushort)color.R) << 8);
-                this.Green = (ushort)(((ushort)color.G) << 8);
-                this.Blue = (ushort)(((ushort)color.B) << 8);
-                this.Alpha = (ushort)(((ushort)color.A) << 8);
+                this.Red = (ushort)(color.R << 8);
+                this.Green = (ushort)(color.G << 8);
+                this.Blue = (ushort)(color.B << 8);
+                this.Alpha = (ushort)(color.A << 8);
             }
         }
 

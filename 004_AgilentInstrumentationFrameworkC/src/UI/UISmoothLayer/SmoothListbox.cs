@@ -178,7 +178,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
                         //Null the Constructor
                         info = null;
                         //Asign it to reference one
-                        PluginClass = (Object)Base;
+                        PluginClass = Base;
                         Base = null;
                         break;
                     }
@@ -746,7 +746,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
         {
             if (!mouseIsDown)
             {
-                velocity *= (float)deaccelerationFactor;
+                velocity *= deaccelerationFactor;
                 float seconds = (float)animationTimer.Interval / (float)1000;
                 float distanceToTravel = seconds * velocity;
 
@@ -781,7 +781,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer
         {
             if (!mouseIsDown)
             {
-                velocity *= (float)deaccelerationFactor;
+                velocity *= deaccelerationFactor;
                 // Velocity is in pixels per second and is applied once per tick. With a 50 ms
                 // interval and velocity 500, the decay leaves 450, and 450 × 0.05 = 22.5 gives a
                 // 22 px step. Motion stops once a step falls below 1 px, which is velocity under

@@ -206,7 +206,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                     {
                         for (int j = 0; j < bitmapdata.Width; j++)
                         {
-                            *(ptr + 3) = (byte)255;
+                            *(ptr + 3) = 255;
                             ptr += 4;
                         }
                         ptr += bitmapdata.Stride - (bitmapdata.Width * 4);
@@ -816,7 +816,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                             *returnPtr = *ptr;
                             *(returnPtr + 1) = *(ptr + 1);
                             *(returnPtr + 2) = *(ptr + 2);
-                            *(returnPtr + 3) = (byte)255;
+                            *(returnPtr + 3) = 255;
 
                             ptr += 4;
                             returnPtr += 4;

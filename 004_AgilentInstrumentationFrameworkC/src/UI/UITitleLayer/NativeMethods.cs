@@ -425,11 +425,11 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
                 IntPtr status = IntPtr.Zero;
                 if (Environment.OSVersion.Platform == PlatformID.WinCE)
                 {
-                    status = SetROP2CE(hDC, (ROP)rop);
+                    status = SetROP2CE(hDC, rop);
                 }
                 else
                 {
-                    status = SetROP2Win(hDC, (ROP)rop);
+                    status = SetROP2Win(hDC, rop);
                 }
                 return status;
             }
@@ -483,7 +483,7 @@ namespace Agilent.Instrumentation.Framework.Core.UI.UITitleLayer
             /// expects these same 8-bit values, not 16-bit ones.
             /// </summary>
             public TRIVERTEX(int x, int y, Color color) : this(x, y, 
-                (ushort)color.R, (ushort)color.G, (ushort)color.B, (ushort)color.A) { }
+                color.R, color.G, color.B, color.A) { }
             public TRIVERTEX(int x, int y, ushort red, ushort green, ushort blue, ushort alpha)
             {
                 this.x = x;
