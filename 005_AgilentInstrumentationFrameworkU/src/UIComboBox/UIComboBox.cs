@@ -892,7 +892,7 @@ namespace Agilent.Instrumentation.Framework.UI.UIComboBox
                     IntPtr myGraphics = g.GetHdc();
                     // A disabled box is filled light gray whatever its configured colour.
                     IntPtr myBkBrush = Native.CreateSolidBrush(HelperMethods.ColorToWin32(Enabled ? prop.CtrlComboBox.BackColor : Color.LightGray));
-                    IntPtr myPen = Native.CreatePen((int)prop.CtrlComboBox.Border.Style, (int)prop.CtrlComboBox.Border.Width, HelperMethods.ColorToWin32(prop.CtrlComboBox.Border.Color));
+                    IntPtr myPen = Native.CreatePen((int)prop.CtrlComboBox.Border.Style, prop.CtrlComboBox.Border.Width, HelperMethods.ColorToWin32(prop.CtrlComboBox.Border.Color));
                     IntPtr hOldBrush = Native.SelectObject(myGraphics, myBkBrush);
                     IntPtr hOldPen = Native.SelectObject(myGraphics, myPen);
                     
