@@ -59,10 +59,10 @@ namespace CommonCompactTestProject
                 LoadedCollection colControls = page.CurrentLoadedControls;
                 answer.Start();
 
-                Click((Control)colControls["btnAll"]);
+                Click(colControls["btnAll"]);
                 colControls["txtBoxHour"].MainText = "0";
                 colControls["txtBoxMinute"].MainText = "1";
-                Click((Control)colControls["btnStart"]);
+                Click(colControls["btnStart"]);
                 // The module loops start once the door is locked and the hardware initialised.
                 FieldInfo running = page.PluginClass.GetType().GetField("m_isRunning", BindingFlags.Instance | BindingFlags.NonPublic);
                 DateTime end = DateTime.Now.AddSeconds(30);
@@ -75,13 +75,13 @@ namespace CommonCompactTestProject
                 for (end = DateTime.Now.AddSeconds(3); DateTime.Now < end; )
                     Application.DoEvents();
                 controller.CANCommunication.CANResponseReceived -= count;
-                Click((Control)colControls["btnStop"]);
+                Click(colControls["btnStop"]);
                 for (end = DateTime.Now.AddSeconds(30); StaticControl.Instance.InstrumentDoorStatus != InstrumentDoorStatus.Unlocked && DateTime.Now < end; )
                     Application.DoEvents();
 
                 Assert.IsTrue(replies > 100, replies + " replies");
                 CollectionAssert.AreEqual(new string[] { "Are you sure you want to stop the test?", "Test is stopped by user." }, messages);
-                Assert.IsTrue(((Control)colControls["btnStart"]).Enabled);
+                Assert.IsTrue(colControls["btnStart"].Enabled);
                 Assert.AreEqual(InstrumentDoorStatus.Unlocked, StaticControl.Instance.InstrumentDoorStatus);
             }
             finally

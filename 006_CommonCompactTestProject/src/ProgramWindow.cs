@@ -192,8 +192,7 @@ namespace CommonCompactTestProject
         internal static SmoothListbox Show(string container, string form, params object[] args)
         {
             CoreForms.LoadForm(container, form, false, false, args);
-            SmoothListbox page = Page(container);
-            return page;
+            return Page(container);
         }
 
         /// <summary>

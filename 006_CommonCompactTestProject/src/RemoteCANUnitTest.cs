@@ -90,7 +90,7 @@ namespace CommonCompactTestProject
             ushort crcOrg = CRC.GetCRC16_CITT(TestPacket);
             // BitConverter follows the machine's byte order, so on little-endian hosts the low
             // checksum byte comes first in the frame.
-            byte[] crcPacketOrg = BitConverter.GetBytes((ushort)crcOrg);
+            byte[] crcPacketOrg = BitConverter.GetBytes(crcOrg);
 
             Buffer.BlockCopy(Stx, 0, FullFrame, 0, Stx.Length);
             Buffer.BlockCopy(TestPacket, 0, FullFrame, Stx.Length, TestPacket.Length);

@@ -107,7 +107,7 @@ namespace CommonCompactTestProject
             UIFileExplorer explorer = (UIFileExplorer)colControls["PanelFileExplorer"];
             explorer.Root = Path.GetDirectoryName(file);
             explorer.SelectedIndex = explorer.CurrentDirectoryContent.FindIndex(entry => entry.Path == file);
-            Control import = (Control)colControls["btnImportProtocol"];
+            Control import = colControls["btnImportProtocol"];
             AppBase page = (AppBase)screen.PluginClass;
             // The page hands its result to this thread through the button's window.
             IntPtr handle = import.Handle;

@@ -135,7 +135,7 @@ namespace CommonCompactTestProject
                 page.Name = "Login";
                 ((AppBase)page.PluginClass).OnLoad();
                 LoadedCollection colControls = page.CurrentLoadedControls;
-                IntPtr handle = ((Control)colControls["UsernameTextBox"]).Handle;
+                IntPtr handle = colControls["UsernameTextBox"].Handle;
                 // The page on the history stack, as CoreForm.LoadForm leaves it; the user change
                 // is where Main's arrival clears the history in the program.
                 object history = typeof(CoreForm).GetField("m_HistoryStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
@@ -144,7 +144,7 @@ namespace CommonCompactTestProject
                 colControls["UsernameTextBox"].MainText = "Service";
                 colControls["PasswordTextBox"].MainText = "service";
 
-                Click((Control)colControls["LoginButton"]);
+                Click(colControls["LoginButton"]);
                 DateTime end = DateTime.Now.AddSeconds(10);
                 while (!page.IsDisposed && DateTime.Now < end)
                 {
@@ -208,7 +208,7 @@ namespace CommonCompactTestProject
                 CoreForm.ClearHistoryStack();
                 AppBase home = (AppBase)StartUnitTest.LoadPage("Main").PluginClass;
 
-                Click((Control)statusBar["btnBack"]);
+                Click(statusBar["btnBack"]);
                 Assert.IsFalse(statusBar["btnBack"].UIEnabled);
                 home.OnSavePage();
 
@@ -238,7 +238,7 @@ namespace CommonCompactTestProject
                 StaticControl.Instance.popupTypeHide = PopupType.None;
 
                 StaticControl.Instance.EnableStatusBar();
-                Click((Control)statusBar["CurrentUser"]);
+                Click(statusBar["CurrentUser"]);
                 Pump(0.5);
 
                 Assert.IsTrue(statusBar["btnHome"].UIEnabled);
@@ -279,11 +279,11 @@ namespace CommonCompactTestProject
                 ((AppBase)page.PluginClass).OnLoad();
                 LoadedCollection colControls = page.CurrentLoadedControls;
                 // The check runs on a worker thread that hands its result to the panel's window.
-                IntPtr handle = ((Control)colControls["UsernameTextBox"]).Handle;
+                IntPtr handle = colControls["UsernameTextBox"].Handle;
                 colControls["UsernameTextBox"].MainText = "admin";
                 colControls["PasswordTextBox"].MainText = "admin";
 
-                Click((Control)colControls["LoginButton"]);
+                Click(colControls["LoginButton"]);
                 DateTime end = DateTime.Now.AddSeconds(10);
                 while (InstrumentSettingsHelper.ReadFromTxt(InstrumentInformation.LastLoginUser) != "Admin" && DateTime.Now < end)
                     Application.DoEvents();
@@ -321,7 +321,7 @@ namespace CommonCompactTestProject
             StaticControl.Instance.popupType = PopupType.UserSetting;
             StaticControl.Instance.UserArrow = StaticControl.Instance.mTitle;
 
-            Click((Control)colControls["btnOption1"]);
+            Click(colControls["btnOption1"]);
 
             Assert.IsFalse(UserManagement.Instance.IsLogin);
             Assert.IsNull(UserManagement.Instance.CurrentUser);

@@ -286,14 +286,14 @@ namespace CommonCompactTestProject
             ((UIFileExplorer)colControls["PanelFolderExplorer"]).SelectedIndex = 0;
             try
             {
-                Click((Control)colControls["btnNewFolder"]);
-                for (Control shown = (Control)colControls["btnCreate"]; shown is UIBase; shown = shown.Parent)
+                Click(colControls["btnNewFolder"]);
+                for (Control shown = colControls["btnCreate"]; shown is UIBase; shown = shown.Parent)
                 {
                     Assert.IsTrue(((UIBase)shown).UIVisible, shown.Name + " hides Create");
                 }
 
                 colControls["txtBoxNewFolder"].MainText = "Logs";
-                Click((Control)colControls["btnCreate"]);
+                Click(colControls["btnCreate"]);
                 Assert.IsTrue(Directory.Exists(Path.Combine(usb, "Logs")));
             }
             finally
