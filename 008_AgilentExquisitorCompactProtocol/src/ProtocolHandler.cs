@@ -1235,7 +1235,7 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
             if (operation.GetType() == typeof(ConditionInvoke))
             {
                 var currentOperation = operation as ConditionInvoke;
-                var invokedProcess = m_currentProtocol.FirstOrDefault(n => n.ID == ((InvokeProcess)currentOperation).ProcessID);
+                var invokedProcess = m_currentProtocol.FirstOrDefault(n => n.ID == currentOperation.ProcessID);
                 // The condition is always checked against the main protocol's condition table,
                 // even when the operation runs in another area.
                 bool containsCondition = m_mainProtocol.ConditionTable.Any(n => n.ConditionKey == currentOperation.ConditionKey && n.ConditionValue == currentOperation.ConditionValue);
@@ -1247,9 +1247,9 @@ namespace Agilent.Exquisitor.Compact.ProtocolServices
                         Operation =  currentOperation.ID.ToString(), Process = process.Name});
 
                     if (invokedProcess == null)
-                        throw Agilent.Exquisitor.Compact.BlueJay.ErrorResources.GetSystemException("Invoked process ID {0} of operation {1} not found.", ((InvokeProcess)currentOperation).ProcessID, currentOperation.ID);
+                        throw Agilent.Exquisitor.Compact.BlueJay.ErrorResources.GetSystemException("Invoked process ID {0} of operation {1} not found.", currentOperation.ProcessID, currentOperation.ID);
 
-                    if (((InvokeProcess)currentOperation).Type == ProcessBehaviour.Sequential)
+                    if (currentOperation.Type == ProcessBehaviour.Sequential)
                     {
                         RunProcess(invokedProcess);
                     }
