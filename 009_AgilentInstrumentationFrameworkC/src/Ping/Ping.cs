@@ -106,7 +106,7 @@ namespace Agilent.Instrumentation.Framework.Comm.Ping
         {
 				// Passing null options makes the IPOptions built in InternalSend take its values
 				// from a null PingOptions.
-				return Send(hostNameOrAddress, DEFAULT_TIMEOUT, DefaultSendBuffer, (PingOptions) null);
+				return Send(hostNameOrAddress, DEFAULT_TIMEOUT, DefaultSendBuffer, null);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 				ReceiveEventBase EventObj;
 				if (Collection.TryGetValue(EnumID,out EventObj))
 				{
-					return (ReceiveEventBase)EventObj;
+					return EventObj;
 				}
 				else return null;
 			}
@@ -85,7 +85,7 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 
 		public void Remove(string EnumID)
 		{
-			ReceiveEventBase EventObj = (ReceiveEventBase)this[EnumID];
+			ReceiveEventBase EventObj = this[EnumID];
 			EventObj.Unregister();
 			Collection.Remove(EnumID);
 		}

@@ -269,7 +269,7 @@ namespace Agilent.Instrumentation.Framework.Comm.UDPServer
             newsock.Bind(ipep);
             newsock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
             sender = new IPEndPoint(IPAddress.Any, 0);
-            Remote = (EndPoint)(sender);
+            Remote = sender;
 
             while (isStart)
             {
