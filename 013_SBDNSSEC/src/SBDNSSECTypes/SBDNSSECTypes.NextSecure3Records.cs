@@ -76,8 +76,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
 
     protected internal bool GetResourceByType(TSBDNSResourceType Index)
     {
-        TElDNSNextSecure3Record p = this;
-        return p.GetResourceByCode(SBDNSSECUtils.__Global.ResourceTypeToCode(Index));
+        return GetResourceByCode(SBDNSSECUtils.__Global.ResourceTypeToCode(Index));
     }
 
     protected internal void SetOptOut(bool Value)
@@ -115,9 +114,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
 
     protected internal void SetResourceByType(TSBDNSResourceType Index, bool Value)
     {
-        TElDNSNextSecure3Record p = this;
-
-        p.SetResourceByCode(SBDNSSECUtils.__Global.ResourceTypeToCode(Index), Value);
+        SetResourceByCode(SBDNSSECUtils.__Global.ResourceTypeToCode(Index), Value);
     }
 
     private void WriteBlock(ref int BN, int I, byte[] Buffer, ref int Index, int BlockSize)
@@ -179,7 +176,6 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
 
     protected internal override void SaveRData(ref byte[] Buffer, ref int Index)
     {
-        TElDNSNextSecure3Record p = this;
         int i = 0;
         int __index = 0;
         int blockNumber = 0;
@@ -217,7 +213,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
         {
             if ((i > 0) && ((__index & 31) == 0))
             {
-                p.WriteBlock(ref blockNumber, __index, Buffer, ref Index, i);
+                WriteBlock(ref blockNumber, __index, Buffer, ref Index, i);
                 i = 0;
             }
 
@@ -228,7 +224,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
         // __index now equals the array length, so WriteBlock takes the window number from the last
         // byte of the array.
         if (i > 0)
-            p.WriteBlock(ref blockNumber, __index, Buffer, ref Index, i);
+            WriteBlock(ref blockNumber, __index, Buffer, ref Index, i);
     }
 
     protected override void Dispose(bool Disposing)
@@ -375,14 +371,12 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
     {
         get
         {
-            TElDNSNextSecure3Record p = this;
-            return p.GetOptOut();
+            return GetOptOut();
         }
 
         set
         {
-            TElDNSNextSecure3Record p = this;
-            p.SetOptOut(value);
+            SetOptOut(value);
         }
     }
 
@@ -395,27 +389,23 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
     {
         get
         {
-            TElDNSNextSecure3Record p = this;
-            return p.GetResourceByCode(Index);
+            return GetResourceByCode(Index);
         }
 
         set
         {
-            TElDNSNextSecure3Record p = this;
-            p.SetResourceByCode(Index, value);
+            SetResourceByCode(Index, value);
         }
     }
 
     public bool get_ResourceByType(TSBDNSResourceType Index)
     {
-        TElDNSNextSecure3Record p = this;
-        return p.GetResourceByType(Index);
+        return GetResourceByType(Index);
     }
 
     public void set_ResourceByType(TSBDNSResourceType Index, bool value)
     {
-        TElDNSNextSecure3Record p = this;
-        p.SetResourceByType(Index, value);
+        SetResourceByType(Index, value);
     }
 
     public byte[] Salt
@@ -594,14 +584,12 @@ public class TElDNSNextSecure3ParamRecord : TElDNSResourceRecord
     {
         get
         {
-            TElDNSNextSecure3ParamRecord p = this;
-            return p.GetOptOut();
+            return GetOptOut();
         }
 
         set
         {
-            TElDNSNextSecure3ParamRecord p = this;
-            p.SetOptOut(value);
+            SetOptOut(value);
         }
     }
 
