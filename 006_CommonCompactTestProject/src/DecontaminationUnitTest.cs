@@ -84,7 +84,7 @@ namespace CommonCompactTestProject
         public void TestUVTubePastLifespan()
         {
             CoreIntergration.Instance.ControlSettings.UVTubeLifeSpan = 1;
-            CoreIntergration.Instance.ModuleController.PowerMiscModule.SetTuning(8, 242, 3601u);
+            CoreIntergration.Instance.ModuleController.PowerMiscModule.SetTuning(Resources.POWER_MISC, PowerMiscTuning.UV_ELAPSED_TIME, 3601u);
             System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
             ProgramWindow.Answer("OK", messages);
             SmoothListbox page = StartCycle();
