@@ -9,7 +9,10 @@ using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.CoreLibrary;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using ChillerBoardType = Agilent.Exquisitor.Compact.BlueJay.ChillerBoardType;
 using Module = Agilent.Instrumentation.Framework.Bluejay.Model.Module;
+using RampStatus = Agilent.Exquisitor.Compact.BlueJay.RampStatus;
+using ThermalCyclerStatus = Agilent.Exquisitor.Compact.BlueJay.ThermalCyclerStatus;
 
 namespace CommonCompactTestProject
 {
@@ -89,6 +92,39 @@ namespace CommonCompactTestProject
 
             TestCase ramping = list.ModuleList.Find(m => m.Name == "HSM").TestCaseList.Find(t => t.Name == "HeaterRamping");
             Assert.AreEqual(DiagUserTestStatus.Passed.ToString(), ramping.Result, ramping.ErrDiscription);
+        }
+
+        /// <summary>
+        /// The chiller stops part-way through the chiller ramp of the shipped list: the test case
+        /// fails instead of waiting for good for a completion the chiller no longer reports.
+        /// </summary>
+        [TestMethod]
+        [Timeout(60000)]
+        public void ChillerRampingFailsWhenChillerStops()
+        {
+            var chiller = CoreIntergration.Instance.ModuleController.Chiller;
+            OpenModules();
+            chiller.SetChillerStatus(ChillerBoardType.ChillerBoard1, ThermalCyclerStatus.Stop);
+            StopOnceRunning(() => chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1).RampStatus != RampStatus.Idle,
+                () => chiller.SetChillerStatus(ChillerBoardType.ChillerBoard1, ThermalCyclerStatus.Stop));
+
+            SelfTestList list = RunShippedCase("Chiller", "Ramping");
+
+            TestCase ramping = list.ModuleList.Find(m => m.Name == "Chiller").TestCaseList.Find(t => t.Name == "Ramping");
+            Assert.AreEqual(DiagUserTestStatus.Error.ToString(), ramping.Result);
+        }
+
+        /// <summary>
+        /// Sends the stop on a thread of its own once the device reports that it runs.
+        /// </summary>
+        private static void StopOnceRunning(Func<bool> isRunning, Action stop)
+        {
+            new Thread(() =>
+            {
+                while (!isRunning())
+                    Thread.Sleep(100);
+                stop();
+            }) { IsBackground = true }.Start();
         }
 
         private static void OpenModules()

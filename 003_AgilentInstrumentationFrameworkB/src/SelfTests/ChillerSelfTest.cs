@@ -49,7 +49,7 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
     /// <summary>
     /// Runs a one-step profile on the HOTTOP board that ramps to 4 °C and holds for 50 s, then
     /// waits for the ramp to reach COMPLETING. The spec arguments are not used, and the method
-    /// returns true once that state is seen.
+    /// returns true once that state is seen, or false if the ramp is back to Idle first.
     /// </summary>
     public bool Ramping(int lowSpec, int highSpec)
     {
@@ -63,15 +63,15 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
       module.Chiller.InstructionStartChiller(ChillerBoardType.ChillerBoard1, true);
 
       var result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
-      // Polls once a second with no timeout, so the caller blocks until the chiller reports
-      // COMPLETING.
-      while (result.RampStatus != RampStatus.COMPLETING)
+      // Polls once a second with no timeout until the chiller reports COMPLETING, or its ramp
+      // is back to Idle because the profile stopped without that report.
+      while (result.RampStatus != RampStatus.COMPLETING && result.RampStatus != RampStatus.Idle)
       {
         result = module.Chiller.GetChillerCurrentlyRunningInfo(ChillerBoardType.ChillerBoard1);
         var peltierInfo = module.Chiller.GetChillerPeltierInfo();
         Thread.Sleep(CHILLER_WAITTIME_MSEC);
       }
-      return true;
+      return result.RampStatus == RampStatus.COMPLETING;
     }
   }
 }
