@@ -115,6 +115,26 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
+        /// The HSM heater stops before it reaches its plateau in the heater ramp of the shipped
+        /// list: the test case fails instead of waiting for good for the plateau.
+        /// </summary>
+        [TestMethod]
+        [Timeout(60000)]
+        public void HeaterRampingFailsWhenHeaterStops()
+        {
+            var hsm = CoreIntergration.Instance.ModuleController.HSM;
+            OpenModules();
+            hsm.HeaterSetHeaterStatus(ThermalCyclerStatus.Stop);
+            StopOnceRunning(() => hsm.HeaterGetCurrentlyRunningInfo().RampStatus != RampStatus.Idle,
+                () => hsm.HeaterSetHeaterStatus(ThermalCyclerStatus.Stop));
+
+            SelfTestList list = RunShippedCase("HSM", "HeaterRamping");
+
+            TestCase ramping = list.ModuleList.Find(m => m.Name == "HSM").TestCaseList.Find(t => t.Name == "HeaterRamping");
+            Assert.AreEqual(DiagUserTestStatus.Error.ToString(), ramping.Result);
+        }
+
+        /// <summary>
         /// Sends the stop on a thread of its own once the device reports that it runs.
         /// </summary>
         private static void StopOnceRunning(Func<bool> isRunning, Action stop)

@@ -111,10 +111,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 CoreIntergration.Instance.ModuleController.HSM.HeaterInstructionStartNoCompletion();
 
                 PCRCurrentlyRunningInfo pcrInfo = CoreIntergration.Instance.ModuleController.HSM.HeaterGetCurrentlyRunningInfo();
-                // This polls until the ramp reports reached and has no timeout, so a heater that
-                // never reaches the plateau blocks the caller indefinitely. The first status is
-                // read before any sleep, so an already reached ramp skips the loop.
-                while (pcrInfo.RampStatus != RampStatus.PIDRegion)
+                // This polls until the ramp reports reached, or is back to Idle because the heater
+                // stopped before its plateau, and has no timeout. The first status is read before
+                // any sleep, so an already reached ramp skips the loop.
+                while (pcrInfo.RampStatus != RampStatus.PIDRegion && pcrInfo.RampStatus != RampStatus.Idle)
                 {
                     pcrInfo = CoreIntergration.Instance.ModuleController.HSM.HeaterGetCurrentlyRunningInfo();
                     Thread.Sleep(HEATER_WAITTIME_MSEC);
@@ -130,8 +130,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
                 tempDiff = Math.Abs(tempThermistor1 - targetTemperature);
 
                 // This is a strict comparison, so a diff exactly equal to therm1TargetSpec does
-                // not pass.
-                if (tempDiff < therm1TargetSpec)
+                // not pass. A heater that stopped before its plateau does not pass either.
+                if (pcrInfo.RampStatus == RampStatus.PIDRegion && tempDiff < therm1TargetSpec)
                     m_isSelfTestPass = true;
                 else
                     m_isSelfTestPass = false;
