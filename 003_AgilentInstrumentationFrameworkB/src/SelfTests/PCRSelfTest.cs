@@ -236,9 +236,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
 
             PCRCurrentlyRunningInfo thermalStatus = CoreIntergration.Instance.ModuleController.ThermalCycler.GetCurrentlyRunningInfo();
             // Waits with no timeout until the profile sits in the plateau state of plateau index
-            // 2, the third and last of the three written below. If the module never reports that
-            // state, this loop never returns.
-            while (!(thermalStatus.PlateauNumber == MAX_PLATEAU && thermalStatus.RampStatus == RampStatus.PIDRegion))
+            // 2, the third and last of the three written below, or its ramp is back to Idle
+            // because the profile stopped or ended without that state being seen.
+            while (!(thermalStatus.PlateauNumber == MAX_PLATEAU && thermalStatus.RampStatus == RampStatus.PIDRegion) && thermalStatus.RampStatus != RampStatus.Idle)
             {
                 thermalStatus = CoreIntergration.Instance.ModuleController.ThermalCycler.GetCurrentlyRunningInfo();
                 Thread.Sleep(1000);
@@ -257,9 +257,9 @@ namespace Agilent.Instrumentation.Framework.Bluejay.SelfTests
             }
             else
                 LoggerManager.Instance.AddDebugLog("PCRSelfTest", "RampingTest", "Not the last PCR test, skip homing Z & X");
-            // Always reports pass. lowSpec and highSpec are not checked here, so the result only
-            // shows that the profile reached its last plateau.
-            return true;
+            // lowSpec and highSpec are not checked here, so the result only shows that the
+            // profile reached its last plateau.
+            return thermalStatus.RampStatus == RampStatus.PIDRegion;
         }
 
         public bool RampingHottop(int lowSpec, int highSpec, int enableCheckHotTopTemp, int hottopTimeOutSec, bool isLastTestOfModule)
