@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Agilent.Instrumentation.Framework.Core;
+using Agilent.Instrumentation.Framework.Core.Forms;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.Core.UIControlBase;
@@ -88,6 +89,19 @@ namespace CommonCompactTestProject
             colControls["btnOK"].UIEnabled = false;
             Click(colControls["btnOK"]);
             Assert.AreEqual(1, screen.Clicks);
+        }
+
+        /// <summary>
+        /// A dialog starts tall enough for its button row (55), one message block (48) and the
+        /// title with the panel gaps (3 * 3 + 30) on the 1024x600 screen the tests run on.
+        /// </summary>
+        [TestMethod]
+        public void TestDialogFormStartsTallEnoughForButtonsMessageAndTitle()
+        {
+            using (frmDialog dialog = new frmDialog("Hello", "Title", string.Empty, true, DialogType.Normal, ButtonType.None, false))
+            {
+                Assert.AreEqual(55 + 48 + 3 * 3 + 30, dialog.Height);
+            }
         }
     }
 }

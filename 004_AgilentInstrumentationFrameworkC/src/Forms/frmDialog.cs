@@ -285,9 +285,7 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
         /// </summary>
         private void InitConstantSize()
         {
-            HEIGHT_MIN = BTN_HEIGHT + HEIGHT_MSG_MIN + OFFSET_BODY_HEIGHT;
             HEIGHT_MSG_MIN = LB_HEIGHT_MIN;
-            HEIGHT_NON_MSG = GAP_CONTROL * 3 + BTN_HEIGHT + OFFSET_BODY_HEIGHT;
             HEIGHT_HEADER = Screen.PrimaryScreen.Bounds.Width == 1280 ? 50 : 30;
             HEIGHT_MAX = Screen.PrimaryScreen.Bounds.Width == 1280 ? 700 : 600;
 
@@ -298,6 +296,8 @@ namespace Agilent.Instrumentation.Framework.Core.Forms
 
             OFFSET_HEADER = GAP_PANEL * 2;
             OFFSET_BODY_HEIGHT = GAP_PANEL * 3 + HEIGHT_HEADER;
+            HEIGHT_MIN = BTN_HEIGHT + HEIGHT_MSG_MIN + OFFSET_BODY_HEIGHT;
+            HEIGHT_NON_MSG = GAP_CONTROL * 3 + BTN_HEIGHT + OFFSET_BODY_HEIGHT;
 
             ICON_LOCATION_X = 10;
             ICON_LOCATION_Y = 10;
