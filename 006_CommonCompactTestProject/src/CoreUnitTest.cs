@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Agilent.Instrumentation.Framework.Core.Menu;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Internals.CoreTimer;
 using Agilent.Instrumentation.Framework.EventBroker;
@@ -96,6 +97,28 @@ namespace CommonCompactTestProject
 
             Assert.IsTrue(enabledTicks >= 2);
             Assert.AreEqual(0, disabledTicks);
+        }
+
+        /// <summary>
+        /// The splash opens centred on the screen at its settings size, with the loading label
+        /// along its bottom edge.
+        /// </summary>
+        [TestMethod]
+        public void TestSplashCentredWithLoadingLabelInside()
+        {
+            new SettingLoader();
+            SplashScreen settings = new SplashScreen();
+            settings.Size = new Size(400, 240);
+            settings.Image = "Splash.png";
+            using (frmSplash splash = new frmSplash(settings))
+            {
+                splash.Show();
+                Application.DoEvents();
+
+                Assert.AreEqual(new Point((Screen.PrimaryScreen.Bounds.Width - 400) / 2, (Screen.PrimaryScreen.Bounds.Height - 240) / 2), splash.Location);
+                // The loading label is the first control added.
+                Assert.IsTrue(splash.ClientRectangle.Contains(splash.Controls[0].Bounds));
+            }
         }
     }
 }

@@ -103,6 +103,8 @@ namespace Agilent.Instrumentation.Framework.Core.Menu
             this.picLogo.Size = this.splashScreen.Size;
             this.picLogo.SizeMode = PictureBoxSizeMode.StretchImage;
             this.picLogo.Image = this.splashImage.Bitmap;
+            // Placed where Location says, as a form is on the device, not where the desktop puts new windows.
+            this.StartPosition = FormStartPosition.Manual;
             this.Location = new System.Drawing.Point((Screen.PrimaryScreen.Bounds.Width - Width)/2, (Screen.PrimaryScreen.Bounds.Height - Height)/2);
             this.picLogo.TabIndex = 0;
             this.picLogo.TabStop = false;
@@ -133,7 +135,7 @@ namespace Agilent.Instrumentation.Framework.Core.Menu
             this.lblLoading.BackColor = System.Drawing.Color.White;
             this.lblLoading.Font = new System.Drawing.Font("Tahoma", 12, FontStyle.Regular);
             this.lblLoading.Size = new System.Drawing.Size(this.splashScreen.Size.Width - this.lblFWVersion.Width, 30);
-            this.lblLoading.Location = new System.Drawing.Point(150, this.Bottom - this.lblLoading.Height);
+            this.lblLoading.Location = new System.Drawing.Point(150, this.Height - this.lblLoading.Height);
             this.lblLoading.Name = "lblFWVersion";
             this.lblLoading.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             
