@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
+using Agilent.Instrumentation.Framework.UI.UIScrollTable;
 using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Org.BouncyCastle.Utilities.IO;
@@ -160,6 +161,26 @@ namespace CommonCompactTestProject
             File.WriteAllBytes(tampered, Tamper(File.ReadAllBytes(shipped)));
             StringAssert.Matches(ImportProtocol(tampered), new System.Text.RegularExpressions.Regex("^(Unable to unpack|.* does not exist in the BJP file)"));
             Assert.AreEqual(2, manager.ProtocolDetails.Protocols[0].Version.Count);
+        }
+
+        /// <summary>
+        /// The Protocols page lists each protocol with its default version: a protocol none of
+        /// whose versions is selected is listed with an empty version, and the protocols after it
+        /// are listed too.
+        /// </summary>
+        [TestMethod]
+        public void ProtocolWithoutSelectedVersionListedTest()
+        {
+            ProtocolFileManager manager = StartProtocolFileManager();
+            manager.ProtocolDetails.Protocols[0].Version[0].Selected = false;
+            manager.ProtocolDetails.Protocols[0].Version.Add(new ProtocolVersion { Version = "1.0", Selected = false });
+            manager.ProtocolDetails.Protocols.Add(new Protocol { ProtocolName = "Other", Version = new List<ProtocolVersion>
+                { new ProtocolVersion { Version = "2.0", Selected = true } } });
+            SmoothListbox screen = StartUnitTest.LoadPage("Protocols");
+            UIScrollTable table = (UIScrollTable)screen.CurrentLoadedControls["stProtocolsTable"];
+            screen.PluginClass.GetType().GetField("stProtocolsTable", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(screen.PluginClass, table);
+            Call(screen.PluginClass, "InitializeProtocolsList");
+            Assert.AreEqual("Basic Incubation,;Other,2.0", string.Join(";", table.Items.ConvertAll(row => string.Join(",", row))));
         }
 
         /// <summary>

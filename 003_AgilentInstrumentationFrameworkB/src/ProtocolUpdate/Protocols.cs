@@ -115,13 +115,14 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ProtocolUpdate
             bool permit = UserManagement.Instance.GetPermission(UserPermission.ChangeDefaultProtocolVersion);
             foreach (Protocol protocol in m_protocolDetails.Protocols)
             {
-                // Assumes each protocol has one version marked Selected; with none, defaultVersion
-                // is null and the next use throws.
+                // A protocol with no version marked Selected is listed with an empty version, so
+                // it and the protocols after it still appear.
                 defaultVersion = protocol.Version.FirstOrDefault(x => x.Selected);
 
                 str.Append(protocol.ProtocolName);
                 str.Append(",");
-                str.Append(defaultVersion.Version);
+                if (defaultVersion != null)
+                    str.Append(defaultVersion.Version);
 
                 // Rows get a third column, ">", only when there is a version to switch to and the
                 // user may change it; the double-click handler uses that column count to decide
