@@ -2,6 +2,7 @@ using Agilent.Instrumentation.Framework.Bluejay.BluejaySettings;
 using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Core.UI.UISmoothLayer;
 using Agilent.Instrumentation.Framework.UI.UIFileExplorer;
+using Agilent.Instrumentation.Framework.UI.UIScrollListBox;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Generic;
@@ -75,6 +76,28 @@ namespace CommonCompactTestProject
             Assert.AreEqual("Completed", runInfo.CurrentLoadedControls["RunStatusInfo"].MainText);
             Assert.AreEqual("Admin", runInfo.CurrentLoadedControls["UserInfo"].MainText);
             Assert.AreEqual("Instrument", runInfo.CurrentLoadedControls["InstrumentNameInfo"].MainText);
+        }
+
+        /// <summary>
+        /// The Run Setup page given another run's model while it is shown lists that run's samples
+        /// only: its eight rows, the first naming the new run's sample.
+        /// </summary>
+        [TestMethod]
+        public void RunSetupPageShownAgainListsOnlyNewSamplesTest()
+        {
+            RunDataModel first = new RunDataModel();
+            first.ProtocolName = "Basic Incubation";
+            first.SampleSize = 1;
+            first.Samples.Add("S1");
+            RunDataModel second = new RunDataModel();
+            second.ProtocolName = "Basic Incubation";
+            second.SampleSize = 1;
+            second.Samples.Add("S2");
+            ProgramWindow.Show("MainPanel", "RunDataRunSetup", first);
+            SmoothListbox runSetup = ProgramWindow.Show("MainPanel", "RunDataRunSetup", second);
+            UIScrollListBox samples = (UIScrollListBox)runSetup.CurrentLoadedControls["SamplesScrollListBox"];
+            Assert.AreEqual(8, samples.ItemCount);
+            Assert.AreEqual("S2", samples.Items[0].MainText);
         }
     }
 }

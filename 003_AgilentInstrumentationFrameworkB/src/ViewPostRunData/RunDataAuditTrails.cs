@@ -91,6 +91,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
             try
             {
                 //********** Populate the Audit Trail scroll table with data **********//
+                // The rows of an earlier model are dropped before this model's rows are added.
+                m_auditTrailsScrollTable.ClearList();
                 if (m_runDataModel.AuditTrails.Count > 0)
                 {
                     string strAuditTrail = null;

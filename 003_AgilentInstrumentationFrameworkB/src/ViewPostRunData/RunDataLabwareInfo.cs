@@ -116,6 +116,8 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
             {
                 #region Implementation
                 
+                // The rows of an earlier model are dropped before this model's rows are added.
+                m_labwareInfoScrollTable.ClearList();
                 if (m_runDataModel.LabwareInfos.Count > 0)
                 {
                     for (int index = 0; index < m_runDataModel.LabwareInfos.Count; index++)

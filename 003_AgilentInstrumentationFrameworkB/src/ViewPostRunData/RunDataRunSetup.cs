@@ -230,8 +230,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.ViewPostRunData
 
                 UIScrollListBoxItem item = null;
 
-                // Exactly MAX_SAMPLE_SIZE rows are always added. Positions past SampleSize get
-                // empty text, so a 4-sample run shows 4 names and 4 blank rows.
+                // The rows of an earlier model are dropped, then exactly MAX_SAMPLE_SIZE rows are
+                // added. Positions past SampleSize get empty text, so a 4-sample run shows 4 names
+                // and 4 blank rows.
+                m_samplesScrollListBox.ClearList();
                 for (int i = 0; i < MAX_SAMPLE_SIZE; ++i)
                 {
                     if (i < m_runDataModel.SampleSize)
