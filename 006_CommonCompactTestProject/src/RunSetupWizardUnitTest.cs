@@ -9,6 +9,7 @@ using Agilent.Instrumentation.Framework.Bluejay.Model;
 using Agilent.Instrumentation.Framework.Bluejay.RunPage;
 using Agilent.Instrumentation.Framework.Bluejay.RunSetup;
 using Agilent.Instrumentation.Framework.UI.UIComboBox;
+using Agilent.Instrumentation.Framework.UI.UIScrollTable;
 
 namespace CommonCompactTestProject
 {
@@ -150,6 +151,23 @@ namespace CommonCompactTestProject
             ProgramWindow.Click(run, "StopButton");
             Assert.IsTrue(ProgramWindow.WaitFor(() => CoreIntergration.Instance.ProtocolHandler.IsRunning == RunningState.Idle, 20), "the run did not stop");
             CollectionAssert.AreEqual(new string[] { "Are you sure you want to abort the protocol run?" }, messages);
+        }
+
+        /// <summary>
+        /// The labware error list loaded again while it is shown lists each failed labware once:
+        /// its name and, below it, its error.
+        /// </summary>
+        [TestMethod]
+        public void LabwareErrorListLoadedAgainListsEachErrorOnceTest()
+        {
+            CoreIntergration.Instance.CreateNewRunDataModel();
+            CoreIntergration.Instance.RunDataModel.LabwareInfos = new List<LabwareInfo> { new LabwareInfo { Name = "Reagent Plate", Error = "Expired", IsPassed = false } };
+            StaticControl.Instance.LoadRunSetupForm(RunSetupStep.ViewLabwareErrorList);
+            StaticControl.Instance.LoadRunSetupForm(RunSetupStep.ViewLabwareErrorList);
+            SmoothListbox page = ProgramWindow.Page("MainPanel");
+            Assert.AreEqual("ViewLabwareErrorList", page.FormName);
+            UIScrollTable table = (UIScrollTable)page.CurrentLoadedControls["ErrorListTable"];
+            Assert.AreEqual("Reagent Plate;Expired", string.Join(";", table.Items.ConvertAll(row => row[0])));
         }
     }
 }

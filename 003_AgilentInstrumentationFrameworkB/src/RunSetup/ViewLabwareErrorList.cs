@@ -77,9 +77,10 @@ namespace Agilent.Instrumentation.Framework.Bluejay.RunSetup
                 CEventBroker.getInstance().AddPublication("RunSetupNavigation.CurrentStepChanged", this, ref RunSetupCurrentStepChanged, HandlerRestriction.Master);
             }
 
-            // A fresh list is built on every entry so errors from an earlier pass are not shown
-            // twice.
+            // A fresh list is built and the table emptied on every entry so errors from an earlier
+            // pass are not shown twice.
             m_errorList = new List<LabwareInfo>();
+            m_errorTable.ClearList();
             InitializeErrorList();
             colControls["ErrorListTable"].Invoke(new Action(() =>
             {
