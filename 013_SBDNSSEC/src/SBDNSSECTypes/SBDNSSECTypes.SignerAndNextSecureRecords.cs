@@ -108,6 +108,7 @@ namespace SBDNSSECTypes
 			SBUtils.__Global.SetLength(ref FDigest, 0);
 			FDigestType = 0;
 			FKeyTag = 0;
+			this.ResourceType = TSBDNSResourceType.dnsDelegationSigner;
 		}
 
 		public override void Assign(TElDNSResourceRecord Source)
