@@ -261,6 +261,7 @@ public class TElDNSNextSecure3Record : TElDNSResourceRecord
         SBUtils.__Global.SetLength(ref FNextOwnerName, 0);
         SBUtils.__Global.SetLength(ref FResources, 0);
         SBUtils.__Global.SetLength(ref FSalt, 0);
+        this.ResourceType = TSBDNSResourceType.dnsNextSecure3;
     }
 
     public override void Assign(TElDNSResourceRecord Source)
@@ -525,6 +526,7 @@ public class TElDNSNextSecure3ParamRecord : TElDNSResourceRecord
         FFlags = 0;
         FIterations = 0;
         SBUtils.__Global.SetLength(ref FSalt, 0);
+        this.ResourceType = TSBDNSResourceType.dnsNextSecure3Param;
     }
 
     public override void Assign(TElDNSResourceRecord Source)
