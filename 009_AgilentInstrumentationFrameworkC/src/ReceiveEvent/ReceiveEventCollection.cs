@@ -86,15 +86,21 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 		public void Remove(string EnumID)
 		{
 			ReceiveEventBase EventObj = this[EnumID];
-			EventObj.Unregister();
+			if (EnumID == "ConnectionStateChanged")
+				EventObj.UnregisterConnectionState();
+			else
+				EventObj.Unregister();
 			Collection.Remove(EnumID);
 		}
 
 		public void RemoveAll()
 		{
-			foreach (ReceiveEventBase e in Collection.Values)
+			foreach (KeyValuePair<string, ReceiveEventBase> e in Collection)
 			{
-				e.Unregister();
+				if (e.Key == "ConnectionStateChanged")
+					e.Value.UnregisterConnectionState();
+				else
+					e.Value.Unregister();
 			}
 			Collection.Clear();
 		}
