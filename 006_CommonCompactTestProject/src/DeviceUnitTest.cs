@@ -100,6 +100,20 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
+        /// A message queue reports the limits it was created with and its one reader.
+        /// </summary>
+        [TestMethod]
+        public void MsgQueueInfoTest()
+        {
+            MsgQueueBase queue = new MsgQueueBase("MsgQueueInfoTest", true, 14, 100, MsgQueueFlags.MSGQUEUE_ALLOW_BROKEN);
+            MsgQueueInfo info = queue.lpMsgInfo;
+            Assert.AreEqual(14, info.cbMaxMessage);
+            Assert.AreEqual(100, info.dwMaxMessages);
+            Assert.AreEqual(1, info.wNumReaders);
+            Assert.AreEqual(0, info.wNumWriters);
+        }
+
+        /// <summary>
         /// Opens the shipped CANBus connection once per test run, as the program does at start; a
         /// second receiver on the same queue would take replies meant for the first.
         /// </summary>

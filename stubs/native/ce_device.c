@@ -97,7 +97,7 @@ typedef struct
 	int32_t bReadAccess;
 } MSGQUEUEOPTIONS;
 
-/* MsgQueueInfo (009): the managed mirror keeps every field as a 4-byte int. */
+/* MsgQueueInfo (009): CE's MSGQUEUEINFO, six DWORDs then the reader and writer counts as WORDs. */
 typedef struct
 {
 	int32_t dwSize;
@@ -106,8 +106,8 @@ typedef struct
 	int32_t cbMaxMessage;
 	int32_t dwCurrentMessages;
 	int32_t dwMaxQueueMessages;
-	int32_t wNumReaders;
-	int32_t wNumWriters;
+	uint16_t wNumReaders;
+	uint16_t wNumWriters;
 } MSGQUEUEINFO;
 
 typedef struct Message
@@ -407,17 +407,16 @@ EXPORT BOOL WriteMsgQueue(intptr_t hMsgQ, const uint8_t *lpBuffer, int32_t cbDat
 	return TRUE;
 }
 
-/* The managed declaration passes its MsgQueueInfo class by ref, which marshals as a pointer to
- * a pointer to the structure. */
-EXPORT BOOL GetMsgQueueInfo(intptr_t hMsgQ, MSGQUEUEINFO **lplpInfo)
+/* As on CE, the caller sets dwSize to the structure's size first; any other size fails. */
+EXPORT BOOL GetMsgQueueInfo(intptr_t hMsgQ, MSGQUEUEINFO *lpInfo)
 {
-	MSGQUEUEINFO *lpInfo = lplpInfo ? *lplpInfo : NULL;
+	int badInfo = !lpInfo || lpInfo->dwSize != (int32_t)sizeof(MSGQUEUEINFO);
 	pthread_mutex_lock(&s_lock);
 	Handle *hd = handle_get(hMsgQ);
-	if (!hd || !hd->queue || !lpInfo)
+	if (!hd || !hd->queue || badInfo)
 	{
 		pthread_mutex_unlock(&s_lock);
-		set_error(lpInfo ? ERROR_INVALID_HANDLE : ERROR_INVALID_PARAMETER);
+		set_error(badInfo ? ERROR_INVALID_PARAMETER : ERROR_INVALID_HANDLE);
 		return FALSE;
 	}
 	Queue *q = hd->queue;

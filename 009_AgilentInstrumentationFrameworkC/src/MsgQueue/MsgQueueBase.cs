@@ -36,7 +36,7 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
         static extern bool WriteMsgQueue(IntPtr hMsgQ, byte[] lpBuffer, int cbDataSize, int dwTimeout, int dwFlags);
 
         [DllImport("coredll.dll", SetLastError = true)]
-        static extern bool GetMsgQueueInfo(IntPtr hMsgQ, ref MsgQueueInfo lpInfo);
+        static extern bool GetMsgQueueInfo(IntPtr hMsgQ, [In, Out] MsgQueueInfo lpInfo);
 
         //非同步搭配使用
         //Waits until one or all of the specified objects are in the signaled state or the time-out interval elapses.
@@ -113,14 +113,15 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
         }
         /// <summary>
         /// Each read asks the native queue for fresh state; the return value of GetMsgQueueInfo is
-        /// ignored, so on failure the fields stay zero.
+        /// ignored, so on failure the fields after dwSize stay zero.
         /// </summary>
         public MsgQueueInfo lpMsgInfo
         {
             get
             {
                 _lpMsgInfo = new MsgQueueInfo();
-                GetMsgQueueInfo(_hMsgQ, ref _lpMsgInfo);
+                _lpMsgInfo.dwSize = Marshal.SizeOf(_lpMsgInfo);
+                GetMsgQueueInfo(_hMsgQ, _lpMsgInfo);
                 return _lpMsgInfo;
             }
         }

@@ -3,7 +3,8 @@ using System.Runtime.InteropServices;
 namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
 {
     /// <summary>
-    /// Managed mirror of the native queue-info fields, all kept as 32-bit ints.
+    /// Managed mirror of the native queue-info fields (MSGQUEUEINFO): six 32-bit fields, then
+    /// the reader and writer counts as 16-bit fields.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public class MsgQueueInfo
@@ -14,8 +15,8 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
         private int _cbMaxMessage;
         private int _dwCurrentMessages;
         private int _dwMaxQueueMessages;
-        private int _wNumReaders;
-        private int _wNumWriters;
+        private ushort _wNumReaders;
+        private ushort _wNumWriters;
 
         public int dwSize
         {
@@ -49,12 +50,12 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
         }
         public int wNumReaders
         {
-            set { _wNumReaders = value; }
+            set { _wNumReaders = (ushort)value; }
             get { return _wNumReaders; }
         }
         public int wNumWriters
         {
-            set { _wNumWriters = value; }
+            set { _wNumWriters = (ushort)value; }
             get { return _wNumWriters; }
         }
 
