@@ -4,11 +4,15 @@ using Agilent.Instrumentation.Framework.Comm.CANBus;
 using Agilent.Instrumentation.Framework.Comm.Connection;
 using Agilent.Instrumentation.Framework.Comm.MsgQueue;
 using Agilent.Instrumentation.Framework.Comm.Protocol;
+using Agilent.Instrumentation.Framework.Comm.TCPServer;
 using Agilent.Instrumentation.Framework.Core.Settings;
+using Agilent.Instrumentation.Framework.EventBroker;
+using Agilent.Instrumentation.Framework.EventBroker.Handlers;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 
@@ -111,6 +115,45 @@ namespace CommonCompactTestProject
             Assert.AreEqual(100, info.dwMaxMessages);
             Assert.AreEqual(1, info.wNumReaders);
             Assert.AreEqual(0, info.wNumWriters);
+        }
+
+        /// <summary>
+        /// A TCP server with a packet file raises "<ConnectionID>.<message ID>.Receive" with what a
+        /// client sends (the shipped CANPacket.xml names every packet "CAN").
+        /// </summary>
+        [TestMethod]
+        public void TCPServerPacketReceiveTest()
+        {
+            BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+            BlockingCollection<byte[]> received = new BlockingCollection<byte[]>();
+            EventHandler handler = (sender, e) => received.Add(((ProtocolBuffer)e).Bytes);
+            CEventBroker.getInstance().AddSubscription("TCPTest.CAN.Receive", this, handler, new Publisher());
+            CommSetting.CommFolder = "/Comm/";
+            TCPServerBase server = new TCPServerBase("TCPTest", 9997, 1, 1024, null);
+            server.StartTCPListening("TCPTest", "CANPacket.xml", 9997);
+            TcpClient client = null;
+            try
+            {
+                for (DateTime end = DateTime.Now.AddSeconds(10); client == null; Thread.Sleep(100))
+                {
+                    try { client = new TcpClient("127.0.0.1", 9997); }
+                    catch (SocketException) { if (DateTime.Now > end) throw; }
+                }
+                client.GetStream().Write(new byte[] { 0x41, 0x42 }, 0, 2);
+                byte[] bytes;
+                Assert.IsTrue(received.TryTake(out bytes, 5000), "no Receive event");
+                CollectionAssert.AreEqual(new byte[] { 0x41, 0x42 }, bytes);
+            }
+            finally
+            {
+                // Ends the listening thread (a waiting accept too) before the client's read ends.
+                typeof(TCPServerBase).GetField("isLoop", field).SetValue(server, false);
+                typeof(TCPServerBase).GetField("isExit", field).SetValue(server, true);
+                ((TcpListener)typeof(TCPServerBase).GetField("tcpListener", field).GetValue(server)).Stop();
+                if (client != null)
+                    client.Close();
+                CEventBroker.getInstance().RemoveSubscription("TCPTest.CAN.Receive", this, handler);
+            }
         }
 
         /// <summary>

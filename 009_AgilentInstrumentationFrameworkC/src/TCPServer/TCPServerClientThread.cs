@@ -94,12 +94,13 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
 		{
             strConnectionID = ConnectionID;
 			this._tcpServerBase = baseServer;
-            // With packets, events are keyed by the packet's MessageID field. Without them, events
-            // are keyed by ConnectionName, which the read loop uses.
+            // With packets, events are keyed by the packet's MessageID field, which the read loop
+            // reads from each packet. Without them, events are keyed by ConnectionName.
             if(_tcpServerBase.HasPacket)
             {
                 this._Packet = new PacketFieldLoader(CommLayer.Path + CommSetting.CommFolder + strXMLPacketFile);
                 this.ReceiveEventList = ReceiveEventLoader.CreateReceiveEventList(_Packet.PacketField[FieldType.MessageID], ConnectionID, this);
+                this.ReceiveEventList.AddConnectionState();
             }
             else
             {
@@ -276,7 +277,7 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
 							ProtocolBuffer Buffer = new ProtocolBuffer(data);					
 							Buffer.Extra = ConnectionName + "";
 
-							ReceiveEventList[ConnectionName].FireEvent(Buffer);
+							ReceiveEventList[_tcpServerBase.HasPacket ? _Packet.GetEnumID(data) : ConnectionName].FireEvent(Buffer);
 						}
 						catch(Exception ex)
 						{
