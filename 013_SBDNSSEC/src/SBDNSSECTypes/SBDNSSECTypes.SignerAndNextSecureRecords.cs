@@ -410,7 +410,7 @@ namespace SBDNSSECTypes
 				}
 
 				if (FResources[I] != 0)
-					J++;
+					J = (I & 31) + 1;
 			}
 
 			if (J > 0)
@@ -438,7 +438,7 @@ namespace SBDNSSECTypes
 				}
 
 				if (FResources[I] != 0)
-					Count++;
+					Count = (I & 31) + 1;
 			}
 
 			// Flushes the last group, which the loop never reaches at a 32-byte boundary.
