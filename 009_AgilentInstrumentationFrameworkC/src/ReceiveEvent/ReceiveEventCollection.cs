@@ -95,14 +95,10 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 
 		public void RemoveAll()
 		{
-			foreach (KeyValuePair<string, ReceiveEventBase> e in Collection)
+			foreach (string EnumID in new List<string>(Collection.Keys))
 			{
-				if (e.Key == "ConnectionStateChanged")
-					e.Value.UnregisterConnectionState();
-				else
-					e.Value.Unregister();
+				Remove(EnumID);
 			}
-			Collection.Clear();
 		}
 	}
 }

@@ -21,12 +21,12 @@ namespace Agilent.Instrumentation.Framework.Comm.ReceiveEvent
 		{
 		   ReceiveEventCollection EventList = new ReceiveEventCollection(ConnectionID, Publisher);
 		   string ID;
-			// Unlike the other overloads, no connection-state event is added here.
 			foreach (string MultiID in ((PacketField.PacketFieldType.MessageID)MessageIDField).EnumList.Values)
 			{
 				ID = MultiID;
 			   EventList.Add(ID);
 			}
+			EventList.AddConnectionState();
 			return EventList;
 		}
 

@@ -100,7 +100,6 @@ namespace Agilent.Instrumentation.Framework.Comm.TCPServer
             {
                 this._Packet = new PacketFieldLoader(CommLayer.Path + CommSetting.CommFolder + strXMLPacketFile);
                 this.ReceiveEventList = ReceiveEventLoader.CreateReceiveEventList(_Packet.PacketField[FieldType.MessageID], ConnectionID, this);
-                this.ReceiveEventList.AddConnectionState();
             }
             else
             {
