@@ -11,14 +11,6 @@ using Agilent.Instrumentation.Framework.Core;
 #endregion
 namespace Agilent.Instrumentation.Framework.Bluejay.CustomComponents
 {
-	/// <summary>
-	/// Delegate used to describe TreeNode mouse click events
-	/// </summary>
-	/// <param name="Sender">Sending object</param>
-	/// <param name="e">TreeNodeMouseClickEventArgs event object</param>
-	public delegate void TreeNodeMouseClickEventHandler(object Sender,
-		TreeNodeMouseClickEventArgs e);
-
     /// <summary>
     /// Custom TreeView control derived from the standard winctrls TreeView control to add mouse
     /// click functionality
