@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Agilent.Instrumentation.Framework.Core.Menu;
+using Agilent.Instrumentation.Framework.Core.PersistentBuffer;
 using Agilent.Instrumentation.Framework.Core.Settings;
 using Agilent.Instrumentation.Framework.Core.Internals.CoreTimer;
 using Agilent.Instrumentation.Framework.EventBroker;
@@ -118,6 +119,31 @@ namespace CommonCompactTestProject
                 Assert.AreEqual(new Point((Screen.PrimaryScreen.Bounds.Width - 400) / 2, (Screen.PrimaryScreen.Bounds.Height - 240) / 2), splash.Location);
                 // The loading label is the first control added.
                 Assert.IsTrue(splash.ClientRectangle.Contains(splash.Controls[0].Bounds));
+            }
+        }
+
+        /// <summary>
+        /// A line appended straight after Recover follows the text recovered from the file.
+        /// </summary>
+        [TestMethod]
+        public void TestPersistentStringKeepsAppendAfterRecover()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "coreunittest.persistentstring.txt");
+            File.WriteAllText(path, "first\n");
+            ManualResetEvent recovered = new ManualResetEvent(false);
+            PersistentString text = new PersistentString(path);
+            text.OnStringRecovered += delegate(object sender, EventArgs e) { recovered.Set(); };
+            try
+            {
+                text.Recover();
+                text.AppendLine("second");
+
+                Assert.IsTrue(recovered.WaitOne(5000), "not recovered");
+                Assert.AreEqual("first\nsecond" + Environment.NewLine, text.ToString());
+            }
+            finally
+            {
+                text.Clear();
             }
         }
     }

@@ -74,12 +74,13 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
         /// </summary>
         public void Recover()
         {
+            ManualResetEvent recovered = new ManualResetEvent(false);
             IOQueue(delegate()
             {
                 using (StreamReader r = Reader)
                 {
-                    // This runs on the pool thread, so the in-memory buffer is replaced whenever
-                    // the read finishes, not when Recover returns.
+                    // This runs on the pool thread after the file work queued before it; Recover
+                    // waits for it, so appends made after Recover returns go to the new buffer.
                     stringBuffer = new StringBuilder(r.ReadToEnd());
                     // Listeners are told only when the file held text, and they get null event
                     // args on the pool thread.
@@ -87,6 +88,9 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
                         OnStringRecovered(this, null);
                 }
             });
+            // Queued work runs in order, so this is set once the read has ended, even if it failed.
+            IOQueue(delegate() { recovered.Set(); });
+            recovered.WaitOne();
         }
         #endregion
 
