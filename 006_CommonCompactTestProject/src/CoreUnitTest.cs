@@ -146,5 +146,25 @@ namespace CommonCompactTestProject
                 text.Clear();
             }
         }
+
+        /// <summary>
+        /// Text appended to a persistent string reaches its file, so Recover reads it back.
+        /// </summary>
+        [TestMethod]
+        public void TestPersistentStringAppendReachesFile()
+        {
+            PersistentString text = new PersistentString(Path.Combine(Path.GetTempPath(), "coreunittest.persistentappend.txt"));
+            try
+            {
+                text.Create().Append("first");
+                text.Recover();
+
+                Assert.AreEqual("first", text.ToString());
+            }
+            finally
+            {
+                text.Clear();
+            }
+        }
     }
 }

@@ -111,6 +111,14 @@ namespace Agilent.Instrumentation.Framework.Core.PersistentBuffer
                 // Writing to the file is switched off when DebugMode turns file output off.
                 if (!DebugMode.Instance.isOffWriteFile)
                 {
+                    IOQueue(delegate()
+                    {
+                        using (StreamWriter w = Writer)
+                        {
+                            w.BaseStream.Seek(0, SeekOrigin.End);
+                            w.Write(value);
+                        }
+                    });
                 }
             }
             catch (Exception e)
