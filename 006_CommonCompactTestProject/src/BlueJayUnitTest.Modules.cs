@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Agilent.Common.Compact.Logging;
 using Agilent.Exquisitor.Compact.BlueJay;
 using Agilent.Exquisitor.Compact.BlueJay.Modules;
@@ -27,6 +28,34 @@ namespace CommonCompactTestProject
             Assert.AreEqual(1, hold.SegmentNumber);
             Assert.AreEqual(65.5, hold.Temperature, 0.001);
             Assert.AreEqual(0xFFFF, hold.Duration);
+        }
+
+        /// <summary>
+        /// A pipette on the device stand-in, with tip box 3 taught and on the deck.
+        /// </summary>
+        private static PipetteModule TipBox3Pipette(CANBase can)
+        {
+            Calibration calibration = new Calibration { TeachArea = new List<Deck> { new TeachArea { ID = 7, Module = "TipBox3", HomeX = 28765, HomeY = 18815, DistanceFromHomeZ = 13200 } } };
+            Configuration configuration = new Configuration { LayoutVersion = 0, DeckInfo = new List<Deck> { new TipBoxInfo { ID = 7, TipBox = new TipBox() } } };
+            return new PipetteModule(can, null, configuration, calibration, new GantryXYZModule(can, null));
+        }
+
+        /// <summary>
+        /// A tip pickup through the four-argument OnTips (the demo's) and the six-argument one
+        /// (the camera auto teaching's) reports its completion once.
+        /// </summary>
+        [TestMethod]
+        public void PipetteOnTipsCompletesOnceTest()
+        {
+            Logger.Instance.LogData = data => { };
+            PipetteModule pipette = TipBox3Pipette(DeviceUnitTest.OpenCANBus());
+            int completed = 0;
+            pipette.OperationCompleted += (sender, e) => completed++;
+
+            pipette.OnTips(DeckStation.TipBox3, "A", 1, "H");
+            Assert.AreEqual(1, completed);
+            pipette.OnTips(DeckStation.TipBox3, "A", 2, "H", false, 0);
+            Assert.AreEqual(2, completed);
         }
     }
 }

@@ -421,7 +421,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         public void OnTips(DeckStation location, string row, ushort column, string pipetteChannel)
         {
             // This overload runs without tip sensing and with zero retries.
-            OnTips(location, row, column, pipetteChannel, false, 0);
+            OnTips(location, row, column, pipetteChannel, false, false, 0, 3000, true);
 
             OnOperationCompleted(m_operation, Exquisitor.Compact.Infrastructure.OperationResult.Success, null);
         }
@@ -437,7 +437,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
         /// <param name="retryTipsDetection">The number of times to retry the tips on operation and do the tips detection.</param>
         public void OnTips(DeckStation location, string row, ushort column, string pipetteChannel, bool isEnabledTipsSense, int retryTipsDetection)
         {
-            this.OnTips(location, row, column, pipetteChannel, isEnabledTipsSense, false, retryTipsDetection, 3000);
+            this.OnTips(location, row, column, pipetteChannel, isEnabledTipsSense, false, retryTipsDetection, 3000, true);
             base.OnOperationCompleted(m_operation, Exquisitor.Compact.Infrastructure.OperationResult.Success, null);
         }
 
@@ -577,7 +577,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
                 }
             }
 
-            // Nested retry calls pass true here, so only the outermost call reports completion.
+            // Retries and the overloads that report themselves pass true, so a pickup reports once.
             if (!isSkipCompleteNotification)
             {
                 ShowLogData(logData, "Tips On Operation Completed");
