@@ -37,7 +37,7 @@ namespace CommonCompactTestProject
         {
             Calibration calibration = new Calibration { TeachArea = new List<Deck> { new TeachArea { ID = 7, Module = "TipBox3", HomeX = 28765, HomeY = 18815, DistanceFromHomeZ = 13200 } } };
             Configuration configuration = new Configuration { LayoutVersion = 0, DeckInfo = new List<Deck> { new TipBoxInfo { ID = 7, TipBox = new TipBox() } } };
-            return new PipetteModule(can, null, configuration, calibration, new GantryXYZModule(can, null));
+            return new PipetteModule(can, null, configuration, calibration, new GantryXYZModule(can, null), new PowerMiscModule(can));
         }
 
         /// <summary>
@@ -56,6 +56,19 @@ namespace CommonCompactTestProject
             Assert.AreEqual(1, completed);
             pipette.OnTips(DeckStation.TipBox3, "A", 2, "H", false, 0);
             Assert.AreEqual(2, completed);
+        }
+
+        /// <summary>
+        /// A copy of the pipette keeps its power board: the waste bin door check before a move
+        /// into the tips waste reads the (closed) door through it.
+        /// </summary>
+        [TestMethod]
+        public void PipetteCloneChecksWasteBinDoorTest()
+        {
+            Logger.Instance.LogData = data => { };
+            PipetteModule pipette = (PipetteModule)TipBox3Pipette(DeviceUnitTest.OpenCANBus()).Clone();
+
+            pipette.CheckWasteBinDoor(DeckStation.TipsWaste);
         }
     }
 }

@@ -2304,7 +2304,7 @@ namespace Agilent.Exquisitor.Compact.BlueJay.Modules
 
         public override object Clone()
         {
-            return new PipetteModule(m_communication, LiquidProfile, Configuration, Calibration, Gantry);
+            return new PipetteModule(m_communication, LiquidProfile, Configuration, Calibration, Gantry, m_powerMisc);
         }
 
         public override bool IsUserStopDiagnosticOperation
