@@ -118,6 +118,36 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
+        /// A message queue without a packet file raises "<ConnectionID>.<ConnectionID>.Receive" for
+        /// each message written to it, and the message is queued for Dequeue.
+        /// </summary>
+        [TestMethod]
+        public void MsgQueueNoPacketReceiveTest()
+        {
+            BlockingCollection<EventArgs> received = new BlockingCollection<EventArgs>();
+            EventHandler handler = (sender, e) => received.Add(e ?? EventArgs.Empty);
+            CEventBroker.getInstance().AddSubscription("MsgQTest.MsgQTest.Receive", this, handler, new Publisher());
+            MsgQueueBase reader = new MsgQueueBase("MsgQTest", true, 14, 100, MsgQueueFlags.MSGQUEUE_ALLOW_BROKEN);
+            MsgQueueBase writer = new MsgQueueBase("MsgQTest", false, 14, 100, MsgQueueFlags.MSGQUEUE_ALLOW_BROKEN);
+            reader.HasPacket = false;
+            reader.Receive(258, "MsgQTest", "");
+            try
+            {
+                writer.Buffer = new ProtocolBuffer(new byte[] { 0x41, 0x42 });
+                Assert.IsTrue(writer.Send(1000));
+                EventArgs e;
+                Assert.IsTrue(received.TryTake(out e, 5000), "no Receive event");
+                byte[] bytes = reader.Dequeue().Bytes;
+                CollectionAssert.AreEqual(new byte[] { 0x41, 0x42 }, new byte[] { bytes[0], bytes[1] });
+            }
+            finally
+            {
+                StopReceiving(reader, writer);
+                CEventBroker.getInstance().RemoveSubscription("MsgQTest.MsgQTest.Receive", this, handler);
+            }
+        }
+
+        /// <summary>
         /// A TCP server with a packet file raises "<ConnectionID>.<message ID>.Receive" with what a
         /// client sends (the shipped CANPacket.xml names every packet "CAN").
         /// </summary>
@@ -169,6 +199,20 @@ namespace CommonCompactTestProject
                 ConnectionLoader.Connection["CANBus"].Protocol.Receiver.StartReceive(258);
             }
             return (CANBase)ConnectionLoader.Connection["CANBus"].Protocol.Receiver.Handler;
+        }
+
+        /// <summary>
+        /// Ends a message queue's receiving thread: abort it and wake its wait with a message.
+        /// </summary>
+        private static void StopReceiving(MsgQueueBase reader, MsgQueueBase writer)
+        {
+            Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+            receiving.Abort();
+            for (int i = 0; i < 5 && receiving.IsAlive; i++)
+            {
+                writer.Send(1000);
+                receiving.Join(1000);
+            }
         }
 
         /// <summary>

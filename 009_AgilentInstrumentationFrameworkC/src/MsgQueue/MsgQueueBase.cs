@@ -172,8 +172,8 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
         }
         /// <summary>
         /// Must run before any packet arrives, because the thread reads _Packet and
-        /// ReceiveEventList. When HasPacket is false no field layout is loaded, so _Packet stays
-        /// null and every read packet throws inside the loop and is only logged.
+        /// ReceiveEventList. When HasPacket is false no field layout is loaded, and every read
+        /// packet fires the event keyed by ConnectionID.
         /// </summary>
         public Boolean Receive(int dwTimeout, string ConnectionID, string XMLPacketFile)
         {
@@ -246,7 +246,7 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
                                     }
                                 }
                                 
-                                EnumID = _Packet.GetEnumID(Buffer.Bytes);
+                                EnumID = HasPacket ? _Packet.GetEnumID(Buffer.Bytes) : ReceiveEventList.ConnectionID;
                                 if (EnumID != null)
                                 {
                                     
