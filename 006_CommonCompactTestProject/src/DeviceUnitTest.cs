@@ -216,7 +216,7 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// The receive queue is read on a foreground thread that loops for ever in a native wait:
+        /// The receive queue is read on a thread that loops for ever in a native wait:
         /// abort it and wake the wait with a frame, so the test host can exit.
         /// </summary>
         [AssemblyCleanup]

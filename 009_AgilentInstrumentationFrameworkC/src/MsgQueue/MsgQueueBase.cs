@@ -15,7 +15,7 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
 {
     /// <summary>
     /// Wraps one Windows CE point-to-point message queue: Send writes the current Buffer, and
-    /// Receive starts a foreground thread that reads packets, queues them and fires the receive
+    /// Receive starts a background thread that reads packets, queues them and fires the receive
     /// event matched to each packet's message ID.
     /// </summary>
     public class MsgQueueBase : IProtocolBase
@@ -194,8 +194,8 @@ namespace Agilent.Instrumentation.Framework.Comm.MsgQueue
             };
             _ReceivingThread = new Thread(receivingStart);
             _ReceivingThread.Priority = ThreadPriority.Normal;
-            // A foreground thread that loops forever keeps the process alive until it is killed.
-            _ReceivingThread.IsBackground = false;
+            // A background thread, so its endless loop does not keep the process alive on exit.
+            _ReceivingThread.IsBackground = true;
             _ReceivingThread.Start();
 
             return true;
