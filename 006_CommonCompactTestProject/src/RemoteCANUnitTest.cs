@@ -1,8 +1,14 @@
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.Infrastructure.Checksum;
+using Agilent.Exquisitor.Compact.RemoteCAN;
+using Agilent.Instrumentation.Framework.Comm.CANBus;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 
 namespace CommonCompactTestProject
 {
@@ -101,6 +107,47 @@ namespace CommonCompactTestProject
             // The end byte sits at 4 + (14 + 2) * 2 = 36, the last index of the 37-byte frame.
             Buffer.BlockCopy(Etx, 0, FullFrame, 36, Etx.Length);    //36 = Stx.Length + (TestPacket.Length + crcPacketOrg.Length)*2;
 
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>
+        /// Stopping the engine while its listener thread waits for a client ends that thread
+        /// without an exception left on it, which would end the program. (The test host keeps
+        /// running past such an exception, so the thread's body is run under a catch here.)
+        /// </summary>
+        [TestMethod()]
+        public void TestStopEngineWhileWaitingForClient()
+        {
+            // StartEngine's TCP side; its CAN side would read this process's CAN receive queue.
+            RemoteCAN remoteCAN = NewRemoteCAN();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            typeof(RemoteCAN).GetField("m_tcpListener", Private).SetValue(remoteCAN, listener);
+            ManualResetEvent ready = new ManualResetEvent(false);
+            remoteCAN.UpdateStatus = delegate (string status) { ready.Set(); };
+            ThreadStart newConnectionThread = (ThreadStart)Delegate.CreateDelegate(typeof(ThreadStart), remoteCAN, "NewConnectionThread");
+            Exception left = null;
+            Thread listening = new Thread(delegate () { try { newConnectionThread(); } catch (Exception ex) { left = ex; } });
+            listening.Start();
+            Assert.IsTrue(ready.WaitOne(5000));
+            Thread.Sleep(500);
+
+            remoteCAN.StopEngine();
+
+            Assert.IsTrue(listening.Join(5000));
+            Assert.IsNull(left, Convert.ToString(left));
+        }
+
+        /// <summary>
+        /// A RemoteCAN with the CAN side StartEngine gives it, but not reading the receive queue.
+        /// </summary>
+        private static RemoteCAN NewRemoteCAN()
+        {
+            RemoteCAN remoteCAN = new RemoteCAN(0);
+            CANBase canBase = new CANBase(false, null, new CANNode("REMOTECAN", 0x02), string.Empty, false, null, false, false, null);
+            typeof(RemoteCAN).GetField("m_canBase", Private).SetValue(remoteCAN, canBase);
+            return remoteCAN;
         }
     }
 }

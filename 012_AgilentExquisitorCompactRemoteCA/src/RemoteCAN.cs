@@ -198,7 +198,17 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                 TCPProcessing.s_showWarningOnce = true;
                 OnUpdateUI("RemoteCAN is ready for accept new connection.");
                 Application.DoEvents();
-                m_client = m_tcpListener.AcceptTcpClient(); //if got new client, this is not null, and able to do read write
+                try
+                {
+                    m_client = m_tcpListener.AcceptTcpClient(); //if got new client, this is not null, and able to do read write
+                }
+                catch (Exception ex)
+                {
+                    // StopEngine stopped the listener while this thread waited for a client: the
+                    // thread ends here, and StartEngine starts a new one.
+                    HandleException.Process("NewConnectionThread", ex);
+                    return;
+                }
                 var data = new byte[740];
                 m_clientAddress = ((IPEndPoint)m_client.Client.RemoteEndPoint).Address.ToString();
                 OnUpdateUI(string.Format("{0} - {1} Client connected", SystemDateTime.Now.ToString("hh.mm.ss.ffff"), m_clientAddress));
