@@ -1,3 +1,4 @@
+using Agilent.Common.Compact.IO;
 using Agilent.Exquisitor.Compact.Infrastructure;
 using Agilent.Exquisitor.Compact.Infrastructure.Checksum;
 using Agilent.Exquisitor.Compact.RemoteCAN;
@@ -137,6 +138,34 @@ namespace CommonCompactTestProject
 
             Assert.IsTrue(listening.Join(5000));
             Assert.IsNull(left, Convert.ToString(left));
+        }
+
+        /// <summary>
+        /// A CAN answer that cannot be sent because the client's socket is closed is reported on
+        /// the status list with the client's address.
+        /// </summary>
+        [TestMethod()]
+        public void TestCANResponseToClosedClient()
+        {
+            RemoteCAN remoteCAN = NewRemoteCAN();
+            string status = null;
+            remoteCAN.UpdateStatus = delegate (string message) { status = message; };
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (TcpClient pc = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+            {
+                // The fields as NewConnectionThread sets them for a connected client.
+                TcpClient client = listener.AcceptTcpClient();
+                typeof(RemoteCAN).GetField("m_client", Private).SetValue(remoteCAN, client);
+                typeof(RemoteCAN).GetField("m_clientAddress", Private).SetValue(remoteCAN, "127.0.0.1");
+                typeof(RemoteCAN).GetField("m_currentStream", Private).SetValue(remoteCAN, client.GetStream());
+                client.Client.Close();
+
+                CANData answer = new CANData(0x02, 0x03, 0x0A, 0x01, 0x21, 0x01, 0, 0, new byte[8], null);
+                typeof(RemoteCAN).GetMethod("CANBase_CANResponseReceived", Private).Invoke(remoteCAN, new object[] { null, new CANDataReceivedEventArgs(answer) });
+            }
+            listener.Stop();
+            Assert.AreEqual("Unable write into client 127.0.0.1", status);
         }
 
         /// <summary>

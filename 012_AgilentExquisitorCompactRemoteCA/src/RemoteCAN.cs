@@ -170,7 +170,7 @@ namespace Agilent.Exquisitor.Compact.RemoteCAN
                 {
                     m_isConnected = false;
                     HandleException.Process("CANBase_CANResponseReceived", ex);
-                    var strIP = ((IPEndPoint)m_client.Client.RemoteEndPoint).Address.ToString();
+                    var strIP = m_clientAddress;
                     OnUpdateUI(string.Format("Unable write into client {0}", strIP));
                 }
             }
