@@ -142,7 +142,7 @@ namespace CommonCompactTestProject
             }
             finally
             {
-                StopReceiving(reader, writer);
+                StopReceiving(reader, delegate { writer.Send(1000); });
                 CEventBroker.getInstance().RemoveSubscription("MsgQTest.MsgQTest.Receive", this, handler);
             }
         }
@@ -202,22 +202,22 @@ namespace CommonCompactTestProject
         }
 
         /// <summary>
-        /// Ends a message queue's receiving thread: abort it and wake its wait with a message.
+        /// Ends a message queue's receiving thread, which loops for ever in a native wait: abort it
+        /// and wake its wait with a message.
         /// </summary>
-        private static void StopReceiving(MsgQueueBase reader, MsgQueueBase writer)
+        private static void StopReceiving(MsgQueueBase reader, Action wake)
         {
             Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
             receiving.Abort();
             for (int i = 0; i < 5 && receiving.IsAlive; i++)
             {
-                writer.Send(1000);
+                wake();
                 receiving.Join(1000);
             }
         }
 
         /// <summary>
-        /// The receive queue is read on a thread that loops for ever in a native wait:
-        /// abort it and wake the wait with a frame, so the test host can exit.
+        /// Ends the CAN receive queue's reading thread (woken with a frame), so the test host can exit.
         /// </summary>
         [AssemblyCleanup]
         public static void CloseCANBus()
@@ -231,13 +231,7 @@ namespace CommonCompactTestProject
                 {
                     continue;
                 }
-                Thread receiving = (Thread)typeof(MsgQueueBase).GetField("_ReceivingThread", field).GetValue(queue.Receiver.Handler);
-                receiving.Abort();
-                for (int i = 0; i < 5 && receiving.IsAlive; i++)
-                {
-                    can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null));
-                    receiving.Join(1000);
-                }
+                StopReceiving((MsgQueueBase)queue.Receiver.Handler, delegate { can.Write(can.GetCANFormat(true, can.DeviceID, PCR, 0x02, 0x05, COMMAND, null)); });
             }
         }
     }
